@@ -1,0 +1,20 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+
+namespace ObriRel.Front.Kiosk.DTO
+{
+    /// <summary>
+    /// Periodic rule binding, kept for deserialization; OrgProgram does not convert it.
+    /// </summary>
+    public class PeriodicActionConditionBinding
+    {
+        [JsonProperty("id")]
+        public string Id { get; set; }
+        [JsonProperty("stopFurtherExecution")]
+        public bool StopFurtherExecution { get; set; }
+        [JsonProperty("actions")]
+        public List<Action> Actions { get; set; }
+        [JsonProperty("conditions")]
+        public List<Condition> Conditions { get; set; }
+    }
+}

@@ -1,0 +1,94 @@
+using Get.KioskData.Menu;
+using Newtonsoft.Json;
+using Resto.Front.Api;
+using Resto.Front.Api.Data.Settings;
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using TextBox = Resto.Front.Api.Data.Settings.TextBox;
+
+namespace ObriRel.Front.Kiosk.Services
+{
+    /// <summary>
+    /// Fills FenvoDexPlugin.GeneralSettings once at startup from the remote settings store.
+    /// </summary>
+    class GeneralSettingsLoader
+    {
+        public static void LoadSettings()
+        {
+            var SKRegistration = LoadRegistrationSettings();
+
+            // CompanyId comes from the stored registration. If no registration is stored, the
+            // value from a fresh SKRegistration is used.
+            var requestUrl = "https://plugin-storage.example/api/data/?org=" + SKRegistration.CompanyId + $"&data_type=SKGeneralSettings";
+
+            var method = "GET";
+            try
+            {
+                var response = (HttpWebResponse)ApiRequest(new Uri(requestUrl), method).GetResponse();
+
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    var settingsResponse = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                    var settingsResult = JsonConvert.DeserializeObject<SettingsResponse>(settingsResponse);
+                    // The response wraps the settings as a JSON string in RawData, so it has to be
+                    // deserialized twice.
+                    var timeToClear = JsonConvert.DeserializeObject<SKGeneralSettings>(settingsResult.RawData);
+                    FenvoDexPlugin.GeneralSettings = timeToClear;
+                    PluginContext.Log.Info($"General settings obtained: {JsonConvert.SerializeObject(timeToClear)}");
+                    return;
+                }
+                else PluginContext.Log.Warn($"Error to get GeneralSettings:\n{JsonConvert.SerializeObject(response)}");
+            }
+            catch (WebException ex)
+            {
+                PluginContext.Log.Warn($"Error to get GeneralSettings:\n{ex}");
+            }
+
+            // Defaults are used only if nothing was set earlier, so a value loaded before is kept
+            // when a reload fails.
+            if (FenvoDexPlugin.GeneralSettings == null) FenvoDexPlugin.GeneralSettings = new();
+        }
+
+        private static SKRegistration LoadRegistrationSettings()
+        {
+            // The SKRegistration entry is cast straight to TextBox. If it is stored as another
+            // setting type, the cast throws.
+            var genSettings = PluginContext.Integration.ObriRelSettings(FenvoDexPlugin.AssemblyId);
+            if (genSettings != null)
+            {
+                var regSettings = genSettings.GetSettings()
+                    .FirstOrDefault(s => s.Key == "SKRegistration");
+                if (regSettings != null)
+                {
+                    var registrationJson = ((TextBox)regSettings).Value;
+                    return JsonConvert.DeserializeObject<SKRegistration>(registrationJson);
+                }
+            }
+            PluginContext.Log.Warn("No Registration found in Plugin Settings, make new Registration");
+            return new SKRegistration();
+        }
+
+        private static HttpWebRequest ApiRequest(Uri uriWithQuerry, string method, object parameters = null)
+        {
+            var httprequest = (HttpWebRequest)WebRequest.Create(uriWithQuerry);
+            httprequest.Method = method;
+            httprequest.ContentType = "application/json";
+            // Serializing a null body gives the text "null". Only then is writing the request body
+            // skipped, so GET requests send no body.
+            var request = JsonConvert.SerializeObject(parameters);
+            if (request != "null")
+            {
+                var byteArray = Encoding.UTF8.GetBytes(request);
+                using (var dataStream = httprequest.GetRequestStream())
+                {
+                    dataStream.Write(byteArray, 0, byteArray.Length);
+                }
+            }
+
+            return httprequest;
+        }
+    }
+}

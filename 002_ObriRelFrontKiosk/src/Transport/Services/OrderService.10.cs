@@ -1,0 +1,395 @@
+#nullable enable
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Resto.Front.Api;
+using Resto.Front.Api.Data.Assortment;
+using Resto.Front.Api.Data.Orders;
+using Resto.Front.Api.Editors;
+using Resto.Front.Api.Editors.Stubs;
+using AustinHarris.JsonRpc;
+using ObriRel.Front.Kiosk.iiko;
+using ObriRel.Front.Kiosk.Services;
+using ObriRel.Front.Kiosk.Socket.SubmitBasket;
+using Get.KioskData.DTOs;
+
+/// <summary>
+/// Methods to work with order requests from ui
+/// </summary>
+namespace ObriRel.Front.Kiosk.Transport.Services;
+
+public partial class OrderService : JsonRpcService, Interfaces.IOrderService
+{
+    /// <summary>
+    /// Gets avialble tables for takeaway and in-place orders
+    /// </summary>
+    /// <param name="aviableTables">Avialble tables</param>
+    /// <param name="configuration">Сonfiguration file</param>
+    /// <returns>True, if avialable tables found, and false otherwise.</returns>
+    bool TryGetTables(KioskData.Menu.SSTConfig configuration, out KioskTables aviableTables)
+    {
+        var tables = Resto.Front.Api.PluginContext.Operations.GetVisibleTables();
+        aviableTables = new();
+        if (!tables.Any())
+        {
+            return false;
+        }
+
+        if (configuration.DefaultTableId.HasValue)
+            aviableTables.insideTable = tables.FirstOrDefault(t => t.Id == configuration.DefaultTableId.Value);
+
+        if (configuration.TakeawayTableId.HasValue)
+            aviableTables.takeawayTable = tables.FirstOrDefault(t => t.Id == configuration.TakeawayTableId.Value);
+
+        if (aviableTables.insideTable == null && aviableTables.takeawayTable == null)
+            return false;
+
+        return true;
+    }
+    /// <summary>
+    /// Retrieves a marketing campaign identify by specified identify
+    /// </summary>
+    /// <param name="id">Campaigm identify</param>
+    /// <param name="marketingCampaign">Search marketing campaign. <b>null</b> if marketing campaign was not found</param>
+    bool TryGetMarketingSourceById(Guid id, out Resto.Front.Api.Data.Brd.IMarketingSource? marketingCampaign)
+    {
+        marketingCampaign = PluginContext.Operations.TryGetMarketingSourceById(id);
+        if (marketingCampaign == null)
+        {
+            return false;
+        }
+
+        return true;
+    }
+
+    /// <summary>
+    /// Creates a package item
+    /// </summary>
+    void CreateOrderItemPackage(NewOrderRequestPackage package,
+        IEditSession session,
+        IOrderStub order,
+        IOrderGuestItemStub orderGuestItem)
+    {
+        // find package from menu data
+        var packageItem = MenuLoader.LanviLorMenu.Products.First(p => p.Id == package.BaseItemId);
+
+        if (package.Groups.Count == 0)
+        {
+            throw new JsonRpcException(
+                -32602, // Invalid params.
+                "Empty package",
+                $"No groups were provided for package {package.BaseItemId}.");
+        }
+
+        if (package.Meta == null)
+        {
+            throw new JsonRpcException(
+                -32602, // Invalid params.
+                "Empty metadata",
+                $"No metadata was provided for package {package.BaseItemId}.");
+        }
+
+        var firstItemAmount = package.Groups.First().Dish.Amount;
+        if (!package.Groups.ToList().TrueForAll(i => i.Dish.Amount.Equals(firstItemAmount)))
+        {
+            throw new JsonRpcException(
+                -32602, // Invalid params.
+                "Different packaged items amount",
+                $"Different amount were procided for package {package.BaseItemId} groups.");
+        }
+
+        PluginContext.Log.Info($"Adding package: {packageItem.Name} of amount {firstItemAmount}.");
+
+        // iiko's comboItems value
+        Dictionary<Guid, IOrderCookingItemStub> comboItems = new();
+
+        // comboItems must contain trigger single item, so add it
+        CreateComboPackageWithTriggerItem(package, session, order, orderGuestItem, comboItems);
+
+        // adding product group items
+        foreach (var groupItem in package.Groups)
+        {
+            var groupItemDish = PluginContext.Operations.TryGetProductById(groupItem.Dish.BaseItemId)!;
+            PluginContext.Log.Info($"- Adding package group item: {groupItemDish.Name}({groupItem.Dish.Id}) of amount {groupItem.Dish.Amount}.");
+
+            var groupSize = groupItem.Dish.Size.HasValue
+                ? PluginContext.Operations.TryGetProductSizeById(groupItem.Dish.Size.Value)
+                : null;
+
+            // adding order cooking item (dish/compound)
+            if (groupItemDish.Template == null)
+            {
+                // product
+                var productItem = session.AddOrderProductItem(package.Amount, groupItemDish, order, orderGuestItem, groupSize);
+
+                // then modifiers ...
+                FillOrderItemModifiers(groupItem.Dish, session, order, productItem, groupItem.Dish.Size);
+
+                // ..., then add product item to comboItems
+                comboItems.Add(groupItem.Id, productItem);
+            }
+            else
+            {
+                // compound
+                var compoundItem = session.AddOrderCompoundItem(groupItemDish, order, orderGuestItem, groupSize);
+                var component = session.AddPrimaryComponent(groupItemDish, order, compoundItem);
+                session.ChangeOrderCookingItemAmount((decimal)package.Amount, compoundItem, order);
+                PluginContext.Log.Info($"And it is compound: {groupItemDish.Template.Name}");
+
+                // then modifiers ...
+                FillOrderItemModifiers(groupItem.Dish, groupItemDish, session, component, order, compoundItem, groupItem.Dish.Size);
+
+                // ..., then add product item to comboItems
+                comboItems.Add(groupItem.Id, compoundItem);
+            }
+        }
+
+        var actionId = Guid.NewGuid();
+        if (package.Meta.ContainsKey("sourceActionId"))
+            Guid.TryParse(package.Meta["sourceActionId"], out actionId);
+
+        // drop price
+        var priceValue = decimal.One;
+        if (package.Meta.ContainsKey("price"))
+            decimal.TryParse(package.Meta["price"], out priceValue);
+
+        session.AddOrderCombo(package.Id, packageItem.Name, package.Amount, priceValue, actionId, Guid.Parse("fe470000-906b-0025-390a-08d858922996"), comboItems, order, orderGuestItem);
+    }
+
+    /// <summary>
+    /// Creates combo package from package request with its trigger item.
+    /// </summary>
+    /// <remarks>In combo, with trigger item added manually (in menu LanviLor menu trigger item is group item with trigger in its name, but in iiko, for >8.4
+    /// it is full featured item to choose from in package menu. So we must manually add it </remarks>
+    static void CreateComboPackageWithTriggerItem(
+        NewOrderRequestPackage package,
+        IEditSession session,
+        IOrderStub order,
+        IOrderGuestItemStub orderGuestItem,
+        Dictionary<Guid, IOrderCookingItemStub> comboItems)
+    {
+        var baseItem = PluginContext.Operations.TryGetProductById(package.BaseItemId);
+
+        switch (MenuLoader.CreatedComboType)
+        {
+            case CreatedComboType.Standart:
+            {
+                if (package.Meta.ContainsKey("mainCourseId") &&
+                    Guid.TryParse(package.Meta["mainCourseId"], out Guid triggerCourseId))
+                {
+                    var triggerItem = session.AddOrderProductItem(package.Amount, baseItem, order, orderGuestItem);
+                    comboItems.Add(triggerCourseId, triggerItem);
+                }
+
+                break;
+            }
+            case CreatedComboType.DifferentGroups:
+                break;
+            case CreatedComboType.TrueCombo:
+                // get combo structure from package item
+                var comboStructureFromPackage = MenuLoader.LanviLorMenu.Products.First(p => p.ComboStructure != null && p.Id == package.BaseItemId);
+
+                // get main course combo group if identifier
+                var mainComboCourseGroup = comboStructureFromPackage.ComboStructure.Groups
+                    .First(g => g.ComboGroupId.Equals(Guid.Parse(package.Meta["mainCourseId"])));
+
+                // Get all combo items
+                var comboItemsFromMenu = MenuLoader.LanviLorMenu.ComboGroups.FirstOrDefault(x => x.Id == mainComboCourseGroup.ComboGroupId);
+
+                if ((comboItemsFromMenu.Name.ToLower().Contains("триггер") ||
+                     comboItemsFromMenu.Name.ToLower().Contains("trigger")) &&
+                    package.Meta.ContainsKey("mainCourseId") &&
+                    Guid.TryParse(package.Meta["mainCourseId"], out Guid mainCourseId))
+                {
+                    var orderCookingItemTrigger = session.AddOrderProductItem(package.Amount, baseItem, order, orderGuestItem);
+                    comboItems.Add(mainCourseId, orderCookingItemTrigger);
+                }
+
+                break;
+            default:
+                throw new ArgumentOutOfRangeException(nameof(MenuLoader.CreatedComboType));
+        }
+    }
+
+    /// <summary>
+    /// Creates and adds cooking item/s to specified GuestOrder.
+    /// </summary>
+    /// <param name="item">Order item</param>
+    /// <param name="session">Application session</param>
+    /// <param name="order">Order in which should be dish or compound schema</param>
+    /// <param name="orderGuestItem">Guest item to add cooking item/s</param>
+    /// <param name="predefinedPrice">Predefined price of order item. If null - will be calculated bt iiko itself</param>
+    /// <returns>Object of response</returns>
+    ObriRel.Front.Kiosk.Socket.SubmitBasket.CreateOrderItemResponse CreateOrderItem(NewOrderRequestDish item, IEditSession session, IOrderStub order, IOrderGuestItemStub orderGuestItem, decimal? predefinedPrice = null)
+    {
+        // Get the product by its identifier.
+        var product = PluginContext.Operations.TryGetProductById(item.BaseItemId) ?? throw new Exception($"Product with ID {item.BaseItemId} not found.");
+
+        // Get the product's info from the menu data.
+        Get.KioskData.Menu.ProductLanviLor? menuItem = null;
+
+        menuItem = MenuLoader.LanviLorMenu.Products.FirstOrDefault(x => x.Id == item.BaseItemId);
+
+        // Is this a weight and piece dish
+        bool isAuxilaryDish = MenuLoader.WeightAndPieceDishes.Any(i => i.Item1 == item.BaseItemId);
+
+        if (menuItem == null && !ObriRel.Front.Kiosk.Properties.Settings.Default.UseAllProducts)
+        {
+            if (!isAuxilaryDish)
+                throw new Exception($"Product with ID {item.BaseItemId} not found in LanviLor menu.");
+
+            // Otherwise, search in additional menu
+            menuItem = MenuLoader.LanviLorAdditionalMenu?.Products?.FirstOrDefault(x => x.Id == item.BaseItemId);
+
+            if (menuItem == null)
+                throw new Exception($"Product with ID {item.BaseItemId} not found in LanviLor additional menu.");
+        }
+
+        // Get the product size by its identifier, if it is provided
+        var size = item.Size.HasValue ? PluginContext.Operations.TryGetProductSizeById(item.Size.Value) : null;
+
+        PluginContext.Log.Info($"Adding{(isAuxilaryDish ? " additional dish" : string.Empty)} '{product.Name}'[{size?.Name}] of count {item.Amount}");
+        var sizeInfo = menuItem != null && size != null
+            ? menuItem.ProductStructure.Sizes.FirstOrDefault(x => x.SizeId == size.Id)
+            : null;
+
+        // Predefined price
+        if (ObriRel.Front.Kiosk.Properties.Settings.Default.TrustPricesFromIiko == false)
+            predefinedPrice ??= sizeInfo?.Price ?? menuItem?.ProductStructure?.Price;
+
+        // Get to the product schema: if compound - add compound item (to guest item)
+        // otherwise, just add product
+        INewOrderRootItemStub? res = null;
+        if (product.Template == null)
+        {
+            var productItem = session.AddOrderProductItem(item.Amount, product, order, orderGuestItem, size, predefinedPrice: predefinedPrice);
+
+            // fill it with modifiers
+            FillOrderItemModifiers(item, session, order, productItem, item.Size);
+
+            res = productItem;
+        }
+        else
+        {
+            // Compound (has course layout)
+            var compoundItem = session.AddOrderCompoundItem(product, order, orderGuestItem, size);
+            var component = session.AddPrimaryComponent(product, order, compoundItem, predefinedPrice);
+            session.ChangeOrderCookingItemAmount(item.Amount, compoundItem, order);
+            PluginContext.Log.Info("And it is compound: " + product.Template.Name);
+
+            // fill it with modifiers
+            FillOrderItemModifiers(item, product, session, component, order, compoundItem, item.Size);
+        }
+
+        return new CreateOrderItemResponse(res, item.Id);
+    }
+
+    /// <summary>
+    /// Gets priced of order item according to LanviLor json menu
+    /// </summary>
+    decimal? GetModifierPrice(Guid modifierId, Guid? sizeId)
+    {
+        decimal? modifierPrice = null;
+
+        if (ObriRel.Front.Kiosk.Properties.Settings.Default.TrustPricesFromIiko == true)
+            return modifierPrice;
+
+        var menuItem = MenuLoader.LanviLorMenu.Products.FirstOrDefault(x => x.Id == modifierId);
+
+        if (menuItem == null)
+        {
+            string message = $"Modifier with ID \"{modifierId}\" not found in LanviLor menu. Will be added with default iiko price";
+            PluginContext.Log.Warn(message);
+        }
+        else
+        {
+            if (sizeId != null)
+            {
+                modifierPrice = menuItem.ProductStructure.Sizes.FirstOrDefault(s => s.SizeId.HasValue && s.SizeId.Value.Equals(sizeId))?.Price;
+
+                if (modifierPrice == null)
+                    PluginContext.Log.Warn($"Can't get price for modifier {modifierId} with size {sizeId}!");
+            }
+            else
+                modifierPrice = menuItem.ProductStructure.Price;
+        }
+
+        return modifierPrice;
+    }
+
+    /// <summary>
+    /// Fills built smit (cooking item: dish/compound) with modifiers
+    /// </summary>
+    void FillOrderItemModifiers(NewOrderRequestDish item, IEditSession session, IOrderStub orderStub, IOrderProductItemStub productStub, Guid? sizeId)
+    {
+        if (item.SimpleModifiers != null)
+            foreach (var modifier in item.SimpleModifiers)
+                FillOrderItemsSimpleModifier(modifier, session, orderStub, productStub, sizeId);
+
+        if (item.GroupModifiers != null)
+            foreach (var modifier in item.GroupModifiers)
+                FillOrderItemsGroupModifier(modifier, session, orderStub, productStub, sizeId);
+    }
+
+    /// <summary>
+    /// Fills built smit (cooking item: dish/compound) with simple modifiers
+    /// </summary>
+    void FillOrderItemsSimpleModifier(NewOrderRequestProductModifier modifier, IEditSession session, IOrderStub orderStub, IOrderProductItemStub productStub, Guid? sizeId)
+    {
+        var product = PluginContext.Operations.TryGetProductById(modifier.ProductId);
+        if (product == null)
+        {
+            var message = $"Modifier with ID {modifier.ProductId} not found.";
+            PluginContext.Log.Error(message);
+            throw new JsonRpcException(
+                -27000, // Application exception.
+                message,
+                null);
+        }
+        var price = GetModifierPrice(modifier.ProductId, sizeId);
+        session.AddOrderModifierItem(modifier.Amount, product, null, orderStub, productStub, null, price);
+    }
+
+    /// <summary>
+    /// Fills built smit (cooking item: dish/compound) with modifiers
+    /// </summary>
+    void FillOrderItemsGroupModifier(NewOrderRequestGroupModifier modifier, IEditSession session, IOrderStub orderStub, IOrderProductItemStub productStub, Guid? sizeId)
+    {
+        var product = PluginContext.Operations.TryGetProductById(modifier.ProductId);
+        if (product == null)
+        {
+            var message = $"Modifier with ID {modifier.ProductId} not found.";
+            PluginContext.Log.Error(message);
+            throw new JsonRpcException(
+                -27000, // Application exception.
+                message,
+                null);
+        }
+        var productGroup = PluginContext.Operations.TryGetProductGroupById(modifier.GroupId);
+        if (productGroup == null)
+        {
+            var message = $"Modifier group with ID {modifier.GroupId} not found.";
+            PluginContext.Log.Error(message);
+            throw new JsonRpcException(
+                -27000, // Application exception.
+                message,
+                null);
+        }
+        var price = GetModifierPrice(modifier.ProductId, sizeId);
+        session.AddOrderModifierItem(modifier.Amount, product, productGroup, orderStub, productStub, null, price);
+    }
+
+    /// <summary>
+    /// Fills built smit (cooking item: dish/compound) with modifiers
+    /// </summary>
+    void FillOrderItemModifiers(NewOrderRequestDish item, IProduct product, IEditSession session, IOrderCompoundItemComponentStub primaryComponent, IOrderStub orderStub, IOrderCompoundItemStub cookingItemCompound, Guid? sizeId)
+    {
+        if (item.SimpleModifiers != null)
+            foreach (var modifier in item.SimpleModifiers)
+                FillOrderItemsSimpleModifier(modifier, product, session, primaryComponent, orderStub, cookingItemCompound, sizeId);
+
+        if (item.GroupModifiers != null)
+            foreach (var modifier in item.GroupModifiers)
+                FillOrderItemsGroupModifier(modifier, product, session, primaryComponent, orderStub, cookingItemCompound, sizeId);
+    }
+}

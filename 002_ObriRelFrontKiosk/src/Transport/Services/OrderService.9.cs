@@ -1,0 +1,705 @@
+using AustinHarris.JsonRpc;
+using Get.Component.ExternalOperations.Enums;
+using Get.Component.ExternalOperations.Operations.Interfaces.Get;
+using Get.KioskData;
+using Get.KioskData.DTOs;
+using Get.KioskData.Kiosk;
+using Get.KioskData.Menu;
+using Get.KioskData.PaymentsModels;
+using ObriRel.Front.Kiosk.iiko;
+using ObriRel.Front.Kiosk.Model.OrderModels;
+using ObriRel.Front.Kiosk.Properties;
+using ObriRel.Front.Kiosk.Services;
+using ObriRel.Front.Kiosk.Transport.Services.Interfaces;
+using Resto.Front.Api;
+using Resto.Front.Api.Data.Brd;
+using Resto.Front.Api.Data.Common;
+using Resto.Front.Api.Data.Orders;
+using Resto.Front.Api.Data.Organization;
+using Resto.Front.Api.Data.Organization.Sections;
+using Resto.Front.Api.Data.Payments;
+using Resto.Front.Api.Editors;
+using Resto.Front.Api.Editors.Stubs;
+using Resto.Front.Api.Extensions;
+using Resto.Front.Api.Data.Kitchen;
+using Resto.Front.Api.Exceptions;
+using Sentry;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Threading;
+using System.Web;
+using IDiscount = Resto.Front.Api.Data.Discounts.IDiscount;
+
+namespace ObriRel.Front.Kiosk.Transport.Services
+{
+    public partial class OrderService : JsonRpcService, IOrderService
+    {
+        public const string OrderFromKioskKeyName = "kioskOrderKey";
+        private const string OrderFromKioskValueName = "kioskOrder";
+        private const string OrderId = "orderId";
+        public const string IsNeedRecreateOrder = "isNeedRecreate";
+
+        /// <summary>
+        /// Builds the cache entry for a kiosk order with a random four-digit refund code. Returns
+        /// false and logs a warning instead of throwing when the order or payments are missing;
+        /// kioskOrderCache is null in that case.
+        /// </summary>
+        private bool TryGenerateOrderData(
+            IOrder order,
+            Dictionary<string, int> payments,
+            Dictionary<string, object> transactionData,
+            string userSession,
+            bool isNeedRecreateOrder,
+            Guid tid,
+            out KioskOrderСache kioskOrderCache)
+        {
+            kioskOrderCache = null;
+            try
+            {
+                if (order == null || order.Id.Equals(Guid.Empty))
+                    throw new Exception("Failed to generate order data because the order is null or the ID is empty.");
+
+                // An empty payments map is rejected the same as null.
+                if (payments == null || payments.Count == 0)
+                    throw new Exception("Failed to generate order data because the payments is null.");
+
+                // Codes range from "0000" to "9999", so two orders can receive the same code.
+                string cod = ToCardNumber(NextRefundCodeNumber(10000));
+
+                KioskRefundData kioskRefundData = new KioskRefundData
+                {
+                    Code = cod,
+                    OrderId = order.Id.ToString(),
+                    Payments = payments,
+                    TransactionData = transactionData,
+                    UserSession = userSession
+                };
+
+                kioskOrderCache = new KioskOrderСache
+                {
+                    KioskRefundData = kioskRefundData,
+                    NotifyForRefund = false,
+                    IsNeedRecreateOrder = isNeedRecreateOrder,
+                    Tid = tid
+                };
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                PluginContext.Log.Warn("TryGenerateOrderData:" + ex.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Draws a uniform random integer below maxExclusive from a cryptographic generator, used
+        /// for the refund code.
+        /// </summary>
+        private static int NextRefundCodeNumber(int maxExclusive)
+        {
+            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+            {
+                byte[] buffer = new byte[4];
+                // Rejection sampling: limit is the largest multiple of maxExclusive that fits in a
+                // uint, so every remainder is equally likely. With maxExclusive 10000, values at
+                // or above limit are redrawn instead of biasing the low codes.
+                uint limit = uint.MaxValue - (uint.MaxValue % (uint)maxExclusive);
+                uint value;
+                do
+                {
+                    rng.GetBytes(buffer);
+                    value = BitConverter.ToUInt32(buffer, 0);
+                } while (value >= limit);
+                // Result is in 0..maxExclusive-1; maxExclusive must be positive or the modulo
+                // throws.
+                return (int)(value % (uint)maxExclusive);
+            }
+        }
+
+        /// <summary>
+        /// Formats a number as exactly four digits: shorter values are left-padded with zeros,
+        /// longer ones keep only the last four digits. Examples: 7 gives "0007", 12345 gives
+        /// "2345".
+        /// </summary>
+        private string ToCardNumber(int number)
+        {
+            // Negative numbers are taken by absolute value; zero falls through to "0" and pads to
+            // "0000".
+            string txtNum = number > 0 ? number.ToString() : (-1 * number).ToString();
+            if (txtNum.Length <= 4)
+            {
+                string cardNum = string.Empty;
+                for (int i = 4 - txtNum.Length; i > 0; i--)
+                {
+                    cardNum += "0";
+                }
+                cardNum += txtNum;
+
+                return cardNum;
+            }
+            else
+            {
+                return txtNum.Substring(txtNum.Length - 4, 4);
+            }
+        }
+
+        /// <summary>
+        /// Finishes a kiosk order in a fixed order: external number, locator comments, print, start
+        /// cooking, then locator in the number, then payment. Comments are set before printing
+        /// because only unprinted items receive them.
+        /// </summary>
+        private void EditOrder(
+            string locatorNum,
+            IOrder order,
+            string externalNumber
+        )
+        {
+            // Waits, without a timeout, until no payment is running for this order so the edits
+            // below do not collide with it.
+            while (_processingPaymentOrders.Contains(order.Id))
+                Thread.Sleep(1000);
+
+            if (!string.IsNullOrEmpty(externalNumber))
+                TryChangeOrderExternalNumber(order, externalNumber);
+
+            TryChangeOrderItemComment(locatorNum, order);
+
+            TryPrintOrderItems(order);
+            TryStartProductsCooking(order);
+
+            // Reloads the order because the steps above changed it and the stale instance would
+            // carry an old external number and status.
+            order = PluginContext.Operations.GetOrderById(order.Id);
+
+            if (!string.IsNullOrEmpty(locatorNum))
+            {
+                switch (FenvoDexPlugin.LocatorAddingType)
+                {
+                    case LocatorAddingType.AddToNumber:
+                    case LocatorAddingType.AddToOrderItemCommentAndNumber:
+                    case LocatorAddingType.AddToFirstCourseAndNumber:
+                        // Appends the locator to any existing external number, e.g. "A12" and
+                        // locator "5" give "A12 | <label>: 5".
+                        string newExternalNumber = !string.IsNullOrEmpty(order.ExternalNumber)
+                            ? order.ExternalNumber + " | " + Resources.OrderLocatorNum + ": " + locatorNum
+                            : Resources.OrderLocatorNum + ": " + locatorNum;
+
+                        TryChangeOrderExternalNumber(order, newExternalNumber);
+                        break;
+                }
+            }
+
+            // Payment happens only when the close mode matches the order: internal-market mode
+            // pays only Common orders, delivery mode only delivery orders, AllOrders pays
+            // everything.
+            switch (FenvoDexPlugin.CloseOrderMode)
+            {
+                case CloseOrderMode.InternalMarketOrders when order.OrderType.OrderServiceType == OrderServiceTypes.Common:
+                case CloseOrderMode.DeliveryOrders when order is IDeliveryOrder:
+                case CloseOrderMode.AllOrders:
+                    TryPayOrder(order);
+                    break;
+                case CloseOrderMode.DoNotClose:
+                default:
+                    PluginContext.Log.Info(string.Format("The order will not be paid. Because order type is {0} and close order mode is {1}", order.OrderType.OrderServiceType, FenvoDexPlugin.CloseOrderMode));
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Sets the external number on the latest copy of the order. While the order is locked
+        /// elsewhere it retries every 300 ms with no attempt limit; other errors are logged and
+        /// shown to the operator.
+        /// </summary>
+        private bool TryChangeOrderExternalNumber(IOrder order, string externalNumber)
+        {
+            try
+            {
+                order = PluginContext.Operations.TryGetOrderById(order.Id);
+
+                PluginContext.Log.Info(string.Format("Try change order #{0} external number {1}", order.Number, externalNumber));
+
+                PluginContext.Operations.ChangeOrderExternalNumber(externalNumber, order, PluginContext.Operations.GetCredentials());
+                return true;
+            }
+            catch (EntityAlreadyInUseException ex)
+            {
+                Thread.Sleep(300);
+                return TryChangeOrderExternalNumber(order, externalNumber);
+            }
+            catch (Exception ex)
+            {
+                PluginContext.Log.Error("Got error in TryChangeOrderExternalNumber", ex);
+                PluginContext.Operations.AddErrorMessage($"{Resources.ErrorInOrder} #{order.Number} - {ex.Message}", "FenvoDex");
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Marks the delivery as confirmed now and sets the pickup time. A non-zero
+        /// ExpectedPickupTime wins; otherwise the self-service duration is used, plus
+        /// DelayedPickupTime when delivery orders are not created after payment.
+        /// </summary>
+        private bool TryChangeOrderExpectedDeliverTime(IDeliveryOrder deliveryOrder)
+        {
+            try
+            {
+                deliveryOrder = PluginContext.Operations.GetDeliveryOrderById(deliveryOrder.Id);
+
+                IEditSession editSession = PluginContext.Operations.CreateEditSession();
+
+                editSession.ChangeDeliveryConfirmTime(DateTime.Now, deliveryOrder);
+
+                // Example: with ExpectedPickupTime zero, a duration of 15 minutes and
+                // DelayedPickupTime of 10 minutes, pickup is now + 25 minutes.
+                DateTime expectedDeliveryTime = Settings.Default.ExpectedPickupTime != TimeSpan.Zero
+                    ? DateTime.Now.Add(Settings.Default.ExpectedPickupTime)
+                    : !FenvoDexPlugin.GeneralSettings.CreateDeliveryOrderAfterPayment
+                        ? DateTime.Now
+                            .AddMinutes(_selfServiceDurationPerMinutes)
+                            .Add(Settings.Default.DelayedPickupTime)
+                        : DateTime.Now.AddMinutes(_selfServiceDurationPerMinutes);
+
+                editSession.ChangeDeliveryExpectedDeliverTime(expectedDeliveryTime, deliveryOrder);
+
+                PluginContext.Operations.SubmitChanges(editSession, PluginContext.Operations.GetCredentials());
+
+                return true;
+            }
+            catch (EntityAlreadyInUseException ex)
+            {
+                // Retries every 300 ms, without limit, while the order is locked.
+                Thread.Sleep(300);
+                return TryChangeOrderExpectedDeliverTime(deliveryOrder);
+            }
+            catch (Exception ex)
+            {
+                PluginContext.Log.Error(ex.Message, ex);
+                PluginContext.Operations.AddErrorMessage($"{Resources.ErrorInOrder} #{deliveryOrder.Number} - {ex.Message}", "FenvoDex");
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Sends every not yet printed item to the kitchen. No unprinted items counts as success. A
+        /// locked order is retried immediately and without limit, with logging turned off on the
+        /// retries.
+        /// </summary>
+        private bool TryPrintOrderItems(IOrder order, bool needLog = true)
+        {
+            try
+            {
+                order = PluginContext.Operations.TryGetOrderById(order.Id);
+                if (order == null)
+                    return false;
+
+                if (needLog)
+                    PluginContext.Log.Info($"TryPrintOrderItems start - order #{order.Number}");
+
+                List<IOrderCookingItem> cookingItems = order.Items
+                    .Where(x => !x.PrintTime.HasValue)?
+                    .Select(i => i as IOrderCookingItem)
+                    .ToList();
+
+                if (cookingItems == null || cookingItems.Count == 0)
+                    return true;
+
+                PluginContext.Operations.PrintOrderItems(order, cookingItems, PluginContext.Operations.GetCredentials());
+
+                if (needLog)
+                    PluginContext.Log.Info("TryPrintOrderItems finished");
+
+                return true;
+            }
+            catch (EntityAlreadyInUseException ex)
+            {
+                return TryPrintOrderItems(order, false);
+            }
+            catch (Exception ex)
+            {
+                PluginContext.Log.Error(ex.Message, ex);
+                PluginContext.Operations.AddErrorMessage($"{Resources.ErrorInOrder} #{order.Number} - {ex.Message}", "FenvoDex");
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Starts cooking items that are printed but not yet cooking, so it must run after
+        /// printing. Lock conflicts retry immediately and without limit.
+        /// </summary>
+        private bool TryStartProductsCooking(IOrder order, bool needLog = true)
+        {
+            try
+            {
+                order = PluginContext.Operations.TryGetOrderById(order.Id);
+                if (order == null)
+                    return false;
+
+                if (needLog)
+                    PluginContext.Log.Info($"TryStartProductsCooking start - order #{order.Number}");
+
+                List<IOrderCookingItem> cookingItems = order.Items.Where(i => i.Status == OrderItemStatus.PrintedNotCooking)
+                    .Select(i => i as IOrderCookingItem).ToList();
+
+                if (cookingItems.Any())
+                {
+                    PluginContext.Operations.StartProductsCooking(order, cookingItems.AsReadOnly(), PluginContext.Operations.GetCredentials());
+                }
+
+                if (needLog)
+                    PluginContext.Log.Info("TryStartProductsCooking finished");
+
+                return true;
+            }
+            catch (EntityAlreadyInUseException ex)
+            {
+                return TryStartProductsCooking(order, false);
+            }
+            catch (Exception ex)
+            {
+                PluginContext.Log.Error(ex.Message, ex);
+                PluginContext.Operations.AddErrorMessage($"{Resources.ErrorInOrder} #{order.Number} - {ex.Message}", "FenvoDex");
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Pays the order with up to four attempts, one second apart, when the payment action
+        /// fails. A lock conflict restarts the whole method, which resets the attempt count; any
+        /// other error stops at once.
+        /// </summary>
+        private bool TryPayOrder(IOrder originalOrder, bool needLog = true)
+        {
+            var attempt = 0;
+
+            do
+            {
+                try
+                {
+                    var order = PluginContext.Operations.TryGetOrderById(originalOrder.Id);
+                    if (order == null)
+                        return false;
+
+                    if (needLog)
+                        PluginContext.Log.Info($"TryPayOrder start - order #{order.Number}");
+
+                    // Marking-code external data is added before payment on each attempt.
+                    AddMarkingCodesExternalData(order);
+
+                    var credentials = PluginContext.Operations.GetCredentials();
+                    PluginContext.Operations.PayOrder(order, true, credentials);
+                    PluginContext.Log.Info($"Payed out order #{order.Number}");
+
+                    if (needLog)
+                        PluginContext.Log.Info("TryPayOrder finished");
+
+                    return true;
+                }
+                catch (PaymentActionFailedException ex)
+                {
+                    PluginContext.Log.Error(ex.Message);
+                    Thread.Sleep(1000);
+                }
+                catch (EntityAlreadyInUseException ex)
+                {
+                    return TryPayOrder(originalOrder, false);
+                }
+                catch (Exception ex)
+                {
+                    PluginContext.Log.Error(ex.Message, ex);
+                    PluginContext.Operations.AddErrorMessage($"{Resources.ErrorInOrder} #{originalOrder.Number} - {ex.Message}", "FenvoDex");
+                    return false;
+                }
+
+                attempt++;
+            } while (attempt <= 3);
+
+            return false;
+        }
+
+        /// <summary>
+        /// Puts the locator number into item comments, only on items that are not printed and not
+        /// past Added status. An empty locator returns false after the order lookup. Modified or
+        /// locked order errors retry without limit.
+        /// </summary>
+        private bool TryChangeOrderItemComment(string locatorNum, IOrder order, bool needLog = true)
+        {
+            try
+            {
+                order = PluginContext.Operations.TryGetOrderById(order.Id);
+                if (order == null)
+                    return false;
+
+                if (needLog)
+                    PluginContext.Log.Info($"TryChangeOrderItemComment start - order #{order.Number}");
+
+                if (string.IsNullOrEmpty(locatorNum))
+                    return false;
+
+                order = PluginContext.Operations.GetOrderById(order.Id);
+
+                List<IOrderCookingItem> cookingItems = order.Items.Where(i =>
+                    i is IOrderCookingItem &&
+                    !i.PrintTime.HasValue && i.Status <= OrderItemStatus.Added)
+                    .Select(x => x as IOrderCookingItem)
+                    .ToList();
+
+                if (cookingItems != null && cookingItems.Any())
+                {
+                    IEditSession session = PluginContext.Operations.CreateEditSession();
+
+                    switch (FenvoDexPlugin.LocatorAddingType)
+                    {
+                        case LocatorAddingType.AddToOrderItemComment:
+                        case LocatorAddingType.AddToOrderItemCommentAndNumber:
+                            foreach (var cookingItems1 in cookingItems)
+                            {
+                                session.ChangeOrderItemComment(Resources.OrderLocatorNum + ": " + locatorNum, order, cookingItems1);
+                            }
+                            break;
+                        case LocatorAddingType.AddToFirstCourse:
+                        case LocatorAddingType.AddToFirstCourseAndNumber:
+                            // Prefers the first product that is not listed as a main course,
+                            // falling back to the first eligible item, so one comment is always
+                            // written.
+                            IOrderCookingItem suitableOrderCookingItem = cookingItems
+                                .OfType<IOrderProductItem>()
+                                .FirstOrDefault(i => !SSTMenu.MainCourseIds.Contains(i.Product.Id))
+                                ?? cookingItems.First();
+                            session.ChangeOrderItemComment(Resources.OrderLocatorNum + ": " + locatorNum, order, suitableOrderCookingItem);
+                            break;
+                    }
+
+                    // Submits only when the switch changed something, since locator modes without
+                    // comments leave the session empty.
+                    if (session.HasChanges)
+                    {
+                        PluginContext.Operations.SubmitChanges(session, PluginContext.Operations.GetCredentials());
+                    }
+                }
+
+                if (needLog)
+                    PluginContext.Log.Info("TryChangeOrderItemComment finished");
+
+                return true;
+            }
+            catch (EntityModifiedException ex)
+            {
+                return TryChangeOrderItemComment(locatorNum, order, false);
+            }
+            catch (EntityAlreadyInUseException ex)
+            {
+                return TryChangeOrderItemComment(locatorNum, order, false);
+            }
+            catch (Exception ex)
+            {
+                PluginContext.Log.Error(ex.Message, ex);
+                PluginContext.Operations.AddErrorMessage($"{Resources.ErrorInOrder} #{order.Number} - {ex.Message}", "FenvoDex");
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Attaches a client to the order. An empty id returns false. A client already on the order
+        /// counts as success, in which case client stays null. Lock conflicts retry without limit.
+        /// </summary>
+        private bool TryAddClientToOrder(Guid id, IOrder order, out IClient client, bool needLog = true)
+        {
+            client = null;
+            if (id.Equals(Guid.Empty))
+            {
+                return false;
+            }
+
+            try
+            {
+                order = PluginContext.Operations.TryGetOrderById(order.Id);
+                if (order == null)
+                    return false;
+
+                if (needLog)
+                    PluginContext.Log.Info($"TryAddClientToOrder start - order #{order.Number}");
+
+                if (order.CustomerIds.Contains(id))
+                {
+                    PluginContext.Log.Info($"Client contains in order #{order.Number}");
+                    return true;
+                }
+
+                client = PluginContext.Operations.TryGetClientById(id);
+                if (client == null)
+                    return false;
+
+                bool isSessionSubmitted = PluginContext.Operations.AddClientToOrder(order, client,
+                    PluginContext.Operations.GetCredentials());
+                if (!isSessionSubmitted)
+                    return false;
+
+                if (needLog)
+                    PluginContext.Log.Info("TryAddClientToOrder finished");
+            }
+            catch (EntityAlreadyInUseException ex)
+            {
+                return TryAddClientToOrder(id, order, out client, false);
+            }
+            catch (Exception ex)
+            {
+                PluginContext.Log.Error(ex.Message, ex);
+                PluginContext.Operations.AddErrorMessage($"{Resources.ErrorInOrder} #{order.Number} - {ex.Message}", "FenvoDex");
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Adds a new kiosk order to the given edit session without submitting it. Only Common
+        /// (dine-in, on a table) and DeliveryByClient (pickup) are allowed; other types fail with
+        /// errorMessage set.
+        /// </summary>
+        private bool TryCreateKioskOrder(
+            IEditSession session,
+            ITable aviableTable,
+            IOrderType orderType,
+            Guid customerId,
+            out KioskStubOrder kioskOrderData,
+            out string errorMessage
+        )
+        {
+            kioskOrderData = new KioskStubOrder();
+            errorMessage = string.Empty;
+
+            // Falls back to "FenvoDex" when no origin name is configured.
+            var orderOriginName = string.IsNullOrWhiteSpace(FenvoDexPlugin.GeneralSettings?.OrderOriginName) ? "FenvoDex" : FenvoDexPlugin.GeneralSettings.OrderOriginName;
+            
+            try
+            {
+                switch (orderType.OrderServiceType)
+                {
+                    case OrderServiceTypes.Common:
+                        kioskOrderData.orderStub = session.CreateOrder(aviableTable);
+                        kioskOrderData.orderGuestItemStub = session.AddOrderGuest("FenvoDex", kioskOrderData.orderStub);
+                        session.SetOrderType(orderType, kioskOrderData.orderStub);
+                        session.ChangeOrderOriginName(orderOriginName, kioskOrderData.orderStub);
+                        // The external data marks the order as coming from the kiosk, so it can be
+                        // recognised later.
+                        session.AddOrderExternalData(OrderFromKioskKeyName, OrderFromKioskValueName, false, kioskOrderData.orderStub);
+                        return true;
+
+                    case OrderServiceTypes.DeliveryByClient:
+                        string phone = FenvoDexPlugin.DefaultUserPhone;
+                        // A shared kiosk client keyed by AssemblyId is created in this session
+                        // when it does not yet exist.
+                        if (!TryGetClientById(FenvoDexPlugin.AssemblyId, out var client))
+                        {
+                            var phones = new List<PhoneDto>() { new PhoneDto() { IsMain = true, PhoneValue = phone } };
+                            client = session.CreateClient(FenvoDexPlugin.AssemblyId, "FenvoDex Client", phones, null, DateTime.Now);
+                        }
+
+                        PluginContext.Log.Info("Creating delivery order");
+
+                        // A given customer replaces the shared client, and the customer's first
+                        // phone, when present, replaces the default phone.
+                        if (customerId != Guid.Empty)
+                        {
+                            var customerClient = PluginContext.Operations.TryGetClientById(customerId);
+                            if (customerClient != null && customerClient.Phones != null && customerClient.Phones.Count > 0)
+                                phone = customerClient.Phones[0].Value;
+
+                            client = customerClient;
+                        }
+
+                        // Same pickup-time rule as TryChangeOrderExpectedDeliverTime; keep the two
+                        // in step.
+                        var expectedDeliveryTime = Settings.Default.ExpectedPickupTime != TimeSpan.Zero
+                            ? DateTime.Now.Add(Settings.Default.ExpectedPickupTime)
+                            : !FenvoDexPlugin.GeneralSettings.CreateDeliveryOrderAfterPayment
+                                ? DateTime.Now
+                                    .AddMinutes(_selfServiceDurationPerMinutes)
+                                    .Add(Settings.Default.DelayedPickupTime)
+                                : DateTime.Now.AddMinutes(_selfServiceDurationPerMinutes);
+
+                        kioskOrderData.deliveryOrderStub = session.CreateDeliveryOrder(
+                            null,
+                            DateTime.Now,
+                            phone,
+                            null,
+                            expectedDeliveryTime,
+                            orderType,
+                            client
+                            );
+
+                        // The delivery stub also serves as the general order stub so callers can
+                        // handle both types the same way.
+                        kioskOrderData.orderStub = kioskOrderData.deliveryOrderStub;
+                        kioskOrderData.orderGuestItemStub = session.AddOrderGuest("FenvoDex", kioskOrderData.orderStub);
+
+                        // A marketing source is set only when one is configured, not empty, and
+                        // can be found.
+                        if (FenvoDexPlugin.GeneralSettings.MarketingSourceId != null)
+                        {
+                            if (!FenvoDexPlugin.GeneralSettings.MarketingSourceId.Equals(Guid.Empty))
+                            {
+                                if (TryGetMarketingSourceById(FenvoDexPlugin.GeneralSettings.MarketingSourceId.Value, out var marketingSource))
+                                {
+                                    session.ChangeDeliveryMarketingSource(kioskOrderData.deliveryOrderStub, marketingSource);
+                                }
+                            }
+                        }
+
+                        session.ChangeOrderOriginName(orderOriginName, kioskOrderData.deliveryOrderStub);
+                        session.AddOrderExternalData(OrderFromKioskKeyName, OrderFromKioskValueName, false, kioskOrderData.deliveryOrderStub);
+                        return true;
+
+                    case OrderServiceTypes.Delivery:
+                        throw new Exception("The order type for the kiosk must be 'Common' or 'DeliveryByClient'");
+                    default:
+                        throw new Exception("The order type for the kiosk must be 'Common' or 'DeliveryByClient'");
+                }
+            }
+            catch (Exception ex)
+            {
+                errorMessage = ex.Message;
+                PluginContext.Log.Error(ex.Message, ex);
+                return false;
+            }
+        }
+
+        private bool TryGetClientById(Guid id, out IClientStub clientStub)
+        {
+            clientStub = PluginContext.Operations.TryGetClientById(id);
+            if (clientStub == null) return false;
+            return true;
+        }
+
+        /// <summary>
+        /// Resolves the configured dine-in and takeaway order types. Succeeds when at least one of
+        /// them is found; ids that match no order type leave that field null.
+        /// </summary>
+        private bool TryGetOrderTypes(SSTConfig configuration, out KioskOrderTypes aviableOrderTypes)
+        {
+            var orderTypes = PluginContext.Operations.GetOrderTypes();
+            aviableOrderTypes = new KioskOrderTypes();
+
+            if (!orderTypes.Any()) return false;
+
+            if (configuration.OrderTypeId.HasValue)
+            {
+                aviableOrderTypes.insideOrderType = orderTypes.FirstOrDefault(t => t.Id == configuration.OrderTypeId.Value);
+            }
+
+            if (configuration.TakeawayOrderTypeId.HasValue)
+            {
+                aviableOrderTypes.takeawayOrderType = orderTypes.FirstOrDefault(t => t.Id == configuration.TakeawayOrderTypeId.Value);
+            }
+
+            if (aviableOrderTypes.insideOrderType == null && aviableOrderTypes.takeawayOrderType == null)
+                return false;
+
+            return true;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Get.Component.KioskExternalOperations.Models.Common.Responses;
+
+namespace Get.Component.KioskExternalOperations.Models.Loyalty.Responses
+{
+    /// <summary>
+    /// Carries only the status of the loyalty logout.
+    /// </summary>
+    public class LoyaltyCheckOutResponse : StatusResponse
+    {
+    }
+}

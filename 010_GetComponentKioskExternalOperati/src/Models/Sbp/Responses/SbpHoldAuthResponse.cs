@@ -1,0 +1,12 @@
+using Get.Component.KioskExternalOperations.Models.Common.Responses;
+
+namespace Get.Component.KioskExternalOperations.Models.Sbp.Responses;
+/// <summary>
+/// Carries the hold-auth result for the SBP flow. It adds no members to the common response.
+/// </summary>
+public class SbpHoldAuthResponse : HoldAuthResponse
+{
+    public SbpHoldAuthResponse()
+    {
+    }
+}

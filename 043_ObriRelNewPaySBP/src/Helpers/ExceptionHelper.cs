@@ -1,0 +1,18 @@
+using System;
+
+namespace ObriRel.NewPaySBP.Helpers
+{
+    class ExceptionHelper
+    {
+        /// <summary>
+        /// Follows InnerException down to the deepest one and returns its message, e.g.
+        /// HttpRequestException -&gt; WebException gives the WebException text.
+        /// </summary>
+        internal static string GetInnerExeption(Exception ex)
+        {
+            if (ex.InnerException == null)
+                return ex.Message;
+            return GetInnerExeption(ex.InnerException);
+        }
+    }
+}

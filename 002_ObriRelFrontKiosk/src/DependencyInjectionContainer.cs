@@ -6,7 +6,7 @@ using ObriRel.Front.Kiosk.Extensions;
 using ObriRel.Front.Kiosk.Handlers;
 using ObriRel.Front.Kiosk.Helpers;
 using ObriRel.Front.Kiosk.Interfaces;
-using ObriRel.Front.Kiosk.Serializable;
+using Get.Common.Cache;
 using ObriRel.Front.Kiosk.Services;
 using ObriRel.Front.Kiosk.Services.Server;
 using ObriRel.Front.Kiosk.Services.Server.Rest;

@@ -12,7 +12,7 @@ using ObriRel.Front.Kiosk.Handlers;
 using ObriRel.Front.Kiosk.Helpers;
 using ObriRel.Front.Kiosk.Interfaces;
 using ObriRel.Front.Kiosk.iiko;
-using ObriRel.Front.Kiosk.Serializable;
+using Get.Common.Cache;
 using ObriRel.Front.Kiosk.Services;
 using Resto.Front.Api;
 using Resto.Front.Api.Attributes;

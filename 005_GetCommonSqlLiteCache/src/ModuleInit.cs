@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using Get.Common.SqlLiteCache;
-using Get.Common.SqlLiteCache.System.Runtime.CompilerServices;
 
 namespace Get.Common.SqlLiteCache
 {
@@ -16,7 +15,7 @@ namespace Get.Common.SqlLiteCache
     }
 }
 
-namespace Get.Common.SqlLiteCache.System.Runtime.CompilerServices
+namespace System.Runtime.CompilerServices
 {
     /// <summary>
     /// Local copy of the attribute; the compiler recognises it by name on targets that lack it.

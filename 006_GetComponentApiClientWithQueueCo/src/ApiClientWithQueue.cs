@@ -4,6 +4,7 @@ using Get.Component.ApiClientWithQueueComponent.Helpers;
 using Get.Common.Cache;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -176,7 +177,7 @@ namespace Get.Component.ApiClientWithQueueComponent
 
             OnInfoMessage?.Invoke($"Number of unsent requests in the list: {QueueCollection.Count}");
 
-            foreach (var unsentRequest in QueueCollection.GetAll())
+            foreach (var unsentRequest in QueueCollection.GetAll().OrderBy(x => x.Value.CreatedTicks))
             {
                 // Resent with putInQueue false, so a request that fails again is not added a
                 // second time; it stays stored until it is removed below.

@@ -90,7 +90,7 @@ public class JsonConfigService<TSettings> : IConfigService<TSettings>
         var obj = JObject.Parse(content);
         var settings = new TSettings();
         foreach (var prop in typeof(TSettings).GetProperties())
-            if (!obj.ContainsKey(prop.Name))
+            if (!obj.Properties().Any(p => p.Name.Equals(prop.Name, StringComparison.OrdinalIgnoreCase)))
             {
                 var defaultValue = prop.GetValue(settings);
                 // A property whose default is null is written as an empty string, not as JSON

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
-using ObriRel.Front.Kiosk.Serializable;
+using Get.Common.Cache;
 using Newtonsoft.Json;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Settings;

@@ -6,7 +6,7 @@ using System.Net;
 using System.Threading.Tasks;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
-using ObriRel.Front.Kiosk.Serializable;
+using Get.Common.Cache;
 using PluginContext = Resto.Front.Api.PluginContext;
 
 namespace ObriRel.Front.Kiosk.Services

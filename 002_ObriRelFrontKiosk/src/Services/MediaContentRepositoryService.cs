@@ -6,7 +6,7 @@ using System.Net;
 using System.Threading.Tasks;
 using ObriRel.Front.Kiosk.Interfaces;
 using Resto.Front.Api;
-using ObriRel.Front.Kiosk.Serializable;
+using Get.Common.Cache;
 using ObriRel.Front.Kiosk.Transport.Models;
 using Resto.Front.Api.UI;
 

@@ -1,4 +1,4 @@
-using ObriRel.Front.Kiosk.Serializable;
+using Get.Common.Cache;
 using Resto.Front.Api;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,5 @@
 using Get.KioskData.Enums;
-using ObriRel.Front.Kiosk.Serializable;
+using Get.Common.Cache;
 using ObriRel.Front.Kiosk.Transport.Models;
 using Newtonsoft.Json;
 using Resto.Front.Api;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Net.Http.Headers;
 using Get.Component.ApiClientWithQueueComponent.Enums;
@@ -39,5 +40,9 @@ namespace Get.Component.ApiClientWithQueueComponent.DTOs
         public ConvertTypes? ConvertRequestBodyType { get; set; }
         public ConvertTypes? ConvertResponseBodyType { get; set; }
         public bool IsLogging { get; set; }
+        /// <summary>
+        /// When the request was made (UTC ticks); the queue is resent in this order.
+        /// </summary>
+        public long CreatedTicks { get; set; } = DateTime.UtcNow.Ticks;
     }
 }

@@ -20,7 +20,12 @@ namespace Get.Component.ExternalOperations.Exeptions
         /// </summary>
         public ExternalOperationException(Exception exception) : base(exception.GetExceptionString()) { }
 
-        public ExternalOperationException(short code, string message) : base(message) => Code = code;
+        public ExternalOperationException(short errorCode, string message) : base(message) => Code = errorCode;
+
+        /// <summary>
+        /// Takes the error-code enums of ExternalOperationCodes.cs; Code holds the enum's number.
+        /// </summary>
+        public ExternalOperationException(Enum errorCode, string message) : this(Convert.ToInt16(errorCode), message) { }
 
         /// <summary>
         /// Unlike the single-exception constructor, this keeps the original exception as

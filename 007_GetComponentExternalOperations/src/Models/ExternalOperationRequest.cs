@@ -8,6 +8,8 @@ namespace Get.Component.ExternalOperations.Models
         [JsonConstructor]
         public ExternalOperationRequest() { }
 
+        public ExternalOperationRequest(T requestParams) : this(Guid.NewGuid(), requestParams) { }
+
         public ExternalOperationRequest(Guid correlationId, T requestParams)
         {
             CorrelationId = correlationId;

@@ -111,7 +111,7 @@ namespace Get.Component.JsonRpc.Handler
         /// JSON or an id that is not a GUID string. A missing id gives Guid.Empty. Params comes
         /// back as a JsonElement.
         /// </summary>
-        public (Guid id, string method, object pars) GetRequestInfo(string jsonMessage)
+        public (Guid requestId, string method, object pars) GetRequestInfo(string jsonMessage)
         {
             var request = JsonSerializer.Deserialize<JsonRpcRequest>(jsonMessage) ??
                           throw new ArgumentNullException("jsonMessage");
@@ -121,7 +121,7 @@ namespace Get.Component.JsonRpc.Handler
         /// <summary>
         /// Same rules as requests. Result is a JsonElement for the caller to convert.
         /// </summary>
-        public (Guid id, object result, JsonRpcError error) GetResponseInfo(string jsonMessage)
+        public (Guid requestId, object result, JsonRpcError error) GetResponseInfo(string jsonMessage)
         {
             var request = JsonSerializer.Deserialize<JsonRpcResponse>(jsonMessage) ??
                           throw new ArgumentNullException("jsonMessage");

@@ -1,6 +1,4 @@
 using Get.KioskData.Enums;
-using Get.KioskData.KDS;
-using Get.KioskData.Order;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

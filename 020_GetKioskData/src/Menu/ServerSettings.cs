@@ -1,5 +1,4 @@
 using Get.KioskData.Enums;
-using Get.Utils;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,3 @@
-using Get.Utils;
-using GET.KDS.Enums;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -12,7 +12,7 @@ namespace Get.Component.KioskExternalOperations.Models.Loyalty
     /// Each operation pairs its wire name with a processor method. Operations exposes all of them
     /// as one name-to-delegate lookup.
     /// </summary>
-    public class LoyaltyExternalOperations : ExternalOperations
+    public class LoyaltyExternalOperations : ExternalOperationNames
     {
         public LoyaltyExternalOperations(ILoyaltyExternalOperationsProcessor loyaltyExternalOperationsProcessor)
         {

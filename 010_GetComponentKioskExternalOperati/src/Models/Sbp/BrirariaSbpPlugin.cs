@@ -8,11 +8,11 @@ namespace Get.Component.KioskExternalOperations.Models.Sbp
     public class BrirariaSbpPlugin : BrirariaRecipient
     {
         /// <summary>
-        /// The plugin type string is the Spb enum member name, which is sent back in every response
+        /// The plugin type string is the Sbp enum member name, which is sent back in every response
         /// this recipient builds.
         /// </summary>
         internal BrirariaSbpPlugin(string brirariaName)
-            : base(brirariaName, $"{ExternalServicePluginType.Spb}")
+            : base(brirariaName, $"{ExternalServicePluginType.Sbp}")
         {
         }
 

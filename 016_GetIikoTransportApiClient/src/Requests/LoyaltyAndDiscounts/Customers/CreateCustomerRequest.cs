@@ -1,4 +1,3 @@
-using Get.IikoTransportApiClient.DTOs.Request.LoyaltyAndDiscounts.Customers;
 using Newtonsoft.Json;
 using System;
 

@@ -1,4 +1,3 @@
-using Get.IikoTransportApiClient.DTOs.Response.Authorization.Token;
 using Newtonsoft.Json;
 
 namespace Get.IikoTransportApiClient.Responses.General.Authorization

@@ -1,19 +1,17 @@
-using ObriRel.Front.Kiosk.Services;
 using Newtonsoft.Json;
 using Resto.Front.Api;
 using System;
 using System.Collections.Generic;
-using System.Collections.Immutable;
 using System.IO;
 using System.Linq;
 
-namespace ObriRel.Front.Kiosk.Serializable
+namespace Get.Common.Cache
 {
     /// <summary>
     /// Key-value store saved as JSON after each change; keys are meant to be unique, but the set
     /// holds pairs, so uniqueness relies on callers using AddOrUpdate or Delete.
     /// </summary>
-    public class SerializableCache<TKey, TValue> where TValue : IEquatable<TValue>
+    public class SerializableCache<TKey, TValue>
     {
         private readonly HashSet<KeyValuePair<TKey, TValue>> _values;
         private readonly string settingsFilePath;

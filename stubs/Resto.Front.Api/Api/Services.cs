@@ -1,0 +1,88 @@
+// Stand-in for the front program's plugin API: the services a plugin calls (called members only).
+using System;
+using System.Collections.Generic;
+using Resto.Front.Api.Data.Assortment;
+using Resto.Front.Api.Data.Common;
+using Resto.Front.Api.Data.Orders;
+using Resto.Front.Api.Data.Screens;
+using Resto.Front.Api.Data.Security;
+using Resto.Front.Api.Editors;
+using Resto.Front.Api.Editors.Stubs;
+using Resto.Front.Api.UI;
+
+namespace Resto.Front.Api
+{
+    public interface IOperationService
+    {
+        ICredentials AuthenticateByPin(string pin);
+        IUser GetCurrentUser();
+
+        IReadOnlyList<IProduct> GetActiveProducts();
+        IProduct GetProductById(Guid productId);
+        IProduct TryGetProductById(Guid productId);
+        IReadOnlyList<IRemovalType> GetActiveRemovalTypes();
+
+        IReadOnlyList<IOrder> GetOrders(bool includeDeleted = false);
+        IOrder GetOrderById(Guid orderId);
+        IOrder TryGetOrderById(Guid orderId);
+
+        IEditSession CreateEditSession();
+        IEntitiesMap SubmitChanges(ICredentials credentials, IEditSession editSession);
+        bool TryEditCurrentOrder(Action<(IOrder order, IOperationService os, IViewManager vm)> action);
+
+        void AddNotificationMessage(string message, string source, TimeSpan? timeout = null);
+        void AddErrorMessage(string message, string source, TimeSpan? timeout = null);
+        void AddWarningMessage(string message, string source, TimeSpan? timeout = null);
+
+        IDisposable RegisterExternalOperation(string serviceName, string operationName,
+            Func<(byte[] data, string sourceServiceName, int apiVersion, Guid operationLocalExecutionId), byte[]> handler);
+        IEnumerable<(int licenseModuleId, string serviceName, string operationName)> GetExternalOperations();
+        byte[] CallExternalOperation(int licenseModuleId, string serviceName, string operationName, byte[] data, IViewManager viewManager = null);
+    }
+
+    public interface INotificationService
+    {
+        IObservable<EntityChangedEventArgs<IOrder>> OrderChanged { get; }
+        IObservable<IScreen> ScreenChanged { get; }
+    }
+
+}
+
+namespace Resto.Front.Api
+{
+    public interface IViewManager
+    {
+        void ShowOkPopup(string title, string message);
+        void ShowClosePopup(string title, string message);
+        bool ShowOkCancelPopup(string title, string message);
+    }
+}
+
+namespace Resto.Front.Api.Editors.Stubs
+{
+    public interface IEntityStub { Guid Id { get; } }
+    public interface INewOrderItemStub : IEntityStub { }
+    public interface INewOrderStub : IEntityStub { }
+}
+
+namespace Resto.Front.Api.Editors
+{
+    public interface IEntitiesMap
+    {
+        IOrder Get(INewOrderStub stub);
+        IOrderProductItem Get(INewOrderItemStub stub);
+    }
+
+    /// <summary>Changes collected here reach the order only through SubmitChanges.</summary>
+    public interface IEditSession
+    {
+        INewOrderStub CreateOrder(object table = null);
+        INewOrderItemStub AddOrderProductItem(decimal amount, IProduct product, IOrder order, IOrderGuestItem guest, IProductSize size, OrderItemCourse course = OrderItemCourse.Unspecified);
+        INewOrderItemStub AddOrderProductItem(decimal amount, IProduct product, INewOrderStub order, IOrderGuestItem guest, IProductSize size, OrderItemCourse course = OrderItemCourse.Unspecified);
+        void ChangeOrderItemAmount(decimal amount, IOrderRootItem item, IOrder order);
+        void SetOpenPrice(decimal price, IOrderProductItem item, IOrder order);
+        void SetOpenPrice(decimal price, INewOrderItemStub item, IOrder order);
+        void DeleteOrderItem(IOrder order, IOrderRootItem item);
+        void DeletePrintedOrderItems(string comment, WriteoffOptions writeoffOptions, IOrder order, IReadOnlyList<IOrderRootItem> items);
+    }
+}

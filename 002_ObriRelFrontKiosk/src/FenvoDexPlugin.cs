@@ -18,7 +18,6 @@ using Resto.Front.Api;
 using Resto.Front.Api.Attributes;
 using ObriRel.Front.Kiosk.Services.ExternalDataOperationService;
 using Get.Component.KioskExternalOperations.Models.Loyalty.Requests;
-using ObriRel.Front.Kiosk.DTO.Models.Jsons.Settings;
 using ObriRel.Front.Kiosk.Properties;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Assortment;

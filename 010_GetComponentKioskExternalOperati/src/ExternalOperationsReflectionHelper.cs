@@ -55,6 +55,22 @@ namespace Get.Component.KioskExternalOperations
         }
 
         /// <summary>
+        /// The types of an assembly that load; an assembly with types whose dependencies are
+        /// missing gives the rest instead of failing the scan.
+        /// </summary>
+        internal static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
+        }
+
+        /// <summary>
         /// True only when the implementing type maps this method onto an interface member.
         /// GetInterfaceMap throws if the type does not implement the interface.
         /// </summary>

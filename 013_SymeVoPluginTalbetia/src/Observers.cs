@@ -100,7 +100,7 @@ namespace SymeVo.Plugin.Talbetia
             try
             {
                 // The response is not inspected; only exceptions are logged.
-                var bindingResp = await TalbetiaPlugin.ApiClient.IikoBarReturnOrder(
+                await TalbetiaPlugin.ApiClient.IikoBarReturnOrder(
                     new IikoBarReturnOrderReq
                     {
                         ClubId = Config.Default.club_id,
@@ -134,7 +134,7 @@ namespace SymeVo.Plugin.Talbetia
                 if (closedOrderCounterpartyId?.CounterpartyId != null)
                 {
                     //closing order in IIKO
-                    var response = await TalbetiaPlugin.ApiClient.IikoBarOrderClosed(
+                    await TalbetiaPlugin.ApiClient.IikoBarOrderClosed(
                         new IikoBarOrderClosedReq
                         {
                             ClubId = Config.Default.club_id,
@@ -146,6 +146,52 @@ namespace SymeVo.Plugin.Talbetia
                 else
                 {
                     PluginContext.Log.Info($"Order with number {order.Number} and id {order.Id}" + " counterpartyId is null");
+                }
+            }
+            catch (Exception e)
+            {
+                PluginContext.Log.Error($"{e}");
+            }
+        }
+
+        /// <summary>
+        /// Non-main terminal: when the cashier leaves an order's screen, the order goes to 1C on the
+        /// guest's token (the base user's when no bracelet was bound), unless it is the same as the
+        /// request last sent for it; the first send also binds it to this counterparty on the main
+        /// terminal.
+        /// </summary>
+        public static void SaveCardChangeScreenSubscriber(IScreen screen)
+        {
+            var previousOrderId = orderIdFromPreviousScreen;
+            orderIdFromPreviousScreen = (screen as IScreenWithOrder)?.Order?.Id;
+            if (previousOrderId == null || previousOrderId == orderIdFromPreviousScreen)
+            {
+                return;
+            }
+
+            try
+            {
+                var order = PluginContext.Operations.TryGetOrderById(previousOrderId.Value);
+                if (order == null || (order.Status != OrderStatus.New && order.Status != OrderStatus.Bill))
+                {
+                    return;
+                }
+
+                var req = Converter.ConvertOrderToIikoBarCreateOrderReq(order);
+                var sentBefore = TalbetiaPlugin.OrderToIikoBarCreateOrderReq.TryGetValue(order.Id, out var lastReq);
+                if (sentBefore ? lastReq.Equals(req) : req.OrderList.Count == 0)
+                {
+                    return;
+                }
+
+                req.IsEdit = sentBefore;
+                var userToken = PluginContext.Operations.TryGetOrderExternalDataByKey(order, UserToken);
+                var resp = TalbetiaPlugin.ApiClient.IikoBarCreateOrder(req, string.IsNullOrEmpty(userToken) ? Config.Default.BaseUser : userToken).Result;
+                PluginContext.Log.Info($"Order number {order.Number} sent to 1C: {resp.Result} {resp.Data} {resp.ErrorMessage}");
+                TalbetiaPlugin.OrderToIikoBarCreateOrderReq[order.Id] = req;
+                if (!sentBefore)
+                {
+                    new ApiClients.MainTerminalApiClient.MtApiClient().BindOrderToCounterparty(order.Id, Config.Default.counterparty_id);
                 }
             }
             catch (Exception e)

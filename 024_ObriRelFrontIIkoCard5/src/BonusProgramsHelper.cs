@@ -1,6 +1,7 @@
 using Get.IikoTransportApiClient.Requests;
 using Get.IikoTransportApiClient.Responses.LoyaltyAndDiscounts.DiscountsAndPromotions;
 using ObriRel.Front.IIkoCard5.DTOs;
+using ManualCondition = Get.IikoTransportApiClient.Responses.LoyaltyAndDiscounts.DiscountsAndPromotions.ManualCondition;
 using Newtonsoft.Json;
 using Resto.Front.Api;
 using System;
@@ -55,7 +56,7 @@ namespace ObriRel.Front.IIkoCard5
                 var allPrograms = await IIkoCard5Plugin.TransportApiClient.GetLoyaltyPrograms().ConfigureAwait(false);
                 // A program is kept only if it is active and has no end date, or its end date is
                 // still later than the local clock now.
-                _bonusesPrograms = allPrograms.Where(x => x.IsActive && (!x.ServiceTo.HasValue || DateTime.Parse($"{x.ServiceTo}") > DateTime.Now)).ToList();
+                _bonusesPrograms = allPrograms.Where(x => x.IsActive && (x.ServiceTo == null || DateTime.Parse($"{x.ServiceTo}") > DateTime.Now)).ToList();
                 return _bonusesPrograms;
             }
             catch (Exception ex)

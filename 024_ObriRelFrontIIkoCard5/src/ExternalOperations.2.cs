@@ -1,5 +1,4 @@
 using Get.Component.ExternalOperations.Exeptions;
-using Get.Component.KioskExternalOperations.DTOs;
 using Get.Component.KioskExternalOperations.Enums;
 using Get.Component.KioskExternalOperations.Models.Common.DTOs;
 using Get.Component.KioskExternalOperations.Models.Loyalty.Requests;
@@ -17,7 +16,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Resto.Front.Api.Data.Common;
-using Resto.Front.Api.Data.Orders.Payments;
 using WalletHelper = ObriRel.Front.IIkoCard5.Helpers.WalletHelper;
 
 namespace ObriRel.Front.IIkoCard5
@@ -59,7 +57,7 @@ namespace ObriRel.Front.IIkoCard5
             {
                 switch (loyaltyIdentifyGuestRequest.IdentifierType)
                 {
-                    case IdentifierType.PhoneNumber:
+                    case IdentifierType.PHONE:
                         sdkClient = PluginContext.Operations.SearchClients(identifier, _credentials,
                             Resto.Front.Api.Data.Search.SearchType.Like,
                             Resto.Front.Api.Data.Search.ClientFields.Phone);
@@ -69,7 +67,7 @@ namespace ObriRel.Front.IIkoCard5
                             identifier);
 
                         break;
-                    case IdentifierType.CardNumber:
+                    case IdentifierType.CARD:
                         try
                         {
                             var decCardNumberFromTrack = CardProcessor.ParseCardNumber(identifier, true);

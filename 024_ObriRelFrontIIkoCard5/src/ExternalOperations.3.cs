@@ -27,11 +27,11 @@ namespace ObriRel.Front.IIkoCard5
             VerificationType verificationType;
             switch (loyaltyRequestCodeRequest.TargetAction)
             {
-                case TargetAction.Registration:
+                case TargetAction.Register:
                     ProcessVerificationType(IIkoCard5Plugin.RegisterVerifyType, loyaltyRequestCodeRequest, ref code);
                     verificationType = IIkoCard5Plugin.RegisterVerifyType;
                     break;
-                case TargetAction.Authorization:
+                case TargetAction.Auth:
                     ProcessVerificationType(IIkoCard5Plugin.AuthVerifyType, loyaltyRequestCodeRequest, ref code);
                     verificationType = IIkoCard5Plugin.AuthVerifyType;
                     break;
@@ -130,7 +130,7 @@ namespace ObriRel.Front.IIkoCard5
         {
             switch (identifierType)
             {
-                case IdentifierType.PhoneNumber:
+                case IdentifierType.PHONE:
                     return "phone";
                 default:
                     throw new ArgumentOutOfRangeException(nameof(identifierType), identifierType, "Unsupported identifier type!");

@@ -1,11 +1,9 @@
-using Get.Component.KioskExternalOperations.DTOs;
 using Get.Component.KioskExternalOperations.Enums;
 using Get.Component.KioskExternalOperations.Models.Common.DTOs;
 using Get.Component.KioskExternalOperations.Models.Loyalty.DTOs;
 using Get.Component.KioskExternalOperations.Models.Loyalty.Requests;
 using Get.Component.KioskExternalOperations.Models.Loyalty.Responses;
 using Get.IikoTransportApiClient.Responses.LoyaltyAndDiscounts.DiscountsAndPromotions;
-using ObriRel.Front.IIkoCard5.Cache;
 using ObriRel.Front.IIkoCard5.DTOs;
 using ObriRel.Front.IIkoCard5.Helpers;
 using Newtonsoft.Json;
@@ -21,7 +19,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using ObriRel.Front.IIkoCard5.Exceptions;
-using Resto.Front.Api.Data.Orders.Payments;
 using Resto.Front.Api.Data.Brd;
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Exceptions;
@@ -148,8 +145,8 @@ namespace ObriRel.Front.IIkoCard5
                                         additionalInfos.Add(new AdditionalInfoViewModel
                                         {
                                             Operation = "Display",
-                                            Type = AdditionalInfoType.Text,
-                                            DataType = AdditionalInfoDataType.ProductId,
+                                            Type = AdditionalInfoType.AwardProductPopup,
+                                            DataType = AdditionalInfoDataType.Product,
                                             Data = productId,
                                             Header = Properties.Resources.Header,
                                             Footer = footer,
@@ -173,7 +170,7 @@ namespace ObriRel.Front.IIkoCard5
                                 additionalInfos.Add(new AdditionalInfoViewModel
                                 {
                                     Operation = "Display",
-                                    Type = AdditionalInfoType.Text,
+                                    Type = AdditionalInfoType.Popup,
                                     DataType = AdditionalInfoDataType.Image,
                                     Data = string.Empty,
                                     Header = Properties.Resources.Header,
@@ -186,7 +183,7 @@ namespace ObriRel.Front.IIkoCard5
                                 additionalInfos.Add(new AdditionalInfoViewModel
                                 {
                                     Operation = "Display",
-                                    Type = AdditionalInfoType.Text,
+                                    Type = AdditionalInfoType.Popup,
                                     DataType = AdditionalInfoDataType.Image,
                                     Data = string.Empty,
                                     Header = Properties.Resources.Header,
@@ -200,7 +197,7 @@ namespace ObriRel.Front.IIkoCard5
                                 additionalInfos.Add(new AdditionalInfoViewModel
                                 {
                                     Operation = "Display",
-                                    Type = AdditionalInfoType.Text,
+                                    Type = AdditionalInfoType.Popup,
                                     DataType = AdditionalInfoDataType.Image,
                                     Data = string.Empty,
                                     Header = Properties.Resources.Header,

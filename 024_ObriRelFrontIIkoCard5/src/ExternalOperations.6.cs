@@ -1,5 +1,4 @@
 using Get.Component.ExternalOperations.Exeptions;
-using Get.Component.KioskExternalOperations.DTOs;
 using Get.Component.KioskExternalOperations.Models;
 using Get.Component.KioskExternalOperations.Models.Common;
 using Get.Component.KioskExternalOperations.Models.Common.DTOs;
@@ -13,7 +12,6 @@ using Newtonsoft.Json;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Brd;
 using Resto.Front.Api.Data.Orders;
-using Resto.Front.Api.Data.Orders.Payments;
 using Resto.Front.Api.Extensions;
 using System;
 using System.Collections.Generic;
@@ -21,7 +19,6 @@ using System.Linq;
 using Get.Common.Cache;
 using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Common;
-using Resto.Front.Api.Data.Discounts;
 using Resto.Front.Api.Data.Payments;
 
 namespace ObriRel.Front.IIkoCard5
@@ -239,7 +236,7 @@ namespace ObriRel.Front.IIkoCard5
                 PaymentSystemKey = loyaltyOrderChangedRequest.PaymentSystemKey,
                 ApprovedSum = (int)(paymentItem.Sum * 100),
                 Receipt = null,
-                AdditionalInfo = new Component.KioskExternalOperations.Models.Common.DTOs.AdditionalInfo
+                AdditionalInfo = new Get.Component.KioskExternalOperations.Models.Common.DTOs.AdditionalInfo
                 {
                     OrderId = newOrder.Id,
                 },

@@ -1,16 +1,13 @@
 using Get.Component.ExternalOperations.Exeptions;
 using Get.Component.KioskExternalOperations.Attributes;
-using Get.Component.KioskExternalOperations.DTOs;
 using Get.Component.KioskExternalOperations.Enums;
 using Get.Component.KioskExternalOperations.Models.Common;
 using Get.Component.KioskExternalOperations.Models.Common.DTOs;
 using Get.Component.KioskExternalOperations.Models.Common.Requests;
 using Get.Component.KioskExternalOperations.Models.Common.Responses;
-using Get.Component.KioskExternalOperations.Models.HallPlan;
 using Get.Component.KioskExternalOperations.Models.Loyalty;
 using Get.Component.KioskExternalOperations.Models.Loyalty.Requests;
 using Get.Component.KioskExternalOperations.Models.Loyalty.Responses;
-using ObriRel.Front.IIkoCard5.Cache;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Security;
 using Newtonsoft.Json;

@@ -6,8 +6,8 @@ using Get.IikoTransportApiClient.DTOs.Exceptions;
 using Get.IikoTransportApiClient.DTOs.Response;
 using Get.IikoTransportApiClient.DTOs.Response.LoyaltyAndDiscounts.Customers;
 using Get.IikoTransportApiClient.Responses.LoyaltyAndDiscounts.Customers;
-using ObriRel.Front.IIkoCard5.Enums;
 using ObriRel.Front.IIkoCard5.Exceptions;
+using IdentifyGuestExceptions = ObriRel.Front.IIkoCard5.Exceptions.IdentifyGuestExceptions;
 using ObriRel.Front.IIkoCard5.Helpers;
 using Newtonsoft.Json;
 using Resto.Front.Api;
@@ -29,7 +29,7 @@ namespace ObriRel.Front.IIkoCard5
 
             switch (loyaltyCheckGuestRequest.IdentifierType)
             {
-                case IdentifierType.PhoneNumber:
+                case IdentifierType.PHONE:
                     guests = PluginContext.Operations.SearchClients(
                         loyaltyCheckGuestRequest.Identifier,
                         _credentials,
@@ -41,7 +41,7 @@ namespace ObriRel.Front.IIkoCard5
                         UpdateExistingGuestCard(loyaltyCheckGuestRequest.OrderId, guests.First());
                     }
                     break;
-                case IdentifierType.CardNumber:
+                case IdentifierType.CARD:
                     try
                     {
                         string cardIdentifier = CardProcessor.ParseCardNumber(loyaltyCheckGuestRequest.Identifier, true);

@@ -1,6 +1,3 @@
-using ObriRel.Front.IIkoCard5.Extensions;
-using ObriRel.Front.IIkoCard5.Handlers;
-using ObriRel.Front.IIkoCard5.Handlers.Guests.ExternalVerification;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Get.Common.Cache;
 using ObriRel.Front.IIkoCard5.Helpers;
-using ObriRel.Front.IIkoCard5.Helpers.BonusPrograms;
 using Resto.Front.Api;
 using Resto.Front.Api.Attributes;
 using Resto.Front.Api.Attributes.JetBrains;
@@ -18,7 +14,6 @@ using Resto.Front.Api.Data.Security;
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Payments;
 using Resto.Front.Api.Data.Organization;
-using Resto.Front.Api.Licensing;
 using Resto.Front.Api.UI;
 using Get.Component.KioskExternalOperations.Enums;
 using Get.Component.KioskExternalOperations.Handlers;
@@ -26,7 +21,6 @@ using Get.IikoTransportApiClient;
 using Get.IikoTransportApiClient.DTOs.Response.Organizations;
 using Get.IikoTransportApiClient.DTOs.Response.Dictionaries.PaymentTypes;
 using Get.IikoTransportApiClient.Responses.LoyaltyAndDiscounts.DiscountsAndPromotions;
-using ObriRel.Front.IIkoCard5.Helpers.POSApiClient;
 namespace ObriRel.Front.IIkoCard5
 {
 	[PluginLicenseModuleId(21016318)]
@@ -115,7 +109,7 @@ namespace ObriRel.Front.IIkoCard5
 			{
 				// Forces a fresh reload of coupon programs and blocks the menu handler until it
 				// completes; any failure is shown as an error popup.
-				BonusProgramsHelper.GenerateCouponsProgramsInfo(force: true).GetAwaiter().GetResult();
+				BonusProgramsHelper.GenerateCouponsProgramsInfo(regenerate: true).GetAwaiter().GetResult();
 				tuple.Item1.ShowOkPopup("SyncSettings", "Successfully");
 			}
 			catch (Exception ex)
@@ -132,7 +126,7 @@ namespace ObriRel.Front.IIkoCard5
 			{
 				// The client is constructed but never stored, so registration relies on its
 				// constructor alone.
-				new ExternalOperationsClient(Properties.Settings.Default.ExternalOperationsServiceName, ExternalServicePluginType.IikoCard);
+				new ExternalOperationsClient(Properties.Settings.Default.ExternalOperationsServiceName, ExternalServicePluginType.Loyalty);
 			}
 			else
 			{
@@ -175,7 +169,7 @@ namespace ObriRel.Front.IIkoCard5
 							List<PaymentType> paymentTypes = TransportApiClient.GetPaymentTypes();
 							// The pay program is the first loyalty program whose marketing
 							// campaigns include PayProgramId, and it must carry a wallet.
-							Program program = (from x in BonusProgramsHelper.GetPrograms(force: true).GetAwaiter().GetResult()
+							Program program = (from x in BonusProgramsHelper.GetPrograms(isNeedThrowException: true).GetAwaiter().GetResult()
 								where x.MarketingCampaigns.Any((MarketingCampaign y) => y.Id == PayProgramId)
 								select x).FirstOrDefault();
 							if (program is null || !program.WalletId.HasValue)
@@ -256,7 +250,7 @@ namespace ObriRel.Front.IIkoCard5
 						// single error message.
 						if (VerifyPointType == (VerificationPointType)(-1))
 						{
-							VerifyPointType = VerificationPointType.Off;
+							VerifyPointType = VerificationPointType.None;
 							PluginContext.Log.Error("Unknown verify point type: " + Properties.Settings.Default.VerifyPointType);
 							text2 = Properties.Resources.UnknownVerifyPointType;
 						}
@@ -267,7 +261,7 @@ namespace ObriRel.Front.IIkoCard5
 							string text3 = Properties.Resources.UnknownAuthVerifyType;
 							text2 = (string.IsNullOrEmpty(text2) ? text3 : (text2 + "\n" + text3));
 						}
-						else if (AuthVerifyType == VerificationType.CustomAccessCode)
+						else if (AuthVerifyType == VerificationType.Pin)
 						{
 							AuthVerifyType = VerificationType.Sms;
 							PluginContext.Log.Error("This verification type '" + Properties.Settings.Default.AuthVerifyType + "' is not currently supported.");
@@ -285,7 +279,7 @@ namespace ObriRel.Front.IIkoCard5
 							string text5 = Properties.Resources.UnknownRegisterVerifyType;
 							text2 = (string.IsNullOrEmpty(text2) ? text5 : (text2 + "\n" + text5));
 						}
-						else if (RegisterVerifyType == VerificationType.CustomAccessCode)
+						else if (RegisterVerifyType == VerificationType.Pin)
 						{
 							RegisterVerifyType = VerificationType.Sms;
 							PluginContext.Log.Error("This verification type '" + Properties.Settings.Default.RegisterVerifyType + "' is not currently supported.");
@@ -334,19 +328,19 @@ namespace ObriRel.Front.IIkoCard5
 			string text7;
 			switch (VerifyPointType)
 			{
-			case VerificationPointType.BeforeOrderClose when AuthVerifyType == VerificationType.Sms:
+			case VerificationPointType.OnAuth when AuthVerifyType == VerificationType.Sms:
 				text7 = Properties.Resources.SmsBalanceZero_OnAuth_Sms;
 				break;
-			case VerificationPointType.BeforeOrderClose when AuthVerifyType == VerificationType.Off:
+			case VerificationPointType.OnAuth when AuthVerifyType == VerificationType.None:
 				text7 = Properties.Resources.SmsBalanceZero_None_Sms;
 				break;
-			case VerificationPointType.BeforePayment when AuthVerifyType == VerificationType.Sms:
+			case VerificationPointType.OnPay when AuthVerifyType == VerificationType.Sms:
 				text7 = Properties.Resources.SmsBalanceZero_OnPay_Sms;
 				break;
-			case VerificationPointType.BeforePayment when AuthVerifyType == VerificationType.Off:
+			case VerificationPointType.OnPay when AuthVerifyType == VerificationType.None:
 				text7 = Properties.Resources.SmsBalanceZero_None_Sms;
 				break;
-			case VerificationPointType.Off when AuthVerifyType == VerificationType.Sms:
+			case VerificationPointType.None when AuthVerifyType == VerificationType.Sms:
 				text7 = Properties.Resources.SmsBalanceZero_None_Sms;
 				break;
 			default:

@@ -24,9 +24,7 @@ using System.Collections.Concurrent;
 using Get.Component.ExternalOperations;
 using Get.Component.ExternalOperations.Exeptions;
 using Get.IikoTransportApiClient.Enums;
-using Get.IikoTransportApiClient.Responses.LoyaltyAndDiscounts.ErrorResponse;
 using Get.IikoTransportApiClient.Responses.Delivery.RetrieveDeliveryOrders;
-using Guest = Get.IikoTransportApiClient.DTOs.Response.Generals.Guest;
 using Get.IikoTransportApiClient.Requests.Delivery.RetrieveDeliveryOrders;
 
 namespace ObriRel.Front.IIkoCard5
@@ -48,10 +46,20 @@ namespace ObriRel.Front.IIkoCard5
         private const string AppId = "YOUR_APP_ID";
         private const string ClientSecret = "YOUR_CLIENT_SECRET";
         
-        private IikoTransportApiClient.TransportApiClient _transportApiClient;
+        private Get.IikoTransportApiClient.TransportApiClient _transportApiClient;
         private readonly bool _logging;
         private readonly string _baseUrl;
         private readonly TimeSpan _requestTimOut;
+
+        public TransportApiClient(string sender)
+        {
+            _logging = Properties.Settings.Default.FullLogging;
+            _baseUrl = Properties.Settings.Default.TransportApiUrl;
+            _requestTimOut = TimeSpan.FromMilliseconds(Properties.Settings.Default.RequestTimOut);
+            _transportApiClient = new Get.IikoTransportApiClient.TransportApiClient(ApiKey, _baseUrl, _requestTimOut) { Logger = PluginContext.Log.Info };
+            _transportApiClient.TransportError += OnTransportError;
+            PluginContext.Log.Info($"[{sender}] transport API at {_baseUrl}");
+        }
         
         public List<Organization> GetOrganizations()
         {
@@ -70,7 +78,7 @@ namespace ObriRel.Front.IIkoCard5
             return _transportApiClient.CheckTerminalAvailability(new List<Guid> { OrganizationId }, new List<Guid> { IIkoCard5Plugin.TerminalGroupId }, false).Result;
         }
 
-        public async Task<List<IikoTransportApiClient.Responses.LoyaltyAndDiscounts.DiscountsAndPromotions.Program>> GetLoyaltyPrograms()
+        public async Task<List<Get.IikoTransportApiClient.Responses.LoyaltyAndDiscounts.DiscountsAndPromotions.Program>> GetLoyaltyPrograms()
         {
             return await _transportApiClient.GetLoyaltyPrograms(OrganizationId, false);
         }
@@ -105,7 +113,7 @@ namespace ObriRel.Front.IIkoCard5
             // RMS discounts.
             var discounts = order.AppliedDiscounts
                 .Where(i => i.IsRounding || i.Discount.DiscountType.Name != "iikoCard")
-                .Select(d => new IikoTransportApiClient.DTOs.Request.Generals.Discount
+                .Select(d => new Get.IikoTransportApiClient.DTOs.Request.Generals.Discount
                 {
                     DiscountTypeId = d.Discount.DiscountType.Id,
                     Sum = d.DiscountSum,
@@ -120,7 +128,7 @@ namespace ObriRel.Front.IIkoCard5
 
                 orderToCalulate.DiscountsInfo = new DiscountsInfo
                 {
-                    Card = new IikoTransportApiClient.DTOs.Response.Generals.Card { Track = cardNumber },
+                    Card = new Get.IikoTransportApiClient.DTOs.Response.Generals.Card { Track = cardNumber },
                     FixedLoyaltyDiscounts = true,
                     Discounts = discounts
                 };
@@ -128,7 +136,7 @@ namespace ObriRel.Front.IIkoCard5
 
             if (order.Combos.Any())
             {
-                orderToCalulate.Combos = order.Combos.Select(combo => new IikoTransportApiClient.DTOs.Request.Generals.Combo
+                orderToCalulate.Combos = order.Combos.Select(combo => new Get.IikoTransportApiClient.DTOs.Request.Generals.Combo
                 {
                     Id = Guid.NewGuid(),
                     Name = combo.Name,
@@ -140,7 +148,7 @@ namespace ObriRel.Front.IIkoCard5
                 }).ToList();
             }
 
-            var dynamicDiscounts = new List<IikoTransportApiClient.DTOs.Request.Generals.DynamicDiscount>();
+            var dynamicDiscounts = new List<Get.IikoTransportApiClient.DTOs.Request.Generals.DynamicDiscount>();
             // The coupon number is passed only when the order carries iikoCard 5.1 coupon info.
             // The dynamic discount list is always empty.
             var request = new CalculateOrderRequest(OrganizationId, IIkoCard5Plugin.TerminalGroupId, orderToCalulate, null, null, dynamicDiscounts, order.IikoCard51Info?.Coupon?.Number, _logging);
@@ -366,7 +374,7 @@ namespace ObriRel.Front.IIkoCard5
         private void OnTransportError(object s, TransportErrorEventArgs e)
         {
             string message = string.Empty;
-            if (e.Code == TransportErrorCode.ServiceUnavailable)
+            if (e.Code == TransportErrorCode.ServerUnavailable)
             {
                 message = String.Format(Resources.Transport_ServerUnavailable, e.Args);
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Get.IikoTransportApiClient;
 using Get.IikoTransportApiClient.DTOs.Request;
-using Get.IikoTransportApiClient.DTOs.Request.LoyaltyAndDiscounts.Customers;
 using Get.IikoTransportApiClient.DTOs.Response.Organizations;
 using Get.IikoTransportApiClient.Responses.LoyaltyAndDiscounts.Customers;
 
@@ -20,6 +19,12 @@ namespace ObriRel.BizLoyalty
 
         public TransportApiClient transportApiClient;
         private string _apiKey;
+
+        public ApiClientService()
+        {
+            _apiKey = Properties.Settings.Default.ApiKey;
+            transportApiClient = new TransportApiClient(_apiKey, Properties.Settings.Default.TransportApiUrl, TimeSpan.FromMinutes(Properties.Settings.Default.RequestTimeOut));
+        }
 
         public async Task<List<Organization>> GetOrganizations()
         {

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Reactive.Disposables;
 using Get.IikoTransportApiClient;
 using Get.IikoTransportApiClient.DTOs.Request;
-using Get.IikoTransportApiClient.Exceptions;
+using Get.IikoTransportApiClient.DTOs.Exceptions;
 using Microsoft.Win32;
 using Resto.Front.Api;
 using Resto.Front.Api.Attributes;

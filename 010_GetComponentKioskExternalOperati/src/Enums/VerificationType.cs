@@ -30,6 +30,10 @@ namespace Get.Component.KioskExternalOperations.Enums
         /// <summary>
         /// Верификация по приложению
         /// </summary>
-        App
+        App,
+        /// <summary>
+        /// Верификация не требуется
+        /// </summary>
+        None
     }
 }

@@ -32,6 +32,14 @@ namespace Get.Component.KioskExternalOperations.Handlers
             return plugin;
         }
 
+        public static BrirariaLoyaltyPlugin RegisterBrirariaLoyaltyComponent(string brirariaName, LoyaltyExternalOperations externalOperations)
+        {
+            var plugin = new BrirariaLoyaltyPlugin(brirariaName);
+            plugin.RegisterAllExternalOperations(externalOperations);
+            PluginContext.Log.Info($"External operation loyalty recipient version is: {Assembly.GetExecutingAssembly().GetName().Version}");
+            return plugin;
+        }
+
         public static BrirariaSbpPlugin RegisterBrirariaSbpComponent(string brirariaName, SbpExternalOperations externalOperations)
         {
             var plugin = new BrirariaSbpPlugin(brirariaName);

@@ -104,7 +104,7 @@ namespace Get.Component.KioskExternalOperations.Handlers
             var assemblies = AppDomain.CurrentDomain.GetAssemblies();
 
             foreach (var assembly in assemblies)
-                foreach (var type in assembly.GetTypes())
+                foreach (var type in ExternalOperationsReflectionHelper.GetLoadableTypes(assembly))
                     if (type.IsClass && !type.IsAbstract && brirariaOperationsType.IsAssignableFrom(type))
                     {
                         // Only methods belonging to the chosen interface are kept; members

@@ -7,7 +7,6 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Get.Component.ApiClientWithQueueComponent;
 using SymeVo.Plugin.Talbetia.ApiClient.Models;
-using SymeVo.Plugin.Talbetia.Helper;
 using SymeVo.Plugin.Talbetia.Properties;
 using Newtonsoft.Json;
 using Resto.Front.Api;
@@ -27,6 +26,36 @@ namespace SymeVo.Plugin.Talbetia.ApiClient
         private readonly string _username;
         private readonly string _password;
         private readonly int _queueIntervalPeriod;
+
+        /// <summary>
+        /// Builds the queue client over the 1C service from the config; without the address or
+        /// credentials it stays unbuilt and CheckApi reports the config.
+        /// </summary>
+        public ApiClient()
+        {
+            baseApiUrl = Config.Default.Api1CUri;
+            _username = Config.Default.Username;
+            _password = Config.Default.Password;
+            _queueIntervalPeriod = Config.Default.QueueIntervalPeriod;
+            if (string.IsNullOrEmpty(baseApiUrl) || string.IsNullOrEmpty(_username) || string.IsNullOrEmpty(_password))
+            {
+                return;
+            }
+
+            var header = new AuthenticationHeaderValue("Basic",
+                Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(_username + ":" + _password)));
+            var checkOnlineRequest = new QueueRequestDto("hs/api/v3/iiko_bar_client?club_id=" + Config.Default.club_id + "&bracelet_number=1",
+                MethodTypes.GET);
+            _apiClientWithQueue = new ApiClientWithQueue(
+                System.IO.Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), "talbetia_queue.db"), "QueueRequests",
+                baseApiUrl, checkOnlineRequest, new HttpClientHandler(), header,
+                new Dictionary<string, string> { { "apikey", Config.Default.apikey } },
+                queueIntervalPeriod: _queueIntervalPeriod);
+            _apiClientWithQueue.OnOnline += Online;
+            _apiClientWithQueue.OnOffline += Offline;
+            _apiClientWithQueue.OnQueueSent += QueueSend;
+            _apiClientWithQueue.OnApiErrorExceptionMessage += OnApiErroressage;
+        }
 
         /// <summary>
         /// Matches fixed Russian error texts from the server, so a change in the server wording
@@ -174,7 +203,7 @@ namespace SymeVo.Plugin.Talbetia.ApiClient
             // The bracelet number is appended without URL encoding, so it must already be
             // URL-safe.
             var queueRequestDto = new QueueRequestDto("hs/api/v3/iiko_bar_client?club_id=" + Config.Default.club_id + "&bracelet_number=" + braclet,
-                    MethodTypes.Get);
+                    MethodTypes.GET);
 
             var (wasSend, result) = await _apiClientWithQueue.Send<GetIikoBarClientResp>(queueRequestDto);
 
@@ -199,7 +228,7 @@ namespace SymeVo.Plugin.Talbetia.ApiClient
 
             PluginContext.Log.Info("Create order request string: " + data);
 
-            var queueRequestDto = new QueueRequestDto("hs/api/v3/iiko_bar_create", MethodTypes.Post, 
+            var queueRequestDto = new QueueRequestDto("hs/api/v3/iiko_bar_create", MethodTypes.POST, 
                     data, null, roles);
 
             // The true flag presumably lets the request be queued while offline; a send that does
@@ -218,7 +247,7 @@ namespace SymeVo.Plugin.Talbetia.ApiClient
 
             PluginContext.Log.Info("Return order request string: " + data);
 
-            var queueRequestDto = new QueueRequestDto("hs/api/v3/iiko_bar_create_return", MethodTypes.Post, data);
+            var queueRequestDto = new QueueRequestDto("hs/api/v3/iiko_bar_create_return", MethodTypes.POST, data);
 
             // The response is ignored, so a return cannot confirm success to the caller.
             await _apiClientWithQueue.Send<string>(queueRequestDto, true);
@@ -230,7 +259,7 @@ namespace SymeVo.Plugin.Talbetia.ApiClient
 
             PluginContext.Log.Info("Order closed request string: " + data);
 
-            var queueRequestDto = new QueueRequestDto("hs/api/v3/iiko_bar_order_closed", MethodTypes.Post,
+            var queueRequestDto = new QueueRequestDto("hs/api/v3/iiko_bar_order_closed", MethodTypes.POST,
                     data);
 
             await _apiClientWithQueue.Send<string>(queueRequestDto, true);

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using SymeVo.Plugin.Talbetia.DAL.Models;
 using SymeVo.Plugin.Talbetia.Server.Models;
-using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Payments;
@@ -34,7 +33,7 @@ namespace SymeVo.Plugin.Talbetia.Server
                 PluginContext.Log.Info($"Unauthorized returned");
                 return Unauthorized();
             }
-            var nonOperCred = Resto.Front.Api.PluginContext.Operations.AuthenticateByPin("PIN_PLACEHOLDER");
+            var nonOperCred = Resto.Front.Api.PluginContext.Operations.AuthenticateByPin(Properties.Config.Default.IikoUserPin);
             // A missing body, data or order list gives 400; an empty list falls through and
             // returns 200 with nothing done.
             if (closeOrderReq?.Data?.Orders == null)
@@ -110,7 +109,7 @@ namespace SymeVo.Plugin.Talbetia.Server
 
         [System.Web.Http.ActionName("bindOrderToCounterparty")]
         [System.Web.Http.HttpGet]
-        public System.Web.Http.IHttpActionResult BindOrderToCounterparty([FromQueryAttribute] System.Guid orderId, [FromQueryAttribute] string counterpartyId)
+        public System.Web.Http.IHttpActionResult BindOrderToCounterparty([System.Web.Http.FromUri] System.Guid orderId, [System.Web.Http.FromUri] string counterpartyId)
         {
             if (Request.Headers.TryGetValues("apikey", out var headerValueStr))
             {

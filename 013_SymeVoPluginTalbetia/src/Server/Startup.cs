@@ -1,5 +1,4 @@
 using Microsoft.Owin;
-using Microsoft.Owin.Extensions;
 using Owin;
 using System.Net.NetworkInformation;
 using System.Web.Http;

@@ -1,4 +1,4 @@
-using System.ComponentModel;
+﻿using System.ComponentModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
@@ -50,6 +50,10 @@ namespace Get.KioskData.DTOs
         /// По всем очередям
         /// </summary>
         All,
+        /// <summary>
+        /// Заказ не закрывается, печатается пречек (предоплата правится на кассе)
+        /// </summary>
+        PrintTicket,
     }
     /// <summary>
     /// Описывает состояние сессии в кассе(открытая, закрытая)
@@ -169,7 +173,11 @@ namespace Get.KioskData.DTOs
         /// <summary>
         /// Формат карты PremiumBonus
         /// </summary>
-        PremiumBonus
+        PremiumBonus,
+        /// <summary>
+        /// Fidelity
+        /// </summary>
+        Fidelity
     }
 
     /// <summary>

@@ -1,4 +1,3 @@
-using ObriRel.Front.IIkoCard5.Resources;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

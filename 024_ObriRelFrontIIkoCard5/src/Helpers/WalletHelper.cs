@@ -1,5 +1,6 @@
 using Get.Component.KioskExternalOperations.Models.Loyalty.DTOs;
 using Get.IikoTransportApiClient.DTOs.Response.LoyaltyAndDiscounts.Customers;
+using WalletBalance = Get.IikoTransportApiClient.DTOs.Response.LoyaltyAndDiscounts.Customers.WalletBalance;
 
 namespace ObriRel.Front.IIkoCard5.Helpers
 {

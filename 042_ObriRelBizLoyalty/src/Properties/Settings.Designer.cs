@@ -33,6 +33,15 @@ namespace ObriRel.BizLoyalty.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://api-ru.iiko.services")]
+        public string TransportApiUrl {
+            get {
+                return ((string)(this["TransportApiUrl"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("YOUR_API_KEY")]
         public string ApiKey {
             get {

@@ -14,23 +14,23 @@ namespace Resto.Front.Api.Data.Common
         public EntityEventType EventType { get; }
     }
 
-    public interface IEntity { Guid Id { get; } }
+    public partial interface IEntity { Guid Id { get; } }
 }
 
 namespace Resto.Front.Api.Data.Security
 {
-    public interface ICredentials { Guid UserId { get; } }
-    public interface IUser : Data.Common.IEntity { string Name { get; } }
+    public partial interface ICredentials { Guid UserId { get; } }
+    public partial interface IUser : Data.Common.IEntity { string Name { get; } }
 }
 
 namespace Resto.Front.Api.Data.Assortment
 {
     using Resto.Front.Api.Data.Common;
 
-    public interface IProductGroup : IEntity { string Name { get; } IProductGroup Parent { get; } }
-    public interface IProductSize : IEntity { string Name { get; } bool IsDefault { get; } }
-    public interface IProductScale : IEntity { string Name { get; } IProductSize DefaultSize { get; } IReadOnlyList<IProductSize> Sizes { get; } }
-    public interface IProduct : IEntity
+    public partial interface IProductGroup : IEntity { string Name { get; } IProductGroup Parent { get; } }
+    public partial interface IProductSize : IEntity { string Name { get; } bool IsDefault { get; } }
+    public partial interface IProductScale : IEntity { string Name { get; } IProductSize DefaultSize { get; } IReadOnlyList<IProductSize> Sizes { get; } }
+    public partial interface IProduct : IEntity
     {
         string Name { get; }
         string Number { get; }
@@ -45,12 +45,12 @@ namespace Resto.Front.Api.Data.Orders
     using Resto.Front.Api.Data.Assortment;
     using Resto.Front.Api.Data.Common;
 
-    public enum OrderStatus { New, Bill, Closed, Deleted }
-    public enum OrderItemCourse { Unspecified = -1, Vip = 0, First = 1, Second = 2, Third = 3, Fourth = 4 }
+    public enum OrderStatus { New, Bill, Closed, Deleted, DeletedEmpty }
+    public enum OrderItemCourse { Unspecified = -1, Vip = 0, First = 1, Second = 2, Third = 3, Fourth = 4, NotSet = Unspecified, NOT_SET = Unspecified, Unknown = -2, Auto = -3 }
 
-    public interface IOrderGuestItem : IEntity { string Name { get; } }
+    public partial interface IOrderGuestItem : IEntity { string Name { get; } }
 
-    public interface IOrderModifierItem : IEntity
+    public partial interface IOrderModifierItem : IEntity
     {
         IProduct Product { get; }
         decimal Amount { get; }
@@ -59,7 +59,7 @@ namespace Resto.Front.Api.Data.Orders
         bool Deleted { get; }
     }
 
-    public interface IOrderRootItem : IEntity
+    public partial interface IOrderRootItem : IEntity
     {
         IOrderGuestItem Guest { get; }
         decimal Amount { get; }
@@ -67,14 +67,14 @@ namespace Resto.Front.Api.Data.Orders
         DateTime? PrintTime { get; }
     }
 
-    public interface IOrderCookingItem : IOrderRootItem
+    public partial interface IOrderCookingItem : IOrderRootItem
     {
         decimal Price { get; }
         decimal Cost { get; }
         decimal ResultSum { get; }
     }
 
-    public interface IOrderProductItem : IOrderCookingItem
+    public partial interface IOrderProductItem : IOrderCookingItem
     {
         IProduct Product { get; }
         IProductSize Size { get; }
@@ -82,21 +82,21 @@ namespace Resto.Front.Api.Data.Orders
         IReadOnlyList<IOrderModifierItem> AssignedModifiers { get; }
     }
 
-    public interface IOrderCompoundItemComponent : IEntity
+    public partial interface IOrderCompoundItemComponent : IEntity
     {
         IProduct Product { get; }
         decimal Price { get; }
         decimal Cost { get; }
     }
 
-    public interface IOrderCompoundItem : IOrderCookingItem
+    public partial interface IOrderCompoundItem : IOrderCookingItem
     {
         IOrderCompoundItemComponent PrimaryComponent { get; }
         IOrderCompoundItemComponent SecondaryComponent { get; }
         IReadOnlyList<IOrderModifierItem> CommonModifiers { get; }
     }
 
-    public interface IOrder : IEntity
+    public partial interface IOrder : IEntity
     {
         int Number { get; }
         OrderStatus Status { get; }
@@ -109,11 +109,11 @@ namespace Resto.Front.Api.Data.Orders
         DateTime? CloseTime { get; }
     }
 
-    public interface IDeliveryOrder : IOrder { }
+    public partial interface IDeliveryOrder : IOrder { }
 
-    public enum WriteoffType { None, Cafe, Waiter, User }
+    public enum WriteoffType { None, Cafe, Waiter, User, WithoutWriteoff = None }
 
-    public interface IRemovalType : IEntity { string Name { get; } WriteoffType WriteoffType { get; } }
+    public partial interface IRemovalType : IEntity { string Name { get; } WriteoffType WriteoffType { get; } }
 
     [Serializable]
     public class WriteoffOptions
@@ -128,9 +128,9 @@ namespace Resto.Front.Api.Data.Orders
 
 namespace Resto.Front.Api.Data.Screens
 {
-    public interface IScreen { }
-    public interface IOrderEditScreen : IScreen { Data.Orders.IOrder Order { get; } }
-    public interface IPaymentScreen : IScreen { Data.Orders.IOrder Order { get; } }
+    public partial interface IScreen { }
+    public partial interface IOrderEditScreen : IScreen { Data.Orders.IOrder Order { get; } }
+    public partial interface IPaymentScreen : IScreen { Data.Orders.IOrder Order { get; } }
 }
 
 namespace Resto.Front.Api.Exceptions

@@ -26,7 +26,7 @@ namespace Resto.Front.Api
         void ErrorFormat(string format, params object[] args);
     }
 
-    public interface IIntegrationService
+    public partial interface IIntegrationService
     {
         string GetDataStorageDirectoryPath();
         string GetConfigsDirectoryPath();

@@ -12,7 +12,7 @@ using Resto.Front.Api.UI;
 
 namespace Resto.Front.Api
 {
-    public interface IOperationService
+    public partial interface IOperationService
     {
         ICredentials AuthenticateByPin(string pin);
         IUser GetCurrentUser();
@@ -40,7 +40,7 @@ namespace Resto.Front.Api
         byte[] CallExternalOperation(int licenseModuleId, string serviceName, string operationName, byte[] data, IViewManager viewManager = null);
     }
 
-    public interface INotificationService
+    public partial interface INotificationService
     {
         IObservable<EntityChangedEventArgs<IOrder>> OrderChanged { get; }
         IObservable<IScreen> ScreenChanged { get; }
@@ -48,9 +48,9 @@ namespace Resto.Front.Api
 
 }
 
-namespace Resto.Front.Api
+namespace Resto.Front.Api.UI
 {
-    public interface IViewManager
+    public partial interface IViewManager
     {
         void ShowOkPopup(string title, string message);
         void ShowClosePopup(string title, string message);
@@ -67,14 +67,14 @@ namespace Resto.Front.Api.Editors.Stubs
 
 namespace Resto.Front.Api.Editors
 {
-    public interface IEntitiesMap
+    public partial interface IEntitiesMap
     {
         IOrder Get(INewOrderStub stub);
         IOrderProductItem Get(INewOrderItemStub stub);
     }
 
     /// <summary>Changes collected here reach the order only through SubmitChanges.</summary>
-    public interface IEditSession
+    public partial interface IEditSession
     {
         INewOrderStub CreateOrder(object table = null);
         INewOrderItemStub AddOrderProductItem(decimal amount, IProduct product, IOrder order, IOrderGuestItem guest, IProductSize size, OrderItemCourse course = OrderItemCourse.Unspecified);

@@ -235,9 +235,14 @@ namespace Resto.Front.Api.Host
                     changed[order.Id] = EntityEventType.Removed;
                     break;
                 default:
-                    throw new NotSupportedException(c.Kind);
+                    if (!EditKinds.TryGetValue(c.Kind, out var apply)) throw new NotSupportedException(c.Kind);
+                    apply(this, order, c);
+                    break;
             }
         }
+
+        /// <summary>Edit kinds added by other parts of the host: (state, order being changed, command).</summary>
+        public static readonly Dictionary<string, Action<HostState, Order, EditCommand>> EditKinds = new Dictionary<string, Action<HostState, Order, EditCommand>>();
 
         private static OrderProductItem Require(OrderProductItem item, EditCommand c)
             => item ?? throw new EntityNotFoundException($"Item {c.ItemId} not found in order {c.OrderId}.");

@@ -1,5 +1,4 @@
 using Get.KioskData.Menu;
-using Get.KioskData.Shared;
 using ObriRel.Front.Kiosk.Services;
 using Newtonsoft.Json;
 using Resto.Front.Api;

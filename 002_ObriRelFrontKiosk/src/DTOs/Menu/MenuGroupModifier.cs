@@ -1,4 +1,3 @@
-using Get.KioskData.Attributes;
 using Get.KioskData.Enums;
 using Get.KioskData.Menu;
 using ObriRel.Front.Kiosk.Converters;
@@ -7,7 +6,6 @@ using Newtonsoft.Json;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Common;
-using Resto.Front.BackApi.DataModificationService.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;

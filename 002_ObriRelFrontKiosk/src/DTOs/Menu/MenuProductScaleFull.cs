@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Assortment;
 using ObriRel.Front.Kiosk.Converters;
-using Get.KioskData.Interfaces;
 using Get.KioskData.Menu;
 using ObriRel.Front.Kiosk.Services;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Get.KioskData.Enums;
 using Get.KioskData.DTOs.Media;
-using Get.KioskData.Interfaces;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Assortment;
 using Get.KioskData.Menu;

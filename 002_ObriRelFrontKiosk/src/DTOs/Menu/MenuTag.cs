@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Get.KioskData.Enums;
-using Get.KioskData.Interfaces;
 using ObriRel.Front.Kiosk.Interfaces;
 using Newtonsoft.Json;
 using ObriRel.Front.Kiosk.Converters;

@@ -8,7 +8,6 @@ using Get.KioskData.DTOs;
 using ObriRel.Front.Kiosk.Properties;
 using Newtonsoft.Json;
 using Resto.Front.Api;
-using Throw = Resto.Front.Api.Helpers.Throw;
 using Resto.Front.Api.UI;
 
 

@@ -1,8 +1,6 @@
 using AustinHarris.JsonRpc;
 using Get.KioskData.DTOs;
-using Get.KioskData.DTOs.Food;
 using Get.KioskData.Enums;
-using Get.KioskData.Infrastructure;
 using Get.KioskData.Menu;
 using ObriRel.Front.Kiosk.DTOs.Menu;
 using ObriRel.Front.Kiosk.Extensions;

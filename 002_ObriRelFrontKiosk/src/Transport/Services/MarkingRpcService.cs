@@ -1,5 +1,4 @@
 using AustinHarris.JsonRpc;
-using Get.KioskData.Fiscalization.Handlers;
 using ObriRel.Front.Kiosk.DTO;
 using Resto.Front.Api;
 using System;

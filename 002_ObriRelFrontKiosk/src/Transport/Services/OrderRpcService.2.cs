@@ -1,13 +1,9 @@
 using AustinHarris.JsonRpc;
 using Get.KioskData.DTOs;
 using Get.KioskData.Enums;
-using ObriRel.Front.Kiosk.Models;
 using ObriRel.Front.Kiosk.Services;
-using ObriRel.Front.Kiosk.Services.Interfaces;
-using ObriRel.Front.Kiosk.Transport.Models.Pay;
 using ObriRel.Front.Kiosk.Transport.Models.SubmitBasket;
 using ObriRel.Front.Kiosk.Transport.Services.Interfaces;
-using Persistence;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;

@@ -3,23 +3,17 @@ using Get.KioskData.Enums;
 using ObriRel.Front.Kiosk.Extensions;
 using ObriRel.Front.Kiosk.Interfaces;
 using ObriRel.Front.Kiosk.iiko;
-using ObriRel.Front.Kiosk.iikoExternalRemoteEvents.Interfaces;
-using ObriRel.Front.Kiosk.iikoExternalRemoteEvents.Models;
-using ObriRel.Front.Kiosk.Models;
 using ObriRel.Front.Kiosk.Properties;
 using ObriRel.Front.Kiosk.Services;
 using ObriRel.Front.Kiosk.Transport.Services.Interfaces;
-using ObriRel.Front.Kiosk.Utils;
 using Newtonsoft.Json;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Organization;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Payments;
-using Resto.Front.Api.Data.Print;
 using Resto.Front.Api.Editors;
 using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.Extensions;
-using Resto.Front.Api.PluginSettings.Models;
 using Sentry;
 using System;
 using System.Collections.Generic;
@@ -27,7 +21,6 @@ using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Security.Cryptography;
 using System.Threading;
-using static ObriRel.Front.Kiosk.Services.FiscalizationService;
 
 namespace ObriRel.Front.Kiosk.Transport.Services
 {

@@ -29,9 +29,7 @@ namespace Get.Component.KioskExternalOperations.Models.Loyalty
             var assemblies = AppDomain.CurrentDomain.GetAssemblies();
             foreach (var assembly in assemblies)
             {
-                // GetTypes throws ReflectionTypeLoadException if any type in an assembly cannot be
-                // loaded, which stops the whole scan.
-                var types = assembly.GetTypes();
+                var types = ExternalOperationsReflectionHelper.GetLoadableTypes(assembly);
                 foreach (var type in types)
                 {
                     if (!type.IsClass
@@ -74,6 +72,21 @@ namespace Get.Component.KioskExternalOperations.Models.Loyalty
                         registerMethod.Invoke(this, new object[] { methodNames[method.Name], @delegate });
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Registers each named operation of the given processor.
+        /// </summary>
+        internal void RegisterAllExternalOperations(LoyaltyExternalOperations externalOperations)
+        {
+            foreach (var operation in externalOperations.Operations)
+            {
+                var invoke = operation.Value.GetType().GetMethod("Invoke");
+                typeof(BrirariaRecipient)
+                    .GetMethod(nameof(RegisterExternalOperations), BindingFlags.Public | BindingFlags.Instance)
+                    .MakeGenericMethod(invoke.GetParameters()[0].ParameterType, invoke.ReturnType)
+                    .Invoke(this, new object[] { operation.Key, operation.Value });
             }
         }
 

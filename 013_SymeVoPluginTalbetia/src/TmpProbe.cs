@@ -1,0 +1,1 @@
+namespace Resto.Front.Api.Data.View { internal class TmpProbe013 {} }

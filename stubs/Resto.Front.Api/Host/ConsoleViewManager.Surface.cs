@@ -1,0 +1,45 @@
+// Stand-in host (see README, stubs): the rest of the popups, shown on the host's console and answered
+// from queued answers (console command or test).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Resto.Front.Api.Data.Assortment;
+using Resto.Front.Api.Data.Brd;
+using Resto.Front.Api.Data.Common;
+using Resto.Front.Api.Data.Kitchen;
+using Resto.Front.Api.Data.Orders;
+using Resto.Front.Api.Data.Organization;
+using Resto.Front.Api.Data.Organization.Sections;
+using Resto.Front.Api.Data.Payments;
+using Resto.Front.Api.Data.Search;
+using Resto.Front.Api.Data.Security;
+using Resto.Front.Api.Data.Taxes;
+using Resto.Front.Api.Editors;
+using Resto.Front.Api.OperationContexts;
+using Resto.Front.Api.UI;
+namespace Resto.Front.Api.Host
+{
+    internal partial class ConsoleViewManager
+    {
+        void IViewManager.ShowErrorPopup(string message) => _state.AddMessage("popup", message, "error");
+        bool IViewManager.ShowYesNoPopup(string title, string message) { _state.AddMessage("popup", message, title); return _state.Answer(title, "yes") == "yes"; }
+        bool IViewManager.ShowRetryCancelPopup(string title, string message, string retryButtonText, string cancelButtonText) { _state.AddMessage("popup", message, title); return _state.Answer(title, "cancel") == "retry"; }
+        int IViewManager.ShowChooserPopup(string title, IReadOnlyList<string> items, int selectedIndex)
+        {
+            _state.AddMessage("popup", string.Join(" | ", items), title);
+            return int.TryParse(_state.Answer(title, selectedIndex.ToString()), out var index) ? index : -1;
+        }
+        string IViewManager.ShowKeyboard(string caption, string initialText, bool isMultiline, int maxLength, bool capitalize) { _state.AddMessage("popup", "keyboard", caption); return _state.Answer(caption, null); }
+        string IViewManager.ShowExtendedKeyboardDialog(string caption, string defaultText, bool hideText, int maxLength, bool lockAlphabet, bool lockNumbers, bool shufflePositions, bool lockClear, string initialText, string keyBoardCharacterTable)
+        { _state.AddMessage("popup", "keyboard", caption); return _state.Answer(caption, null); }
+        IInputDialogResult IViewManager.ShowExtendedInputDialog(string title, string message, ExtendedInputDialogSettings settings)
+        {
+            _state.AddMessage("popup", message, title);
+            var answer = _state.Answer(title, null);
+            if (answer == null) return null;
+            if (answer.StartsWith("phone:")) return new PhoneInputDialogResult { PhoneNumber = answer.Substring(6) };
+            if (answer.StartsWith("card:")) return new CardInputDialogResult { Track2 = answer.Substring(5), FullCardTrack = answer.Substring(5) };
+            return new BarcodeInputDialogResult { Barcode = answer.StartsWith("barcode:") ? answer.Substring(8) : answer };
+        }
+    }
+}

@@ -1,0 +1,119 @@
+// Stand-in host (see README, stubs): the data interfaces' further members on the in-memory entities;
+// what the host does not hold yet reads as empty.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Resto.Front.Api.Data.Assortment;
+using Resto.Front.Api.Data.Brd;
+using Resto.Front.Api.Data.Common;
+using Resto.Front.Api.Data.Kitchen;
+using Resto.Front.Api.Data.Orders;
+using Resto.Front.Api.Data.Organization;
+using Resto.Front.Api.Data.Organization.Sections;
+using Resto.Front.Api.Data.Payments;
+using Resto.Front.Api.Data.Search;
+using Resto.Front.Api.Data.Security;
+using Resto.Front.Api.Data.Taxes;
+using Resto.Front.Api.Editors;
+using Resto.Front.Api.OperationContexts;
+using Resto.Front.Api.UI;
+
+namespace Resto.Front.Api.Host
+{
+    public partial class User
+    {
+        string IUser.Code => default;
+    }
+
+    public partial class ProductGroup
+    {
+        IReadOnlyList<IProductGroup> IProductGroup.GetChildGroups() => throw new NotSupportedException("stand-in host: GetChildGroups");
+        IReadOnlyList<IProduct> IProductGroup.GetChildProducts() => throw new NotSupportedException("stand-in host: GetChildProducts");
+        string IProductGroup.Number => default;
+        IReadOnlyList<IProduct> IProductGroup.TryGetChildProducts() => throw new NotSupportedException("stand-in host: TryGetChildProducts");
+        IProductGroup IProductGroup.TryGetParent() => throw new NotSupportedException("stand-in host: TryGetParent");
+    }
+
+    public partial class ProductSize
+    {
+        string IProductSize.KitchenName => default;
+        int IProductSize.MenuIndex => default;
+    }
+
+    public partial class Product
+    {
+        int? IProduct.BackgroundColor => default;
+        IReadOnlyList<IBarcodeContainer> IProduct.BarcodeContainers => default;
+        bool IProduct.CanSetOpenPrice => default;
+        IProductCategory IProduct.Category => default;
+        ICookingPlaceType IProduct.CookingPlaceType => default;
+        OrderItemCourse IProduct.DefaultCourse => default;
+        string IProduct.Description => default;
+        string IProduct.DescriptionForeign => default;
+        int? IProduct.ExpirationTime => default;
+        string IProduct.FastCode => default;
+        int? IProduct.FontColor => default;
+        decimal IProduct.FoodValueCaloricity => default;
+        decimal IProduct.FoodValueCarbohydrate => default;
+        decimal IProduct.FoodValueFat => default;
+        decimal IProduct.FoodValueProtein => default;
+        string IProduct.ForeignName => default;
+        string IProduct.FullName => default;
+        IReadOnlyList<IGroupModifier> IProduct.GetGroupModifiers(IPriceCategory priceCategory) => throw new NotSupportedException("stand-in host: GetGroupModifiers");
+        IReadOnlyList<Guid> IProduct.GetIncludedInMenuSections() => throw new NotSupportedException("stand-in host: GetIncludedInMenuSections");
+        IReadOnlyList<ISimpleModifier> IProduct.GetSimpleModifiers(IPriceCategory priceCategory) => throw new NotSupportedException("stand-in host: GetSimpleModifiers");
+        IReadOnlyList<ITemplatedModifierParams> IProduct.GetTemplatedModifiersParams() => throw new NotSupportedException("stand-in host: GetTemplatedModifiersParams");
+        bool IProduct.HasMenuImage => default;
+        bool IProduct.ImmediateCookingStart => default;
+        bool IProduct.IsActive => default;
+        string IProduct.KitchenName => default;
+        IMeasuringUnit IProduct.MeasuringUnit => default;
+        string IProduct.MeasuringUnitName => default;
+        int IProduct.MenuIndex => default;
+        string IProduct.OuterEconomicActivityNomenclatureCode => default;
+        RateSchedule IProduct.RateSchedule => default;
+        ITaxCategory IProduct.TaxCategory => default;
+        ICompoundItemTemplate IProduct.Template => default;
+        IReadOnlyList<IProductSize> IProduct.TryGetDisabledSizes() => throw new NotSupportedException("stand-in host: TryGetDisabledSizes");
+        IReadOnlyList<Guid> IProduct.TryGetIncludedInMenuSections() => throw new NotSupportedException("stand-in host: TryGetIncludedInMenuSections");
+        IProductGroup IProduct.TryGetParent() => throw new NotSupportedException("stand-in host: TryGetParent");
+        ProductType IProduct.Type => default;
+        bool IProduct.UseBalanceForSell => default;
+    }
+
+    public partial class OrderModifierItem
+    {
+        IProductGroup IOrderModifierItem.ProductGroup => default;
+        decimal IOrderModifierItem.ResultSum => default;
+        decimal? IOrderModifierItem.TaxPercent => default;
+    }
+
+    public partial class OrderProductItem
+    {
+        string IOrderCookingItem.Comment => default;
+        decimal? IOrderProductItem.TaxPercent => default;
+        OrderItemStatus IOrderRootItem.Status => default;
+        IUser IOrderRootItem.Waiter => default;
+    }
+
+    public partial class Order
+    {
+        IReadOnlyList<IAppliedDiscountItem> IOrder.AppliedDiscounts => default;
+        DateTime? IOrder.BillTime => default;
+        IUser IOrder.Cashier => default;
+        IReadOnlyList<IOrderCombo> IOrder.Combos => default;
+        IReadOnlyList<Guid> IOrder.CustomerIds => default;
+        IReadOnlyList<IDiscountItem> IOrder.Discounts => default;
+        IReadOnlyList<IOrderDonationItem> IOrder.Donations => default;
+        int IOrder.EstimatedGuestsCount => default;
+        string IOrder.ExternalNumber => default;
+        IIikoCard51Info IOrder.IikoCard51Info => default;
+        Guid? IOrder.LastChangedTerminalId => default;
+        IOrderType IOrder.OrderType => default;
+        string IOrder.OriginName => default;
+        IReadOnlyList<IPaymentItem> IOrder.Payments => default;
+        IReadOnlyList<ITable> IOrder.Tables => default;
+        string IOrder.TryGetOrderExternalDataByKey(string key) => throw new NotSupportedException("stand-in host: TryGetOrderExternalDataByKey");
+        IUser IOrder.Waiter => default;
+    }
+}

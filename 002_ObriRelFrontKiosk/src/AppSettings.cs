@@ -98,6 +98,9 @@ public class AppSettings
 
     public string LanviLorMenuUrl { get; set; } = "https://menu-api.example/api/v1/menu";
 
+    /// <summary>The settings storage (general settings, kiosk hierarchy) of the organisation.</summary>
+    public string PluginStorageUrl { get; set; } = "https://plugin-storage.example/api/data/";
+
     public string LanviLorMenuName { get; set; } = string.Empty;
 
     public string LanviLorAdditionalMenuName { get; set; } = string.Empty;

@@ -11,6 +11,7 @@ using ObriRel.Front.Kiosk.Services;
 using ObriRel.Front.Kiosk.Services.Server;
 using ObriRel.Front.Kiosk.Services.Server.Rest;
 using ObriRel.Front.Kiosk.Transport;
+using ObriRel.Front.Kiosk.Transport.Services;
 using ObriRel.Front.Kiosk.Transport.Services.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -106,7 +107,7 @@ public class DependencyInjectionContainer
         services.AddSingleton<IWsHandler, WsHandler>();
         services.AddSingleton<IMediaHandler, MediaHandler>();
         services.AddSingleton<IOrderHandler, OrderHandler>();
-        services.AddSingleton<IOrderService, OrderService>();
+        services.AddSingleton<Interfaces.IOrderService, OrderService>();
         services.AddSingleton<IConfigHandler, ConfigHandler>();
         services.AddSingleton<IKiosksHandler, KiosksHandler>();
         services.AddSingleton<IStaticFileHandler, StaticFileHandler>();

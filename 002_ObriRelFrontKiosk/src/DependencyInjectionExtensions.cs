@@ -6,7 +6,7 @@ namespace ObriRel.Front.Kiosk
 {
 	public static class DependencyInjectionExtensions
 	{
-		public static ServiceCollection AddJsonRpcServices(this ServiceCollection services)
+		public static IServiceCollection AddJsonRpcServices(this IServiceCollection services)
 		{
 			services
 				.InitializeRpcService<IDirectoryService, DirectoryRpcService>()

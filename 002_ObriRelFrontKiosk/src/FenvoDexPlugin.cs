@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
+using Get.KioskData.DTOs;
 using Get.KioskData.Enums;
 using Get.KioskData.Menu;
 using ObriRel.Front.Kiosk.Exceptions;
@@ -108,7 +109,7 @@ namespace ObriRel.Front.Kiosk
         private readonly System.Version _minimalSupportedExternalOperationKioskPluginVersion = new System.Version(0, 31, 0, 0);
 
         #endregion
-        private readonly ObriRel.Front.Kiosk.Transport.WebSocketConnectionsManager _connectionsManager;
+        private readonly ObriRel.Front.Kiosk.Transport.Services.WebSocketConnectionsManager _connectionsManager;
         private readonly MenuChangeNotifier _menuObserver;
         private readonly OrdersObserver _ordersObserver;
 
@@ -154,10 +155,10 @@ namespace ObriRel.Front.Kiosk
 
                 // The setting is a string turned into an enum. What happens with an unknown string
                 // is decided by GetEnumFromString.
-                CloseOrderMode = GlobalSettings.Get(s => s.CloseOrderMode).GetEnumFromString<CloseOrderMode>();
+                CloseOrderMode = EnumHelper.GetEnumFromString<CloseOrderMode>(GlobalSettings.Get(s => s.CloseOrderMode));
                 _logger.Info($"Current CloseOrderMode is {Enum.GetName(typeof(CloseOrderMode), CloseOrderMode)}");
 
-                LocatorAddingType = GlobalSettings.Get(s => s.LocatorAddingType).GetEnumFromString<LocatorAddingType>();
+                LocatorAddingType = EnumHelper.GetEnumFromString<LocatorAddingType>(GlobalSettings.Get(s => s.LocatorAddingType));
                 _logger.Info($"Current LocatorAddingType is {Enum.GetName(typeof(LocatorAddingType), LocatorAddingType)}");
 
                 try

@@ -1,4 +1,3 @@
-using FenvoDex.Extensions.Logs;
 using FenvoDex.OrdersStorageCells.Core;
 using FenvoDex.OrdersStorageCells.Data.Interfaces.Services;
 using FenvoDex.OrdersStorageCells.Exceptions;

@@ -118,7 +118,7 @@ namespace ObriRel.Back.Kiosk
 		public SettingsMenu LoadSettings()
 		{
 			var uri =
-				$"https://plugin-storage.example/api/data/?org={SettingsFromPlugin.CompanyId}&data_type=SKMenu";
+				$"{Properties.Settings.Default.PluginStorageUrl}?org={SettingsFromPlugin.CompanyId}&data_type=SKMenu";
 			var method = "GET";
 
 			try
@@ -187,7 +187,7 @@ namespace ObriRel.Back.Kiosk
 			var menuData = new SettingsMenu(SortByOrders(sstMenu)) { LastRevision = DateTime.Now };
 			var raw_data = JsonConvert.SerializeObject(menuData);
 
-			var uri = "https://plugin-storage.example/api/data/";
+			var uri = Properties.Settings.Default.PluginStorageUrl;
 			var method = "POST";
 			var parameters = new Dictionary<string, object>
 			{

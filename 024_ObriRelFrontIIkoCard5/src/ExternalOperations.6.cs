@@ -182,7 +182,7 @@ namespace ObriRel.Front.IIkoCard5
             if (Properties.Settings.Default.UseHoldPaymentTransactions)
             {
                 var hold = IIkoCard5Plugin.TransportApiClient.HoldMoney(
-                    sdkClientId: sdkClientId,
+                    customerId: sdkClientId,
                     walletId: Guid.Parse(IIkoCard5Plugin.WalletId.ToString()),
                     sum: orderResultSum,
                     comment: order != null

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Get.Component.ExternalOperations.Core.Models.Sbp;
 using Get.Component.KioskExternalOperations.Handlers;
 using Get.Component.KioskExternalOperations.Models.Sbp;
 using ObriRel.BraroTor.DTO;

@@ -42,8 +42,8 @@ namespace ObriRel.BraroTor
                 AdditionalInfo = new AdditionalInfoViewModel
                 {
                     Operation = "Display",
-                    Type = AdditionalInfoType.PromptMessage,
-                    DataType = AdditionalInfoDataType.ImageBase64,
+                    Type = AdditionalInfoType.Popup,
+                    DataType = AdditionalInfoDataType.Image,
                     Data = Helpers.GetQr(order),
                     Header = Settings.Default.QrHeader,
                     Footer = Settings.Default.QrFooter,
@@ -81,9 +81,9 @@ namespace ObriRel.BraroTor
                     throw new ExternalOperationException((short)ExternalOperationErrorCode.PaymentError, "Payment declined");
                 }
 
-                // The cast truncates kopecks: a sum of 99.90 approves 99, i.e. 9900 minor units,
-                // while the payment item gets the full 99.90. A sum under 1 adds no payment item.
-                amount = (int)sum;
+                // In minor units: a sum of 99.90 approves 9990. A sum under one kopeck adds no
+                // payment item.
+                amount = (int)(sum * 100);
 
                 if (amount > 0)
                 {
@@ -97,7 +97,7 @@ namespace ObriRel.BraroTor
             return new SbpHoldPaymentResponse
             {
                 PaymentSystemKey = paymentKey,
-                ApprovedSum = amount * 100,
+                ApprovedSum = amount,
                 Receipt = null,
                 AdditionalInfo = new AdditionalInfo
                 {

@@ -45,9 +45,8 @@ namespace ObriRel.BraroTor
         {
             if (os == null)
                 os = PluginContext.Operations;
-            // Blocks on the async call; a non-success reply throws from here. The sum is truncated
-            // to whole units.
-            var qrResponse = BraroTorPlugin.MirorelApiClient.GetQrCode(new QrRequest((int)GetOrderResultSum(order))).Result;
+            // Blocks on the async call; a non-success reply throws from here.
+            var qrResponse = BraroTorPlugin.MirorelApiClient.GetQrCode(new QrRequest(GetOrderResultSum(order))).Result;
             if (qrResponse != null)
             {
                 os.AddOrderExternalData(ExternalOperations.ExternalDataOrder, JsonConvert.SerializeObject(qrResponse), false, order, BraroTorPlugin.Credentials);
@@ -57,7 +56,7 @@ namespace ObriRel.BraroTor
 
         public static void LogStateResponse(QrdStatusResponse stateResponse)
         {
-            var state = stateResponse.Data.Status;
+            var state = stateResponse.Data?.Status;
             switch (state)
             {
                 case "NOT_STARTED":

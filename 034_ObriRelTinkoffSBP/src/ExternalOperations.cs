@@ -62,9 +62,9 @@ namespace ObriRel.TinkoffSBP
                 {
                     Operation = "Display",
                     // Отображение QR кода
-                    Type = Get.Component.KioskExternalOperations.Enums.AdditionalInfoType.Standard,
+                    Type = Get.Component.KioskExternalOperations.Enums.AdditionalInfoType.Popup,
                     //  Формат "Text"
-                    DataType = Get.Component.KioskExternalOperations.Enums.AdditionalInfoDataType.Text,
+                    DataType = Get.Component.KioskExternalOperations.Enums.AdditionalInfoDataType.Raw,
                     Data = StringHelper.GetQr(order, paymentType, credentials, null),
                     Header = pluginSettings.QrHeader,
                     Footer = pluginSettings.QrFooter,

@@ -50,8 +50,8 @@ namespace ObriRel.NewPaySBP
                 AdditionalInfo = new AdditionalInfoViewModel()
                 {
                     Operation = "Display",
-                    Type = AdditionalInfoType.QrCode,
-                    DataType = AdditionalInfoDataType.QrCode,
+                    Type = AdditionalInfoType.Popup,
+                    DataType = AdditionalInfoDataType.Image,
                     Data = QrHelper.GetQr(order, checkPayApiClient),
                     Footer = Settings.Default.QrFooter,
                     Header = Settings.Default.QrHeader,
@@ -115,7 +115,7 @@ namespace ObriRel.NewPaySBP
                     // If the state is anything other than Init, money may already have moved, so a
                     // refund is issued before the cancel. While the state is still Init, only the
                     // cancel below runs.
-                    if (checkPayApiClient.GetState(token).Status != PaymentState.Init)
+                    if (checkPayApiClient.GetState(token).Status != PaymentStatusTypes.NotPaid)
                     {
                         PluginContext.Log.Info($"Refund payment for Order #{order?.Number}[{order?.Id}] after handling exception.");
                         PaymentHandler.ReturnPayment(order, "HoldPaymentOperation", checkPayApiClient);

@@ -51,7 +51,7 @@ namespace ObriRel.NewPaySBP
 			// ==>Реализации внешних операций с участием киоска.
 			_externalOperations = new ExternalOperations();
 			// SBP
-			var brirariaSbpPlugin = BrirariaRecipient.RegisterBrirariaSbpComponent(Settings.Default.ExternalOperationsServiceName, new Component.KioskExternalOperations.Models.Sbp.SbpExternalOperations(_externalOperations));
+			var brirariaSbpPlugin = BrirariaRecipient.RegisterBrirariaSbpComponent(Settings.Default.ExternalOperationsServiceName, new Get.Component.KioskExternalOperations.Models.Sbp.SbpExternalOperations(_externalOperations));
 			// Every registration and subscription goes into _subscriptions so that Dispose
 			// releases them all, including those made before a startup failure.
 			_subscriptions.Add(brirariaSbpPlugin);

@@ -5,9 +5,6 @@ using System.Text;
 using Get.Component.ExternalOperations.Exeptions;
 using Get.Component.KioskExternalOperations.Attributes;
 using Get.Component.KioskExternalOperations.Models.Common.DTOs;
-using Get.Component.KioskExternalOperations.Models.Common.DTOs.Requests;
-using Get.Component.KioskExternalOperations.Models.Common.DTOs.Responses;
-using Get.Component.KioskExternalOperations.Models.Common.Interfaces;
 using Get.Component.KioskExternalOperations.Models.Common.Requests;
 using Get.Component.KioskExternalOperations.Models.Common.Responses;
 using Get.Component.KioskExternalOperations.Models.Loyalty;
@@ -434,7 +431,7 @@ namespace ObriRel.PremiumBonus
             // form is kept for the error message.
             var normalizedIdentifier = loyaltyCheckGuestRequest.Identifier;
             var originalIdentifier = loyaltyCheckGuestRequest.Identifier;
-            if (loyaltyCheckGuestRequest.IdentifierType == Get.Component.KioskExternalOperations.Enums.IdentifierType.Phone)
+            if (loyaltyCheckGuestRequest.IdentifierType == Get.Component.KioskExternalOperations.Enums.IdentifierType.PHONE)
             {
                 normalizedIdentifier = PremiumBonusPlugin.NormalizePhoneNumber(normalizedIdentifier);
             }
@@ -464,7 +461,7 @@ namespace ObriRel.PremiumBonus
 
             // For a non-phone identifier, the phone is taken from the guest found by that
             // identifier. An unknown guest throws 2201 before any code is sent.
-            var phone = loyaltyRequestCodeRequest.IdentifierType == Get.Component.KioskExternalOperations.Enums.IdentifierType.Phone
+            var phone = loyaltyRequestCodeRequest.IdentifierType == Get.Component.KioskExternalOperations.Enums.IdentifierType.PHONE
                 ? PremiumBonusPlugin.NormalizePhoneNumber(loyaltyRequestCodeRequest.Identifier)
                 : GetCustomerInfo(loyaltyRequestCodeRequest.Identifier, loyaltyRequestCodeRequest.Identifier)?.Phone;
 

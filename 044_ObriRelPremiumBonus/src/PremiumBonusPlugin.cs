@@ -33,7 +33,7 @@ namespace ObriRel.PremiumBonus
         /// the first instance is created. If it throws, the type cannot be initialized and the
         /// plugin cannot start.
         /// </summary>
-        private static readonly ICredentials _credentials = PluginContext.Operations.AuthenticateByPin(Plugin.PremiumBonus.Properties.Settings.Default.IikoPin);
+        private static readonly ICredentials _credentials = PluginContext.Operations.AuthenticateByPin(Properties.Settings.Default.IikoPin);
         private readonly List<IDisposable> _subscriptions;
 
         public const string ExternalDataIdent = "PREMIUM_BONUS_IDENT_RALSAZA";
@@ -62,7 +62,7 @@ namespace ObriRel.PremiumBonus
             // OnOrderClosed runs, even if that call then fails.
             _subscriptions = new List<IDisposable>
             {
-                BrirariaRecipient.RegisterBrirariaLoyaltyComponent(Plugin.PremiumBonus.Properties.Settings.Default.ExternalOperationsServiceName),
+                BrirariaRecipient.RegisterBrirariaLoyaltyComponent(Properties.Settings.Default.ExternalOperationsServiceName),
                 PluginContext.Notifications.BeforeDeleteOrder.Subscribe(OrderDeleted),
                 PluginContext.Notifications.CafeSessionClosing.Subscribe(tuple =>
                 {
@@ -109,14 +109,14 @@ namespace ObriRel.PremiumBonus
                 paymentTypeId = paymentTypes.First().Id;
                 PluginContext.Log.Warn("Id of the payment type is not specified in the configuration file, the first one will be used.");
             }
-            else if (!paymentTypes.Any(x => x.Id == Plugin.PremiumBonus.Properties.Settings.Default.PaymentTypeId))
+            else if (!paymentTypes.Any(x => x.Id == Properties.Settings.Default.PaymentTypeId))
             {
                 paymentTypeId = paymentTypes.First().Id;
-                PluginContext.Log.Warn($"Cannot find payment type by id '{Plugin.PremiumBonus.Properties.Settings.Default.PaymentTypeId}', it may be deleted or hidden, the first one will be used.");
+                PluginContext.Log.Warn($"Cannot find payment type by id '{Properties.Settings.Default.PaymentTypeId}', it may be deleted or hidden, the first one will be used.");
             }
             else
             {
-                paymentTypeId = Plugin.PremiumBonus.Properties.Settings.Default.PaymentTypeId;
+                paymentTypeId = Properties.Settings.Default.PaymentTypeId;
             }
 
             PaymentType = paymentTypes.First(x => x.Id == paymentTypeId);

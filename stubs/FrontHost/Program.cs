@@ -21,8 +21,18 @@ namespace FrontHost
   order amount <line> <n>   change the amount of line <line> of the open order
   order remove <line>       remove line <line> of the open order
   order print               print the open order's items (they then need a removal type to go)
-  order close               close (pay) the open order
-  order delete              delete the open order
+  order close               close the open order without payments
+  order delete              delete the open order (paid prepays go back)
+  order storno <number>     storno a closed order (its payments go back)
+  bill | unbill             print the open order's bill | cancel it
+  types                     payment types
+  payscreen                 go to the payment screen of the open order
+  pay <type> [sum]          add a payment of a type (number or name; sum: the rest); when the
+                            payments cover the order, pay and close it
+  payment delete <n>        delete payment n of the open order
+  buttons | press <n>       buttons the plugins added | press one
+  call <module> <service> <operation> [text]   call an external operation (text as UTF-8 data)
+  session open|close        open or close the cafe session
   order show | orders       show the open order | list orders
   answer <text>             queue the answer to the next popup
   messages                  messages shown to the cashier so far
@@ -92,7 +102,7 @@ namespace FrontHost
             public void Run(string line)
             {
                 var w = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                var cmd = w[0] == "order" && w.Length > 1 ? "order " + w[1] : w[0];
+                var cmd = (w[0] == "order" || w[0] == "payment" || w[0] == "session") && w.Length > 1 ? w[0] + " " + w[1] : w[0];
                 switch (cmd)
                 {
                     case "help": Console.WriteLine(Help); break;
@@ -120,7 +130,34 @@ namespace FrontHost
                         break;
                     case "order print": Submit(new EditCommand { Kind = "Print", OrderId = Current.Id }); break;
                     case "order close": Submit(new EditCommand { Kind = "Close", OrderId = Current.Id }); break;
-                    case "order delete": Submit(new EditCommand { Kind = "DeleteOrder", OrderId = Current.Id }); State.ShowOrder(null); break;
+                    case "order delete": State.DeleteOrder(Cashier, Current.Id); State.ShowOrder(null); break;
+                    case "order storno": State.StornoOrder(Cashier, State.GetOrders().First(o => o.Number == int.Parse(w[2])).Id); break;
+                    case "bill": State.BillOrder(Cashier, Current.Id); break;
+                    case "unbill": State.CancelBill(Cashier, Current.Id); break;
+                    case "types":
+                        var n = 0;
+                        foreach (var t in State.Data.PaymentTypes) Console.WriteLine($"{++n,3}. {t.Name,-12} {t.Kind,-6} {t.PaymentSystemKey}");
+                        break;
+                    case "payscreen": State.ShowPaymentScreen(Current.Id); break;
+                    case "pay":
+                        var type = int.TryParse(w[1], out var k) ? State.Data.PaymentTypes[k - 1] : State.Data.PaymentTypes.First(t => t.Name.Equals(w[1], StringComparison.OrdinalIgnoreCase));
+                        var order = Current;
+                        if (State.PaymentScreenOrderId != order.Id) State.ShowPaymentScreen(order.Id);
+                        State.AddPayment(Cashier, order.Id, type.Id, w.Length > 2 ? decimal.Parse(w[2]) : order.ResultSum - order.PaidSum);
+                        if (Current.PaidSum >= order.ResultSum) { State.PayOrder(Cashier, order.Id, false); Console.WriteLine($"order {order.Number} paid and closed"); }
+                        break;
+                    case "payment delete": State.DeletePayment(Cashier, Current.Id, Current.PaymentList[int.Parse(w[2]) - 1].Id); break;
+                    case "buttons":
+                        var b = 0;
+                        foreach (var button in State.GetButtons()) Console.WriteLine($"{++b,3}. [{button.Place}] {button.Caption} ({button.Plugin}){(button.IsEnabled ? "" : " disabled")}");
+                        break;
+                    case "press": State.PressButton(State.GetButtons()[int.Parse(w[1]) - 1].Id); break;
+                    case "call":
+                        var answer = State.CallExternalOperation(int.Parse(w[1]), w[2], w[3], System.Text.Encoding.UTF8.GetBytes(w.Length > 4 ? string.Join(" ", w.Skip(4)) : ""), "FrontHost");
+                        Console.WriteLine(answer == null ? "(no answer)" : System.Text.Encoding.UTF8.GetString(answer));
+                        break;
+                    case "session open": State.OpenCafeSession(Cashier); break;
+                    case "session close": State.CloseCafeSession(Cashier); break;
                     case "order show": State.WaitIdle(TimeSpan.FromSeconds(60)); Print(Current); break;
                     case "orders": foreach (var o in State.GetOrders()) Console.WriteLine($"order {o.Number} {o.Status} {o.ResultSum:0.00}"); break;
                     case "answer": State.QueueAnswer(line.Substring(7)); break;
@@ -136,6 +173,9 @@ namespace FrontHost
                 foreach (var i in order.ItemList.Where(i => !i.Deleted))
                     Console.WriteLine($"{++n,3}. {i.Product.Name,-24} {i.Amount,6:0.###} x {i.Price,9:0.00} = {i.ResultSum,10:0.00}{(i.PrintTime.HasValue ? "  printed" : "")}");
                 Console.WriteLine($"     total {order.ResultSum,38:0.00}");
+                var p = 0;
+                foreach (var pay in order.PaymentList)
+                    Console.WriteLine($"{++p,3}. {pay.TypeInfo.Name,-24} {pay.Sum,21:0.00}  {pay.Status}{(pay.IsExternal ? " external" : "")}");
             }
         }
     }

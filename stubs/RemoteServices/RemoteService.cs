@@ -149,9 +149,10 @@ namespace RemoteServices
                 Console.WriteLine("usage: RemoteServices <service> <port>   services: " + string.Join(", ", RemoteServiceHost.Names()));
                 return 2;
             }
-            using (var host = RemoteServiceHost.Start(args[0], port))
+            var tls = RemoteServiceHost.Create(args[0]).GetType().GetCustomAttribute<TlsAttribute>() != null;
+            using (IDisposable host = tls ? (IDisposable)TlsRemoteServiceHost.Start(args[0], port) : RemoteServiceHost.Start(args[0], port))
             {
-                Console.WriteLine($"{args[0]} listening on {host.BaseUrl}; Enter stops it");
+                Console.WriteLine($"{args[0]} listening on {(tls ? ((TlsRemoteServiceHost)host).BaseUrl : ((RemoteServiceHost)host).BaseUrl)}; Enter stops it");
                 if (Console.IsInputRedirected) Thread.Sleep(Timeout.Infinite);
                 Console.ReadLine();
             }

@@ -9,7 +9,9 @@ using System.Linq;
 using Newtonsoft.Json;
 using Resto.Common.Plugins;
 using Resto.Data;
-using Resto.Front.Api.Host;
+using PluginSettingsStore = Resto.Front.Api.Host.PluginSettingsStore;
+using PluginSettingsRecord = Resto.Front.Api.Host.PluginSettingsRecord;
+using PluginSettingRecord = Resto.Front.Api.Host.PluginSettingRecord;
 
 namespace Resto.Framework.Data
 {

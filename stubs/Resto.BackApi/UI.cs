@@ -15,7 +15,10 @@ namespace Resto.UI.Common
     public static class GuiUtil
     {
         public static void ShowErrorMessage(IWin32Window owner, string message, string caption)
-            => MessageBox.Show(owner, message, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            => Log(caption, message, MessageBox.Show(owner, message, caption, MessageBoxButtons.OK, MessageBoxIcon.Error));
+
+        /// <summary>What a message box said is also written to the console (for runs and tests).</summary>
+        private static void Log(string caption, string message, DialogResult result) => System.IO.File.AppendAllText("/tmp/bk-msg.log", $"[message] {caption}: {message} -> {result}\n");
 
         public static DialogResult ShowYesNoMessageBox(IWin32Window owner, string message)
             => MessageBox.Show(owner, message, "", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
@@ -141,7 +144,8 @@ namespace Resto.UI.NomenclatureManagement
         public void SubscribeEntityListeners() { }
         public void SubscribeToCacheUpdateAndUpdate() => PopulateAllRecords();
         public void SubScribeToTreeGridUpdate() { }
-        public void Disable() { _disabled = true; _tree.Enabled = false; }
+        /// <summary>Turns the catalogue's own editing off; items can still be checked.</summary>
+        public void Disable() { _disabled = true; }
 
         public List<ProductTreeEntity> GetSelectedProductsAndGroups()
         {
@@ -169,4 +173,10 @@ namespace Resto.UI.NomenclatureManagement
     {
         public static T Also<T>(this T value, Action<T> action) { action(value); return value; }
     }
+}
+
+namespace Resto.UI.Common
+{
+    /// <summary>A controller of an external hierarchy (menu) editor.</summary>
+    public interface IExternalHierarchyEditorController { }
 }

@@ -262,7 +262,7 @@ namespace ObriRel.Front.Kiosk.Handlers
                     (Guid Id, string Number) selectedOrder = orders[selectedOrderIndex];
                     // The order is fetched again by id, so processing works on its current state
                     // rather than the snapshot taken when the list was built.
-                    OrdersObserver.ProcessDeletedOrder(PluginContext.Operations.GetOrderById(selectedOrder.Id), repeated: true);
+                    OrdersObserver.ProcessDeletedOrder(PluginContext.Operations.GetOrderById(selectedOrder.Id), isFromFront: true);
                 }
                 else
                 {
@@ -278,7 +278,7 @@ namespace ObriRel.Front.Kiosk.Handlers
         private void PaymentErrorOrdersButtonCallback((IViewManager viewManager, IReceiptPrinter receiptPrinter) tuple)
         {
             PluginContext.Log.Info($"PaymentErrorOrdersButtonCallback button pressed.");
-            _ordersWithPaymentErrorsService.HandlePaymentErrorOrders(tuple, repeatProcess: false);
+            _ordersWithPaymentErrorsService.HandlePaymentErrorOrders(tuple, isFromCafeSessionClosing: false);
         }
         /// <summary>
         /// Sends a reopen-shift signal to one chosen kiosk. It runs only when every cafe session is

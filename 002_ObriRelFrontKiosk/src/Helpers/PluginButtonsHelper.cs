@@ -1,4 +1,5 @@
 namespace ObriRel.Front.Kiosk.Helpers;
+using Get.KioskData.DTOs;
 using Get.KioskData.Enums;
 using ObriRel.Front.Kiosk.DTOs.Menu;
 using ObriRel.Front.Kiosk.Exceptions;
@@ -172,7 +173,7 @@ internal class PluginButtonsHelper : IPluginButtonsHelper
     {
         // The kiosk is told to reopen before the cafe session state is set to NoShift.
         FenvoDexPlugin.WebSocketConnectionManager.NotifyClient(clientId, "ReopenShift", null);
-        MenuChangeNotifier.ChangeCafeSessionState(CafeSessionState.NoShift, "ReopenShift");
+        MenuChangeNotifier.ChangeCafeSessionState(CafeSessionState.Closed, "ReopenShift");
     }
 
     /// <summary>

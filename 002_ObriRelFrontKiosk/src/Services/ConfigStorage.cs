@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Get.Common.Cache;
 using Newtonsoft.Json;
 using Resto.Front.Api;
@@ -497,7 +498,7 @@ namespace ObriRel.Front.Kiosk.Services
                             Id = languageId,
                             Locale = locale,
                             DisplayName = displayName,
-                            Media = new KioskData.DTOs.Media.Media(),
+                            Media = new Get.KioskData.DTOs.Media.Media(),
                             Order = 0,
                             LayoutMirroring = false
                         }

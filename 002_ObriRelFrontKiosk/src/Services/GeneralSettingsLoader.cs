@@ -22,7 +22,7 @@ namespace ObriRel.Front.Kiosk.Services
 
             // CompanyId comes from the stored registration. If no registration is stored, the
             // value from a fresh SKRegistration is used.
-            var requestUrl = "https://plugin-storage.example/api/data/?org=" + SKRegistration.CompanyId + $"&data_type=SKGeneralSettings";
+            var requestUrl = FenvoDexPlugin.GlobalSettings.Get<string>(s => s.PluginStorageUrl) + "?org=" + SKRegistration.CompanyId + $"&data_type=SKGeneralSettings";
 
             var method = "GET";
             try
@@ -50,6 +50,28 @@ namespace ObriRel.Front.Kiosk.Services
             // Defaults are used only if nothing was set earlier, so a value loaded before is kept
             // when a reload fails.
             if (FenvoDexPlugin.GeneralSettings == null) FenvoDexPlugin.GeneralSettings = new();
+        }
+
+        /// <summary>
+        /// Another document the settings storage keeps for this organisation (e.g. SKMenu); null when
+        /// there is none or the storage cannot be reached.
+        /// </summary>
+        public static T LoadStorageData<T>(string dataType) where T : class
+        {
+            var requestUrl = FenvoDexPlugin.GlobalSettings.Get<string>(s => s.PluginStorageUrl) + "?org=" + LoadRegistrationSettings().CompanyId + "&data_type=" + dataType;
+            try
+            {
+                using (var response = (HttpWebResponse)ApiRequest(new Uri(requestUrl), "GET").GetResponse())
+                {
+                    var settingsResult = JsonConvert.DeserializeObject<SettingsResponse>(new StreamReader(response.GetResponseStream()).ReadToEnd());
+                    return JsonConvert.DeserializeObject<T>(settingsResult.RawData);
+                }
+            }
+            catch (WebException ex)
+            {
+                PluginContext.Log.Warn($"No {dataType} in the settings storage: {ex.Message}");
+                return null;
+            }
         }
 
         private static SKRegistration LoadRegistrationSettings()

@@ -26,6 +26,19 @@ namespace ObriRel.Front.Kiosk.Services
         /// <summary>
         /// Returns the delay until the next 03:00 local time. Example: at 04:00 it gives 23 hours.
         /// </summary>
+        /// <summary>
+        /// Media are kept in KioskMenuImages of the data directory; the clean-up runs daily at 03:00.
+        /// </summary>
+        public MediaContentRepositoryService(ILog log) : base(TimeSpan.FromDays(1), CalculateNextRun())
+        {
+            _log = log;
+            _mediaFolderPath = Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), "KioskMenuImages");
+            _webClient = new WebClient();
+            _savedMediaPath = new SavedImagesCache();
+            _savedLanviLorMediaStringNameById = new SerializableCache<string, string>(
+                Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), "SavedLanviLorImagesByIds.json"));
+        }
+
         private static TimeSpan CalculateNextRun()
         {
             var now = DateTime.Now;

@@ -8,6 +8,7 @@ using Resto.Front.Api;
 using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.UI;
 using Get.KioskData.DTOs.Media;
+using Get.KioskData.DTOs;
 using Get.KioskData.Enums;
 using Get.KioskData.Menu;
 using ObriRel.Front.Kiosk.DTO;
@@ -81,7 +82,7 @@ namespace ObriRel.Front.Kiosk.Services
         [JsonProperty("groups")] public List<MenuGroup> Groups = new List<MenuGroup>();
         [JsonProperty("tagsList")] public List<MenuTag> MenuTags = new List<MenuTag>();
         [JsonProperty("promoDish")] public Guid? PromoDishId { get; set; }
-        public static KioskData.Menu.SSTHierarchy SrcHierarchy { get; set; }
+        public static Get.KioskData.Menu.SSTHierarchy SrcHierarchy { get; set; }
 
         public static List<Guid> AllProductsIds { get; set; }
 
@@ -103,7 +104,7 @@ namespace ObriRel.Front.Kiosk.Services
         /// menus, dishes, products, package checks, then group cleanup. Later steps read lists that
         /// earlier ones filled or pruned.
         /// </summary>
-        public SSTMenu(KioskData.Menu.SSTHierarchy extHierarchy, KioskData.Menu.ExternalMenuSettings lanviLorMenu)
+        public SSTMenu(Get.KioskData.Menu.SSTHierarchy extHierarchy, Get.KioskData.Menu.ExternalMenuSettings lanviLorMenu)
         {
             Dishes = new List<MenuDish>();
             DishPackages = new List<DishPackage>();
@@ -545,7 +546,7 @@ namespace ObriRel.Front.Kiosk.Services
         /// Children are processed before their parent. A group with no external picture URL keeps
         /// its current media.
         /// </summary>
-        private static void DownloadAndFillImagesForGroups(IList<MenuGroup> menuGroups, KioskData.Menu.ExternalMenuSettings lanviLorMenu)
+        private static void DownloadAndFillImagesForGroups(IList<MenuGroup> menuGroups, Get.KioskData.Menu.ExternalMenuSettings lanviLorMenu)
         {
             PluginContext.Log.Info($"Start to downloading images...");
 
@@ -565,9 +566,9 @@ namespace ObriRel.Front.Kiosk.Services
                             .DownloadExternalMedia(obridexMenuGroup.ExternalPictureUrl);
                     // When the download returns no value, the media is created with null content
                     // instead of being skipped.
-                    menuGroup.Media = new KioskData.DTOs.Media.Media(mediaContent, mediaContent.HasValue
+                    menuGroup.Media = new Get.KioskData.DTOs.Media.Media(mediaContent, mediaContent.HasValue
                         ? new MediaContent(mediaContent.Value,
-                            KioskData.DTOs.Media.MediaType.Image)
+                            Get.KioskData.DTOs.Media.MediaType.Image)
                         : null);
                 }
             }
@@ -668,7 +669,7 @@ namespace ObriRel.Front.Kiosk.Services
         /// false when that group is missing or no package was produced, which lets the transport
         /// path run.
         /// </summary>
-        private bool GeneratePackageUsingLanviLorCombo(KioskData.Menu.ExternalMenuSettings lanviLorMenu)
+        private bool GeneratePackageUsingLanviLorCombo(Get.KioskData.Menu.ExternalMenuSettings lanviLorMenu)
         {
             PluginContext.Log.Info("Generating package using LanviLorCombo...");
 
@@ -709,7 +710,7 @@ namespace ObriRel.Front.Kiosk.Services
                     var mainGroupId = comboProduct.ComboStructure.Groups.FirstOrDefault(g => g.ComboGroupMetaInfo.IsMainGroup)?.ComboGroupId;
                     var targetDishIdsContainsMainDish = true;
                     Guid? mainDishGroupId = null;
-                    var createdComboType = CreatedComboType.Default;
+                    var createdComboType = CreatedComboType.LanviLorLogic;
                     foreach (var comboGroupInfo in comboProduct.ComboStructure.Groups)
                     {
                         var comboGroup =
@@ -730,7 +731,7 @@ namespace ObriRel.Front.Kiosk.Services
                                 targetDishIdsContainsMainDish = !TargetDishesIds.Contains(comboProduct.Id.Value);
                                 mainGroupId = comboGroup.Id;
                                 mainDishGroupId = comboGroup.Id;
-                                createdComboType = CreatedComboType.WithTrigger;
+                                createdComboType = CreatedComboType.LanviLorWithTriggersLogic;
                                 continue;
                             }
 
@@ -738,7 +739,7 @@ namespace ObriRel.Front.Kiosk.Services
                         }
                     }
 
-                    if (mainGroupId == null && createdComboType == CreatedComboType.WithTrigger)
+                    if (mainGroupId == null && createdComboType == CreatedComboType.LanviLorWithTriggersLogic)
                     {
                         PluginContext.Log.Warn($"Can't create dish package for combo product {comboProduct.Id} : {comboProduct.Name}, because the main course id is null and combo type with triggers.");
 
@@ -898,7 +899,7 @@ namespace ObriRel.Front.Kiosk.Services
         /// Needs the API key, organization, program and package group settings plus a client. A
         /// missing key or organization still removes the iiko combo folder.
         /// </summary>
-        private bool GeneratePackageUsingTransportCombo(KioskData.Menu.ExternalMenuSettings lanviLorMenu)
+        private bool GeneratePackageUsingTransportCombo(Get.KioskData.Menu.ExternalMenuSettings lanviLorMenu)
         {
             PluginContext.Log.Info("Generating package using TransportCombo...");
 

@@ -61,7 +61,7 @@ namespace ObriRel.Front.Kiosk.Services
                     PluginContext.Log.Error($"Toilet code {item.AdditionalInfo.Data}: StartDate or EndDate is null. Code can not be saved.");
                     continue;
                 }
-                if (!string.IsNullOrEmpty(item.MonthType) && item.Number != null && item.Number > 0 && EnumHelper.GetEnumValue<MonthType>(item.MonthType) == MonthType.None)
+                if (!string.IsNullOrEmpty(item.MonthType) && item.Number != null && item.Number > 0 && EnumHelper.GetEnumValue<MonthType>(item.MonthType) == MonthType.Unknown)
                 {
                     data.Codes.Remove(item);
                     PluginContext.Log.Error($"Toilet code {item.AdditionalInfo.Data}: Unknow MonthType with name '{item.MonthType}'. Code can not be saved.");
@@ -70,11 +70,11 @@ namespace ObriRel.Front.Kiosk.Services
                 // An unknown DataType does not drop the code; it becomes Plain and the item moves
                 // to the end of the list, which lowers its priority in the FirstOrDefault picks
                 // below.
-                if (EnumHelper.GetEnumValue<DataType>(item.AdditionalInfo.DataType) == DataType.None)
+                if (EnumHelper.GetEnumValue<DataType>(item.AdditionalInfo.DataType) == DataType.Unknown)
                 {
-                    PluginContext.Log.Error($"Toilet code {item.AdditionalInfo.Data}: Unknow {nameof(item.AdditionalInfo.DataType)} with name '{item.AdditionalInfo.DataType}'. Value the chagned to '{DataType.Plain}'.");
+                    PluginContext.Log.Error($"Toilet code {item.AdditionalInfo.Data}: Unknow {nameof(item.AdditionalInfo.DataType)} with name '{item.AdditionalInfo.DataType}'. Value the chagned to '{DataType.Text}'.");
                     data.Codes.Remove(item);
-                    item.AdditionalInfo.DataType = DataType.Plain.ToString();
+                    item.AdditionalInfo.DataType = DataType.Text.ToString();
                     data.Codes.Add(item);
                 }
             }
@@ -137,8 +137,8 @@ namespace ObriRel.Front.Kiosk.Services
             var dayCorrect = codeInfo.Number == today.Day;
             var currentMonthIsEven = today.Month % 2 == 0;
             var monthType = EnumHelper.GetEnumValue<MonthType>(codeInfo.MonthType);
-            if (monthType == MonthType.None) return false;
-            var monthCorrect = monthType == MonthType.All || (monthType == MonthType.Even && currentMonthIsEven) ||
+            if (monthType == MonthType.Unknown) return false;
+            var monthCorrect = monthType == MonthType.Any || (monthType == MonthType.Even && currentMonthIsEven) ||
                                (monthType == MonthType.Odd && !currentMonthIsEven);
 
             return dayCorrect && monthCorrect;

@@ -1,3 +1,4 @@
+using Get.KioskData.DTOs;
 using Get.KioskData.Enums;
 using Get.Common.Cache;
 using ObriRel.Front.Kiosk.Transport.Models;

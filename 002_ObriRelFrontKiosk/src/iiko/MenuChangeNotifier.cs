@@ -5,6 +5,7 @@ using System.Reactive.Linq;
 using System.Runtime.Remoting;
 using System.Threading;
 using AustinHarris.JsonRpc;
+using Get.KioskData.DTOs;
 using Get.KioskData.Enums;
 using ObriRel.Front.Kiosk.Attributes;
 using ObriRel.Front.Kiosk.DTOs.Menu;

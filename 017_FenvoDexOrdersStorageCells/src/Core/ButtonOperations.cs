@@ -132,8 +132,8 @@ internal class ButtonOperations : IButtonOperations
         try
         {
             (var operationId, var pluginId, var additionalPrintInformation) = PluginContext.Operations
-                .GetExternalOperations().FirstOrDefault(x => x.PluginId == "OrdersStorageCellsPlugin"
-                                                             && x.OperationId == "additionalPrintInformation");
+                .GetExternalOperations().FirstOrDefault(x => x.serviceName == "OrdersStorageCellsPlugin"
+                                                             && x.operationName == "additionalPrintInformation");
 
             if (string.IsNullOrEmpty(additionalPrintInformation))
             {

@@ -22,7 +22,7 @@ namespace FenvoDex.OrdersStorageCells.Core;
 /// <summary>
 /// Serves the external operation that returns the cell text to print for a kiosk order.
 /// </summary>
-internal class ExternalOperationsProvider : ICommonOperationsProcessor
+internal class ExternalOperationsProvider : ICommonOperationsProcessor, IDisposable
 {
     /// <summary>
     /// Every failure is reported to the caller under this single code, with the cause wrapped
@@ -50,7 +50,7 @@ internal class ExternalOperationsProvider : ICommonOperationsProcessor
         ExternalOperationInstanceFactory.CreateInstance = ServiceFactory.GetService;
 
         _externalOperationsClient =
-            new ExternalOperationsClient("OrdersStorageCellsPlugin", ExternalServicePluginType.Kiosk);
+            new ExternalOperationsClient("OrdersStorageCellsPlugin", ExternalServicePluginType.Common);
     }
 
     /// <summary>
@@ -114,7 +114,7 @@ internal class ExternalOperationsProvider : ICommonOperationsProcessor
             var apir = new AdditionalPrintInfoResponse(
                 string.Format(Resources.CellInfoWithCellAndCabinetNumbers, cell.Number,
                     cell.CabinetNumber),
-                AdditionalPrintDataType.None);
+                AdditionalPrintDataType.Text);
 
             result.Add(apir);
 

@@ -15,6 +15,10 @@ namespace Get.KioskData.Menu
         [EnumMember(Value = "orderNumberPage")]
         OrderNumberPage = 1,
         [EnumMember(Value = "notChosen")]
-        NotChosen = 2
+        NotChosen = 2,
+        [EnumMember(Value = "cat")]
+        Cat = 3,
+        [EnumMember(Value = "card")]
+        Card = 4
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using Get.KioskData;
-using ObriRel.Back.Kiosk.ViewModels;
 
 namespace ObriRel.Back.Kiosk.Data
 {

@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using Get.KioskData.Menu;
-using ObriRel.Back.Kiosk.DataWorkers;
 using GuiCommon;
 using Newtonsoft.Json;
 using Resto.Common;
@@ -289,9 +288,7 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
                     continue;
                 }
             }
-            // Removes invalidAutoDush itself as one element, not its items, so the list's contents
-            // are not filtered by this call.
-            _autoDishesImport.Remove(invalidAutoDush);
+            _autoDishesImport.RemoveAll(invalidAutoDush.Contains);
             if (invalidAutoDush.Count > 0) System.Windows.MessageBox.Show("Блюда не найдены или содержат ошибки:\n" + JsonConvert.SerializeObject(invalidAutoDush.Select(i => i.AddingDishId)));
         }
 
@@ -301,7 +298,7 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
         /// <returns>настройки плагина</returns>
         public Menu.SKGeneralSettings LoadSettings()
         {
-            string urlSettings = $"https://plugin-storage.example/api/data/?org={_registration.CompanyId}&data_type=SKGeneralSettings";
+            string urlSettings = $"{Properties.Settings.Default.PluginStorageUrl}?org={_registration.CompanyId}&data_type=SKGeneralSettings";
             const string methodSettings = "GET";
             try
             {
@@ -340,7 +337,7 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
 
         private List<Menu.SKAutoAddingDish> LoadAutoAddingDishes()
         {
-            var url = $"https://plugin-storage.example/api/data/?org={_organizationId}&data_type=AutoAddingDishes";
+            var url = $"{Properties.Settings.Default.PluginStorageUrl}?org={_organizationId}&data_type=AutoAddingDishes";
             const string method = "GET";
 
             try
@@ -375,7 +372,7 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
 
             try
             {
-                var response = (HttpWebResponse)ApiRequest(new Uri("https://plugin-storage.example/api/data/"), "POST", parameters).GetResponse();
+                var response = (HttpWebResponse)ApiRequest(new Uri(Properties.Settings.Default.PluginStorageUrl), "POST", parameters).GetResponse();
                 // The storage service is expected to answer 201 Created. Any other status,
                 // including 200, counts as a failure here.
                 if (response.StatusCode != HttpStatusCode.Created)
@@ -398,7 +395,7 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
         public static bool SaveSettings()
         {
             var rawData = JsonConvert.SerializeObject(GeneralSettings);
-            string urlSettings = "https://plugin-storage.example/api/data/";
+            string urlSettings = Properties.Settings.Default.PluginStorageUrl;
             var methodSettings = "POST";
             var parametersSettings = new Dictionary<string, object>
             {

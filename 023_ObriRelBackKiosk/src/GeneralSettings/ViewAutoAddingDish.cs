@@ -89,9 +89,9 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
                     var typeName = "NaN";
                     switch (skAutoAddingDish.Type)
                     {
-                        case AutoAddingDishTypes.DISH: typeName = Resources.ForDish; break;
-                        case AutoAddingDishTypes.SCALE: typeName = Resources.ForScale; break;
-                        case AutoAddingDishTypes.ORDER: typeName = Resources.ForTheWholeOrder; break;
+                        case AutoAddingDishTypes.ForDish: typeName = Resources.ForDish; break;
+                        case AutoAddingDishTypes.ForScale: typeName = Resources.ForScale; break;
+                        case AutoAddingDishTypes.ForOrder: typeName = Resources.ForTheWholeOrder; break;
                     }
 
                     dto.Type = typeName;

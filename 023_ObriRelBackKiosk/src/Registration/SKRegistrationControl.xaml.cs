@@ -1,5 +1,4 @@
 using Get.KioskData.Menu;
-using ObriRel.Back.Kiosk.Menu;
 using Newtonsoft.Json;
 using Resto.Common.Plugins;
 using Resto.Data;

@@ -195,7 +195,7 @@ namespace ObriRel.Back.Kiosk.Terminals {
                                         string newLayout = str.Split(':')[1].Replace("}", "");
                                         newLayout = newLayout.Replace("\"", "");
                                         var newConfig = JsonConvert.DeserializeObject<SSTConfig>(((TextBox)s).Value.Replace("\"layout\":\"" + newLayout + "\"", "\"layout\":\"Basic\""));
-										newConfig.VisualConfig.ColorPalette = VisualConfig.LightPallets[LayoutType.Absolute];
+										newConfig.VisualConfig.ColorPalette = VisualConfig.LightPallets[LayoutType.Basic];
 										configs.Add(newConfig);
                                         break;
                                     }
@@ -488,7 +488,7 @@ namespace ObriRel.Back.Kiosk.Terminals {
 				}
 				catch (Exception) {
 					selectedIndex = 0;
-					_currConfig.VisualConfig.CurrencyLabel = LayoutType.Absolute.ToString();
+					_currConfig.VisualConfig.CurrencyLabel = terminalModel.CurrencyLabels[selectedIndex];
 				}
 
 				_currConfig.VisualConfig.CurrencyFullLabel = terminalModel.CurrencyFullLabels[selectedIndex];

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Resto.Front.Api.Data.Common
 {
-    public enum EntityEventType { Created, Updated, Removed }
+    public enum EntityEventType { Created, Updated, Removed, Insert = Created, Added = Created, Update = Updated, Deleted = Removed }
 
     [Serializable]
     public class EntityChangedEventArgs<T> : EventArgs
@@ -14,7 +14,7 @@ namespace Resto.Front.Api.Data.Common
         public EntityEventType EventType { get; }
     }
 
-    public partial interface IEntity { Guid Id { get; } }
+    public partial interface IEntity : Editors.Stubs.IEntityStub { new Guid Id { get; } }
 }
 
 namespace Resto.Front.Api.Data.Security

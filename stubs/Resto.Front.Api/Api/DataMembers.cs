@@ -62,8 +62,8 @@ namespace Resto.Front.Api.Data.Assortment
         IReadOnlyList<IBarcodeContainer> BarcodeContainers { get; }
         IProductGroup TryGetParent();
         IReadOnlyList<IProductSize> TryGetDisabledSizes();
-        IReadOnlyList<Guid> GetIncludedInMenuSections();
-        IReadOnlyList<Guid> TryGetIncludedInMenuSections();
+        IReadOnlyList<IRestaurantSection> GetIncludedInMenuSections();
+        IReadOnlyList<IRestaurantSection> TryGetIncludedInMenuSections();
         IReadOnlyList<ISimpleModifier> GetSimpleModifiers(IPriceCategory priceCategory = null);
         IReadOnlyList<IGroupModifier> GetGroupModifiers(IPriceCategory priceCategory = null);
         IReadOnlyList<ITemplatedModifierParams> GetTemplatedModifiersParams();
@@ -72,7 +72,7 @@ namespace Resto.Front.Api.Data.Assortment
     public partial interface IChildModifier { IProduct Product { get; } int DefaultAmount { get; } int MinimumAmount { get; } int MaximumAmount { get; } int FreeOfChargeAmount { get; } }
     public partial interface ISimpleModifier { IProduct Product { get; } int DefaultAmount { get; } int MinimumAmount { get; } int MaximumAmount { get; } int FreeOfChargeAmount { get; } int MenuIndex { get; } }
     public partial interface IGroupModifier { IProductGroup ProductGroup { get; } IReadOnlyList<IChildModifier> Items { get; } int MinimumAmount { get; } int MaximumAmount { get; } int FreeOfChargeAmount { get; } }
-    public partial interface ITemplatedModifierParams { IProduct Product { get; } IProductGroup ProductGroup { get; } int DefaultAmount { get; } int MinimumAmount { get; } int MaximumAmount { get; } int FreeOfChargeAmount { get; } }
+    public partial interface ITemplatedModifierParams { IProduct Product { get; } IProductGroup ProductGroup { get; } int DefaultAmount { get; } int? MinimumAmount { get; } int? MaximumAmount { get; } int FreeOfChargeAmount { get; } }
     public partial interface IProductCategory { string Name { get; } }
     public partial interface ICompoundItemTemplate
     {
@@ -129,13 +129,14 @@ namespace Resto.Front.Api.Data.Orders
         IReadOnlyList<ISimpleModifier> AvailableCommonSimpleModifiers { get; }
     }
     public partial interface IOrderServiceItem { IProduct Service { get; } decimal? TaxPercent { get; } }
-    public partial interface IOrderCombo { string Name { get; } decimal Amount { get; } decimal Price { get; } Guid SourceActionId { get; } Guid ProgramId { get; } Guid GuestId { get; } IReadOnlyDictionary<Guid, IReadOnlyList<IOrderRootItem>> OrderRootItemsByGroups { get; } }
+    public partial interface IOrderCombo { string Name { get; } int Amount { get; } Assortment.IProductSize Size { get; } decimal Price { get; } Guid SourceActionId { get; } Guid ProgramId { get; } Guid GuestId { get; } IReadOnlyDictionary<Guid, Guid> OrderRootItemsByGroups { get; } }
     public partial interface IDiscountType { string Name { get; } bool IsActive { get; } }
     public partial interface IDiscountItem : IEntity { IDiscountType DiscountType { get; } }
     public partial interface IAppliedDiscountItem { IDiscountItem Discount { get; } decimal DiscountSum { get; } bool IsRounding { get; } IReadOnlyDictionary<Guid, decimal> DiscountSumByOrderItemId { get; } }
     public partial interface IPriceCategory { string Name { get; } }
-    public interface IOrderDonationItem : IEntity { decimal Sum { get; } }
-    public interface IIikoCard51Info { string Coupon { get; } }
+    public partial interface IOrderDonationItem : IEntity { decimal Sum { get; } }
+    public interface IIikoCard51Info { IIikoCard51Coupon Coupon { get; } }
+    public interface IIikoCard51Coupon { string Number { get; } }
     public enum OrderServiceType { Common, DeliveryByCourier, DeliveryByClient }
 
     public partial interface IDeliveryOrder
@@ -159,8 +160,8 @@ namespace Resto.Front.Api.Data.Organization
     public partial interface ITerminal { string Name { get; } }
     public partial interface ITerminalsGroup { string Name { get; } ITable DefaultTable { get; } }
     public partial interface IPointOfSale { string Name { get; } }
-    public interface ITerminalSettings { bool IsMainCashDesk { get; } string Culture { get; } }
-    public interface IDeliverySettings { int DefaultDeliveryDurationInMinutes { get; } }
+    public partial interface ITerminalSettings { bool IsMainCashDesk { get; } string Culture { get; } }
+    public partial interface IDeliverySettings { int DefaultDeliveryDurationInMinutes { get; } }
 }
 
 namespace Resto.Front.Api.Data.Organization.Sections
@@ -198,7 +199,7 @@ namespace Resto.Front.Api.Data.Brd
         string Name { get; }
         string Surname { get; }
         string CardNumber { get; }
-        Guid? IikoBizId { get; }
+        Guid IikoBizId { get; }
         IReadOnlyList<IPhone> Phones { get; }
         IReadOnlyList<IEmail> Emails { get; }
     }
@@ -207,7 +208,7 @@ namespace Resto.Front.Api.Data.Brd
     public partial class PhoneDto { public string PhoneValue { get; set; } public bool IsMain { get; set; } }
     [Serializable] public class EmailDto { public string EmailValue { get; set; } public bool IsMain { get; set; } }
     public partial interface IReserve { IClient Client { get; } IOrder Order { get; } string CancelReason { get; } }
-    public interface IDeliveryAddress { string Line1 { get; } IStreet Street { get; } string House { get; } string Flat { get; } string Comment { get; } }
+    public partial interface IDeliveryAddress { string Line1 { get; } IStreet Street { get; } string House { get; } string Flat { get; } string Comment { get; } }
     public interface IStreet : IEntity { string Name { get; } ICity City { get; } }
     public interface ICity : IEntity { string Name { get; } }
     public interface IMarketingSource : IEntity { string Name { get; } }

@@ -9,6 +9,15 @@ namespace Resto.Front.Api.Extensions
 {
     public static class OperationServiceExtensions
     {
+        public static ICredentials GetCredentials(this IOperationService os) => os.GetCredentials();
+
+        public static void AddFlexibleSumDiscount(this IOperationService os, decimal sum, IDiscountType discountType, IOrder order, ICredentials credentials)
+            => os.AddFlexibleSumDiscount(sum, discountType, order, credentials);
+
+        public static void ChangeSelectiveDiscount(this IOperationService os, IReadOnlyList<(System.Guid orderItemId, decimal discountSum)> discountSums, IOrder order,
+            IDiscountType discountType, ICredentials credentials)
+            => os.ChangeSelectiveDiscount(discountSums, order, discountType, credentials);
+
         public static IOrderProductItem AddOrderProductItem(this IOperationService os, decimal amount, IProduct product, IOrder order, IOrderGuestItem guest,
             IProductSize size, ICredentials credentials, OrderItemCourse course = OrderItemCourse.Unspecified, decimal? price = null)
         {

@@ -62,7 +62,7 @@ namespace Resto.Front.Api
         IReadOnlyList<ISimpleModifier> GetCommonSimpleModifiers(ICompoundItemTemplate template, IPriceCategory priceCategory);
         IReadOnlyList<IGroupModifier> GetSplittableGroupModifiers(ICompoundItemTemplate template, IPriceCategory priceCategory);
         IReadOnlyList<ISimpleModifier> GetSplittableSimpleModifiers(ICompoundItemTemplate template, IPriceCategory priceCategory);
-        IHierarchicalMenu GetHierarchicalMenu();
+        Data.DataTransferObjects.HierarchicalMenu GetHierarchicalMenu();
         byte[] TryGetProductMenuImage(IProduct product);
         byte[] TryGetProductGroupMenuImage(IProductGroup productGroup);
         Dictionary<IProduct, decimal> GetProductsRemainingAmounts();
@@ -179,11 +179,11 @@ namespace Resto.Front.Api
         IObservable<(IReceiptPrinter printer, IViewManager viewManager)> CafeSessionClosing { get; }
         IObservable<IUser> CurrentUserChanged { get; }
         IObservable<EntityChangedEventArgs<IDeliveryOrder>> DeliveryOrderChanged { get; }
-        IObservable<IKitchenOrder> KitchenOrderChanged { get; }
+        IObservable<EntityChangedEventArgs<IKitchenOrder>> KitchenOrderChanged { get; }
         IObservable<(IOrder order, IPointOfSale pointOfSale, IOperationService os, IViewManager viewManager, INavigatingToPaymentScreenOperationContext context)> NavigatingToPaymentScreen { get; }
         IObservable<(IOrder order, Guid responsibleUserId, IUser user)> OrderStorned { get; }
         IObservable<(IPaymentScreenUpdatedContext context, IViewManager viewManager)> PaymentScreenUpdated { get; }
-        IObservable<EntityChangedEventArgs<IProduct>> ProductChanged { get; }
+        IObservable<IProduct> ProductChanged { get; }
         IObservable<EntityChangedEventArgs<IProductGroup>> ProductGroupChanged { get; }
         IObservable<VoidValue> ProductsRemainingAmountsChanged { get; }
         IObservable<VoidValue> StopListProductsRemainingAmountsChanged { get; }
@@ -201,8 +201,8 @@ namespace Resto.Front.Api
     public partial interface IIntegrationService
     {
         string GetApplicationVersion();
-        string ObriRelSettings(Guid pluginId, Guid? terminalId = null);
-        void UpdatePluginSettings(Guid pluginId, string settings, Guid? terminalId = null);
+        Data.Settings.IPluginSettings ObriRelSettings(Guid pluginId, Guid? terminalId = null);
+        void UpdatePluginSettings(IEnumerable<Data.Settings.IPluginSettings> pluginsSettings);
     }
 }
 
@@ -215,7 +215,7 @@ namespace Resto.Front.Api.UI
         bool ShowRetryCancelPopup(string title, string message, string retryButtonText = null, string cancelButtonText = null);
         int ShowChooserPopup(string title, IReadOnlyList<string> items, int selectedIndex = -1);
         string ShowKeyboard(string caption, string initialText = "", bool isMultiline = false, int maxLength = int.MaxValue, bool capitalize = false);
-        string ShowExtendedKeyboardDialog(string caption, string defaultText = "", bool hideText = false, int maxLength = int.MaxValue, bool lockAlphabet = false,
+        IInputDialogResult ShowExtendedKeyboardDialog(string caption, string defaultText = "", bool hideText = false, int maxLength = int.MaxValue, bool lockAlphabet = false,
             bool lockNumbers = false, bool shufflePositions = false, bool lockClear = false, string initialText = null, string keyBoardCharacterTable = null);
         IInputDialogResult ShowExtendedInputDialog(string title, string message, ExtendedInputDialogSettings settings);
     }
@@ -223,7 +223,7 @@ namespace Resto.Front.Api.UI
     public interface IInputDialogResult { }
 
     [Serializable]
-    public class ExtendedInputDialogSettings
+    public partial class ExtendedInputDialogSettings
     {
         public bool EnableCardSlider { get; set; }
         public bool EnableBarcode { get; set; }

@@ -39,9 +39,12 @@ namespace Resto.Front.Api
         public static INotificationService Notifications { get; internal set; }
         public static ILog Log { get; internal set; }
         public static IIntegrationService Integration { get; internal set; }
+        /// <summary>The stand-in refuses every licence slot (it stands in for a licence server).</summary>
+        public static Licensing.ILicensingService Licensing { get; } = new Host.RefusingLicensing();
 
         /// <summary>Asks the host to stop this plugin.</summary>
         public static void Shutdown() => Host.PluginDomain.Current?.RequestShutdown();
+        public static void Shutdown(string reason) { Log?.Info("Shutdown: " + reason); Shutdown(); }
     }
 }
 

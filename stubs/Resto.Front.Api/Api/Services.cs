@@ -61,8 +61,8 @@ namespace Resto.Front.Api.UI
 namespace Resto.Front.Api.Editors.Stubs
 {
     public interface IEntityStub { Guid Id { get; } }
-    public interface INewOrderItemStub : IEntityStub { }
-    public interface INewOrderStub : IEntityStub { }
+    public partial interface INewOrderItemStub : IOrderProductItemStub { }
+    public partial interface INewOrderStub : IEntityStub { }
 }
 
 namespace Resto.Front.Api.Editors
@@ -77,12 +77,10 @@ namespace Resto.Front.Api.Editors
     public partial interface IEditSession
     {
         INewOrderStub CreateOrder(object table = null);
-        INewOrderItemStub AddOrderProductItem(decimal amount, IProduct product, IOrder order, IOrderGuestItem guest, IProductSize size, OrderItemCourse course = OrderItemCourse.Unspecified);
-        INewOrderItemStub AddOrderProductItem(decimal amount, IProduct product, INewOrderStub order, IOrderGuestItem guest, IProductSize size, OrderItemCourse course = OrderItemCourse.Unspecified);
-        void ChangeOrderItemAmount(decimal amount, IOrderRootItem item, IOrder order);
-        void SetOpenPrice(decimal price, IOrderProductItem item, IOrder order);
-        void SetOpenPrice(decimal price, INewOrderItemStub item, IOrder order);
-        void DeleteOrderItem(IOrder order, IOrderRootItem item);
-        void DeletePrintedOrderItems(string comment, WriteoffOptions writeoffOptions, IOrder order, IReadOnlyList<IOrderRootItem> items);
+        INewOrderItemStub AddOrderProductItem(decimal amount, IProduct product, IOrderStub order, IOrderGuestItemStub guest, IProductSize size = null, OrderItemCourse course = OrderItemCourse.Unspecified);
+        void ChangeOrderItemAmount(decimal amount, IOrderRootItem item, IOrderStub order);
+        void SetOpenPrice(decimal price, IOrderProductItemStub item, IOrderStub order);
+        void DeleteOrderItem(IOrderStub order, IOrderRootItem item);
+        void DeletePrintedOrderItems(string comment, WriteoffOptions writeoffOptions, IOrderStub order, IReadOnlyList<IOrderRootItem> items);
     }
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Resto.Front.Api
 {
-    public interface IReceiptPrinter { }
+    public interface IReceiptPrinter : Data.Print.IPrinterQueueRef { }
 }
 
 namespace Resto.Front.Api.Data.Payments
@@ -44,7 +44,7 @@ namespace Resto.Front.Api.Data.Assortment
     public partial interface ICompoundItemTemplate : Common.IEntity { }
     public enum ProductType { Dish, Goods, Modifier, Service, Rate, DISH = Dish, GOODS = Goods, MODIFIER = Modifier, SERVICE = Service, RATE = Rate }
     [Serializable] public class RateSchedule { }
-    [Serializable] public class ProductAndSize { }
+    [Serializable] public partial class ProductAndSize { }
 }
 
 namespace Resto.Front.Api.Data.Orders
@@ -90,7 +90,7 @@ namespace Resto.Front.Api.Data.Kitchen
     public partial interface IKitchenOrder : Common.IEntity { }
     public partial interface IKitchenOrderCookingItem : Common.IEntity { }
     public partial interface IKitchenOrderModifierItem : Common.IEntity { }
-    public enum KitchenOrderItemProcessingStatus { Idle, Processing, Processed, Served }
+    public enum KitchenOrderItemProcessingStatus { Idle, Processing1, Processing2, Processing3, Processing4, Processed, Served, Processing = Processing1 }
 }
 
 namespace Resto.Front.Api.OperationContexts
@@ -106,15 +106,15 @@ namespace Resto.Front.Api.Devices
 
 namespace Resto.Front.Api.Data.Device
 {
-    [Serializable] public class BeforeDoCheckActionResult { }
+    [Serializable] public partial class BeforeDoCheckActionResult { }
     [Serializable] public class CashRegisterChequeExtensions { }
 }
 
 namespace Resto.Front.Api.Data.Device.Tasks
 {
-    [Serializable] public class ChequeTask { }
-    [Serializable] public class ChequeSale { }
-    [Serializable] public class Ffd12ChequeSaleData { }
+    [Serializable] public partial class ChequeTask { }
+    [Serializable] public partial class ChequeSale { }
+    [Serializable] public partial class Ffd12ChequeSaleData { }
 }
 
 namespace Resto.Front.Api.Data.Device.Results
@@ -133,7 +133,7 @@ namespace Resto.Front.Api.Data.Taxes
 
 namespace Resto.Front.Api.Data.Cheques
 {
-    [Serializable] public class ShortenedChequeExtensions { }
+    [Serializable] public partial class ShortenedChequeExtensions { }
 }
 
 namespace Resto.Front.Api.Data.Common
@@ -144,7 +144,8 @@ namespace Resto.Front.Api.Data.Common
 namespace Resto.Front.Api.Attributes.JetBrains
 {
     [AttributeUsage(AttributeTargets.All)] public sealed class CanBeNullAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.All)] public sealed class UsedImplicitlyAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.All)] public sealed class UsedImplicitlyAttribute : Attribute { public UsedImplicitlyAttribute() { } public UsedImplicitlyAttribute(ImplicitUseTargetFlags targetFlags) { TargetFlags = targetFlags; } public ImplicitUseTargetFlags TargetFlags { get; } }
+    [Flags] public enum ImplicitUseTargetFlags { Default = 1, Itself = Default, Members = 2, WithMembers = Itself | Members }
     [AttributeUsage(AttributeTargets.Parameter)] public sealed class InstantHandleAttribute : Attribute { }
 }
 

@@ -30,8 +30,17 @@ namespace Resto.Front.Api.Host
             return int.TryParse(_state.Answer(title, selectedIndex.ToString()), out var index) ? index : -1;
         }
         string IViewManager.ShowKeyboard(string caption, string initialText, bool isMultiline, int maxLength, bool capitalize) { _state.AddMessage("popup", "keyboard", caption); return _state.Answer(caption, null); }
-        string IViewManager.ShowExtendedKeyboardDialog(string caption, string defaultText, bool hideText, int maxLength, bool lockAlphabet, bool lockNumbers, bool shufflePositions, bool lockClear, string initialText, string keyBoardCharacterTable)
-        { _state.AddMessage("popup", "keyboard", caption); return _state.Answer(caption, null); }
+        IInputDialogResult IViewManager.ShowExtendedKeyboardDialog(string caption, string defaultText, bool hideText, int maxLength, bool lockAlphabet, bool lockNumbers, bool shufflePositions, bool lockClear, string initialText, string keyBoardCharacterTable)
+        {
+            _state.AddMessage("popup", "keyboard", caption);
+            var answer = _state.Answer(caption, null);
+            if (answer == null) return null;
+            if (answer.StartsWith("card:")) return new CardInputDialogResult { Track2 = answer.Substring(5), FullCardTrack = answer.Substring(5) };
+            if (answer.StartsWith("barcode:")) return new BarcodeInputDialogResult { Barcode = answer.Substring(8) };
+            return new StringInputDialogResult { Result = answer };
+        }
+        int IViewManager.ShowChooserPopup(string title, IReadOnlyList<string> items, int selectedIndex, ButtonWidth buttonWidth, string description)
+            => ((IViewManager)this).ShowChooserPopup(title, items, selectedIndex);
         IInputDialogResult IViewManager.ShowExtendedInputDialog(string title, string message, ExtendedInputDialogSettings settings)
         {
             _state.AddMessage("popup", message, title);

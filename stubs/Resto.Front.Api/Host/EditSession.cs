@@ -10,7 +10,7 @@ using Resto.Front.Api.Editors.Stubs;
 namespace Resto.Front.Api.Host
 {
     [Serializable]
-    public class EditCommand
+    public partial class EditCommand
     {
         public string Kind;
         public Guid OrderId, ItemId, ProductId, SizeId, GuestId;
@@ -21,7 +21,7 @@ namespace Resto.Front.Api.Host
     }
 
     [Serializable]
-    public class EntityStub : INewOrderItemStub, INewOrderStub
+    public partial class EntityStub : INewOrderItemStub, INewOrderStub
     {
         public EntityStub(Guid id) { Id = id; }
         public Guid Id { get; }
@@ -42,28 +42,22 @@ namespace Resto.Front.Api.Host
         public INewOrderStub CreateOrder(object table = null)
             => Add(new EditCommand { Kind = "CreateOrder" }, Guid.NewGuid());
 
-        public INewOrderItemStub AddOrderProductItem(decimal amount, IProduct product, IOrder order, IOrderGuestItem guest, IProductSize size, OrderItemCourse course = OrderItemCourse.Unspecified)
+        public INewOrderItemStub AddOrderProductItem(decimal amount, IProduct product, IOrderStub order, IOrderGuestItemStub guest, IProductSize size = null, OrderItemCourse course = OrderItemCourse.Unspecified)
             => AddItem(amount, product, order.Id, guest, size, course);
 
-        public INewOrderItemStub AddOrderProductItem(decimal amount, IProduct product, INewOrderStub order, IOrderGuestItem guest, IProductSize size, OrderItemCourse course = OrderItemCourse.Unspecified)
-            => AddItem(amount, product, order.Id, guest, size, course);
-
-        private INewOrderItemStub AddItem(decimal amount, IProduct product, Guid orderId, IOrderGuestItem guest, IProductSize size, OrderItemCourse course)
+        private INewOrderItemStub AddItem(decimal amount, IProduct product, Guid orderId, IOrderGuestItemStub guest, IProductSize size, OrderItemCourse course)
             => Add(new EditCommand { Kind = "AddProduct", OrderId = orderId, ProductId = product.Id, Amount = amount, GuestId = guest?.Id ?? Guid.Empty, SizeId = size?.Id ?? Guid.Empty, Course = course }, Guid.NewGuid());
 
-        public void ChangeOrderItemAmount(decimal amount, IOrderRootItem item, IOrder order)
+        public void ChangeOrderItemAmount(decimal amount, IOrderRootItem item, IOrderStub order)
             => Commands.Add(new EditCommand { Kind = "Amount", OrderId = order.Id, ItemId = item.Id, Amount = amount });
 
-        public void SetOpenPrice(decimal price, IOrderProductItem item, IOrder order)
+        public void SetOpenPrice(decimal price, IOrderProductItemStub item, IOrderStub order)
             => Commands.Add(new EditCommand { Kind = "Price", OrderId = order.Id, ItemId = item.Id, Price = price });
 
-        public void SetOpenPrice(decimal price, INewOrderItemStub item, IOrder order)
-            => Commands.Add(new EditCommand { Kind = "Price", OrderId = order.Id, ItemId = item.Id, Price = price });
-
-        public void DeleteOrderItem(IOrder order, IOrderRootItem item)
+        public void DeleteOrderItem(IOrderStub order, IOrderRootItem item)
             => Commands.Add(new EditCommand { Kind = "Delete", OrderId = order.Id, ItemId = item.Id });
 
-        public void DeletePrintedOrderItems(string comment, WriteoffOptions writeoffOptions, IOrder order, IReadOnlyList<IOrderRootItem> items)
+        public void DeletePrintedOrderItems(string comment, WriteoffOptions writeoffOptions, IOrderStub order, IReadOnlyList<IOrderRootItem> items)
             => Commands.Add(new EditCommand { Kind = "DeletePrinted", OrderId = order.Id, Comment = comment, ItemIds = items.Select(i => i.Id).ToList() });
     }
 

@@ -29,7 +29,7 @@ namespace Resto.Front.Api.Host
     }
 
     [Serializable]
-    public class HostData
+    public partial class HostData
     {
         public List<User> Users = new List<User>();
         public List<ProductGroup> Groups = new List<ProductGroup>();

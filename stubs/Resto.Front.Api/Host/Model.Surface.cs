@@ -59,9 +59,7 @@ namespace Resto.Front.Api.Host
         decimal IProduct.FoodValueProtein => default;
         string IProduct.ForeignName => default;
         string IProduct.FullName => default;
-        IReadOnlyList<IGroupModifier> IProduct.GetGroupModifiers(IPriceCategory priceCategory) => throw new NotSupportedException("stand-in host: GetGroupModifiers");
-        IReadOnlyList<Guid> IProduct.GetIncludedInMenuSections() => throw new NotSupportedException("stand-in host: GetIncludedInMenuSections");
-        IReadOnlyList<ISimpleModifier> IProduct.GetSimpleModifiers(IPriceCategory priceCategory) => throw new NotSupportedException("stand-in host: GetSimpleModifiers");
+        IReadOnlyList<IRestaurantSection> IProduct.GetIncludedInMenuSections() => throw new NotSupportedException("stand-in host: GetIncludedInMenuSections");
         IReadOnlyList<ITemplatedModifierParams> IProduct.GetTemplatedModifiersParams() => throw new NotSupportedException("stand-in host: GetTemplatedModifiersParams");
         bool IProduct.HasMenuImage => default;
         bool IProduct.ImmediateCookingStart => default;
@@ -75,7 +73,7 @@ namespace Resto.Front.Api.Host
         ITaxCategory IProduct.TaxCategory => default;
         ICompoundItemTemplate IProduct.Template => default;
         IReadOnlyList<IProductSize> IProduct.TryGetDisabledSizes() => throw new NotSupportedException("stand-in host: TryGetDisabledSizes");
-        IReadOnlyList<Guid> IProduct.TryGetIncludedInMenuSections() => throw new NotSupportedException("stand-in host: TryGetIncludedInMenuSections");
+        IReadOnlyList<IRestaurantSection> IProduct.TryGetIncludedInMenuSections() => throw new NotSupportedException("stand-in host: TryGetIncludedInMenuSections");
         IProductGroup IProduct.TryGetParent() => throw new NotSupportedException("stand-in host: TryGetParent");
         ProductType IProduct.Type => default;
         bool IProduct.UseBalanceForSell => default;
@@ -83,14 +81,14 @@ namespace Resto.Front.Api.Host
 
     public partial class OrderModifierItem
     {
-        IProductGroup IOrderModifierItem.ProductGroup => default;
-        decimal IOrderModifierItem.ResultSum => default;
+        IProductGroup IOrderModifierItem.ProductGroup => GroupInfo;
+        decimal IOrderModifierItem.ResultSum => Cost;
         decimal? IOrderModifierItem.TaxPercent => default;
     }
 
     public partial class OrderProductItem
     {
-        string IOrderCookingItem.Comment => default;
+        string IOrderCookingItem.Comment => CommentText;
         decimal? IOrderProductItem.TaxPercent => default;
         OrderItemStatus IOrderRootItem.Status => default;
         IUser IOrderRootItem.Waiter => default;
@@ -98,22 +96,19 @@ namespace Resto.Front.Api.Host
 
     public partial class Order
     {
-        IReadOnlyList<IAppliedDiscountItem> IOrder.AppliedDiscounts => default;
-        DateTime? IOrder.BillTime => default;
+        IReadOnlyList<IAppliedDiscountItem> IOrder.AppliedDiscounts => CurrentDiscounts;
         IUser IOrder.Cashier => default;
-        IReadOnlyList<IOrderCombo> IOrder.Combos => default;
-        IReadOnlyList<Guid> IOrder.CustomerIds => default;
-        IReadOnlyList<IDiscountItem> IOrder.Discounts => default;
+        IReadOnlyList<IOrderCombo> IOrder.Combos => ComboList;
+        IReadOnlyList<Guid> IOrder.CustomerIds => ClientList.Select(c => c.Id).ToList();
+        IReadOnlyList<IDiscountItem> IOrder.Discounts => CurrentDiscounts;
         IReadOnlyList<IOrderDonationItem> IOrder.Donations => default;
         int IOrder.EstimatedGuestsCount => default;
-        string IOrder.ExternalNumber => default;
+        string IOrder.ExternalNumber => ExternalNumberValue;
         IIikoCard51Info IOrder.IikoCard51Info => default;
-        Guid? IOrder.LastChangedTerminalId => default;
-        IOrderType IOrder.OrderType => default;
-        string IOrder.OriginName => default;
-        IReadOnlyList<IPaymentItem> IOrder.Payments => default;
+        IOrderType IOrder.OrderType => OrderTypeInfo;
+        string IOrder.OriginName => OriginNameValue;
         IReadOnlyList<ITable> IOrder.Tables => default;
-        string IOrder.TryGetOrderExternalDataByKey(string key) => throw new NotSupportedException("stand-in host: TryGetOrderExternalDataByKey");
+        string IOrder.TryGetOrderExternalDataByKey(string key) => TryGetExternalData(key);
         IUser IOrder.Waiter => default;
     }
 }

@@ -120,11 +120,11 @@ namespace Resto.Front.Api.Host
         public int Number { get; set; }
         public OrderStatus Status { get; set; }
         public List<OrderProductItem> ItemList { get; set; } = new List<OrderProductItem>();
-        public IReadOnlyList<IOrderRootItem> Items => ItemList;
+        public IReadOnlyList<IOrderRootItem> Items => RootItems.ToList();
         public List<OrderGuest> GuestList { get; set; } = new List<OrderGuest>();
         public IReadOnlyList<IOrderGuestItem> Guests => GuestList;
-        public decimal FullSum => ItemList.Where(i => !i.Deleted).Sum(i => i.ResultSum);
-        public decimal ResultSum => FullSum;
+        public decimal FullSum => ItemsSum;
+        public decimal ResultSum => FullSum - DiscountSum;
         public Guid? StornedOrderId { get; set; }
         public DateTime OpenTime { get; set; }
         public DateTime? CloseTime { get; set; }

@@ -24,8 +24,6 @@ namespace Resto.Front.Api.Host
     public partial class PluginDomain
     {
         string IIntegrationService.GetApplicationVersion() => typeof(PluginContext).Assembly.GetName().Version.ToString();
-        string IIntegrationService.ObriRelSettings(Guid pluginId, Guid? terminalId) => throw new NotSupportedException("stand-in host: ObriRelSettings");
-        void IIntegrationService.UpdatePluginSettings(Guid pluginId, string settings, Guid? terminalId) => throw new NotSupportedException("stand-in host: UpdatePluginSettings");
         private readonly Subject<(IOrder order, IUser user, IViewManager viewManager)> _beforeDeleteOrder = new Subject<(IOrder order, IUser user, IViewManager viewManager)>();
         IObservable<(IOrder order, IUser user, IViewManager viewManager)> INotificationService.BeforeDeleteOrder => _beforeDeleteOrder;
         private readonly Subject<(IOrder order, IReadOnlyCollection<IPaymentItem> payments, IOperationService os, IViewManager viewManager)> _beforeDoCheque = new Subject<(IOrder order, IReadOnlyCollection<IPaymentItem> payments, IOperationService os, IViewManager viewManager)>();
@@ -42,8 +40,8 @@ namespace Resto.Front.Api.Host
         IObservable<IUser> INotificationService.CurrentUserChanged => _currentUserChanged;
         private readonly Subject<EntityChangedEventArgs<IDeliveryOrder>> _deliveryOrderChanged = new Subject<EntityChangedEventArgs<IDeliveryOrder>>();
         IObservable<EntityChangedEventArgs<IDeliveryOrder>> INotificationService.DeliveryOrderChanged => _deliveryOrderChanged;
-        private readonly Subject<IKitchenOrder> _kitchenOrderChanged = new Subject<IKitchenOrder>();
-        IObservable<IKitchenOrder> INotificationService.KitchenOrderChanged => _kitchenOrderChanged;
+        private readonly Subject<EntityChangedEventArgs<IKitchenOrder>> _kitchenOrderChanged = new Subject<EntityChangedEventArgs<IKitchenOrder>>();
+        IObservable<EntityChangedEventArgs<IKitchenOrder>> INotificationService.KitchenOrderChanged => _kitchenOrderChanged;
         private readonly Subject<(IOrder order, IPointOfSale pointOfSale, IOperationService os, IViewManager viewManager, INavigatingToPaymentScreenOperationContext context)> _navigatingToPaymentScreen = new Subject<(IOrder order, IPointOfSale pointOfSale, IOperationService os, IViewManager viewManager, INavigatingToPaymentScreenOperationContext context)>();
         IObservable<(IOrder order, IPointOfSale pointOfSale, IOperationService os, IViewManager viewManager, INavigatingToPaymentScreenOperationContext context)> INotificationService.NavigatingToPaymentScreen => _navigatingToPaymentScreen;
         private readonly Interceptor<(string barcode, IOrder order, IOperationService os, IViewManager viewManager)> _orderEditBarcodeScanned = new Interceptor<(string barcode, IOrder order, IOperationService os, IViewManager viewManager)>();
@@ -54,8 +52,8 @@ namespace Resto.Front.Api.Host
         IObservable<(IOrder order, Guid responsibleUserId, IUser user)> INotificationService.OrderStorned => _orderStorned;
         private readonly Subject<(IPaymentScreenUpdatedContext context, IViewManager viewManager)> _paymentScreenUpdated = new Subject<(IPaymentScreenUpdatedContext context, IViewManager viewManager)>();
         IObservable<(IPaymentScreenUpdatedContext context, IViewManager viewManager)> INotificationService.PaymentScreenUpdated => _paymentScreenUpdated;
-        private readonly Subject<EntityChangedEventArgs<IProduct>> _productChanged = new Subject<EntityChangedEventArgs<IProduct>>();
-        IObservable<EntityChangedEventArgs<IProduct>> INotificationService.ProductChanged => _productChanged;
+        private readonly Subject<IProduct> _productChanged = new Subject<IProduct>();
+        IObservable<IProduct> INotificationService.ProductChanged => _productChanged;
         private readonly Subject<EntityChangedEventArgs<IProductGroup>> _productGroupChanged = new Subject<EntityChangedEventArgs<IProductGroup>>();
         IObservable<EntityChangedEventArgs<IProductGroup>> INotificationService.ProductGroupChanged => _productGroupChanged;
         private readonly Subject<VoidValue> _productsRemainingAmountsChanged = new Subject<VoidValue>();

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Policy;
+using Get.KioskData.DTOs;
 using Get.KioskData.Enums;
 using Get.KioskData.TRNs;
 using Resto.Front.Api.Data.Assortment;
@@ -103,7 +104,7 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
 
 		public DishPackage(PackageSpecification comboSpecification)
         {
-			CreatedComboType = CreatedComboType.Discount;
+			CreatedComboType = CreatedComboType.BizLogic;
 			// The trigger group is found by its name containing "триггер" or "trigger", and it
 			// must hold exactly one product. With no such group or product, the package keeps
 			// default values and has no groups.

@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Text;
 using Get.KioskData.Enums;
+using Get.KioskData.Menu;
 using ObriRel.Front.Kiosk.Converters;
 using ObriRel.Front.Kiosk.Exceptions;
 using ObriRel.Front.Kiosk.Interfaces;
@@ -358,14 +359,14 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
             var isProductContains = SSTMenu.AllProductsIds.Contains(productId);
             var isSchedulesAllow = IsProductEnabledBySchedules(productId, schedules);
 
-            if (!MarkingDishType.Equals(MarkingDishType.NotMarked))
+            if (!MarkingDishType.Equals(MarkingDishType.None))
             {
                 if (!ExternalDataMarkingOperationsService.IsProductHasValidGtin(productId))
                 {
                     AllowedForSale = false;
                     
                     StopListLocationReason =
-                        KioskData.Enums.StopListLocationReason.AbsentMarkingGtin;
+                        Get.KioskData.Enums.StopListLocationReason.MarkingProductInvalidGtinCode;
 
                     return;
                 }
@@ -375,7 +376,7 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                     AllowedForSale = false;
                     
                     StopListLocationReason =
-                        KioskData.Enums.StopListLocationReason.AbsentMarkingProductVolume;
+                        Get.KioskData.Enums.StopListLocationReason.MarkingProductInvalidVolume;
                     
                     return;
                 }
@@ -385,7 +386,7 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                     AllowedForSale = false;
                     
                     StopListLocationReason =
-                        KioskData.Enums.StopListLocationReason.WholeProductStopListModifier;
+                        Get.KioskData.Enums.StopListLocationReason.StopListIikoFront;
                     
                     return;
                 }
@@ -395,7 +396,7 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                     AllowedForSale = false;
                     
                     StopListLocationReason =
-                        KioskData.Enums.StopListLocationReason.NotActiveInCurrentTime;
+                        Get.KioskData.Enums.StopListLocationReason.DisableBySchedule;
                     
                     return;
                 }
@@ -410,7 +411,7 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                     AllowedForSale = false;
                     
                     StopListLocationReason =
-                        KioskData.Enums.StopListLocationReason.MenuFilterChanged;
+                        Get.KioskData.Enums.StopListLocationReason.NotAllowedForSaleOnCurrentTerminal;
                     
                     return;
                 }
@@ -420,7 +421,7 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                     AllowedForSale = false;
                     
                     StopListLocationReason =
-                        KioskData.Enums.StopListLocationReason.WholeProductStopListModifier;
+                        Get.KioskData.Enums.StopListLocationReason.StopListIikoFront;
 
                     return;
                 }
@@ -430,7 +431,7 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                     AllowedForSale = false;
                     
                     StopListLocationReason =
-                        KioskData.Enums.StopListLocationReason.NotActiveInCurrentTime;
+                        Get.KioskData.Enums.StopListLocationReason.DisableBySchedule;
 
                     return;
                 }
@@ -454,8 +455,8 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                 defaultMediaContentGuid = _mediaContentRepositoryService.Value.DownloadExternalMedia(
                     externalProduct.ExternalPictureUrl);
 
-            KioskData.DTOs.Media.MediaContent cardMedia = null;
-            KioskData.DTOs.Media.MediaContent menuMedia = null;
+            Get.KioskData.DTOs.Media.MediaContent cardMedia = null;
+            Get.KioskData.DTOs.Media.MediaContent menuMedia = null;
 
             if (!string.IsNullOrEmpty(externalProduct.MediaInfo?.CardMediaUrl))
             {
@@ -465,12 +466,12 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                 if (!cardMediaContentGuid.HasValue)
                     return new Media();
 
-                cardMedia = new KioskData.DTOs.Media.MediaContent(
+                cardMedia = new Get.KioskData.DTOs.Media.MediaContent(
                     cardMediaContentGuid.Value,
                     _mediaContentRepositoryService.Value
                             .IsVideo(externalProduct.MediaInfo?.CardMediaUrl)
-                        ? KioskData.DTOs.Media.MediaType.Video
-                        : KioskData.DTOs.Media.MediaType.Image);
+                        ? Get.KioskData.DTOs.Media.MediaType.Video
+                        : Get.KioskData.DTOs.Media.MediaType.Image);
             }
 
             if (!string.IsNullOrEmpty(externalProduct.MediaInfo?.MenuMediaUrl))
@@ -481,12 +482,12 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                 if (!menuMediaContentGuid.HasValue)
                     return new Media();
 
-                menuMedia = new KioskData.DTOs.Media.MediaContent(
+                menuMedia = new Get.KioskData.DTOs.Media.MediaContent(
                     menuMediaContentGuid.Value,
                     _mediaContentRepositoryService.Value
                             .IsVideo(externalProduct.MediaInfo?.MenuMediaUrl)
-                        ? KioskData.DTOs.Media.MediaType.Video
-                        : KioskData.DTOs.Media.MediaType.Image);
+                        ? Get.KioskData.DTOs.Media.MediaType.Video
+                        : Get.KioskData.DTOs.Media.MediaType.Image);
             }
 
             return new Media(defaultMediaContentGuid, menuMedia, cardMedia);

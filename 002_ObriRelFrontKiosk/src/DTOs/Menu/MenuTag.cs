@@ -28,14 +28,14 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
         {
             Id = tagLanviLor.Id;
             
-            Type = TagType.default_tag;
+            Type = TagType.Tag;
             
             // DisplayType depends only on whether a URL is present, not on whether the download
             // succeeds. A picture badge can therefore end up with a null ImageId.
             DisplayType =
                 string.IsNullOrEmpty(tagLanviLor.ExternalPictureUrl)
-                    ? TagDisplayType.tag
-                    : TagDisplayType.picture;
+                    ? TagDisplayType.Text
+                    : TagDisplayType.Image;
             
             Name = tagLanviLor.Name;
             
@@ -47,7 +47,7 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
             // The media service is called only for picture badges, so text tags never trigger a
             // download.
             this.ImageId =
-                DisplayType == TagDisplayType.picture
+                DisplayType == TagDisplayType.Image
                     ? _mediaContentRepositoryService.Value.DownloadExternalMedia(tagLanviLor.ExternalPictureUrl)
                     : null;
         }
@@ -60,12 +60,12 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
         {
             Id = allergenGroupLanviLor.Id;
             
-            Type = TagType.allergen;
+            Type = TagType.Allergen;
             
             DisplayType =
                 string.IsNullOrEmpty(allergenGroupLanviLor.PictureUrl)
-                    ? TagDisplayType.tag
-                    : TagDisplayType.picture;
+                    ? TagDisplayType.Text
+                    : TagDisplayType.Image;
             
             Name = allergenGroupLanviLor.Name;
             
@@ -75,7 +75,7 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
             BgColor = allergenGroupLanviLor.BackgroundColor;
             
             this.ImageId =
-                DisplayType == TagDisplayType.picture
+                DisplayType == TagDisplayType.Image
                     ? _mediaContentRepositoryService.Value.DownloadExternalMedia(allergenGroupLanviLor.PictureUrl)
                     : null;
         }

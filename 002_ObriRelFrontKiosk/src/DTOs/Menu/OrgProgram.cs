@@ -185,7 +185,7 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
         /// <summary>
         /// Преобразователь маски товаров в дто действия
         /// </summary>
-        public static List<Guid> MaskConverter(List<KioskData.TRNs.MaskItem> maskItems, KioskData.Menu.ExternalMenuSettings lanviLorMenu)
+        public static List<Guid> MaskConverter(List<Get.KioskData.TRNs.MaskItem> maskItems, Get.KioskData.Menu.ExternalMenuSettings lanviLorMenu)
         {
             List<Guid> ids = new List<Guid>();
             foreach (var item in maskItems)
@@ -220,7 +220,7 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
         /// <summary>
         /// Преобразователь списка товаров в дто ProductsAction
         /// </summary>
-        public static List<Guid> ItemConverter(List<KioskData.TRNs.Item> items, KioskData.Menu.ExternalMenuSettings lanviLorMenu)
+        public static List<Guid> ItemConverter(List<Get.KioskData.TRNs.Item> items, Get.KioskData.Menu.ExternalMenuSettings lanviLorMenu)
         {
             List<Guid> ids = new List<Guid>();
 

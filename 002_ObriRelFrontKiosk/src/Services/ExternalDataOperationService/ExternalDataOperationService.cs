@@ -17,7 +17,7 @@ namespace ObriRel.Front.Kiosk.Services.ExternalDataOperationService
     /// Receives marking data pushed by another plugin through a registered external operation and
     /// answers GTIN and volume lookups from it; disposing unregisters the operation.
     /// </summary>
-    public class ExternalDataOperationService : IDisposable
+    public partial class ExternalDataMarkingOperationsService : IDisposable
     {
         private const string ServiceName = "kioskPlugin";
         private const string OperationName = "getExternalData";
@@ -30,7 +30,7 @@ namespace ObriRel.Front.Kiosk.Services.ExternalDataOperationService
 
         public List<ExternalFiscalData> MarkedProducts { get; private set; }
 
-        public ExternalDataOperationService()
+        public ExternalDataMarkingOperationsService()
         {
             _externalOperation =
                 PluginContext.Operations.RegisterExternalOperation(ServiceName, OperationName, ExternalDataOperationHandler);
@@ -67,7 +67,7 @@ namespace ObriRel.Front.Kiosk.Services.ExternalDataOperationService
                 // A parse or handling failure is turned into a Failure response, so the calling
                 // plugin always gets a reply.
                 response =
-                    ExternalOperationResponse<Dtos.ExternalDataResponse>.Failure(new Component.ExternalOperations.Exeptions.ExternalOperationException(ex), ServiceName);
+                    ExternalOperationResponse<Dtos.ExternalDataResponse>.Failure(new Get.Component.ExternalOperations.Exeptions.ExternalOperationException(ex), ServiceName);
                 PluginContext.Log.Error("Got exception in ExternalDataOperationHandler", ex);
             }
 
@@ -84,24 +84,24 @@ namespace ObriRel.Front.Kiosk.Services.ExternalDataOperationService
         /// <exception cref="InvalidOperationException">Вылетает по таймауту, если за 100 секунд не пришли марки с внешнего провайдера.</exception>
         public static string TryGetGtinForProduct(Guid productId)
         {
-            if (!Settings.Default.UseExternalMarkingPlugin)
+            if (!FenvoDexPlugin.GlobalSettings.Get<bool>(s => s.UseExternalMarkingPlugin))
                 return string.Empty;
 
             // случай, когда марки ещё не вернулись от внешнего плагина
             int attempt = 0;
             // Blocks the caller while waiting: up to 10 attempts of 10 seconds each, 10 × 10 = 100
             // seconds, until at least one marked product has arrived.
-            while (attempt < 10 && (FenvoDexPlugin.ExternalDataOperationService.MarkedProducts?.Count ?? 0) < 1)
+            while (attempt < 10 && (FenvoDexPlugin.ExternalDataMarkingOperationsService.MarkedProducts?.Count ?? 0) < 1)
             {
                 Thread.Sleep(TimeSpan.FromSeconds(10));
                 attempt++;
             }
 
-            if (FenvoDexPlugin.ExternalDataOperationService.MarkedProducts?.Count >= 1)
+            if (FenvoDexPlugin.ExternalDataMarkingOperationsService.MarkedProducts?.Count >= 1)
             {
                 _markingDataNonEmpty = true;
                 // Entries whose ProductId is not a valid Guid are skipped, not treated as errors.
-                var dish = FenvoDexPlugin.ExternalDataOperationService.MarkedProducts.FirstOrDefault(p =>
+                var dish = FenvoDexPlugin.ExternalDataMarkingOperationsService.MarkedProducts.FirstOrDefault(p =>
                     Guid.TryParse(p.ProductId, out var _) && Guid.Parse(p.ProductId).Equals(productId));
 
                 // Data exists but has no entry for this product, so null is returned, unlike the
@@ -119,10 +119,10 @@ namespace ObriRel.Front.Kiosk.Services.ExternalDataOperationService
         public static bool IsProductHasValidVolumeForSell(Guid productId)
         {
             // Until a GTIN lookup has seen marking data, every product counts as sellable.
-            if (!Settings.Default.UseExternalMarkingPlugin || !_markingDataNonEmpty)
+            if (!FenvoDexPlugin.GlobalSettings.Get<bool>(s => s.UseExternalMarkingPlugin) || !_markingDataNonEmpty)
                 return true;
 
-            var dish = FenvoDexPlugin.ExternalDataOperationService.MarkedProducts.FirstOrDefault(p =>
+            var dish = FenvoDexPlugin.ExternalDataMarkingOperationsService.MarkedProducts.FirstOrDefault(p =>
                 Guid.TryParse(p.ProductId, out var _) && Guid.Parse(p.ProductId).Equals(productId));
 
             // A product missing from the data is treated the same as one with a null volume.

@@ -201,6 +201,9 @@ namespace ObriRel.Front.Kiosk.Services.Server
         /// </summary>
         private void CheckAndReservePort(string host)
         {
+            // URL reservations (netsh) exist on Windows only; elsewhere the listener needs none.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return;
+
             var option = "/c %SystemRoot%\\System32\\netsh.exe http show urlacl";
             var result = SendCommand(option);
 

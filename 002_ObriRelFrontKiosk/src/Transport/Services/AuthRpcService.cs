@@ -244,7 +244,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
 
 				FenvoDexPlugin.WebSocketConnectionManager.GetAuthorizedTerminalId(connectionId);
 
-				var isCafeSessionOpened = MenuChangeNotifier.CafeSessionState == CafeSessionState.Opened;
+				var isCafeSessionOpened = MenuChangeNotifier.CafeSessionState == CafeSessionState.Open;
 				var dllVersion = Assembly.GetExecutingAssembly().GetName().Version;
 
 				// update connection state
@@ -261,7 +261,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
 				var res = new AuthResponse(
 					serviceVersion: dllVersion,
 					isSessionOpened: isCafeSessionOpened,
-					preorderWorkingState: FenvoDexPlugin.GlobalSettings.Get<bool>(s => s.PreorderMode) ? WorkingState.PreorderMode : WorkingState.LiveMode,
+					preorderWorkingState: FenvoDexPlugin.GlobalSettings.Get<bool>(s => s.PreorderMode) ? WorkingState.Preorder : WorkingState.Normal,
 					loyaltyProvider: FenvoDexPlugin.LoyaltyProvider);
 
 				// Имитируем задержку для прохождения валидации киоска

@@ -450,7 +450,7 @@ public class GuestRpcService : JsonRpcService, IGuestService
                     // была удалена платежка, при попытке повесить колбэк на уже закрытый заказ.
                     PluginContext.Log.Warn("Unsupported iikoCard for delivery orders with enabled 'CreateDeliveryOrderAfterPayment' settings");
 
-                    var identifyGuest = JsonConvert.DeserializeObject<KioskData.DTOs.GuestIdentificationResult>(userSessionInfo["identifyGuest"].ToString());
+                    var identifyGuest = JsonConvert.DeserializeObject<Get.KioskData.DTOs.GuestIdentificationResult>(userSessionInfo["identifyGuest"].ToString());
                     if (identifyGuest.Wallet != null)
                         response.MaxSum = 0;
                 }
@@ -460,7 +460,7 @@ public class GuestRpcService : JsonRpcService, IGuestService
                     if (response.Points == 0 || response.PointsEquiv == 0)
                     {
                         var identifyGuest =
-                            JsonConvert.DeserializeObject<KioskData.DTOs.GuestIdentificationResult>(
+                            JsonConvert.DeserializeObject<Get.KioskData.DTOs.GuestIdentificationResult>(
                                 userSessionInfo["identifyGuest"].ToString());
                         if (identifyGuest.Wallet != null)
                         {

@@ -20,12 +20,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services
     public partial class OrderRpcService
     {
         /// <summary>
-        /// Key name kept beside the basket content key; this part of the class never reads it.
-        /// </summary>
-        private const string Recreate = "recreateToDelivery";
-        private const string BasketContent = "basketContent";
-
-        /// <summary>
         /// Проверка добавки/блюда на соответствие размера и внесенным модификаторам
         /// </summary>
         /// <param name="iikoItem">Блюдо в заказе</param>

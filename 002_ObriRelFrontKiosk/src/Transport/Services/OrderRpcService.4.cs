@@ -1,4 +1,5 @@
 using AustinHarris.JsonRpc;
+using Get.KioskData.DTOs;
 using Get.KioskData.Enums;
 using ObriRel.Front.Kiosk.Extensions;
 using ObriRel.Front.Kiosk.Interfaces;
@@ -24,7 +25,7 @@ using System.Threading;
 
 namespace ObriRel.Front.Kiosk.Transport.Services
 {
-    public partial class OrderRpcService : JsonRpcService, IOrderService
+    public partial class OrderRpcService : JsonRpcService, Interfaces.IOrderService
     {
         /// <summary>
         /// Удаляет обычный заказ вместе с его позициями.
@@ -362,16 +363,15 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                 var taklText = string.Format(FenvoDexPlugin.GlobalSettings.Get<string>(s => s.LocatorText), locatorNum, Resources.OrderLocatorNum);
                 switch (FenvoDexPlugin.LocatorAddingType)
                 {
-                    case LocatorAddingType.Default:
-                    case LocatorAddingType.PurchasePrintCheque:
-                    case LocatorAddingType.ExtComment:
+                    case LocatorAddingType.ToExternalNumber:
+                    case LocatorAddingType.ToExternalNumberAndToAllItemsComment:
+                    case LocatorAddingType.ToExternalNumberAndToFirstItemComment:
                         // An existing external number is kept and the locator text is appended
                         // after " | ".
                         TryChangeOrderExternalNumber(order, !string.IsNullOrEmpty(order.ExternalNumber) ? $"{order.ExternalNumber} | {taklText}" : taklText);
                         break;
-                    case LocatorAddingType.Both:
-                    case LocatorAddingType.Tab:
-                    case LocatorAddingType.ExternalProvider:
+                    case LocatorAddingType.ToAllItemsComment:
+                    case LocatorAddingType.ToFirstItemComment:
                         // TryChangeOrderTab refuses delivery orders, so for them the locator is
                         // not added in these modes.
                         TryChangeOrderTab(order, taklText);
@@ -387,19 +387,19 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             {
                 // The when guards mean that an order not matching its mode's condition falls to
                 // the default branch and is only logged.
-                case CloseOrderMode.PayForDeliveries when order.OrderType.OrderServiceType == OrderServiceTypes.DeliveryByCourier:
+                case CloseOrderMode.OnlyDelivery when order.OrderType.OrderServiceType == OrderServiceTypes.DeliveryByCourier:
                     TryPayOrder(order, needLog: true);
                     break;
 
-                case CloseOrderMode.PayForTakeaways when order is IDeliveryOrder:
+                case CloseOrderMode.OnlyCommon when order is IDeliveryOrder:
                     TryPayOrder(order, needLog: true);
                     break;
 
-                case CloseOrderMode.PayForAll:
+                case CloseOrderMode.All:
                     TryPayOrder(order, needLog: true);
                     break;
 
-                case CloseOrderMode.Never:
+                case CloseOrderMode.None:
                 default:
                     PluginContext.Log.Info($"The order will not be paid. Because order type is {order.OrderType.OrderServiceType} and close order mode is {FenvoDexPlugin.CloseOrderMode}");
                     break;

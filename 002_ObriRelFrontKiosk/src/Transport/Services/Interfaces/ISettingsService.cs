@@ -1,0 +1,11 @@
+using Get.KioskData.Menu;
+
+namespace ObriRel.Front.Kiosk.Transport.Services.Interfaces
+{
+    public interface ISettingsService : IJsonRpcService
+    {
+        VisualConfig GetTheme();
+
+        SSTConfig GetConfig();
+    }
+}

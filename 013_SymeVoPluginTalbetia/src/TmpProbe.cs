@@ -1,1 +1,0 @@
-namespace Resto.Front.Api.Data.View { internal class TmpProbe013 {} }

@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using Get.KioskData.Menu;
+using Newtonsoft.Json;
+using ObriRel.Back.Kiosk;
+using ObriRel.Back.Kiosk.AssemblySettings;
+using ObriRel.Back.Kiosk.GeneralSettings;
+using ObriRel.Back.Kiosk.Registration;
+using RemoteServices;
+using Resto.Data;
+using PluginSettingsStore = Resto.Front.Api.Host.PluginSettingsStore;
+using Resto.Framework.Data;
+using Xunit;
+
+// The WPF tabs (terminals, general settings) can't be loaded under Mono; what runs here is the plugin's
+// code beside them: registration, the kiosk menu editor's controller, the refresh-times model.
+public class BackKioskTests : IDisposable
+{
+    private static readonly Guid Company = Guid.NewGuid();
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "bk-" + Guid.NewGuid().ToString("N"));
+    private readonly string _settings;
+
+    public BackKioskTests()
+    {
+        Directory.CreateDirectory(_dir);
+        _settings = Path.Combine(_dir, "pluginsettings.json");
+        ConfigurationPlugin.AssemblyId = new Guid("be6d79c4-5ee7-4473-a5ac-1fbea3117339");
+        EntityManager.INSTANCE = EntityManager.Load("BackData.json");
+        EntityManager.INSTANCE.PluginSettingsPath = _settings;
+    }
+
+    public void Dispose() => Directory.Delete(_dir, true);
+
+    [Fact]
+    public void Registration_is_written_into_the_plugin_record_the_front_reads()
+    {
+        Assert.True(SettingsLoader.LoadConfig());
+        RegistrationForm.Save(new SKRegistration { CompanyId = Company, CompanyName = "Cafe" });
+        RegistrationForm.Save(new SKRegistration { CompanyId = Company, CompanyName = "Cafe 2" });
+
+        var record = PluginSettingsStore.Load(_settings).Single(r => r.Id == ConfigurationPlugin.AssemblyId);
+        var setting = record.Settings.Single(s => s.Key == "SKRegistration");
+        Assert.Equal("TextBox", setting.Type);
+        var read = JsonConvert.DeserializeObject<SKRegistration>(setting.Value);
+        Assert.Equal((Company, "Cafe 2"), (read.CompanyId.Value, read.CompanyName));
+    }
+
+    [Fact]
+    public void Kiosk_menu_is_saved_to_the_settings_storage_and_read_back()
+    {
+        var storage = new SettingsStorageService();
+        using (var host = new RemoteServiceHost(storage))
+        {
+            ObriRel.Back.Kiosk.Properties.Settings.Default["PluginStorageUrl"] = host.BaseUrl + "api/data/";
+            RegistrationForm.Save(new SKRegistration { CompanyId = Company, CompanyName = "Cafe" });
+            using (var web = new WebClient { Encoding = Encoding.UTF8 })
+            {
+                web.Headers["Content-Type"] = "application/json";
+                web.UploadString(host.BaseUrl + "api/data/", JsonConvert.SerializeObject(new { org = Company, data_type = "SKMenu", raw_data = JsonConvert.SerializeObject(new SettingsMenu()) }));
+            }
+
+            var editor = new SSTMenuController(null);
+            editor.LoadData();
+            Assert.Empty(editor.Model.TreeItems);
+            var products = EntityManager.INSTANCE.GetAll<Product>();
+            var kitchen = EntityManager.INSTANCE.GetAll<ProductGroup>().Single(g => g.Name == "Kitchen");
+            editor.AddSelectedProductsAndGroups(new ProductTreeEntity[] { kitchen, products.Single(p => p.Name == "Burger"), products.Single(p => p.Name == "Fries") }.ToList());
+            var fries = editor.Model.TreeItems.Single(i => i.FullName == "Fries");
+            editor.MoveNodeUp(fries);
+            editor.SaveData(false);
+            Assert.False(editor.Model.IsChanged);
+
+            var stored = JsonConvert.DeserializeObject<SettingsMenu>(storage.Get(Company.ToString(), "SKMenu").RawData);
+            Assert.Equal(kitchen.Id, stored.KioskHierarchy.Single().GroupId);
+            Assert.Equal(2, stored.KioskHierarchy.Single().Products.Count);
+
+            var again = new SSTMenuController(null);
+            again.LoadData();
+            Assert.Equal(3, again.Model.TreeItems.Count);
+        }
+    }
+
+    [Fact]
+    public void Refresh_times_are_kept_sorted_and_a_bad_index_is_ignored()
+    {
+        var model = new GeneralSettingsViewModel();
+        model.AddData("10:00");
+        model.AddData("09:05");
+        model.RemoveData(5);
+        Assert.Equal(new[] { "09:05", "10:00" }, model.Data);
+        Assert.Throws<FormatException>(() => model.AddData("7:5"));
+    }
+}

@@ -96,9 +96,9 @@ namespace FenvoDex.OrdersStorageCells.Tests
             Print(Order());
             var second = Order();
             Print(second);
-            Assert.Equal("Text:Ячейка № 1, шкаф № 3", Print(Order()));
             _state.DeleteOrder(Cashier, second);
             Assert.Equal("Text:Ячейка № 2, шкаф № 3", Print(Order()));
+            Assert.Equal("Text:Ячейка № 1, шкаф № 3", Print(Order()));
         }
 
         [Fact]

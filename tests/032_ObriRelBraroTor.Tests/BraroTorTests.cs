@@ -22,7 +22,7 @@ namespace ObriRel.BraroTor.Tests
     {
         private static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201");
         private static readonly Guid Cola = Guid.Parse("5e2d0000-0000-4000-8000-000000000203");
-        private static readonly Guid SbpType = Guid.Parse("5e2d0000-0000-4000-8000-000000000605");
+        private static readonly Guid SbpType = Guid.Parse("5e2d0000-0000-4000-8000-000000000611");
         private const string Key = "SPB Mirorel";
 
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "brt-" + Guid.NewGuid().ToString("N"));
@@ -34,7 +34,7 @@ namespace ObriRel.BraroTor.Tests
 
         public BraroTorTests()
         {
-            _state.Output = Console.Out;
+            _state.Output = TextWriter.Null;
             if (!_state.Data.PaymentTypes.Any(t => t.Id == SbpType))
                 _state.Data.PaymentTypes.Add(new PaymentType { Id = SbpType, Name = "SBP Mirorel", Kind = PaymentTypeKind.Card, PaymentSystemKey = Key });
             _user = _state.Data.Users[0].Id;

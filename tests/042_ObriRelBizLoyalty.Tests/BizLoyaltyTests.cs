@@ -33,7 +33,7 @@ namespace ObriRel.BizLoyalty.Tests
             IikoLoyaltyStore.Reset();
             _ivan = IikoLoyaltyStore.Guests.Single();
             _state = HostState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostData.json"));
-            _state.Output = Environment.GetEnvironmentVariable("DEBUG_LOG") is string log ? TextWriter.Synchronized(new StreamWriter(log, true) { AutoFlush = true }) : TextWriter.Null;
+            _state.Output = Environment.GetEnvironmentVariable("DEBUG_LOG") is string log ? TextWriter.Synchronized(new StreamWriter(new FileStream(log, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)) { AutoFlush = true }) : TextWriter.Null;
             _state.AddListener(new LoyaltyLink(_loyalty.BaseUrl));
             _user = _state.Data.Users[0].Id;
             _host = new PluginHost(_state, _dir);
@@ -86,10 +86,11 @@ namespace ObriRel.BizLoyalty.Tests
             return all.TryGetValue(key, out var value) ? value : null;
         }
 
-        private decimal BalanceWhen(Func<decimal, bool> done)
+        /// <summary>The plugin credits and cleans up on its own tasks, seconds later.</summary>
+        private static bool Until(Func<bool> done)
         {
-            for (var i = 0; i < 300 && !done(_ivan.Balance); i++) Thread.Sleep(100);
-            return _ivan.Balance;
+            for (var i = 0; i < 300 && !done(); i++) Thread.Sleep(100);
+            return done();
         }
 
         private bool Said(string text) => _state.Messages.Any(m => m.Contains(text));
@@ -108,13 +109,12 @@ namespace ObriRel.BizLoyalty.Tests
 
             Pay(Card);
             // 70 credited by the loyalty system for the order, 70 more by the plugin.
-            Assert.Equal(640m, BalanceWhen(b => b == 640m));
+            Assert.True(Until(() => _ivan.Balance == 640m));
             Assert.True(Said("Двойной кешбэк успешно начислен"));
 
             _state.StornoOrder(_user, _orderId);
             Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
-            Assert.Equal(570m, BalanceWhen(b => b == 570m));
-            Assert.Null(CustomData(_orderId.ToString()));
+            Assert.True(Until(() => _ivan.Balance == 570m && CustomData(_orderId.ToString()) == null));
         }
 
         [Fact]
@@ -123,16 +123,15 @@ namespace ObriRel.BizLoyalty.Tests
             Start();
             OrderWithIvan();
             Pay(Cash);
-            Assert.Equal(570m, BalanceWhen(b => b != 500m));
-            Assert.True(Said("не был полностью оплачен"));
+            Assert.True(Until(() => Said("не был полностью оплачен")));
+            Assert.Equal(570m, _ivan.Balance);
 
             var second = Guid.NewGuid();
             Submit(new EditCommand { Kind = "CreateOrder", ItemId = second });
             Submit(new EditCommand { Kind = "AddClient", OrderId = second, RefId = _state.GetClients().Single().Id });
             Assert.NotNull(CustomData(second.ToString()));
             _state.DeleteOrder(_user, second);
-            Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
-            Assert.Null(CustomData(second.ToString()));
+            Assert.True(Until(() => CustomData(second.ToString()) == null));
         }
 
         [Fact]

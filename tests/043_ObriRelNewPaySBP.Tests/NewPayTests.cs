@@ -22,7 +22,7 @@ namespace ObriRel.NewPaySBP.Tests
     {
         private static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201");
         private static readonly Guid Cola = Guid.Parse("5e2d0000-0000-4000-8000-000000000203");
-        private static readonly Guid SbpType = Guid.Parse("5e2d0000-0000-4000-8000-000000000606");
+        private static readonly Guid SbpType = Guid.Parse("5e2d0000-0000-4000-8000-000000000612");
         private const string Key = "SPB NewPay";
 
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "np-" + Guid.NewGuid().ToString("N"));

@@ -11,7 +11,7 @@ namespace Get.Common.Cache
     /// Key-value store saved as JSON after each change; keys are meant to be unique, but the set
     /// holds pairs, so uniqueness relies on callers using AddOrUpdate or Delete.
     /// </summary>
-    public class SerializableCache<TKey, TValue>
+    public class SerializableCache<TKey, TValue> : IDisposable
     {
         private readonly HashSet<KeyValuePair<TKey, TValue>> _values;
         private readonly string settingsFilePath;
@@ -43,6 +43,17 @@ namespace Get.Common.Cache
         }
         
         public IQueryable<KeyValuePair<TKey, TValue>> Items => _values.AsQueryable();
+
+        public List<TKey> Keys => _values.Select(x => x.Key).Distinct().ToList();
+
+        public void Clear()
+        {
+            _values.Clear();
+            SaveChanges();
+        }
+
+        // Nothing stays open: every change is already written to the file.
+        public void Dispose() { }
 
         private void SaveChanges()
         {

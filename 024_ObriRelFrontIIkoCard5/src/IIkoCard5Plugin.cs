@@ -261,7 +261,7 @@ namespace ObriRel.Front.IIkoCard5
 							string text3 = Properties.Resources.UnknownAuthVerifyType;
 							text2 = (string.IsNullOrEmpty(text2) ? text3 : (text2 + "\n" + text3));
 						}
-						else if (AuthVerifyType == VerificationType.Pin)
+						else if (AuthVerifyType == VerificationType.App)
 						{
 							AuthVerifyType = VerificationType.Sms;
 							PluginContext.Log.Error("This verification type '" + Properties.Settings.Default.AuthVerifyType + "' is not currently supported.");
@@ -279,7 +279,7 @@ namespace ObriRel.Front.IIkoCard5
 							string text5 = Properties.Resources.UnknownRegisterVerifyType;
 							text2 = (string.IsNullOrEmpty(text2) ? text5 : (text2 + "\n" + text5));
 						}
-						else if (RegisterVerifyType == VerificationType.Pin)
+						else if (RegisterVerifyType == VerificationType.App)
 						{
 							RegisterVerifyType = VerificationType.Sms;
 							PluginContext.Log.Error("This verification type '" + Properties.Settings.Default.RegisterVerifyType + "' is not currently supported.");

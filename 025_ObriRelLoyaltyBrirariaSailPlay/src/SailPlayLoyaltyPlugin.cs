@@ -170,10 +170,10 @@ namespace ObriRel.Loyalty.Briraria.SailPlay
                 externalOperations.InitializeExternalPluginOperation(new InitializeExternalPluginRequest(new Version("0.31.0"), new Version("0.30.0"), "KioskPlugin", Guid.Empty));
 
             if (operations[choiceOperation].Equals("CheckGuestOperation"))
-                externalOperations.CheckGuestOperation(new LoyaltyCheckGuestRequest(IdentifierType.Phone, testPhone, currentOrder.Id));
+                externalOperations.CheckGuestOperation(new LoyaltyCheckGuestRequest(IdentifierType.PHONE, testPhone, currentOrder.Id));
 
             if (operations[choiceOperation].Equals("IdentifyGuestOperation"))
-                externalOperations.IdentifyGuestOperation(new LoyaltyIdentifyGuestRequest(testPhone, IdentifierType.Phone, currentOrder.Id));
+                externalOperations.IdentifyGuestOperation(new LoyaltyIdentifyGuestRequest(testPhone, IdentifierType.PHONE, currentOrder.Id));
 
             if (operations[choiceOperation].Equals("CheckoutGuestOperation"))
                 externalOperations.CheckoutGuestOperation(new LoyaltyCheckOutRequest(currentOrder.Id));

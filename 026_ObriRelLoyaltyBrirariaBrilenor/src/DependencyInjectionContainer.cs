@@ -29,7 +29,7 @@ namespace ObriRel.Loyalty.Briraria.Brilenor
             serviceCollection.AddSingleton<ExternalOperationProcessor>();
             // The processor interface resolves to the same singleton as the concrete type, so both
             // lookups share one instance and its state.
-            serviceCollection.AddSingleton<Component.KioskExternalOperations.Models.Loyalty.ILoyaltyExternalOperationsProcessor>(sp => sp.GetRequiredService<ExternalOperationProcessor>());
+            serviceCollection.AddSingleton<Get.Component.KioskExternalOperations.Models.Loyalty.ILoyaltyExternalOperationsProcessor>(sp => sp.GetRequiredService<ExternalOperationProcessor>());
 
             serviceCollection.AddSingleton<IExternalDataHelper, ExternalDataHelper>();
 

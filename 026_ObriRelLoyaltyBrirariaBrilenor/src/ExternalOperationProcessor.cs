@@ -58,7 +58,7 @@ namespace ObriRel.Loyalty.Briraria.Brilenor
 
         public LoyaltyIdentifyGuestResponse IdentifyGuestOperation(LoyaltyIdentifyGuestRequest loyaltyIdentifyGuestRequest)
         {
-            if (loyaltyIdentifyGuestRequest.IdentifierType != Get.Component.KioskExternalOperations.Enums.IdentifierType.CardNumberCode)
+            if (loyaltyIdentifyGuestRequest.IdentifierType != Get.Component.KioskExternalOperations.Enums.IdentifierType.CARD)
                 throw new ArgumentException("Loyalty identifier type must be card only!");
 
             var orderId = loyaltyIdentifyGuestRequest.OrderId;
@@ -248,7 +248,7 @@ namespace ObriRel.Loyalty.Briraria.Brilenor
 
         public LoyaltyCheckGuestResponse CheckGuestOperation(LoyaltyCheckGuestRequest loyaltyCheckGuestRequest)
         {
-            if (loyaltyCheckGuestRequest.IdentifierType != Get.Component.KioskExternalOperations.Enums.IdentifierType.CardNumberCode)
+            if (loyaltyCheckGuestRequest.IdentifierType != Get.Component.KioskExternalOperations.Enums.IdentifierType.CARD)
                 throw new ArgumentException("Loyalty identifier type must be card only!");
 
             _logger.Info("Trying to check in api..");

@@ -1,6 +1,5 @@
-using BeOpen.Front.Helpers.ExternalOperations.ResultImplementation;
-using BeOpen.Front.Helpers.ExternalOperations.ResultImplementation.Models;
-using ObriRel.MarkingExternalOperation.ExternalOperations;
+using Get.Component.ExternalOperations.Helpers;
+using Get.Component.ExternalOperations.Models;
 using ObriRel.MarkingExternalOperation.Models.DTOs.ExternalOperations;
 using Newtonsoft.Json;
 using Resto.Front.Api;

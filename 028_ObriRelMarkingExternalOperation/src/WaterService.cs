@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ObriRel.MarkingExternalOperation.Models.Dtos.MarkingWater;
+using ObriRel.MarkingExternalOperation.Models.DTOs.MarkingWater;
 using ObriRel.MarkingExternalOperation.Properties;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Assortment;

@@ -20,6 +20,8 @@ namespace FrontHost
   order add <product> [n]   add n (default 1) of a product (by number) to the open order
   order amount <line> <n>   change the amount of line <line> of the open order
   order remove <line>       remove line <line> of the open order
+  order card <track>        swipe a card (a guest's bracelet) on the open order
+  order origin <name>       set the open order's origin (as the kiosk does)
   order print               print the open order's items (they then need a removal type to go)
   order close               close the open order without payments
   order delete              delete the open order (paid prepays go back)
@@ -117,6 +119,8 @@ namespace FrontHost
                         State.ShowOrder(State.GetOrders().First(o => o.Number == int.Parse(w[2])).Id);
                         break;
                     case "order close-screen": State.ShowOrder(null); break;
+                    case "order card": Console.WriteLine(State.SwipeCard(line.Substring(11)) ? "card handled" : "no plugin handled the card"); break;
+                    case "order origin": Submit(new EditCommand { Kind = "OriginName", OrderId = Current.Id, Name = w[2] }); break;
                     case "order add":
                         var product = State.Data.Products.FirstOrDefault(p => p.Number == w[2]) ?? throw new ArgumentException($"no product {w[2]}");
                         Submit(new EditCommand { Kind = "AddProduct", OrderId = Current.Id, ItemId = Guid.NewGuid(), ProductId = product.Id, Amount = w.Length > 3 ? decimal.Parse(w[3]) : 1, Course = OrderItemCourse.Unspecified });
@@ -168,7 +172,7 @@ namespace FrontHost
 
             private static void Print(Order order)
             {
-                Console.WriteLine($"order {order.Number} ({order.Status})");
+                Console.WriteLine($"order {order.Number} ({order.Status}) {order.Id}");
                 var n = 0;
                 foreach (var i in order.ItemList.Where(i => !i.Deleted))
                     Console.WriteLine($"{++n,3}. {i.Product.Name,-24} {i.Amount,6:0.###} x {i.Price,9:0.00} = {i.ResultSum,10:0.00}{(i.PrintTime.HasValue ? "  printed" : "")}");

@@ -6,7 +6,7 @@
 // Seed (ids used by the plugins' App.config): organization ...c001, terminal groups of the
 // requests are alive, program ...c002 with wallet ...c003 "Бонусная программа", pay campaign
 // ...c004 (payment type ...c005), coupon campaign ...c006 for series ...c007 (coupon "GIFT1"
-// gives product number "2", Fries), manual condition ...c008, API login "apikey",
+// gives menu product number "5", Cookie), manual condition ...c008, API login "apikey",
 // guest "Ivan" +79990000001 card 1001 PIN 4321 balance 500. Errors: 400 {errorDescription}.
 using System;
 using System.Collections.Generic;
@@ -50,7 +50,7 @@ namespace RemoteServices
                 var ivan = new Guest { Id = G("c101"), Name = "Ivan", Phone = "+79990000001", UserData = "PIN 4321", Balance = 500 };
                 ivan.Cards.Add(("1001", "1001"));
                 Guests.Add(ivan);
-                Coupons["GIFT1"] = (CouponSeriesId, "Gift fries");
+                Coupons["GIFT1"] = (CouponSeriesId, "Gift cookie");
             }
         }
 
@@ -246,7 +246,7 @@ namespace RemoteServices
                           orderActionConditionBindings = new[]
                           {
                               Binding("LoyaltyProgramEngine.Conditions.CouponCondition", couponCondition, "LoyaltyProgramEngine.Actions.PresentBonusAction",
-                                  new { Caption = "Fries", IncludeModifiers = false, Items = new[] { new { Code = "2", DisplayName = "Fries", Sizes = new string[0] } } })
+                                  new { Caption = "Cookie", IncludeModifiers = false, Items = new[] { new { Code = "5", DisplayName = "Cookie", Sizes = new string[0] } } })
                           },
                           periodicActionConditionBindings = new object[0], overdraftActionConditionBindings = new object[0] }
                 }

@@ -40,6 +40,8 @@ namespace RemoteServices
         public int Status = 200;
         public string ContentType = "application/json";
         public string Body = "";
+        /// <summary>Headers of the answer (e.g. a token handed back in a header).</summary>
+        public Dictionary<string, string> Headers = new Dictionary<string, string>();
 
         public static Response Json(object value, int status = 200)
             => new Response { Status = status, Body = value is string s ? s : JsonConvert.SerializeObject(value) };
@@ -131,6 +133,7 @@ namespace RemoteServices
             Console.WriteLine($"{Service.GetType().Name}: {request.Method} {request.Path} -> {response.Status}");
             var bytes = Encoding.UTF8.GetBytes(response.Body ?? "");
             context.Response.StatusCode = response.Status;
+            foreach (var header in response.Headers) context.Response.Headers[header.Key] = header.Value;
             context.Response.ContentType = response.ContentType + "; charset=utf-8";
             context.Response.ContentLength64 = bytes.Length;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);

@@ -18,7 +18,7 @@ namespace Resto.UI.Common
             => Log(caption, message, MessageBox.Show(owner, message, caption, MessageBoxButtons.OK, MessageBoxIcon.Error));
 
         /// <summary>What a message box said is also written to the console (for runs and tests).</summary>
-        private static void Log(string caption, string message, DialogResult result) => System.IO.File.AppendAllText("/tmp/bk-msg.log", $"[message] {caption}: {message} -> {result}\n");
+        private static void Log(string caption, string message, DialogResult result) => Console.Error.WriteLine($"[message] {caption}: {message} -> {result}");
 
         public static DialogResult ShowYesNoMessageBox(IWin32Window owner, string message)
             => MessageBox.Show(owner, message, "", MessageBoxButtons.YesNo, MessageBoxIcon.Question);

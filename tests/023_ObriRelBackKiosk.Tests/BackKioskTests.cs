@@ -26,6 +26,9 @@ public class BackKioskTests : IDisposable
     public BackKioskTests()
     {
         Directory.CreateDirectory(_dir);
+        // The plugin leaves its storage responses open (as it does in the back office); Mono frees their
+        // connections only when collected, so more than the default two are allowed.
+        ServicePointManager.DefaultConnectionLimit = 20;
         _settings = Path.Combine(_dir, "pluginsettings.json");
         ConfigurationPlugin.AssemblyId = new Guid("be6d79c4-5ee7-4473-a5ac-1fbea3117339");
         EntityManager.INSTANCE = EntityManager.Load("BackData.json");

@@ -128,14 +128,18 @@ namespace ObriRel.TinkoffSBP.Tests
         [Fact]
         public void CancelPayment_RefundsAPaidPaymentOncePerSession_ClosesAnUnpaidQr()
         {
+            _state.OpenCafeSession(_user);
             Start();
             var order = PaidOrder();
             Assert.Equal("OK", Cancel(order));
             Assert.Equal("REFUNDED", Payment(order).Status);
-            Assert.Equal("OK", Cancel(order));
+            var calls = _bank.Received.Count;
+            Assert.Equal("OK", Cancel(order)); // refunded in this session: the bank is not asked again
+            Assert.Equal(calls, _bank.Received.Count);
             _state.CloseCafeSession(_user);
             Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
-            Assert.Throws<ExternalOperationException>(() => Cancel(order));
+            Assert.Equal("OK", Cancel(order)); // a new session: the bank is asked, and has nothing left to refund
+            Assert.Equal("GetState", _bank.Received.Last().Path.Split('/').Last());
 
             var unpaid = NewOrder(Cola);
             HoldAuth(unpaid);

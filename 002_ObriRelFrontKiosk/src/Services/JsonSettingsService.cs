@@ -13,6 +13,7 @@ using System.Xml;
 using System.Security.Cryptography;
 using System.Text;
 using Resto.Front.Api.UI;
+using Formatting = Newtonsoft.Json.Formatting;
 
 namespace ObriRel.Front.Kiosk.Services
 {

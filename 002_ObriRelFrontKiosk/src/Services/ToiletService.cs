@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Get.KioskData.DTOs.Toilet;
 using Get.KioskData.Enums;
+using Get.KioskData.DTOs;
 using ObriRel.Front.Kiosk.Helpers;
 using ObriRel.Front.Kiosk.iiko;
 using Newtonsoft.Json;

@@ -40,7 +40,7 @@ namespace FenvoDex.OrdersStorageCells.Services
         /// <returns>Ячейка и время её освобождения</returns>
         public (Cell, DateTime?) GetFreeCellInfo()
         {
-            //UpdateFreeCellsIndexes();
+            UpdateFreeCellsIndexes();
             var savedEntities = _sqlLiteService.GetAll();
             var settings = _configService.Get();
             var currentCellIndex = settings.CellsStartIndex;

@@ -16,7 +16,7 @@ namespace Get.KioskData.DTOs
         }
 
         public NewOrderRequestDish(Guid productId, Guid? orderRootItemToChangeId, Guid? iikoOrderItemId, Guid? size,
-            decimal amount, decimal price, DishBehaviorFlag behaviorFlags, List<NewOrderRequestGroupModifier> modifiers,
+            decimal amount, decimal price, List<DishBehaviorFlag> behaviorFlags, List<NewOrderRequestGroupModifier> modifiers,
             FiscalData fiscalData)
         {
             ProductId = productId;
@@ -25,7 +25,7 @@ namespace Get.KioskData.DTOs
             Size = size;
             Amount = amount;
             Price = price;
-            BehaviorFlags = behaviorFlags;
+            BehaviorFlags = behaviorFlags ?? new List<DishBehaviorFlag>();
             GroupModifiers = modifiers ?? new List<NewOrderRequestGroupModifier>();
             FiscalData = fiscalData;
         }
@@ -52,7 +52,7 @@ namespace Get.KioskData.DTOs
         public Guid? KioskItemId { get; set; }
 
         [JsonProperty("behaviorFlags")]
-        public DishBehaviorFlag BehaviorFlags { get; set; }
+        public List<DishBehaviorFlag> BehaviorFlags { get; set; } = new List<DishBehaviorFlag>();
 
         [JsonProperty("groupModifiers")]
         public List<NewOrderRequestGroupModifier> GroupModifiers { get; set; } = new List<NewOrderRequestGroupModifier>();

@@ -337,8 +337,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
                 calculateLightResponse.Cart.Positions.ForEach(p =>
                 {
                     // Prices come back with a dot as the decimal separator and are switched to a
-                    // comma before the discount helper reads them. This keeps the helper's parsing
-                    // in step with a comma-decimal culture; the same reply is also what gets
+                    // comma (the discount helper reads either); the same reply is also what gets
                     // stored on the order below.
                     p.Price = p.Price.Replace(".", ",");
                     p.NewPrice = p.NewPrice.Replace(".", ",");

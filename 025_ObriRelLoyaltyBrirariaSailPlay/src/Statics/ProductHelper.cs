@@ -48,11 +48,10 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Statics
                     if (foundedPosition == null)
                         continue;
 
-                    // decimal.Parse uses the current culture, while the cart is sent with "0.00"
-                    // in the "en" culture. Example: Price "250.00" and NewPrice "200.00" give a
-                    // discount of 50.
-                    originPrice = decimal.Parse(foundedPosition.Price);
-                    oldPrice = decimal.Parse(foundedPosition.NewPrice);
+                    // Prices are read with either decimal separator, whatever the terminal's
+                    // culture. Example: Price "250.00" and NewPrice "200.00" give a discount of 50.
+                    originPrice = decimal.Parse(foundedPosition.Price.Replace(",", "."), CultureInfo.InvariantCulture);
+                    oldPrice = decimal.Parse(foundedPosition.NewPrice.Replace(",", "."), CultureInfo.InvariantCulture);
                     discountFromPosition = originPrice - oldPrice;
 
                     // Dictionary.Add throws if the same id appears twice among the items.
@@ -70,8 +69,8 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Statics
 
                     if (foundedPosition != null)
                     {
-                        originPrice = decimal.Parse(foundedPosition.Price);
-                        oldPrice = decimal.Parse(foundedPosition.NewPrice);
+                        originPrice = decimal.Parse(foundedPosition.Price.Replace(",", "."), CultureInfo.InvariantCulture);
+                        oldPrice = decimal.Parse(foundedPosition.NewPrice.Replace(",", "."), CultureInfo.InvariantCulture);
                         discountFromPosition = originPrice - oldPrice;
 
                         discounstSumByItemId.Add(compound.PrimaryComponent.Id, discountFromPosition);

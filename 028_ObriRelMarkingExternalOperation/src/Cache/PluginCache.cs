@@ -11,7 +11,7 @@ public static class PluginCache
     /// Created on first use of this class, which requires
     /// MarkingExternalOperationsPlugin.DatabaseCache to be initialised by then.
     /// </summary>
-    private static readonly Common.SqlLiteCache.SqliteCollection<Guid, Data> _cacheEntities =
+    private static readonly Get.Common.SqlLiteCache.SqliteCollection<Guid, Data> _cacheEntities =
         MarkingExternalOperationsPlugin.DatabaseCache.CreateNewCollection<Guid, Data>(CacheKeyName);
 
     private const string CacheKeyName = "markedProductsCache";

@@ -1,4 +1,4 @@
-namespace ObriRel.MarkingExternalOperation.Models.Dtos.DraftBeer
+namespace ObriRel.MarkingExternalOperation.Models.DTOs.DraftBeer
 {
     using System.Collections.Generic;
     using Newtonsoft.Json;

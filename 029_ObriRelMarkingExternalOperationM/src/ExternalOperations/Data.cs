@@ -1,4 +1,4 @@
-namespace ObriRel.MarkingExternalOperation.Models.Dtos.ExternalOperations
+namespace ObriRel.MarkingExternalOperation.Models.DTOs.ExternalOperations
 {
     using System;
     using System.Collections.Generic;
@@ -7,6 +7,7 @@ namespace ObriRel.MarkingExternalOperation.Models.Dtos.ExternalOperations
     using BottleBeer;
     using DraftBeer;
     using MarkingWater;
+    using TapKegBeer;
     using Newtonsoft.Json;
 
     public class Data
@@ -122,6 +123,37 @@ namespace ObriRel.MarkingExternalOperation.Models.Dtos.ExternalOperations
             }
             Data = data;
         }
+
+        /// <summary>
+        /// As above; then each tap of the till's alcohol storage (with a GTIN) stands for its product
+        /// as draught beer, in place of the entries listed for that product before.
+        /// </summary>
+        public ExternalDataRequest(List<BottleBeerResponse> bottleBeerResponse,
+            List<DraftBeerResponse> draftBeerResponse,
+            List<MarkingWaterProduct> markingWaterProducts,
+            List<BottleBeerResponse> itemsWithGtin,
+            List<TapKegEntityItem> tapKegOverrideItems)
+            : this(bottleBeerResponse, draftBeerResponse, markingWaterProducts, itemsWithGtin)
+        {
+            var taps = tapKegOverrideItems.Where(t => !string.IsNullOrEmpty(t.Gtin)).ToList();
+            var tapProductIds = taps.Select(t => t.ProductId).ToList();
+            Data = Data.Where(d => !tapProductIds.Contains(Guid.Parse(d.ProductId)))
+                .Concat(taps.Select(t =>
+                    new Data(t.ProductId.ToString(),
+                        TagsInfo.GenerateTagsForProduct(t.Gtin, MarkingProductType.DraftBeer),
+                        t.CommodityMark,
+                        t.Volume)))
+                .ToList();
+        }
+
+        /// <summary>
+        /// Product ids listed more than once.
+        /// </summary>
+        [JsonIgnore]
+        public IEnumerable<string> DuplicateProductIds => Data
+            .GroupBy(d => d.ProductId, StringComparer.OrdinalIgnoreCase)
+            .Where(g => g.Count() > 1)
+            .Select(g => g.Key);
 
         /// <summary>
         /// Always "gtins", whatever product kinds are listed.

@@ -1,4 +1,4 @@
-namespace ObriRel.MarkingExternalOperation.Models.Dtos.MarkingWater
+namespace ObriRel.MarkingExternalOperation.Models.DTOs.MarkingWater
 {
     using Newtonsoft.Json;
 

@@ -56,7 +56,7 @@ namespace Resto.Front.Api.Data.Assortment
         IProductCategory Category { get; }
         ITaxCategory TaxCategory { get; }
         ICookingPlaceType CookingPlaceType { get; }
-        string OuterEconomicActivityNomenclatureCode { get; }
+        IOuterEconomicActivityNomenclatureCode OuterEconomicActivityNomenclatureCode { get; }
         RateSchedule RateSchedule { get; }
         ICompoundItemTemplate Template { get; }
         IReadOnlyList<IBarcodeContainer> BarcodeContainers { get; }
@@ -160,7 +160,7 @@ namespace Resto.Front.Api.Data.Organization
     public partial interface ITerminal { string Name { get; } }
     public partial interface ITerminalsGroup { string Name { get; } ITable DefaultTable { get; } }
     public partial interface IPointOfSale { string Name { get; } }
-    public partial interface ITerminalSettings { bool IsMainCashDesk { get; } string Culture { get; } }
+    public partial interface ITerminalSettings { bool IsMainCashDesk { get; } System.Globalization.CultureInfo Culture { get; } }
     public partial interface IDeliverySettings { int DefaultDeliveryDurationInMinutes { get; } }
 }
 

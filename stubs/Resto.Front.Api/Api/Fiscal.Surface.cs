@@ -123,6 +123,6 @@ namespace Resto.Front.Api.Licensing
     public interface ILicensingService
     {
         /// <summary>Takes a licence slot of the module for this id; disposing it gives the slot back.</summary>
-        IDisposable AcquireSlot(int moduleId, string slotId);
+        IDisposable AcquireSlot(int moduleId, Guid slotId);
     }
 }

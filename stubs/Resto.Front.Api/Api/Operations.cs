@@ -56,8 +56,8 @@ namespace Resto.Front.Api
         IProductSize TryGetProductSizeById(Guid id);
         IReadOnlyList<IProductSize> GetDisabledSizesByProduct(IProduct product);
         IReadOnlyList<IProductSize> TryGetDisabledSizesByProduct(IProduct product);
-        IReadOnlyList<Guid> GetIncludedInMenuSectionsByProduct(IProduct product);
-        decimal? GetPrice(IProduct product, IProductSize size, IPriceCategory priceCategory, DateTime time);
+        IReadOnlyList<Data.Organization.Sections.IRestaurantSection> GetIncludedInMenuSectionsByProduct(IProduct product);
+        decimal GetPrice(IProduct product, IProductSize size, IPriceCategory priceCategory, DateTime time);
         IReadOnlyList<IGroupModifier> GetCommonGroupModifiers(ICompoundItemTemplate template, IPriceCategory priceCategory);
         IReadOnlyList<ISimpleModifier> GetCommonSimpleModifiers(ICompoundItemTemplate template, IPriceCategory priceCategory);
         IReadOnlyList<IGroupModifier> GetSplittableGroupModifiers(ICompoundItemTemplate template, IPriceCategory priceCategory);

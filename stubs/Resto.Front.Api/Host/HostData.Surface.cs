@@ -103,6 +103,7 @@ namespace Resto.Front.Api.Host
         public bool IsMainCashDesk { get; set; }
         public bool IsMainTerminal => IsMainCashDesk;
         public string Culture { get; set; } = CultureInfo.CurrentCulture.Name;
+        CultureInfo ITerminalSettings.Culture => new CultureInfo(Culture);
     }
 
     [Serializable]
@@ -182,8 +183,8 @@ namespace Resto.Front.Api.Host
         IDiscountType IOperationService.GetDiscountTypeById(Guid id) => Found(Data.DiscountTypes.FirstOrDefault(t => t.Id == id), "Discount type", id);
         IDiscountType IOperationService.TryGetDiscountTypeById(Guid id) => Data.DiscountTypes.FirstOrDefault(t => t.Id == id);
         // one price list: a product costs its menu price whatever the size, price category and time
-        decimal? IOperationService.GetPrice(Data.Assortment.IProduct product, Data.Assortment.IProductSize size, IPriceCategory priceCategory, DateTime time)
-            => Data.Products.FirstOrDefault(p => p.Id == product.Id)?.Price;
+        decimal IOperationService.GetPrice(Data.Assortment.IProduct product, Data.Assortment.IProductSize size, IPriceCategory priceCategory, DateTime time)
+            => Data.Products.FirstOrDefault(p => p.Id == product.Id)?.Price ?? 0m;
         IReceiptPrinter IOperationService.TryGetReceiptChequePrinter(bool useFiscalRegister) => new ReceiptPrinter();
     }
 }

@@ -7,7 +7,7 @@ namespace Resto.Front.Api.Host
 {
     internal class RefusingLicensing : ILicensingService
     {
-        public IDisposable AcquireSlot(int moduleId, string slotId)
+        public IDisposable AcquireSlot(int moduleId, Guid slotId)
             => throw new InsufficientLicenseException($"No licence slot of module {moduleId} for {slotId}.");
     }
 }

@@ -31,7 +31,7 @@ namespace Resto.Front.Api.Host
         IReadOnlyList<IProduct> IProductGroup.GetChildProducts() => throw new NotSupportedException("stand-in host: GetChildProducts");
         string IProductGroup.Number => default;
         IReadOnlyList<IProduct> IProductGroup.TryGetChildProducts() => throw new NotSupportedException("stand-in host: TryGetChildProducts");
-        IProductGroup IProductGroup.TryGetParent() => throw new NotSupportedException("stand-in host: TryGetParent");
+        IProductGroup IProductGroup.TryGetParent() => ParentGroup;
     }
 
     public partial class ProductSize
@@ -43,7 +43,7 @@ namespace Resto.Front.Api.Host
     public partial class Product
     {
         int? IProduct.BackgroundColor => default;
-        IReadOnlyList<IBarcodeContainer> IProduct.BarcodeContainers => default;
+        IReadOnlyList<IBarcodeContainer> IProduct.BarcodeContainers => BarcodeList;
         bool IProduct.CanSetOpenPrice => default;
         IProductCategory IProduct.Category => default;
         ICookingPlaceType IProduct.CookingPlaceType => default;
@@ -68,13 +68,13 @@ namespace Resto.Front.Api.Host
         IMeasuringUnit IProduct.MeasuringUnit => default;
         string IProduct.MeasuringUnitName => default;
         int IProduct.MenuIndex => default;
-        string IProduct.OuterEconomicActivityNomenclatureCode => default;
+        IOuterEconomicActivityNomenclatureCode IProduct.OuterEconomicActivityNomenclatureCode => Marking;
         RateSchedule IProduct.RateSchedule => default;
         ITaxCategory IProduct.TaxCategory => default;
         ICompoundItemTemplate IProduct.Template => default;
         IReadOnlyList<IProductSize> IProduct.TryGetDisabledSizes() => throw new NotSupportedException("stand-in host: TryGetDisabledSizes");
         IReadOnlyList<IRestaurantSection> IProduct.TryGetIncludedInMenuSections() => throw new NotSupportedException("stand-in host: TryGetIncludedInMenuSections");
-        IProductGroup IProduct.TryGetParent() => throw new NotSupportedException("stand-in host: TryGetParent");
+        IProductGroup IProduct.TryGetParent() => Group;
         ProductType IProduct.Type => default;
         bool IProduct.UseBalanceForSell => default;
     }
@@ -104,7 +104,6 @@ namespace Resto.Front.Api.Host
         IReadOnlyList<IOrderDonationItem> IOrder.Donations => default;
         int IOrder.EstimatedGuestsCount => default;
         string IOrder.ExternalNumber => ExternalNumberValue;
-        IIikoCard51Info IOrder.IikoCard51Info => default;
         IOrderType IOrder.OrderType => OrderTypeInfo;
         string IOrder.OriginName => OriginNameValue;
         IReadOnlyList<ITable> IOrder.Tables => default;

@@ -32,8 +32,6 @@ namespace Resto.Front.Api.Host
         }
 
         bool IOperationService.ChangeKitchenOrderItemsProcessingStatus(IKitchenOrder kitchenOrder, IReadOnlyList<IKitchenOrderCookingItem> items, IReadOnlyList<IKitchenOrderModifierItem> modifiers, KitchenOrderItemProcessingStatus status) => throw new NotSupportedException("stand-in host: ChangeKitchenOrderItemsProcessingStatus");
-        void IOperationService.ChangeOrderAppliedIikoCard5ManualConditions(IReadOnlyList<Guid> conditions, IOrder order, ICredentials credentials) => throw new NotSupportedException("stand-in host: ChangeOrderAppliedIikoCard5ManualConditions");
-        void IOperationService.ChangeOrderIikoCard5Coupon(string coupon, IOrder order, ICredentials credentials) => throw new NotSupportedException("stand-in host: ChangeOrderIikoCard5Coupon");
         bool IOperationService.CheckPermissions(IUser user, IEnumerable<string> permissionCodes) => throw new NotSupportedException("stand-in host: CheckPermissions");
         IReadOnlyList<IProduct> IOperationService.GetAllProducts() => State.Data.Products;
         IReadOnlyList<IProductGroup> IOperationService.GetChildGroupsByProductGroup(IProductGroup productGroup) => State.Data.Groups.Where(g => g.ParentId == productGroup.Id).ToList();
@@ -47,7 +45,8 @@ namespace Resto.Front.Api.Host
         IReadOnlyList<IProductSize> IOperationService.GetDisabledSizesByProduct(IProduct product) => throw new NotSupportedException("stand-in host: GetDisabledSizesByProduct");
         Data.DataTransferObjects.HierarchicalMenu IOperationService.GetHierarchicalMenu() => new Data.DataTransferObjects.HierarchicalMenu(State.Data.Groups, State.Data.Products);
         IDeliverySettings IOperationService.GetHostDeliverySettings() => throw new NotSupportedException("stand-in host: GetHostDeliverySettings");
-        IReadOnlyList<Guid> IOperationService.GetIncludedInMenuSectionsByProduct(IProduct product) => throw new NotSupportedException("stand-in host: GetIncludedInMenuSectionsByProduct");
+        // one menu: every section of every terminal group sells every product
+        IReadOnlyList<IRestaurantSection> IOperationService.GetIncludedInMenuSectionsByProduct(IProduct product) => Data.TerminalGroups.SelectMany(g => g.SectionList).ToList();
         IKitchenOrder IOperationService.GetKitchenOrderById(Guid id) => throw new NotSupportedException("stand-in host: GetKitchenOrderById");
         IProductGroup IOperationService.GetProductGroupById(Guid id) => State.Data.Groups.FirstOrDefault(g => g.Id == id) ?? throw new Exceptions.EntityNotFoundException($"Product group {id} not found.");
         IReadOnlyList<IProductGroup> IOperationService.GetProductGroups() => State.Data.Groups;

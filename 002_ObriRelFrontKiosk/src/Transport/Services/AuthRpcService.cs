@@ -259,9 +259,9 @@ namespace ObriRel.Front.Kiosk.Transport.Services
 				RemoveDuplicateConnectedKiosk(connectionId, connectedWsClientModel);
 
 				var res = new AuthResponse(
-					serviceVersion: dllVersion,
-					isSessionOpened: isCafeSessionOpened,
-					preorderWorkingState: FenvoDexPlugin.GlobalSettings.Get<bool>(s => s.PreorderMode) ? WorkingState.Preorder : WorkingState.Normal,
+					version: dllVersion,
+					sessionState: isCafeSessionOpened,
+					workingMode: FenvoDexPlugin.GlobalSettings.Get<bool>(s => s.PreorderMode) ? WorkingState.Preorder : WorkingState.Normal,
 					loyaltyProvider: FenvoDexPlugin.LoyaltyProvider);
 
 				// Имитируем задержку для прохождения валидации киоска

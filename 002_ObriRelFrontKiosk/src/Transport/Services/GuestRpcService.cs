@@ -711,7 +711,7 @@ public class GuestRpcService : JsonRpcService, IGuestService
         {
             switch (message.Level)
             {
-                case MessageLevel.Info:
+                case MessageLevel.Information:
                     PluginContext.Log.Info(message.Text);
                     if (needShowInPopUp)
                         PluginContext.Operations.AddNotificationMessage(message.Text, nameof(FenvoDexPlugin));

@@ -679,7 +679,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                     {
                         Operation = "Display",
                         Data = GetMessageForAdditionalInfo(combos, orderParams.CurrentLanguage),
-                        Type = AdditionalInfoType.Info
+                        Type = Get.Component.KioskExternalOperations.Enums.AdditionalInfoType.Popup
                     };
                 }
 

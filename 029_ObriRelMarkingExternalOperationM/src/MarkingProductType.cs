@@ -1,0 +1,9 @@
+namespace ObriRel.MarkingExternalOperation.Models.DTOs
+{
+    public enum MarkingProductType
+    {
+        BottleBeer,
+        DraftBeer,
+        Water
+    }
+}

@@ -14,6 +14,8 @@ public class AppSettings
 
     [MapFrom("Port")] public int WebSocketServerPort { get; set; } = 8001;
 
+    public int LoopbackServerPort { get; set; } = 8001;
+
     public string iikoPin { get; set; } = "12344321";
 
     public int StopListAmount { get; set; } = 5;

@@ -18,7 +18,6 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
-using Get.Plugins.BravaTec.Developments;
 using Get.Plugins.BravaTec.PaymentProcessors;
 
 namespace Get.Plugins.BravaTec

@@ -91,7 +91,7 @@ namespace ObriRel.PremiumBonus
 
         /// <summary>
         /// All five return and cancel entry points route to Refund with their own name as the
-        /// source. Because the source is never "CancelPayment", Refund never deletes payment items
+        /// source, so Refund never deletes payment items
         /// itself.
         /// </summary>
         public void ReturnPayment(decimal sum, Guid? orderId, Guid paymentTypeId, Guid transactionId, IPointOfSale pointOfSale, IUser cashier, IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context)

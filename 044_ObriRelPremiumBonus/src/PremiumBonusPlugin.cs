@@ -36,8 +36,8 @@ namespace ObriRel.PremiumBonus
         private static readonly ICredentials _credentials = PluginContext.Operations.AuthenticateByPin(Properties.Settings.Default.IikoPin);
         private readonly List<IDisposable> _subscriptions;
 
-        public const string ExternalDataIdent = "PREMIUM_BONUS_IDENT_RALSAZA";
-        public const string ExternalDataPurchase = "PREMIUM_BONUS_PYRCHASE_RALSAZA";
+        public const string ExternalDataIdent = "PREMIUM_BONUS_IDENT_GETIT";
+        public const string ExternalDataPurchase = "PREMIUM_BONUS_PYRCHASE_GETIT";
 
         internal static ApiClient ApiClient = new ApiClient();
 
@@ -279,9 +279,8 @@ namespace ObriRel.PremiumBonus
             // order stays unrecorded and a later attempt will try again.
             RefundedOrders.Add(order.Id);
 
-            // Payment items are deleted only when the source equals this method's own name. No
-            // caller shown here passes that value.
-            if (source.Equals(nameof(CancelPayment)))
+            // Payment items are deleted only when the kiosk cancels the payment.
+            if (source.Equals(nameof(ExternalOperations.CancelPaymentOperation)))
             {
                 foreach (IPaymentItem payItem in order.Payments.Where(x => x.Type.Id == PaymentType.Id))
                 {

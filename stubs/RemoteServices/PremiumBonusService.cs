@@ -45,7 +45,12 @@ namespace RemoteServices
         private readonly Random _random = new Random();
         private int _next;
 
-        private static string Digits(string value) => new string((value ?? "").Where(char.IsDigit).ToArray());
+        /// <summary>A phone as the service keeps it: digits only, 8XXXXXXXXXX as 7XXXXXXXXXX.</summary>
+        private static string Digits(string value)
+        {
+            var digits = new string((value ?? "").Where(char.IsDigit).ToArray());
+            return digits.Length == 11 && digits[0] == '8' ? "7" + digits.Substring(1) : digits;
+        }
         private static Response Ok(object value)
         {
             var answer = JObject.FromObject(value);

@@ -57,7 +57,7 @@ namespace ObriRel.Front.IIkoCard5.Tests
 
         private static IikoLoyaltyStore.Guest Guest(string phone) => IikoLoyaltyStore.ByPhone(phone);
 
-        /// <summary>Starts the plugin (settings changed by name) and attaches the kiosk side; makes an order of two burgers.</summary>
+        /// <summary>Starts the plugin (settings changed by name) and attaches the kiosk side; makes the kiosk's order of two burgers.</summary>
         private void Start(params (string name, string value)[] settings)
         {
             var plugin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObriRel.Front.IIkoCard5.dll");
@@ -70,7 +70,8 @@ namespace ObriRel.Front.IIkoCard5.Tests
             _host.Load(plugin, config);
             new PluginDomain().Attach(_state, "kiosk", Path.Combine(_dir, "data", "kiosk"), Path.Combine(_dir, "config", "kiosk"));
             Submit(new EditCommand { Kind = "CreateOrder", ItemId = _orderId });
-            Submit(new EditCommand { Kind = "AddProduct", OrderId = _orderId, ItemId = Guid.NewGuid(), ProductId = Burger, Amount = 2 });
+            Submit(new EditCommand { Kind = "SetOrderType", OrderId = _orderId, RefId = _state.Data.OrderTypes[0].Id },
+                new EditCommand { Kind = "AddProduct", OrderId = _orderId, ItemId = Guid.NewGuid(), ProductId = Burger, Amount = 2 });
         }
 
         private void Submit(params EditCommand[] commands)
@@ -100,7 +101,7 @@ namespace ObriRel.Front.IIkoCard5.Tests
 
         private void Init(Version kiosk = null)
             => Call<InitializeExternalPluginRequest, InitializeExternalPluginResponse>("initializeExternalPlugin",
-                new InitializeExternalPluginRequest(new Version(1, 0), kiosk ?? new Version(1, 2), "Kiosk", Card));
+                new InitializeExternalPluginRequest(new Version(1, 0, 0, 0), kiosk ?? new Version(1, 2, 0, 0), "Kiosk", Card));
 
         [Fact]
         public void Identify_FindsTheGuestInTheCloud_MakesTheFrontClientAndAttachesIt()
@@ -227,7 +228,7 @@ namespace ObriRel.Front.IIkoCard5.Tests
             Start();
             Init();
             Assert.DoesNotContain(_state.Messages, m => m.Contains("asked to be shut down"));
-            Init(new Version(0, 9));
+            Init(new Version(0, 9, 0, 0));
             Assert.Contains(_state.Messages, m => m.Contains("asked to be shut down"));
         }
 

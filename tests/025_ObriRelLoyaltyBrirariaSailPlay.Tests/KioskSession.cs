@@ -34,7 +34,7 @@ namespace KioskLoyalty.Tests
         public KioskSession(string assembly, RemoteService service, string paymentSystemKey, string serviceName)
         {
             State.Output = TextWriter.Null;
-            State.Data.PaymentTypes.Add(new PaymentType { Id = BonusType, Name = "Bonus points", Kind = PaymentTypeKind.Card, PaymentSystemKey = paymentSystemKey, PrintCheque = false });
+            State.Data.PaymentTypes.Add(new PaymentType { Id = BonusType, Name = "Bonus points", Kind = PaymentTypeKind.Card, PaymentSystemKey = paymentSystemKey });
             _remote = new RemoteServiceHost(service);
             _serviceName = serviceName;
             var plugin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, assembly + ".dll");

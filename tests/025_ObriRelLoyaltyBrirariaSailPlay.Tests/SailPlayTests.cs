@@ -139,10 +139,10 @@ namespace KioskLoyalty.Tests
         public void Initialize_KioskOlderThanItsMinimum_IsIncompatible_AndThePluginAsksToShutDown()
         {
             InitializeExternalPluginResponse Init(string kiosk) => _kiosk.Call<InitializeExternalPluginRequest, InitializeExternalPluginResponse>("initializeExternalPlugin",
-                new InitializeExternalPluginRequest(new Version("0.30.0"), new Version(kiosk), "Kiosk", Cash));
-            Assert.True(Init("0.31.0").Compatible);
+                new InitializeExternalPluginRequest(new Version("0.30.0.0"), new Version(kiosk), "Kiosk", Cash));
+            Assert.True(Init("0.31.0.0").Compatible);
             Assert.DoesNotContain(_kiosk.State.Messages, m => m.StartsWith("host: the plugin asked"));
-            Assert.False(Init("0.29.0").Compatible);
+            Assert.False(Init("0.29.0.0").Compatible);
             Assert.Contains(_kiosk.State.Messages, m => m.StartsWith("host: the plugin asked to be shut down"));
         }
     }

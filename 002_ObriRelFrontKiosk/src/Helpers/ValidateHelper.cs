@@ -1,4 +1,5 @@
 namespace ObriRel.Front.Kiosk.Helpers;
+using ObriRel.Front.Kiosk.Services;
 using ObriRel.Front.Kiosk.iiko;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Assortment;

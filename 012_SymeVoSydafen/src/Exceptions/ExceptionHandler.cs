@@ -1,5 +1,4 @@
 using System;
-using SymeVo.Sydafen.Cloud;
 using Resto.Front.Api;
 
 namespace SymeVo.Sydafen.Exceptions;

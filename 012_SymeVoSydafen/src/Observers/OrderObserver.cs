@@ -257,14 +257,14 @@ namespace SymeVo.Sydafen.Observers
             // A null or unknown card type sends nothing.
             switch (cardInfo?.Type)
             {
-                case PaymentTypes.BONUS:
-                    SydafenPlugin.ApiClient.SendPaymentInfo(paymentInfo, PaymentTypes.BONUS);
+                case SydafenBonusType.Bonus:
+                    SydafenPlugin.ApiClient.SendPaymentInfo(paymentInfo, SydafenBonusType.Bonus);
                     break;
-                case PaymentTypes.BONUS_DISCOUNT:
-                    SydafenPlugin.ApiClient.SendPaymentInfo(paymentInfo, PaymentTypes.BONUS_DISCOUNT);
+                case SydafenBonusType.BonusDiscount:
+                    SydafenPlugin.ApiClient.SendPaymentInfo(paymentInfo, SydafenBonusType.BonusDiscount);
                     break;
-                case PaymentTypes.DISCOUNT:
-                    SydafenPlugin.ApiClient.SendPaymentInfo(paymentInfo, PaymentTypes.DISCOUNT);
+                case SydafenBonusType.Discount:
+                    SydafenPlugin.ApiClient.SendPaymentInfo(paymentInfo, SydafenBonusType.Discount);
                     break;
                 default:
                     return;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Resto.Front.Api;
 using SymeVo.Sydafen.DTOs;
+using SymeVo.Sydafen.Enums;
 using SymeVo.Sydafen.Extensions;
 using SymeVo.Sydafen.Properties;
 using Resto.Front.Api.Data.Common;
@@ -67,15 +68,15 @@ namespace SymeVo.Sydafen.Processors
                 };
 
                 // Cards of other types leave the payment item at whatever sum the cashier entered.
-                if (cardInfo.Type != PaymentTypes.BONUS &&
-                    cardInfo.Type != PaymentTypes.BONUS_DISCOUNT)
+                if (cardInfo.Type != SydafenBonusType.Bonus &&
+                    cardInfo.Type != SydafenBonusType.BonusDiscount)
                 {
                     return;
                 }
 
-                var response = cardInfo.Type == PaymentTypes.BONUS
-                    ? SydafenPlugin.ApiClient.GetPaymentByCard(paymentDiscount, PaymentTypes.BONUS)
-                    : SydafenPlugin.ApiClient.GetPaymentByCard(paymentDiscount, PaymentTypes.BONUS_DISCOUNT);
+                var response = cardInfo.Type == SydafenBonusType.Bonus
+                    ? SydafenPlugin.ApiClient.GetPaymentByCard(paymentDiscount, SydafenBonusType.Bonus)
+                    : SydafenPlugin.ApiClient.GetPaymentByCard(paymentDiscount, SydafenBonusType.BonusDiscount);
 
                 PluginContext.Log.Info(response != null
                     ? $"Get bonuses info about current client. Max bonuses to spent: {response.BonusesToSpent}"

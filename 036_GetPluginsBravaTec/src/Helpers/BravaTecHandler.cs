@@ -33,7 +33,7 @@ namespace Get.Plugins.BravaTec.Helpers
     {
         private static Timer _timer;
 
-        public static ICredentials Credentials = PluginContext.Operations.AuthenticateByPin("PIN_PLACEHOLDER");
+        public static Resto.Front.Api.Data.Security.ICredentials Credentials = PluginContext.Operations.AuthenticateByPin(Settings.Default.IikoUserPin);
 
         public static IUser CurrentUser { get; private set; }
 

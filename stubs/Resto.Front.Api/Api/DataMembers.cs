@@ -43,9 +43,9 @@ namespace Resto.Front.Api.Data.Assortment
         bool ImmediateCookingStart { get; }
         bool UseBalanceForSell { get; }
         int MenuIndex { get; }
-        int? ExpirationTime { get; }
-        int? BackgroundColor { get; }
-        int? FontColor { get; }
+        TimeSpan? ExpirationTime { get; }
+        System.Drawing.Color? BackgroundColor { get; }
+        System.Drawing.Color? FontColor { get; }
         decimal FoodValueCaloricity { get; }
         decimal FoodValueCarbohydrate { get; }
         decimal FoodValueFat { get; }

@@ -27,6 +27,13 @@ namespace Resto.Front.Api.Exceptions
     }
 }
 
+namespace Resto.Front.Api.Data.Payments
+{
+    /// <summary>Extra data for the cheque printed on paying (nothing the stand-in host prints).</summary>
+    [Serializable]
+    public class ChequeAdditionalInfo { }
+}
+
 namespace Resto.Front.Api.Data.Assortment
 {
     /// <summary>The product's goods-nomenclature code: marking of the product.</summary>
@@ -44,7 +51,7 @@ namespace Resto.Front.Api
     {
         /// <summary>Adds a product item at the given price (null: the menu price).</summary>
         public static INewOrderItemStub AddOrderProductItem(this IEditSession session, decimal amount, IProduct product, IOrderStub order, IOrderGuestItemStub guest,
-            IProductSize size, OrderItemCourse course, decimal? price)
+            IProductSize size, OrderItemCourse course = OrderItemCourse.Unspecified, decimal? price = null)
         {
             var stub = session.AddOrderProductItem(amount, product, order, guest, size, course);
             if (price.HasValue) session.SetOpenPrice(price.Value, stub, order);
@@ -55,6 +62,9 @@ namespace Resto.Front.Api
         public static IPaymentItem AddExternalPaymentItem(this IOperationService os, decimal sum, bool readOnly, IPaymentItemAdditionalData data,
             IPaymentItemAdditionalData organizationPaymentDetails, IPaymentType paymentType, IOrder order, ICredentials applyingUser, IOrderGuestItem guest)
             => os.AddExternalPaymentItem(sum, readOnly, data, organizationPaymentDetails, paymentType, order, applyingUser);
+
+        public static void PayOrder(this IOperationService os, IOrder order, bool printCheque, ICredentials credentials, ChequeAdditionalInfo chequeAdditionalInfo)
+            => os.PayOrder(order, printCheque, credentials);
 
         public static void ShowOkPopup(this UI.IViewManager viewManager, string title, string message, string buttonText) => viewManager.ShowOkPopup(title, message);
     }

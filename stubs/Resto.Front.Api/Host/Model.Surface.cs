@@ -42,7 +42,7 @@ namespace Resto.Front.Api.Host
 
     public partial class Product
     {
-        int? IProduct.BackgroundColor => default;
+        System.Drawing.Color? IProduct.BackgroundColor => default;
         IReadOnlyList<IBarcodeContainer> IProduct.BarcodeContainers => BarcodeList;
         bool IProduct.CanSetOpenPrice => default;
         IProductCategory IProduct.Category => default;
@@ -50,9 +50,9 @@ namespace Resto.Front.Api.Host
         OrderItemCourse IProduct.DefaultCourse => default;
         string IProduct.Description => default;
         string IProduct.DescriptionForeign => default;
-        int? IProduct.ExpirationTime => default;
+        TimeSpan? IProduct.ExpirationTime => default;
         string IProduct.FastCode => default;
-        int? IProduct.FontColor => default;
+        System.Drawing.Color? IProduct.FontColor => default;
         decimal IProduct.FoodValueCaloricity => default;
         decimal IProduct.FoodValueCarbohydrate => default;
         decimal IProduct.FoodValueFat => default;

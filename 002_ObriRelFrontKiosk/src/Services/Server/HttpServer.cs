@@ -68,14 +68,15 @@ namespace ObriRel.Front.Kiosk.Services.Server
                     CheckAndReservePort($"http://127.0.0.1:{_serverPort}/");
                 }
 
-                // Port 8001 on loopback is always reserved and listened on, in addition to the
-                // configured port.
-                CheckAndReservePort("http://127.0.0.1:8001/");
+                // The loopback port (LoopbackServerPort, 8001 by default) is always reserved and
+                // listened on, in addition to the configured port.
+                var loopback = $"http://127.0.0.1:{_jsonSettingsService.Get<int>(settings => settings.LoopbackServerPort)}/";
+                CheckAndReservePort(loopback);
 
                 _listener = new HttpListener();
                 _udpClient = new UdpClient();
 
-                _listener.Prefixes.Add("http://127.0.0.1:8001/");
+                _listener.Prefixes.Add(loopback);
                 _listener.Prefixes.Add(host);
                 _listener.Start();
 

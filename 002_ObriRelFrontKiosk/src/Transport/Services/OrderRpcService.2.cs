@@ -212,7 +212,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                     // The order item is converted to basket form so it can be compared with the
                     // kiosk dish field by field. usedId and usedGroupId are passed on, so the
                     // caller shares them across calls.
-                    var kioskDish = ProductToTypeConverter(basketContent, iikoItem, usedId, usedGroupId, readonlyDishBehaviorFlagsById.TryGetValue(iikoItem.Id, out var flags) ? flags : new List<DishBehaviorFlag>(), ProductsType.Dish, 1);
+                    var kioskDish = GenerateDishProduct(basketContent, iikoItem, usedId, usedGroupId, ProductsType.Dish, readonlyDishBehaviorFlagsById.TryGetValue(iikoItem.Id, out var flags) ? flags : new List<DishBehaviorFlag>(), 1);
                     CheckOrderDishSizeAndModifiers(session, iikoItem, kioskDish, group.Dish, order);
                 }
 

@@ -27,12 +27,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services
 		private readonly double _selfServiceDurationPerMinutes = PluginContext.Operations.GetHostDeliverySettings()
 			.DefaultSelfServiceDeliveryDuration.TotalMinutes;
 
-		public static Dictionary<string, Dictionary<string, object>> UserSessionDictionary = new ();
-
-		/// <summary>
-		/// Случайные номера заказов для кухни
-		/// </summary>
-		public static Dictionary<Guid, string> RandomExternalOrderNumbers = new ();
 
 		/// <summary>
 		/// Clamps the configured maximum order-number length: 0 stays 0, 1 becomes 2, and any value
@@ -40,7 +34,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services
 		/// </summary>
 		private static readonly uint _maxOrderNumberLength = (uint) (Properties.Settings.Default.MaxOrderNumberLength == 0U ? 0 : Properties.Settings.Default.MaxOrderNumberLength < 2 ? 2 : Properties.Settings.Default.MaxOrderNumberLength);
 
-		private static List<Guid> _processingPaymentOrders = new List<Guid>();
 
 		/// <summary>
 		/// Adds one simple modifier under the dish. Modifiers common to the product or its template

@@ -80,8 +80,8 @@ internal class ProductItem : OrderItem
     /// Used for items built outside the front, with no order line behind them, so OrderRootItem
     /// stays null here.
     /// </summary>
-    public ProductItem(Guid productId, Guid? sizeId, decimal amount, List<ProductSimpleModifier> simpleModifiers,
-        List<ProductGroupModifier> groupModifiers, string externalId = null, decimal? price = default) : base(
+    public ProductItem(Guid productId, Guid? sizeId, decimal amount, List<ProductSimpleModifier> simpleModifiers = null,
+        List<ProductGroupModifier> groupModifiers = null, string externalId = null, decimal? price = default) : base(
         externalId, amount, price, null)
     {
         ProductId = productId;

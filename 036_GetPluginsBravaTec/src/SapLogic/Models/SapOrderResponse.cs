@@ -1,6 +1,5 @@
 namespace Get.Plugins.BravaTec.SapLogic.Models
 {
-    using Get.Plugins.BravaTec.Annotations;
     using Newtonsoft.Json;
 
     /// <summary>

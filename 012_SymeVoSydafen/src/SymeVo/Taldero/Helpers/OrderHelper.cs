@@ -75,12 +75,12 @@ namespace SymeVo.Taldero.Helpers
                 {
                     if (Settings.Default.FullLog)
                     {
-                        string tables = JsonConvert.SerializeObject(
+                        string tablesText = JsonConvert.SerializeObject(
                             section.Tables.Select(t => $"Number: {t.Number}, Name: {t.Name}"),
                             new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
 
                         PluginContext.Log.Info($"Checking table in section \"{section.Name}\"...");
-                        PluginContext.Log.Info($"Tables in section: {tables}");
+                        PluginContext.Log.Info($"Tables in section: {tablesText}");
                     }
 
                     foreach (ITable t in section.Tables)

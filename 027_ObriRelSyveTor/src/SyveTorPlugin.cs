@@ -1,6 +1,4 @@
 using BeOpen.Binaries.ExternalOperations.RPC;
-using BeOpen.Binaries.Utils.Logger;
-using BeOpen.Binaries.Utils.Xml;
 using ObriRel.SyveTor.Exceptions;
 using Newtonsoft.Json;
 using Resto.Front.Api;
@@ -35,7 +33,7 @@ namespace ObriRel.SyveTor
         /// The credentials are created from the configured PIN once, in the static initializer, and
         /// are used for every SubmitChanges and external-data write in this class.
         /// </summary>
-        private static ICredentials _credentials = PluginContext.Operations.AuthenticateByPin(Properties.Settings.Default.IikoPin);
+        internal static ICredentials _credentials = PluginContext.Operations.AuthenticateByPin(Properties.Settings.Default.IikoPin);
 
         internal static ApiClient SyveTorApiClient;
 
@@ -233,7 +231,7 @@ namespace ObriRel.SyveTor
             // processing set. This lets a storno and a delete of the same order, whether by its
             // own id or the storned one, share a single send.
             if (_refundedOrders.Contains(order.Id) || (order.StornedOrderId.HasValue && _refundedOrders.Contains(order.StornedOrderId.Value)))
-                if (!_processingOrdersIds.Contains(order.Id))
+                if (!_processingOrdersIds.GetAllEntities().Contains(order.Id))
                     return;
 
             PluginContext.Log.Info($"Send CancelPayment [{source}]. Order #{order.Number}[{order.Id}][{order.StornedOrderId}]");
@@ -309,10 +307,9 @@ namespace ObriRel.SyveTor
 
                 if (string.IsNullOrEmpty(PluginContext.Operations.TryGetOrderExternalDataByKey(order, ExternalDataCheckin)))
                 {
-                    // The id is removed from the list returned by GetAllEntities, not from the
-                    // collection itself, so whether the order can be processed again depends on
-                    // that list being live.
-                    _processingOrdersIds.GetAllEntities().Remove(order.Id);
+                    // Not a loyalty order: its id leaves the processing set (the stored entry, found
+                    // by its value), so a later close of the order is processed again.
+                    _processingOrdersIds.Remove(_processingOrdersIds.GetAll().FirstOrDefault(e => e.Value == order.Id).Key);
                     return;
                 }
 
@@ -332,7 +329,7 @@ namespace ObriRel.SyveTor
                         order = PluginContext.Operations.TryGetOrderById(orderId); // Обновление заказа после submit'a
                         if (order == null)
                         {
-                            _processingOrdersIds.GetAllEntities().Remove(orderId);
+                            _processingOrdersIds.Remove(_processingOrdersIds.GetAll().FirstOrDefault(e => e.Value == orderId).Key);
                             return;
                         }
                         var orderDiscountsString = order.TryGetOrderExternalDataByKey(ExternalDataOrderDiscounts);

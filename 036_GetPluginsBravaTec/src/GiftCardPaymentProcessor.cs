@@ -301,10 +301,9 @@ namespace Get.Plugins.BravaTec
                 }
 
 
-                // Reads a previous write-off request stored on the order under a different key
-                // from the one Refund reads.
+                // Reads a previous write-off request stored on the order.
                 var giftCardTransactionRequestExternalData = PluginContext
-                    .Operations.TryGetOrderExternalDataByKey(order, "BlueWallet_Transaction_Request");
+                    .Operations.TryGetOrderExternalDataByKey(order, "GiftCard_Transaction_Request");
                 if (!string.IsNullOrEmpty(giftCardTransactionRequestExternalData))
                 {
                     var oldPaymentRequestDTO = JsonConvert.DeserializeObject<GiftCardTransactionRequestDTO>(giftCardTransactionRequestExternalData);

@@ -29,8 +29,8 @@ namespace FrontHost
   bill | unbill             print the open order's bill | cancel it
   types                     payment types
   payscreen                 go to the payment screen of the open order
-  pay <type> [sum]          add a payment of a type (number or name; sum: the rest); when the
-                            payments cover the order, pay and close it
+  pay <type> [sum] [silent] add a payment of a type (number or name; sum: the rest); when the
+                            payments cover the order, pay and close it (silent: as a plugin pays)
   payment delete <n>        delete payment n of the open order
   buttons | press <n>       buttons the plugins added | press one
   call <module> <service> <operation> [text]   call an external operation (text as UTF-8 data)
@@ -113,7 +113,7 @@ namespace FrontHost
                     case "order new":
                         var id = State.Submit(Cashier, new List<EditCommand> { new EditCommand { Kind = "CreateOrder", ItemId = Guid.NewGuid() } }).Orders.Keys.First();
                         State.ShowOrder(id);
-                        Console.WriteLine($"order {State.TryGetOrder(id).Number} opened");
+                        Console.WriteLine($"order {State.TryGetOrder(id).Number} opened: {id}");
                         break;
                     case "order open":
                         State.ShowOrder(State.GetOrders().First(o => o.Number == int.Parse(w[2])).Id);
@@ -144,11 +144,13 @@ namespace FrontHost
                         break;
                     case "payscreen": State.ShowPaymentScreen(Current.Id); break;
                     case "pay":
+                        var silent = w.Last() == "silent";
+                        if (silent) w = w.Take(w.Length - 1).ToArray();
                         var type = int.TryParse(w[1], out var k) ? State.Data.PaymentTypes[k - 1] : State.Data.PaymentTypes.First(t => t.Name.Equals(w[1], StringComparison.OrdinalIgnoreCase));
                         var order = Current;
                         if (State.PaymentScreenOrderId != order.Id) State.ShowPaymentScreen(order.Id);
                         State.AddPayment(Cashier, order.Id, type.Id, w.Length > 2 ? decimal.Parse(w[2]) : order.ResultSum - order.PaidSum);
-                        if (Current.PaidSum >= order.ResultSum) { State.PayOrder(Cashier, order.Id, false); Console.WriteLine($"order {order.Number} paid and closed"); }
+                        if (Current.PaidSum >= order.ResultSum) { State.PayOrder(Cashier, order.Id, silent); Console.WriteLine($"order {order.Number} paid and closed"); }
                         break;
                     case "payment delete": State.DeletePayment(Cashier, Current.Id, Current.PaymentList[int.Parse(w[2]) - 1].Id); break;
                     case "buttons":

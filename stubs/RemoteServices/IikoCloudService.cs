@@ -8,6 +8,8 @@
 // ...c004 (payment type ...c005), coupon campaign ...c006 for series ...c007 (coupon "GIFT1"
 // gives menu product number "5", Cookie), manual condition ...c008, API login "apikey",
 // guest "Ivan" +79990000001 card 1001 PIN 4321 balance 500. Errors: 400 {errorDescription}.
+// GET /sms lists the SMS sent (phone, text), as the guests' phones would show them; GET /guests the
+// guests with their balances and held sums.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -95,6 +97,10 @@ namespace RemoteServices
 
         public override Response Handle(Request r)
         {
+            if (r.Method == "GET" && r.Path == "/sms")
+                lock (IikoLoyaltyStore.Sync) return Response.Json(IikoLoyaltyStore.Sms.Select(m => new { m.phone, m.text }));
+            if (r.Method == "GET" && r.Path == "/guests")
+                lock (IikoLoyaltyStore.Sync) return Response.Json(IikoLoyaltyStore.Guests.Select(g => new { g.Id, g.Name, g.Phone, g.Balance, held = g.Holds.Values.Sum() }));
             if (!r.Path.StartsWith("/api/1/")) return _pos.Handle(r);
             var body = r.Json;
             if (r.Path == "/api/1/access_token")

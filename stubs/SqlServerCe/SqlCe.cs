@@ -14,7 +14,8 @@ namespace System.Data.SqlServerCe
 
         public SqlCeConnection(string connectionString)
         {
-            Inner = new SqliteConnection(connectionString);
+            // The native library sees no MONO_IOMAP: a Windows path is mapped here as Mono maps it.
+            Inner = new SqliteConnection(IO.Path.DirectorySeparatorChar == '/' ? connectionString.Replace('\\', '/') : connectionString);
         }
 
         public void Open() => Inner.Open();

@@ -42,7 +42,7 @@ namespace ObriRel.Front.IIkoCard5.Tests
         {
             IikoLoyaltyStore.Reset();
             _state = HostState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostData.json"));
-            _state.Output = Environment.GetEnvironmentVariable("DEBUG_LOG") is string log ? TextWriter.Synchronized(new StreamWriter(new FileStream(log, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)) { AutoFlush = true }) : TextWriter.Null;
+            _state.Output = TextWriter.Null;
             _state.AddListener(new LoyaltyLink(_loyalty.BaseUrl));
             _user = _state.Data.Users[0].Id;
             _host = new PluginHost(_state, _dir);

@@ -21,7 +21,7 @@ namespace KioskLoyalty.Tests
         public static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201");
         public static readonly Guid Cola = Guid.Parse("5e2d0000-0000-4000-8000-000000000203");
         public static readonly Guid Cash = Guid.Parse("5e2d0000-0000-4000-8000-000000000601");
-        public static readonly Guid BonusType = Guid.Parse("5e2d0000-0000-4000-8000-0000000006b1");
+        public Guid BonusType { get; }
 
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "kl-" + Guid.NewGuid().ToString("N"));
         private readonly PluginHost _host;
@@ -34,7 +34,7 @@ namespace KioskLoyalty.Tests
         public KioskSession(string assembly, RemoteService service, string paymentSystemKey, string serviceName)
         {
             State.Output = TextWriter.Null;
-            State.Data.PaymentTypes.Add(new PaymentType { Id = BonusType, Name = "Bonus points", Kind = PaymentTypeKind.Card, PaymentSystemKey = paymentSystemKey });
+            BonusType = State.Data.PaymentTypes.Single(t => t.PaymentSystemKey == paymentSystemKey).Id;
             _remote = new RemoteServiceHost(service);
             _serviceName = serviceName;
             var plugin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, assembly + ".dll");

@@ -75,7 +75,7 @@ namespace KioskLoyalty.Tests
         {
             Identify();
             var auth = _kiosk.Call<LoyaltyHoldAuthRequest, LoyaltyHoldAuthResponse>("holdAuth", new LoyaltyHoldAuthRequest("", "", "", _order));
-            Assert.Equal((21700, 50000, BonusType), (auth.MaxSum, auth.Points, auth.PaymentTypeId));
+            Assert.Equal((21700, 50000, _kiosk.BonusType), (auth.MaxSum, auth.Points, auth.PaymentTypeId));
         }
 
         [Fact]
@@ -85,7 +85,7 @@ namespace KioskLoyalty.Tests
             Apply();
             Assert.Equal(15000, Hold(15000).ApprovedSum);
             var payment = Order.PaymentList.Single();
-            Assert.Equal((150m, BonusType, true), (payment.Sum, payment.TypeInfo.Id, payment.IsExternal));
+            Assert.Equal((150m, _kiosk.BonusType, true), (payment.Sum, payment.TypeInfo.Id, payment.IsExternal));
             Assert.False(_sailPlay.Purchases[_order.ToString()].Completed);
             _kiosk.PayRestAndClose(_order);
             Assert.Equal(OrderStatus.Closed, Order.Status);
@@ -93,13 +93,14 @@ namespace KioskLoyalty.Tests
         }
 
         [Fact]
-        public void HoldPayment_OfMorePointsThanAllowed_IsRefused()
+        public void HoldPayment_OfMorePointsThanAllowed_IsRefused_AndLeavesNoPurchaseBehind()
         {
             Identify();
             var e = Assert.Throws<ExternalOperationException>(() => Hold(30000));
             Assert.Equal("Not enough points: 300 asked, 217 available", e.Message);
             Assert.Empty(Order.PaymentList);
             Assert.Contains(_kiosk.State.Messages, m => m.StartsWith("error: Error while calling purchase create"));
+            Assert.Equal(20000, Hold(20000).ApprovedSum);
         }
 
         [Fact]

@@ -74,7 +74,7 @@ namespace KioskLoyalty.Tests
         {
             Initialize();
             Identify();
-            Assert.Equal((30000, BonusType), (HoldAuth().MaxSum, HoldAuth().PaymentTypeId));
+            Assert.Equal((30000, _kiosk.BonusType), (HoldAuth().MaxSum, HoldAuth().PaymentTypeId));
             var small = _kiosk.NewOrder(Cola);
             Identify(small);
             Assert.Equal(12000, HoldAuth(small).MaxSum);
@@ -87,7 +87,7 @@ namespace KioskLoyalty.Tests
             Assert.Equal(15000, Hold(15000).ApprovedSum);
             Assert.Equal(150, Points);
             var payment = Order.PaymentList.Single();
-            Assert.Equal((150m, BonusType, true), (payment.Sum, payment.TypeInfo.Id, payment.IsExternal));
+            Assert.Equal((150m, _kiosk.BonusType, true), (payment.Sum, payment.TypeInfo.Id, payment.IsExternal));
             _kiosk.PayRestAndClose(_order);
             Assert.Equal(OrderStatus.Closed, Order.Status);
         }

@@ -70,7 +70,7 @@ namespace ObriRel.MarkingExternalOperation.Tests
         }
 
         /// <summary>Starts the plugin from a folder of its own: it rewrites its .dll.config when it moves the settings.</summary>
-        private string Start(string apiKey = MarkingService.ApiKey)
+        private string Start(string apiKey = MarkingService.ApiKey, bool kegsFromService = true)
         {
             var folder = Path.Combine(_dir, "plugin");
             Directory.CreateDirectory(folder);
@@ -78,7 +78,8 @@ namespace ObriRel.MarkingExternalOperation.Tests
                 File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
             var plugin = Path.Combine(folder, "ObriRel.MarkingExternalOperation.dll");
             File.WriteAllText(plugin + ".config", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObriRel.MarkingExternalOperation.dll.config"))
-                .Replace("http://127.0.0.1:9028/", _server.BaseUrl).Replace(MarkingService.ApiKey, apiKey).Replace("<value>60</value>", "<value>1</value>"));
+                .Replace("http://127.0.0.1:9028/", _server.BaseUrl).Replace(MarkingService.ApiKey, apiKey).Replace("<value>60</value>", "<value>1</value>")
+                .Replace("UseKegsDxB\" serializeAs=\"String\"><value>True", "UseKegsDxB\" serializeAs=\"String\"><value>" + kegsFromService));
             _host.Load(plugin);
             return plugin + ".config";
         }
@@ -102,7 +103,7 @@ namespace ObriRel.MarkingExternalOperation.Tests
             lock (_api) _api.Dishes.First(d => d.Id == Cola).Gtin = "04601234000777";
             Assert.True(SpinWaitFor(() => Next()[Cola].FicscalTags.Gtin.Value == "04601234000777"));
 
-            Assert.DoesNotContain("<applicationSettings>", File.ReadAllText(config));
+            Assert.DoesNotContain("<setting ", File.ReadAllText(config));
             var settings = File.ReadAllText(Directory.GetFiles(_dir, "PluginSettings.json", SearchOption.AllDirectories).Single());
             Assert.Contains("\"CheckUpdatesTimer\": 1", settings);
             Assert.Contains(_server.BaseUrl, settings);
@@ -124,6 +125,26 @@ namespace ObriRel.MarkingExternalOperation.Tests
             Start("wrong-key");
             Assert.False(_received.TryTake(out _, TimeSpan.FromSeconds(4)));
             Assert.Contains(_api.Received, r => r.Path.EndsWith("dishes/beer/bottled"));
+        }
+
+        [Fact]
+        public void TapsOfTheTillsAlcoholStorageStandForTheirProducts()
+        {
+            // The storage of the till's alcohol marking plugin, under the application data folder.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _dir);
+            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "iiko", "CashServer", "EntitiesStorage", "Plugins", "Resto.Front.Api.AlcoholMarkingPlugin.1");
+            Directory.CreateDirectory(folder);
+            using (var db = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(folder, "AlcoholMarkingPluginStorage.sdf")))
+            {
+                db.Open();
+                var command = db.CreateCommand();
+                command.CommandText = $"CREATE TABLE Tap (Id TEXT, ProductId TEXT, CommodityMark TEXT, Volume TEXT); INSERT INTO Tap VALUES ('{Guid.NewGuid()}', '{Cola}', '0104601234000888215x:y', '1'), ('{Guid.NewGuid()}', NULL, '0104601234000999215zz', '1')";
+                command.ExecuteNonQuery();
+            }
+            Start(kegsFromService: false);
+            var data = Next();
+            Assert.Equal(new[] { Cola, Water }.OrderBy(g => g), data.Keys.OrderBy(g => g)); // no draught dishes asked for
+            Assert.Equal(("04601234000888", "41", @"0104601234000888215x\:y", 1m), (data[Cola].FicscalTags.Gtin.Value, data[Cola].FicscalTags.Unit.Value, data[Cola].Cis, data[Cola].Volume));
         }
 
         private static bool SpinWaitFor(Func<bool> condition)

@@ -33,7 +33,7 @@ namespace ObriRel.BizLoyalty.Tests
             IikoLoyaltyStore.Reset();
             _ivan = IikoLoyaltyStore.Guests.Single();
             _state = HostState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostData.json"));
-            _state.Output = Environment.GetEnvironmentVariable("DEBUG_LOG") is string log ? TextWriter.Synchronized(new StreamWriter(new FileStream(log, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)) { AutoFlush = true }) : TextWriter.Null;
+            _state.Output = TextWriter.Null;
             _state.AddListener(new LoyaltyLink(_loyalty.BaseUrl));
             _user = _state.Data.Users[0].Id;
             _host = new PluginHost(_state, _dir);
@@ -51,7 +51,7 @@ namespace ObriRel.BizLoyalty.Tests
             var plugin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObriRel.BizLoyalty.dll");
             var config = Path.Combine(_dir, "plugin.config");
             Directory.CreateDirectory(_dir);
-            var text = File.ReadAllText(plugin + ".config").Replace("http://127.0.0.1:9042", _loyalty.BaseUrl.TrimEnd('/'));
+            var text = File.ReadAllText(plugin + ".config").Replace("http://127.0.0.1:9024", _loyalty.BaseUrl.TrimEnd('/'));
             File.WriteAllText(config, paymentId == null ? text : text.Replace(Card.ToString(), paymentId));
             _host.Load(plugin, config);
         }

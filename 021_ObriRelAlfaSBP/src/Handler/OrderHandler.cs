@@ -36,7 +36,7 @@ namespace ObriRel.AlfaSBP.Handler
             _qrReversalService = qrReversalService;
         }
 
-        public void OnReturnOrder((Resto.Front.Api.Data.Orders.IOrder Order, Guid UserSessionID, Resto.Front.Api.Data.Security.IUser user) tuple)
+        public void OnReturnOrder((Resto.Front.Api.Data.Orders.IOrder Order, Guid ReturnOrderId, Resto.Front.Api.Data.Security.IUser User) tuple)
         {
             try
             {
@@ -44,7 +44,7 @@ namespace ObriRel.AlfaSBP.Handler
             }
             catch (Exception ex)
             {
-                _logger.Error($"{string.Format(Plugin.AlfaSBP.Properties.Resources.ErrorInMethod, nameof(OnReturnOrder))} \n{ex}");
+                _logger.Error($"{string.Format(ObriRel.AlfaSBP.Properties.Resources.ErrorInMethod, nameof(OnReturnOrder))} \n{ex}");
             }
         }
 
@@ -69,11 +69,11 @@ namespace ObriRel.AlfaSBP.Handler
             }
 
             var qrPaymentStatusRequest = new QrPaymentStatusRequest(
-                termNo: PluginSettingsHelper.TermNo,
-                qrcId: externalData.CreateQrCodeResponse.QrcId,
-                payrrn: externalData.CreateQrCodeResponse.Payrrn,
-                messageID: externalData.CreateQrCodeResponse.MessageID,
-                messageType: "GetQRCstatus"
+                TermNo: PluginSettingsHelper.TermNo,
+                QrcId: externalData.CreateQrCodeResponse.QrcId,
+                Payrrn: externalData.CreateQrCodeResponse.Payrrn,
+                MessageID: externalData.CreateQrCodeResponse.MessageID,
+                Command: "GetQRCstatus"
             );
 
             // Blocks synchronously on the async call because the host event handlers are
@@ -120,7 +120,7 @@ namespace ObriRel.AlfaSBP.Handler
             }
             catch (Exception ex)
             {
-                _logger.Error($"{string.Format(Plugin.AlfaSBP.Properties.Resources.ErrorInMethod, nameof(OrderDeleted))} \n{ex}");
+                _logger.Error($"{string.Format(ObriRel.AlfaSBP.Properties.Resources.ErrorInMethod, nameof(OrderDeleted))} \n{ex}");
             }
         }
     }

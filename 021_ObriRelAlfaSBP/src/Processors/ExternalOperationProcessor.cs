@@ -6,6 +6,7 @@ using ObriRel.AlfaSBP.ApiClient.Dtos.Requests;
 using ObriRel.AlfaSBP.ApiClient.Dtos.Responses;
 using ObriRel.AlfaSBP.ApiClient.Interfaces;
 using ObriRel.AlfaSBP.ApiClient.Models;
+using ObriRel.AlfaSBP.ApiClient.Enums;
 using ObriRel.AlfaSBP.Configuration;
 using ObriRel.AlfaSBP.Interfaces;
 using ObriRel.AlfaSBP.Models;
@@ -65,15 +66,15 @@ namespace ObriRel.AlfaSBP.Processors
             var paymentSumWithoutOthers = GetPaymentSumExcludedOtherPaymentsSum(order);
 
             var createQrCodeRequest = new CreateQrCodeRequest(
-                termNo: PluginSettingsHelper.TermNo, 
-                timeToLive: PluginSettingsHelper.QrExpiryTime.ToString(),
-                sumAmount: (long)(paymentSumWithoutOthers * 100), 
-                orderNumber: order.Number.ToString(),
-                orderDescription: $"Оплата по заказу {order.Number}",
-                orderId: order.Id.ToString(),
-                checkState: "GetQRCd",
-                currency: "RUB",
-                transType: "02"
+                TermNo: PluginSettingsHelper.TermNo, 
+                QrTtl: PluginSettingsHelper.QrExpiryTime.ToString(),
+                Amount: (long)(paymentSumWithoutOthers * 100), 
+                OrderNumber: order.Number.ToString(),
+                PaymentPurpose: $"Оплата по заказу {order.Number}",
+                MessageID: order.Id.ToString(),
+                Command: "GetQRCd",
+                Currency: "RUB",
+                QrcType: "02"
             );
 
             var response = _apiClient.CreateQrCodeAsync(createQrCodeRequest).GetAwaiter().GetResult();
@@ -107,11 +108,11 @@ namespace ObriRel.AlfaSBP.Processors
                 PointsEquiv = 0,
                 MaxSum = (int)(paymentSumWithoutOthers * 100),
                 PaymentSystemKey = sbpHoldAuthRequest.PaymentSystemKey,
-                AdditionalInfo = new Component.KioskExternalOperations.Models.Common.DTOs.AdditionalInfoViewModel
+                AdditionalInfo = new Get.Component.KioskExternalOperations.Models.Common.DTOs.AdditionalInfoViewModel
                 {
                     Operation = "Display",
-                    Type = Component.KioskExternalOperations.Enums.AdditionalInfoType.FullWindow,
-                    DataType = Component.KioskExternalOperations.Enums.AdditionalInfoDataType.Image,
+                    Type = Get.Component.KioskExternalOperations.Enums.AdditionalInfoType.Popup,
+                    DataType = Get.Component.KioskExternalOperations.Enums.AdditionalInfoDataType.Image,
                     Data = response.Image,
                     Header = PluginSettingsHelper.QrHeader,
                     Footer = PluginSettingsHelper.QrFooter,
@@ -145,7 +146,7 @@ namespace ObriRel.AlfaSBP.Processors
             // stored QR code.
             var result = _qrStatusService.WaitForQrPaymentResultAsync(externalData).GetAwaiter().GetResult();
 
-            if (result.Result == QrStatus.Success)
+            if (result.Result == QrWaitResult.Paid)
             {
                 // Fetches the order again after the wait, so the payment is added to its current
                 // state.
@@ -162,12 +163,12 @@ namespace ObriRel.AlfaSBP.Processors
                     PaymentSystemKey = paymentSystemKey,
                     ApprovedSum = (int)(paymentSumWithoutOthers * 100),
                     Receipt = null,
-                    AdditionalInfo = new Component.KioskExternalOperations.Models.Common.DTOs.AdditionalInfo
+                    AdditionalInfo = new Get.Component.KioskExternalOperations.Models.Common.DTOs.AdditionalInfo
                     {
                         OrderId = currentOrderId,
                         TransactionId = result.TrxId
                     },
-                    TransactionData = new Component.KioskExternalOperations.Models.Common.DTOs.TransactionData
+                    TransactionData = new Get.Component.KioskExternalOperations.Models.Common.DTOs.TransactionData
                     {
                         Rrn = "TrxId"
                     }
@@ -222,7 +223,7 @@ namespace ObriRel.AlfaSBP.Processors
             {
                 PaymentSystemKey = paymentSystemKey,
                 ApprovedSum = (int)(paymentSum * 100),
-                AdditionalInfo = new Component.KioskExternalOperations.Models.Common.DTOs.AdditionalInfo
+                AdditionalInfo = new Get.Component.KioskExternalOperations.Models.Common.DTOs.AdditionalInfo
                 {
                     OrderId = orderId
                 },
@@ -247,7 +248,7 @@ namespace ObriRel.AlfaSBP.Processors
             QrRefundResult refundResult = _orderHandler.CancelPayment(order, nameof(CancelPaymentOperation));
 
             // A null result and any non-Success status both count as a failed refund.
-            if (refundResult == null || refundResult.Result != QrStatus.Success)
+            if (refundResult == null || refundResult.Result != QrRefundResultType.Success)
             {
                 throw new ExternalOperationException(ExternalOperationResult.OperationFailed, $"Could not cancel external payment");
             }

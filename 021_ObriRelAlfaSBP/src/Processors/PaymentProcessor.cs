@@ -154,7 +154,7 @@ namespace ObriRel.AlfaSBP.Processors
             {
                 var refundResult = _orderHandler.CancelPayment(order, source);
 
-                if (refundResult == null || refundResult.Result != ApiClient.Models.QrStatus.Success)
+                if (refundResult == null || refundResult.Result != ApiClient.Enums.QrRefundResultType.Success)
                 {
                     // Turns a failed or null refund into an exception so the till call that
                     // started it fails.

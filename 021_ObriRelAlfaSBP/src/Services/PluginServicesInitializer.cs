@@ -82,7 +82,7 @@ public class PluginServicesInitializer : IPluginServicesInitializer, IDisposable
 
                 // Building the client is enough to register it with the named service; the local
                 // variable is never read.
-                var client = new ExternalOperationsClient(PluginSettingsHelper.ExternalOperationsServiceName, ExternalServicePluginType.Loyalty);
+                var client = new ExternalOperationsClient(PluginSettingsHelper.ExternalOperationsServiceName, ExternalServicePluginType.Sbp);
             }
             else
             {

@@ -473,17 +473,16 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
                         guest.Phone,
                         sum);
             purchaseNewResponse = _apiClient.PostAsync<PurchaseNewRequest, PurchaseNewResponse>("purchases/new/", purchaseNewRequest).Result ?? throw new ExternalOperationException(2041, "Failed create purchase to SailPlay.");
-            // The marker that a purchase was created is saved before the reply is checked. A later
-            // cancel or checkout will therefore try to delete the remote purchase even when the
-            // service reported a failure here.
-            PluginContext.Operations.AddOrderExternalData(SailPlayLoyaltyPlugin.SuccessfulCreatedOrderExternalDataKey, $"{order.Id}", false, order, PluginContext.Operations.GetDefaultCredentials());
-            order = PluginContext.Operations.GetOrderById(order.Id);
 
             if (!_externalProcessorHelper.IsSuccessfullResponse(purchaseNewResponse, out msg))
             {
                 PluginContext.Operations.AddErrorMessage(Resources.PurchaseCreateError, "SailPlayLoyaltyPlugin");
                 throw new ExternalOperationException(2041, msg);
             }
+            // The marker that a purchase was created is saved once the service accepted it; a later
+            // cancel or checkout deletes the remote purchase by it.
+            PluginContext.Operations.AddOrderExternalData(SailPlayLoyaltyPlugin.SuccessfulCreatedOrderExternalDataKey, $"{order.Id}", false, order, PluginContext.Operations.GetDefaultCredentials());
+            order = PluginContext.Operations.GetOrderById(order.Id);
 
             
                 

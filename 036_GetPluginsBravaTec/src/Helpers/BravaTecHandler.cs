@@ -533,7 +533,7 @@ namespace Get.Plugins.BravaTec.Helpers
                                     barcode[22],
                                     barcode[23],
                                 }),
-                                barcode: barcode), order.Number);
+                                cardTrackingId: barcode), order.Number);
                         }
 
                         if (dialogResult is StringInputDialogResult cardNumberResult)
@@ -1239,7 +1239,7 @@ namespace Get.Plugins.BravaTec.Helpers
                 }
 
                 var pluginPaymentsTypes = PluginContext.Operations.GetActivePaymentTypes(BravaTecPlugin.GiftCardPaymentProcessor.PaymentSystemKey);
-                if (!order.Payments.Any(x => pluginPaymentsTypes.Any(y => y.Id == x.Type.Id)))
+                if (order.Payments.Any(x => pluginPaymentsTypes.Any(y => y.Id == x.Type.Id)))
                 {
                     PluginContext.Log.Info($"Order {order.Number} ({order.Id}) has a plugin payment type. Refund (GiftCard) will be sent before the payment type is cancelled.");
                     return;
@@ -1247,9 +1247,9 @@ namespace Get.Plugins.BravaTec.Helpers
 
                 GiftCardRefund(order, transactionRequest, transactionResponse);
                 order = PluginContext.Operations.GetOrderById(order.Id);
-                PluginContext.Operations.DeleteOrderExternalData("BlueWallet_Transaction_Response", order, Credentials);
+                PluginContext.Operations.DeleteOrderExternalData("GiftCard_Transaction_Response", order, Credentials);
                 order = PluginContext.Operations.GetOrderById(order.Id);
-                PluginContext.Operations.DeleteOrderExternalData("BlueWallet_Transaction_Request", order, Credentials);
+                PluginContext.Operations.DeleteOrderExternalData("GiftCard_Transaction_Request", order, Credentials);
             }
             catch (Exception ex)
             {

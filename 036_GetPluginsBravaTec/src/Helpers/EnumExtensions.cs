@@ -11,7 +11,7 @@ namespace Get.Plugins.BravaTec.Helpers
         /// Returns the Description attribute text of an enum value, or its name when the value has
         /// no such attribute.
         /// </summary>
-        public static string GetEnumDescription(Enum value)
+        public static string GetEnumDescription(this Enum value)
         {
             // A value that is not a defined member, such as a combined flag, gives a null field
             // and a NullReferenceException here.

@@ -18,3 +18,12 @@ namespace Resto.Front.Api.Editors
             IPaymentType paymentType, IOrderStub order);
     }
 }
+
+namespace Resto.Front.Api.Extensions
+{
+    public static class OperationArgumentExtensions
+    {
+        /// <summary>The value of the order's external data under the key, or null.</summary>
+        public static string TryGetOrderExternalDataByKey(this Data.Orders.IOrder order, string key) => order.TryGetOrderExternalDataByKey(key);
+    }
+}

@@ -48,6 +48,8 @@ namespace Resto.Front.Api.Host
             if (answer == null) return null;
             if (answer.StartsWith("phone:")) return new PhoneInputDialogResult { PhoneNumber = answer.Substring(6) };
             if (answer.StartsWith("card:")) return new CardInputDialogResult { Track2 = answer.Substring(5), FullCardTrack = answer.Substring(5) };
+            if (answer.StartsWith("text:")) return new StringInputDialogResult { Result = answer.Substring(5) };
+            if (answer.StartsWith("decimal:")) return new DecimalInputDialogResult { Decimal = decimal.Parse(answer.Substring(8), System.Globalization.CultureInfo.InvariantCulture) };
             return new BarcodeInputDialogResult { Barcode = answer.StartsWith("barcode:") ? answer.Substring(8) : answer };
         }
     }

@@ -211,10 +211,11 @@ namespace Resto.Front.Api.Host
             if (system != null)
             {
                 var context = system.OnPaymentAdded(order, order.PaymentList.First(p => p.Id == item.Id), userId);
-                order = Change(orderId, o => RequirePayment(o, item.Id).Context = context);
+                // the payment system may have removed the payment (e.g. no card for it)
+                order = Change(orderId, o => { if (o.PaymentList.FirstOrDefault(p => p.Id == item.Id) is PaymentItem p) p.Context = context; });
             }
             RaisePaymentScreenUpdated(order);
-            return order.PaymentList.First(p => p.Id == item.Id);
+            return order.PaymentList.FirstOrDefault(p => p.Id == item.Id);
         }
 
         /// <summary>Removes a payment item; one already paid (a prepay) is returned through its payment system first.</summary>

@@ -172,7 +172,10 @@ namespace Resto.Front.Api.Host
             {
                 var work = _orders.ToDictionary(o => o.Key, o => Copy(o.Value));
                 foreach (var command in commands)
+                {
                     Apply(work, command, changed);
+                    if (command.Kind == "CreateOrder") work[command.ItemId].WaiterId = userId;
+                }
                 foreach (var id in changed.Keys)
                 {
                     _orders[id] = work[id];

@@ -48,7 +48,7 @@ namespace Resto.Front.Api.Host
         IProductCategory IProduct.Category => default;
         ICookingPlaceType IProduct.CookingPlaceType => default;
         OrderItemCourse IProduct.DefaultCourse => default;
-        string IProduct.Description => default;
+        string IProduct.Description => Description;
         string IProduct.DescriptionForeign => default;
         TimeSpan? IProduct.ExpirationTime => default;
         string IProduct.FastCode => default;
@@ -59,11 +59,11 @@ namespace Resto.Front.Api.Host
         decimal IProduct.FoodValueProtein => default;
         string IProduct.ForeignName => default;
         string IProduct.FullName => default;
-        IReadOnlyList<IRestaurantSection> IProduct.GetIncludedInMenuSections() => throw new NotSupportedException("stand-in host: GetIncludedInMenuSections");
+        IReadOnlyList<IRestaurantSection> IProduct.GetIncludedInMenuSections() => MenuSections;
         IReadOnlyList<ITemplatedModifierParams> IProduct.GetTemplatedModifiersParams() => throw new NotSupportedException("stand-in host: GetTemplatedModifiersParams");
         bool IProduct.HasMenuImage => default;
         bool IProduct.ImmediateCookingStart => default;
-        bool IProduct.IsActive => default;
+        bool IProduct.IsActive => IsActive;
         string IProduct.KitchenName => default;
         IMeasuringUnit IProduct.MeasuringUnit => default;
         string IProduct.MeasuringUnitName => default;
@@ -72,8 +72,8 @@ namespace Resto.Front.Api.Host
         RateSchedule IProduct.RateSchedule => default;
         ITaxCategory IProduct.TaxCategory => default;
         ICompoundItemTemplate IProduct.Template => default;
-        IReadOnlyList<IProductSize> IProduct.TryGetDisabledSizes() => throw new NotSupportedException("stand-in host: TryGetDisabledSizes");
-        IReadOnlyList<IRestaurantSection> IProduct.TryGetIncludedInMenuSections() => throw new NotSupportedException("stand-in host: TryGetIncludedInMenuSections");
+        IReadOnlyList<IProductSize> IProduct.TryGetDisabledSizes() => NoDisabledSizes;
+        IReadOnlyList<IRestaurantSection> IProduct.TryGetIncludedInMenuSections() => MenuSections;
         IProductGroup IProduct.TryGetParent() => Group;
         ProductType IProduct.Type => default;
         bool IProduct.UseBalanceForSell => default;
@@ -97,17 +97,17 @@ namespace Resto.Front.Api.Host
     public partial class Order
     {
         IReadOnlyList<IAppliedDiscountItem> IOrder.AppliedDiscounts => CurrentDiscounts;
-        IUser IOrder.Cashier => default;
+        IUser IOrder.Cashier => CashierUser;
         IReadOnlyList<IOrderCombo> IOrder.Combos => ComboList;
         IReadOnlyList<Guid> IOrder.CustomerIds => ClientList.Select(c => c.Id).ToList();
         IReadOnlyList<IDiscountItem> IOrder.Discounts => CurrentDiscounts;
-        IReadOnlyList<IOrderDonationItem> IOrder.Donations => default;
+        IReadOnlyList<IOrderDonationItem> IOrder.Donations => new IOrderDonationItem[0];
         int IOrder.EstimatedGuestsCount => default;
         string IOrder.ExternalNumber => ExternalNumberValue;
-        IOrderType IOrder.OrderType => OrderTypeInfo;
+        IOrderType IOrder.OrderType => OrderTypeInfo ?? DefaultOrderType;
         string IOrder.OriginName => OriginNameValue;
-        IReadOnlyList<ITable> IOrder.Tables => default;
+        IReadOnlyList<ITable> IOrder.Tables => OrderTables;
         string IOrder.TryGetOrderExternalDataByKey(string key) => TryGetExternalData(key);
-        IUser IOrder.Waiter => default;
+        IUser IOrder.Waiter => WaiterUser;
     }
 }

@@ -32,7 +32,8 @@ namespace Resto.Front.Api.Host
         }
 
         bool IOperationService.ChangeKitchenOrderItemsProcessingStatus(IKitchenOrder kitchenOrder, IReadOnlyList<IKitchenOrderCookingItem> items, IReadOnlyList<IKitchenOrderModifierItem> modifiers, KitchenOrderItemProcessingStatus status) => throw new NotSupportedException("stand-in host: ChangeKitchenOrderItemsProcessingStatus");
-        bool IOperationService.CheckPermissions(IUser user, IEnumerable<string> permissionCodes) => throw new NotSupportedException("stand-in host: CheckPermissions");
+        // the host data holds no roles: every known user holds every permission
+        bool IOperationService.CheckPermissions(IUser user, IEnumerable<string> permissionCodes) => Data.Users.Any(u => u.Id == user.Id);
         IReadOnlyList<IProduct> IOperationService.GetAllProducts() => State.Data.Products;
         IReadOnlyList<IProductGroup> IOperationService.GetChildGroupsByProductGroup(IProductGroup productGroup) => State.Data.Groups.Where(g => g.ParentId == productGroup.Id).ToList();
         IReadOnlyList<IProduct> IOperationService.GetChildProductsByProductGroup(IProductGroup productGroup) => State.Data.Products.Where(p => p.GroupId == productGroup.Id).ToList();
@@ -44,17 +45,17 @@ namespace Resto.Front.Api.Host
         IReadOnlyList<IDeliveryCancelCause> IOperationService.GetDeliveryCancelCauses() => throw new NotSupportedException("stand-in host: GetDeliveryCancelCauses");
         IReadOnlyList<IProductSize> IOperationService.GetDisabledSizesByProduct(IProduct product) => throw new NotSupportedException("stand-in host: GetDisabledSizesByProduct");
         Data.DataTransferObjects.HierarchicalMenu IOperationService.GetHierarchicalMenu() => new Data.DataTransferObjects.HierarchicalMenu(State.Data.Groups, State.Data.Products);
-        IDeliverySettings IOperationService.GetHostDeliverySettings() => throw new NotSupportedException("stand-in host: GetHostDeliverySettings");
+        IDeliverySettings IOperationService.GetHostDeliverySettings() => new DeliverySettings();
         // one menu: every section of every terminal group sells every product
         IReadOnlyList<IRestaurantSection> IOperationService.GetIncludedInMenuSectionsByProduct(IProduct product) => Data.TerminalGroups.SelectMany(g => g.SectionList).ToList();
         IKitchenOrder IOperationService.GetKitchenOrderById(Guid id) => throw new NotSupportedException("stand-in host: GetKitchenOrderById");
         IProductGroup IOperationService.GetProductGroupById(Guid id) => State.Data.Groups.FirstOrDefault(g => g.Id == id) ?? throw new Exceptions.EntityNotFoundException($"Product group {id} not found.");
         IReadOnlyList<IProductGroup> IOperationService.GetProductGroups() => State.Data.Groups;
         IReadOnlyList<IProductSize> IOperationService.GetProductScaleSizes(IProductScale scale) => scale?.Sizes ?? new List<IProductSize>();
-        Dictionary<IProduct, decimal> IOperationService.GetProductsRemainingAmounts() => throw new NotSupportedException("stand-in host: GetProductsRemainingAmounts");
+        Dictionary<IProduct, decimal> IOperationService.GetProductsRemainingAmounts() => RemainingAmounts();
         IReadOnlyList<IGroupModifier> IOperationService.GetSplittableGroupModifiers(ICompoundItemTemplate template, IPriceCategory priceCategory) => throw new NotSupportedException("stand-in host: GetSplittableGroupModifiers");
         IReadOnlyList<ISimpleModifier> IOperationService.GetSplittableSimpleModifiers(ICompoundItemTemplate template, IPriceCategory priceCategory) => throw new NotSupportedException("stand-in host: GetSplittableSimpleModifiers");
-        Dictionary<ProductAndSize, decimal> IOperationService.GetStopListProductsRemainingAmounts() => throw new NotSupportedException("stand-in host: GetStopListProductsRemainingAmounts");
+        Dictionary<ProductAndSize, decimal> IOperationService.GetStopListProductsRemainingAmounts() => StopListRemainingAmounts();
         IReadOnlyList<ITaxCategory> IOperationService.GetTaxCategories() => throw new NotSupportedException("stand-in host: GetTaxCategories");
         IUser IOperationService.GetUser(ICredentials credentials) => State.Data.Users.FirstOrDefault(u => u.Id == credentials.UserId) ?? throw new Exceptions.EntityNotFoundException($"User {credentials.UserId} not found.");
         IReadOnlyList<IUser> IOperationService.GetUsers() => State.Data.Users;

@@ -52,7 +52,10 @@ namespace Resto.Front.Api.Host
         public string Start(string assemblyPath)
         {
             var assembly = Assembly.LoadFrom(assemblyPath);
-            var type = assembly.GetTypes().First(t => typeof(IFrontPlugin).IsAssignableFrom(t) && !t.IsAbstract);
+            Type[] types;
+            // types that can't load here (WPF under Mono) are skipped: the plugin class is among the others
+            try { types = assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            var type = types.First(t => typeof(IFrontPlugin).IsAssignableFrom(t) && !t.IsAbstract);
             LicenseModuleId = type.GetCustomAttribute<Attributes.PluginLicenseModuleIdAttribute>()?.ModuleId ?? 0;
             Plugin = (IFrontPlugin)Activator.CreateInstance(type);
             return type.FullName;

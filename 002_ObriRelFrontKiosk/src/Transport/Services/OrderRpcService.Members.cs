@@ -106,8 +106,8 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                         kioskOrder.orderStub = session.CreateOrder(table);
                         break;
                     case OrderServiceTypes.DeliveryByClient:
-                        var client = PluginContext.Operations.TryGetClientById(FenvoDexPlugin.AssemblyId)
-                                     ?? session.CreateClient(FenvoDexPlugin.AssemblyId, "FenvoDex Client",
+                        IClientStub client = PluginContext.Operations.TryGetClientById(FenvoDexPlugin.AssemblyId);
+                        client ??= session.CreateClient(FenvoDexPlugin.AssemblyId, "FenvoDex Client",
                                          new List<Resto.Front.Api.Data.Brd.PhoneDto> { new Resto.Front.Api.Data.Brd.PhoneDto { IsMain = true, PhoneValue = FenvoDexPlugin.DefaultUserPhone } }, null, DateTime.Now);
                         var expected = FenvoDexPlugin.GlobalSettings.Get(s => s.ExpectedPickupTime) != TimeSpan.Zero
                             ? DateTime.Now.Add(FenvoDexPlugin.GlobalSettings.Get(s => s.ExpectedPickupTime))

@@ -1,5 +1,6 @@
 using SymeVo.Taldero.Models.DTOs;
 using Newtonsoft.Json;
+using SymeVo.Sydafen.Models.DTOs;
 
 namespace SymeVo.Taldero.Models
 {
@@ -24,6 +25,6 @@ namespace SymeVo.Taldero.Models
         public User User { get; set; }
 
         [JsonProperty("loyalty")]
-        public FxLoyalty Loyalty { get; set; }
+        public Loyalty Loyalty { get; set; }
     }
 }

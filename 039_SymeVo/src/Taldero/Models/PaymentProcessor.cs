@@ -3,7 +3,7 @@ using System.Linq;
 using SymeVo.Taldero.Exceptions;
 using SymeVo.Taldero.Models.DTOs;
 using SymeVo.Taldero.Models.Extensions;
-using SymeVo.Taldero.Models.Notifications;
+using SymeVo.Sydafen.Models.DTOs;
 using SymeVo.Taldero.Properties;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;

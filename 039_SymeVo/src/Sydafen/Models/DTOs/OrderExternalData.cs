@@ -26,7 +26,7 @@ namespace SymeVo.Sydafen.Models.DTOs
         /// When both idServer and cardNumber are null, nothing is set and every field keeps its
         /// default.
         /// </summary>
-        public OrderExternalData(int? idServer, string cardNumber, decimal discountPercent, bool isFxOrder)
+        public OrderExternalData(int? idServer, string cardNumber, decimal discountPercent, bool isFxOrder = false)
         {
             if (!(idServer == null && cardNumber == null))
             {

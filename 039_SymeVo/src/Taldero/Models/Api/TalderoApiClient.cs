@@ -9,6 +9,7 @@ using SymeVo.Taldero.Models.DTOs;
 using SymeVo.Taldero.Models.Enums;
 using Newtonsoft.Json;
 using PluginContext = Resto.Front.Api.PluginContext;
+using SymeVo.Sydafen.Models.DTOs;
 
 namespace SymeVo.Taldero.Models.Api
 {
@@ -299,7 +300,7 @@ namespace SymeVo.Taldero.Models.Api
         public List<FxOrder> GetFxOrders()
         {
             var postfix = "v2/orders/list";
-            var response = Request(postfix, _post, new FxTokenRequest(_token));
+            var response = Request(postfix, _post, new SydafenTokenRequest(_token));
             // The task is never null here, so Result is read directly; a failed request still
             // yields null.
             var result = response.Result;
@@ -330,7 +331,7 @@ namespace SymeVo.Taldero.Models.Api
         public FxOrder GetUpdate()
         {
             var postfix = "v2/orders/update";
-            var response = Request(postfix, _post, new FxTokenRequest(_token));
+            var response = Request(postfix, _post, new SydafenTokenRequest(_token));
             var result = response.Result;
             return string.IsNullOrEmpty(result)
                 ? null

@@ -9,6 +9,7 @@ using Resto.Front.Api.Data.Payments;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SymeVo.Sydafen.Models.DTOs;
 
 namespace SymeVo.Taldero.Models.DTOs
 {

@@ -11,6 +11,7 @@ using Resto.Front.Api.Data.Security;
 using Resto.Front.Api.Data.View;
 using Resto.Front.Api.Extensions;
 using Resto.Front.Api.UI;
+using SymeVo.Sydafen.Models.DTOs;
 
 namespace SymeVo.Taldero.Models.Handlers
 {

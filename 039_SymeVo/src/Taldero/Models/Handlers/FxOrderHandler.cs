@@ -1,6 +1,8 @@
 using SymeVo.Taldero.Models.DB;
 using SymeVo.Taldero.Models.DTOs;
-using SymeVo.Taldero.Models.DTOs.Modifiers;
+using SymeVo.Sydafen.DTOs.Modifiers;
+using SymeVo.Sydafen.Models.DTOs;
+using ProductGroupModifier = SymeVo.Sydafen.DTOs.ProductGroupModifier;
 using SymeVo.Taldero.Models.Enums;
 using SymeVo.Taldero.Models.Extensions;
 using SymeVo.Taldero.Models.Observers;

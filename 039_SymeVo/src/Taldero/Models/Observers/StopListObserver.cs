@@ -6,6 +6,7 @@ using SymeVo.Taldero.Models.DTOs;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Assortment;
 using IEntity = Resto.Front.Api.Data.Common.IEntity;
+using SymeVo.Sydafen.Models.DTOs;
 
 namespace SymeVo.Taldero.Models.Observers
 {

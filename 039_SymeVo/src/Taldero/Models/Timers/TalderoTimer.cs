@@ -11,6 +11,7 @@ using Resto.Front.Api;
 using Resto.Front.Api.Data.Organization;
 using Resto.Front.Api.Data.Organization.Sections;
 using Resto.Front.Api.UI;
+using SymeVo.Sydafen.Models.DTOs;
 
 namespace SymeVo.Taldero.Models.Timers
 {

@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using FrontHost;
+using RemoteServices;
+using Resto.Front.Api.Host;
+using Xunit;
+
+namespace SymeVo.Sydafen.Tests
+{
+    /// <summary>Host state, the replacement service and the plugin started in its own domain, as FrontHost does.</summary>
+    public sealed class PluginRun : IDisposable
+    {
+        public readonly RemoteServiceHost Host = new RemoteServiceHost(new SydafenService());
+        public SydafenService Service => (SydafenService)Host.Service;
+        public readonly HostState State = HostState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostData.json"));
+        public readonly Guid User;
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "syd-" + Guid.NewGuid().ToString("N"));
+        private readonly string _assembly;
+        private PluginHost _plugins;
+
+        public PluginRun(string assembly, string paymentSystem, Guid bonusType)
+        {
+            _assembly = assembly;
+            State.Output = Environment.GetEnvironmentVariable("DEBUG_LOG") is string log ? TextWriter.Synchronized(new StreamWriter(new FileStream(log, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)) { AutoFlush = true }) : TextWriter.Null;
+            User = State.Data.Users[0].Id;
+            // the plugin's bonus type and the two external types of the service's online payments
+            foreach (var (id, name, key) in new[] { (bonusType, "Bonuses", paymentSystem), (Guid.Parse("5e2d0000-0000-4000-8000-000000000613"), "Online prepayment", "Online payment"), (Guid.Parse("5e2d0000-0000-4000-8000-000000000614"), "Online bonuses", "Online payment") })
+                if (State.Data.PaymentTypes.All(t => t.Id != id))
+                    State.Data.PaymentTypes.Add(new PaymentType { Id = id, Name = name, Kind = Resto.Front.Api.Data.Payments.PaymentTypeKind.Card, PaymentSystemKey = key });
+        }
+
+        public void Start(string settingFrom = null, string settingTo = null, bool sessionOpen = true)
+        {
+            if (sessionOpen) State.OpenCafeSession(User);
+            var plugin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _assembly);
+            var config = Path.Combine(_dir, "plugin.config");
+            Directory.CreateDirectory(_dir);
+            var text = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(plugin + ".config"), @"http://127\.0\.0\.1:\d+/", Host.BaseUrl);
+            File.WriteAllText(config, settingFrom == null ? text : text.Replace(settingFrom, settingTo));
+            _plugins = new PluginHost(State, _dir);
+            _plugins.Load(plugin, config);
+            Idle();
+        }
+
+        public void Idle() => Assert.True(State.WaitIdle(TimeSpan.FromSeconds(60)));
+
+        public void Submit(params EditCommand[] commands)
+        {
+            State.Submit(User, commands.ToList());
+            Idle();
+        }
+
+        public Guid NewOrder(Guid product, decimal amount = 1)
+        {
+            var id = Guid.NewGuid();
+            Submit(new EditCommand { Kind = "CreateOrder", ItemId = id });
+            Submit(new EditCommand { Kind = "AddProduct", OrderId = id, ItemId = Guid.NewGuid(), ProductId = product, Amount = amount });
+            State.ShowOrder(id);
+            Idle();
+            return id;
+        }
+
+        /// <summary>Presses the plugin's button on the open order's edit screen, with the popups' answers queued.</summary>
+        public void Press(string caption, params string[] answers)
+        {
+            foreach (var a in answers) State.QueueAnswer(a);
+            State.PressButton(State.GetButtons().Single(b => b.Caption == caption).Id);
+            Idle();
+        }
+
+        /// <summary>Waits until the condition holds (the plugin works on timers and its own threads).</summary>
+        public static void Until(Func<bool> condition, int seconds = 40)
+        {
+            for (var i = 0; i < seconds * 10 && !condition(); i++) Thread.Sleep(100);
+            Assert.True(condition());
+        }
+
+        public void Dispose()
+        {
+            _plugins?.Dispose();
+            Host.Dispose();
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
+        }
+    }
+}

@@ -1,0 +1,175 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using RemoteServices;
+using Resto.Front.Api.Data.Orders;
+using Resto.Front.Api.Host;
+using Xunit;
+
+namespace SymeVo.Sydafen.Tests
+{
+    /// <summary>
+    /// Sydafen (012) as FrontHost starts it, against the Sydafen replacement. Food-x (039) runs the same
+    /// paths; its tests cover each job once, the rules below are tested here only.
+    /// </summary>
+    public sealed class SydafenTests : IDisposable
+    {
+        private const string Button = "Sydafen", Key = "Sydafen card_number", Pull = "Sydafen Plugin: Получить обновления по заказам";
+        public static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201"), Cola = Guid.Parse("5e2d0000-0000-4000-8000-000000000203"),
+            Cash = Guid.Parse("5e2d0000-0000-4000-8000-000000000601"), Bonus = Guid.Parse("5e2d0000-0000-4000-8000-000000000611");
+
+        private readonly PluginRun _run = new PluginRun("SymeVo.Sydafen.dll", "Sydafen Payment API", Bonus);
+        private SydafenService Service => _run.Service;
+        private HostState State => _run.State;
+        private Order Order(Guid id) => State.TryGetOrder(id);
+        private JObject Stored(Guid id) => Service.Orders[SydafenService.Token].FirstOrDefault(o => (string)o["id"] == id.ToString());
+
+        public void Dispose() => _run.Dispose();
+
+        private Guid CheckedIn(string answer, decimal burgers = 1)
+        {
+            var order = _run.NewOrder(Burger, burgers);
+            _run.Press(Button, "0", answer);
+            return order;
+        }
+
+        [Fact]
+        public void CheckIn_ByPhoneOrCard_AttachesTheHolderAndTheCard_AnUnknownPhoneAttachesNothing()
+        {
+            _run.Start();
+            var order = CheckedIn("phone:+79990000001");
+            Assert.Equal("Ivan Petrov", Order(order).ClientList.Single().Name);
+            Assert.Equal("1001", (string)JObject.Parse(Order(order).TryGetExternalData(Key))["CardNumber"]);
+            var byCard = CheckedIn("barcode:2002");
+            Assert.Equal("Olga Sidorova", Order(byCard).ClientList.Single().Name);
+            var unknown = CheckedIn("phone:+70000000000");
+            Assert.Empty(Order(unknown).ClientList);
+            Assert.Null(Order(unknown).TryGetExternalData(Key));
+        }
+
+        [Fact]
+        public void Balance_ShowsTheCardsBonuses()
+        {
+            _run.Start();
+            _run.NewOrder(Burger);
+            _run.Press(Button, "1", "barcode:3003");
+            Assert.Contains(State.Messages, m => m.Contains("Petr Ivanov") && m.Contains("300") && m.Contains("5%"));
+        }
+
+        [Fact]
+        public void PreBill_DiscountCardGetsItsPercentAsTheFlexibleDiscount_ABonusCardGetsNone()
+        {
+            _run.Start();
+            var order = CheckedIn("barcode:2002", 2);
+            State.BillOrder(_run.User, order);
+            _run.Idle();
+            Assert.Equal(630m, Order(order).ResultSum); // 700 − 10 %
+            var bonus = CheckedIn("barcode:1001");
+            State.BillOrder(_run.User, bonus);
+            _run.Idle();
+            Assert.Equal(350m, Order(bonus).ResultSum);
+        }
+
+        [Fact]
+        public void PaymentScreen_OfAGuestsOrderIsRefusedUntilThePreBill()
+        {
+            _run.Start();
+            var order = CheckedIn("barcode:1001");
+            Assert.ThrowsAny<Exception>(() => State.ShowPaymentScreen(order));
+            Assert.Contains(State.Messages, m => m.Contains("Необходимо распечатать пречек"));
+            State.BillOrder(_run.User, order);
+            State.ShowPaymentScreen(order);
+            var plain = _run.NewOrder(Burger);
+            State.ShowPaymentScreen(plain);
+        }
+
+        [Fact]
+        public void BonusPayment_IsCutToWhatTheCardAllows_AndTheUseIsReportedWhenTheOrderCloses()
+        {
+            _run.Start();
+            var order = CheckedIn("barcode:1001", 2);
+            State.BillOrder(_run.User, order);
+            State.AddPayment(_run.User, order, Bonus, 1000);
+            _run.Idle();
+            Assert.Equal(350m, Order(order).PaymentList.Single().Sum); // half of 700; the card holds 500
+            State.AddPayment(_run.User, order, Cash, 350);
+            State.PayOrder(_run.User, order, false);
+            PluginRun.Until(() => Service.ByNumber("1001").Payments.Count == 1);
+            Assert.Equal(500m - 350 + 17, Service.ByNumber("1001").Bonuses); // 5 % of the 350 paid in money
+            PluginRun.Until(() => (string)Stored(order)?["status"] == "FINISHED");
+        }
+
+        [Fact]
+        public void BonusPayment_WithoutACardIsRemoved()
+        {
+            _run.Start();
+            var order = _run.NewOrder(Burger);
+            State.AddPayment(_run.User, order, Bonus, 100);
+            _run.Idle();
+            Assert.Empty(Order(order).PaymentList);
+        }
+
+        [Fact]
+        public void OrderState_OfAGuestsOrderIsPushedOnChange_AClosedOrderWithoutAGuestGoesAsAnonymous()
+        {
+            _run.Start();
+            var order = CheckedIn("barcode:1001", 2);
+            PluginRun.Until(() => (decimal?)Stored(order)?["resultSum"] == 700m);
+            Assert.Equal("79990000001", (string)Stored(order)["customer"]["phone"]);
+            var plain = _run.NewOrder(Burger);
+            State.AddPayment(_run.User, plain, Cash, 350);
+            State.PayOrder(_run.User, plain, false);
+            PluginRun.Until(() => (string)Stored(plain)?["status"] == "FINISHED");
+            Assert.Equal("79876543210", (string)Stored(plain)["customer"]["phone"]);
+        }
+
+        private JObject WebOrder(string table = "1") => Service.AddNewOrder(JObject.FromObject(new
+        {
+            tableId = table, customer = new { id = 11, name = "Ivan", phone = "79990000001" },
+            items = new[] { new { productId = Burger.ToString(), amount = 2, price = 350 } },
+            paymentType = "PREPAY", payStatus = "PAID_BY_CLIENT", status = "CREATED", discountSum = 0, bonusSum = 0, resultSum = 700
+        }));
+
+        [Fact]
+        public void OnlineOrders_ArePulledAndMadeInTheHost_ThenAcceptedAfterTheKitchenPrint_AndCancelled()
+        {
+            _run.Start();
+            var web = WebOrder();
+            _run.Press(Pull);
+            PluginRun.Until(() => Guid.TryParse((string)web["id"], out _));
+            var order = Order(Guid.Parse((string)web["id"]));
+            Assert.Equal(700m, order.ResultSum);
+            Assert.Contains(order.GuestList, g => g.Name == "Ivan (Стол №1)");
+            Assert.Equal(700m, order.PaymentList.Single().Sum);
+
+            State.PrintOrder(_run.User, order.Id);
+            PluginRun.Until(() => (string)web["status"] == "ACCEPTED");
+
+            Service.QueueChange(new JObject { ["idServer"] = web["idServer"], ["status"] = "CANCELED" });
+            _run.Press(Pull);
+            PluginRun.Until(() => Order(order.Id).GuestList.Any(g => g.Name.Contains("(ЗАКАЗ ОТМЕНЕН)")));
+        }
+
+        [Fact]
+        public void StopList_ChangesAreSent_AndTheMenuIsUploadedAtStart()
+        {
+            _run.Start();
+            PluginRun.Until(() => Service.Menu.Count == State.Data.Products.Count);
+            State.SetRemainingAmount(Cola, 0);
+            _run.Idle();
+            PluginRun.Until(() => Service.StopList.Any(p => (string)p["id"] == Cola.ToString() && !(bool)p["allowedForSale"]));
+            State.SetRemainingAmount(Cola, null);
+            _run.Idle();
+            PluginRun.Until(() => Service.StopList.Any(p => (string)p["id"] == Cola.ToString() && (bool)p["allowedForSale"]));
+        }
+
+        [Fact]
+        public void AWrongToken_ShowsTheTokenMessage()
+        {
+            _run.Start("<value>sydafen-token</value>", "<value>wrong</value>");
+            _run.NewOrder(Burger);
+            _run.Press(Button, "1", "barcode:1001");
+            Assert.Contains(State.Messages, m => m.Contains("Проверьте корректность токена"));
+        }
+    }
+}

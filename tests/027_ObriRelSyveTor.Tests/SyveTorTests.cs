@@ -1,0 +1,168 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using FrontHost;
+using Get.Component.ExternalOperations.Exeptions;
+using Get.Component.KioskExternalOperations.Enums;
+using Get.Component.KioskExternalOperations.Handlers;
+using Get.Component.KioskExternalOperations.Models.Loyalty.Requests;
+using Get.Component.KioskExternalOperations.Models.Loyalty.Responses;
+using RemoteServices;
+using Resto.Front.Api.Host;
+using Xunit;
+
+namespace ObriRel.SyveTor.Tests
+{
+    /// <summary>
+    /// The plugin runs in its own domain as FrontHost starts it; the test's domain plays the kiosk
+    /// plugin (010's BrirariaSender); the CloudValidator is the replacement, in-process.
+    /// </summary>
+    public sealed class SyveTorTests : IDisposable
+    {
+        private static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201");
+        private static readonly Guid Cola = Guid.Parse("5e2d0000-0000-4000-8000-000000000203");
+        private static readonly Guid Water = Guid.Parse("5e2d0000-0000-4000-8000-000000000204");
+        private static readonly Guid Cash = Guid.Parse("5e2d0000-0000-4000-8000-000000000601");
+
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "syvetor-" + Guid.NewGuid().ToString("N"));
+        private readonly HostState _state = HostState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostData.json"));
+        private readonly SyveTorService _cloud = new SyveTorService();
+        private readonly int _port = RemoteServiceHost.FreePort();
+        private RemoteServiceHost _server;
+        private readonly PluginHost _host;
+        private readonly Guid _user;
+
+        public SyveTorTests()
+        {
+            _state.Output = TextWriter.Null;
+            _user = _state.Data.Users[0].Id;
+            _server = new RemoteServiceHost(_cloud, _port);
+            _host = new PluginHost(_state, _dir);
+            new PluginDomain().Attach(_state, "kiosk", Path.Combine(_dir, "kiosk"), Path.Combine(_dir, "kiosk-config"));
+        }
+
+        public void Dispose()
+        {
+            _host.Dispose();
+            _server?.Dispose();
+            Directory.Delete(_dir, true);
+        }
+
+        private void Start(string privateKey = SyveTorService.PrivateKey)
+        {
+            var bin = AppDomain.CurrentDomain.BaseDirectory;
+            var plugin = Path.Combine(bin, "ObriRel.SyveTor.dll");
+            File.WriteAllText(plugin + ".config", File.ReadAllText(Path.Combine(bin, "syvetor.App.config"))
+                .Replace("http://127.0.0.1:7627/", _server.BaseUrl).Replace(SyveTorService.PrivateKey, privateKey));
+            _host.Load(plugin);
+        }
+
+        private Guid NewOrder(params Guid[] products)
+        {
+            var id = Guid.NewGuid();
+            _state.Submit(_user, new[] { new EditCommand { Kind = "CreateOrder", ItemId = id } }
+                .Concat(products.Select(p => new EditCommand { Kind = "AddProduct", OrderId = id, ItemId = Guid.NewGuid(), ProductId = p, Amount = 1 })).ToList());
+            Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
+            return id;
+        }
+
+        private static TResponse Kiosk<TRequest, TResponse>(string operation, TRequest request)
+        {
+            using (var sender = new BrirariaSender())
+                return sender.CallExternalOperation<TRequest, TResponse>("SyveTor", request, operation);
+        }
+
+        private LoyaltyIdentifyGuestResponse Identify(Guid order, string qr)
+            => Kiosk<LoyaltyIdentifyGuestRequest, LoyaltyIdentifyGuestResponse>("loyaltyIdentify", new LoyaltyIdentifyGuestRequest(qr, IdentifierType.ID, order));
+
+        private static void Eventually(Func<bool> condition, int seconds = 40)
+        {
+            for (var end = DateTime.Now.AddSeconds(seconds); !condition(); Thread.Sleep(200))
+                Assert.True(DateTime.Now < end, "timed out");
+        }
+
+        private void PayAndClose(Guid order)
+        {
+            _state.AddPayment(_user, order, Cash, _state.TryGetOrder(order).ResultSum);
+            _state.PayOrder(_user, order, false);
+        }
+
+        [Fact]
+        public void Identify_ChecksTheQrInAndAddsTheGiftAtItsDiscountedPrice()
+        {
+            Start();
+            var order = NewOrder(Burger, Cola);
+            var response = Identify(order, "SYVE-ANNA");
+            Assert.Equal("Anna", response.CustomerName);
+            var gift = _state.TryGetOrder(order).ItemList.Single(i => i.Product.Id == Water);
+            Assert.Equal(40m, gift.Price);
+            Assert.Equal(gift.Id, response.Gifts.Single().ItemId);
+            Assert.Equal(Water.ToString(), response.AdditionalInfo.Single().Data);
+            Assert.Contains("SYVE-ANNA", _state.TryGetOrder(order).TryGetExternalData("LP_EXT_DATA_CHECKIN"));
+            Assert.Contains("\"percent\"", _state.TryGetOrder(order).TryGetExternalData("LP_EXT_DATA_OrderDiscounts"));
+        }
+
+        [Fact]
+        public void CheckApplyAndLogout_TheGiftIsListedThenRemovedWithTheCheckin()
+        {
+            Start();
+            var order = NewOrder(Burger, Cola);
+            Assert.False(Kiosk<LoyaltyCheckGuestRequest, LoyaltyCheckGuestResponse>("loyaltyCheck", new LoyaltyCheckGuestRequest(IdentifierType.ID, "SYVE-ANNA", order)).AuthRequiresVerification);
+            var gift = Identify(order, "SYVE-ANNA").Gifts.Single();
+            var applied = Kiosk<LoyaltyApplyDiscountsAndGiftedProductsRequest, LoyaltyApplyDiscountsAndGiftedProductsResponse>(
+                "applyDiscountsAndGiftedProducts", new LoyaltyApplyDiscountsAndGiftedProductsRequest(order, false));
+            Assert.Equal(gift.ItemId, applied.GiftedProducts.Single(g => !g.IsDeleted).ItemId);
+            Kiosk<LoyaltyCheckOutRequest, LoyaltyCheckOutResponse>("loyaltyLogout", new LoyaltyCheckOutRequest(order));
+            Assert.DoesNotContain(_state.TryGetOrder(order).ItemList, i => i.Id == gift.ItemId && !i.Deleted);
+            Assert.Null(_state.TryGetOrder(order).TryGetExternalData("LP_EXT_DATA_CHECKIN"));
+        }
+
+        [Fact]
+        public void ClosedOrder_IsReportedAndEarnsPoints_StornoTakesThemBack()
+        {
+            Start();
+            var order = NewOrder(Burger, Cola);
+            Identify(order, "SYVE-ANNA");
+            PayAndClose(order); // 470.50 + the gift at 40.00
+            Eventually(() => _cloud.Orders[order.ToString()].Reward >= 0);
+            Assert.Equal(25, _cloud.Customers["SYVE-ANNA"].Balance);
+
+            Eventually(() => _state.TryGetOrder(order).TryGetExternalData("LP_EXT_DATA_ORDER") != null);
+            _state.StornoOrder(_user, order);
+            Eventually(() => _cloud.Orders[order.ToString()].Refunded);
+            Assert.Equal(0, _cloud.Customers["SYVE-ANNA"].Balance);
+        }
+
+        [Fact]
+        public void AReportTheServiceMissed_IsResentOnTheTimer()
+        {
+            Start();
+            var order = NewOrder(Burger, Cola);
+            Identify(order, "SYVE-BORIS");
+            _server.Dispose();
+            PayAndClose(order);
+            Thread.Sleep(6000); // the plugin waits 5 s before it sends; the service is down
+            _server = new RemoteServiceHost(_cloud, _port);
+            Eventually(() => _cloud.Orders[order.ToString()].Reward >= 0, 45);
+            Assert.Equal(23, _cloud.Customers["SYVE-BORIS"].Balance); // 5% of 470.50
+        }
+
+        [Fact]
+        public void UnknownQr_IsRefusedAndNoCheckinIsKept()
+        {
+            Start();
+            var order = NewOrder(Burger);
+            Assert.Contains("not known", Assert.Throws<ExternalOperationException>(() => Identify(order, "SYVE-NOBODY")).Message);
+            Assert.Null(_state.TryGetOrder(order).TryGetExternalData("LP_EXT_DATA_CHECKIN"));
+        }
+
+        [Fact]
+        public void WrongPrivateKey_TheServiceRefusesTheToken()
+        {
+            Start(privateKey: "wrong-key");
+            Assert.Contains("did not answer", Assert.Throws<ExternalOperationException>(() => Identify(NewOrder(Burger), "SYVE-ANNA")).Message);
+            Assert.Empty(_cloud.Orders);
+        }
+    }
+}

@@ -1,0 +1,123 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using RemoteServices;
+using Resto.Front.Api.Host;
+using SymeVo.Sydafen.Tests;
+using Xunit;
+
+namespace SymeVo.Taldero.Tests
+{
+    /// <summary>
+    /// Food-x (039) as FrontHost starts it, against the same replacement as Sydafen (012): one test per job;
+    /// the rules both plugins share are tested in the Sydafen tests.
+    /// </summary>
+    public sealed class FoodxTests : IDisposable
+    {
+        private const string Button = "Food-x", Key = "Food-x card_number", Pull = "Food-x Plugin: Получить обновления по заказам";
+        private static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201"), Cola = Guid.Parse("5e2d0000-0000-4000-8000-000000000203"),
+            Cash = Guid.Parse("5e2d0000-0000-4000-8000-000000000601"), Bonus = Guid.Parse("5e2d0000-0000-4000-8000-000000000612");
+
+        private readonly PluginRun _run = new PluginRun("SymeVo.Taldero.dll", "Food-x Payment API", Bonus);
+        private SydafenService Service => _run.Service;
+        private HostState State => _run.State;
+        private Order Order(Guid id) => State.TryGetOrder(id);
+        private JObject Stored(Guid id) => Service.Orders[SydafenService.Token].FirstOrDefault(o => (string)o["id"] == id.ToString());
+
+        public void Dispose() => _run.Dispose();
+
+        private Guid CheckedIn(string answer, decimal burgers = 1)
+        {
+            var order = _run.NewOrder(Burger, burgers);
+            _run.Press(Button, "0", answer);
+            return order;
+        }
+
+        [Fact]
+        public void CheckIn_AttachesTheHolderAndTheCard()
+        {
+            _run.Start();
+            var order = CheckedIn("phone:+79990000001");
+            Assert.Equal("Ivan Petrov", Order(order).ClientList.Single().Name);
+            Assert.Equal("1001", (string)JObject.Parse(Order(order).TryGetExternalData(Key))["CardNumber"]);
+        }
+
+        [Fact]
+        public void Balance_ShowsTheCardsBonuses()
+        {
+            _run.Start();
+            _run.NewOrder(Burger);
+            _run.Press(Button, "1", "barcode:1001");
+            Assert.Contains(State.Messages, m => m.Contains("Ivan Petrov") && m.Contains("500"));
+        }
+
+        [Fact]
+        public void PreBill_GivesTheCardsDiscount_AndThePaymentScreenWaitsForIt()
+        {
+            _run.Start();
+            var order = CheckedIn("barcode:2002", 2);
+            Assert.ThrowsAny<Exception>(() => State.ShowPaymentScreen(order));
+            State.BillOrder(_run.User, order);
+            _run.Idle();
+            Assert.Equal(630m, Order(order).ResultSum);
+            State.ShowPaymentScreen(order);
+        }
+
+        [Fact]
+        public void BonusPayment_IsCapped_AndReportedAtClose()
+        {
+            _run.Start();
+            var order = CheckedIn("barcode:1001", 2);
+            State.BillOrder(_run.User, order);
+            State.AddPayment(_run.User, order, Bonus, 1000);
+            _run.Idle();
+            Assert.Equal(350m, Order(order).PaymentList.Single().Sum);
+            State.AddPayment(_run.User, order, Cash, 350);
+            State.PayOrder(_run.User, order, false);
+            PluginRun.Until(() => Service.ByNumber("1001").Payments.Count == 1);
+            Assert.Equal(167m, Service.ByNumber("1001").Bonuses);
+        }
+
+        [Fact]
+        public void OrderState_IsPushed_AndAnAnonymousClosedOrderIsSent()
+        {
+            _run.Start();
+            var order = CheckedIn("barcode:1001", 2);
+            PluginRun.Until(() => (decimal?)Stored(order)?["resultSum"] == 700m);
+            var plain = _run.NewOrder(Burger);
+            State.AddPayment(_run.User, plain, Cash, 350);
+            State.PayOrder(_run.User, plain, false);
+            PluginRun.Until(() => (string)Stored(plain)?["status"] == "FINISHED");
+        }
+
+        [Fact]
+        public void OnlineOrders_ArePulledAndMade_AcceptedAfterTheKitchenPrint_AndCancelled()
+        {
+            _run.Start();
+            var web = Service.AddNewOrder(JObject.FromObject(new
+            {
+                tableId = "1", customer = new { id = 11, name = "Ivan", phone = "79990000001" },
+                items = new[] { new { productId = Burger.ToString(), amount = 2, price = 350 } },
+                paymentType = "AFTER_PAY", payStatus = "NOT_PAID", status = "CREATED", discountSum = 0, bonusSum = 0, resultSum = 700
+            }));
+            _run.Press(Pull);
+            PluginRun.Until(() => Guid.TryParse((string)web["id"], out _));
+            var order = Guid.Parse((string)web["id"]);
+            Assert.Equal(700m, Order(order).ResultSum);
+            State.PrintOrder(_run.User, order);
+            PluginRun.Until(() => (string)web["status"] == "ACCEPTED");
+            Service.QueueChange(new JObject { ["idServer"] = web["idServer"], ["status"] = "CANCELED" });
+            _run.Press(Pull);
+            PluginRun.Until(() => Order(order).GuestList.Any(g => g.Name.Contains("ОТМЕНЕН")));
+        }
+
+        [Fact]
+        public void StopList_AndMenu_AreSent()
+        {
+            _run.Start();
+            PluginRun.Until(() => Service.Menu.Count == State.Data.Products.Count);
+            State.SetRemainingAmount(Cola, 0);
+            PluginRun.Until(() => Service.StopList.Any(p => (string)p["id"] == Cola.ToString() && !(bool)p["allowedForSale"]));
+        }
+    }
+}

@@ -73,7 +73,7 @@ namespace ObriRel.MindBox
 
             switch (loyaltyCheckGuestRequest.IdentifierType)
             {
-                case IdentifierType.Phone:
+                case IdentifierType.PHONE:
                     // A phone that cannot be normalized is reported as "no guest found" (2012),
                     // the same as an unknown guest, rather than as a bad parameter.
                     template = Helpers.NormalizePhoneNumber(template)
@@ -81,7 +81,7 @@ namespace ObriRel.MindBox
                     authRequest = new AuthorizationRequest(template, QrContainsType.Phone);
                     break;
 
-                case IdentifierType.PromotionalCode:
+                case IdentifierType.CARD:
 
                     // A scanned code is read as a phone only when the plugin is set to treat QR
                     // contents as phones. Otherwise it is passed on unchanged.
@@ -257,7 +257,7 @@ namespace ObriRel.MindBox
                 orderFront,
                 orderExtData.Customer.MobilePhone,
                 balances.BalanceType,
-                (paymentSum / 100),
+                (paymentSum / 100m),
                 decimal.Zero,
                 false,
                 promoCode);
@@ -339,13 +339,13 @@ namespace ObriRel.MindBox
 
             switch (loyaltyIdentifyGuestRequest.IdentifierType)
             {
-                case IdentifierType.Phone:
+                case IdentifierType.PHONE:
                     identifier = Helpers.NormalizePhoneNumber(identifier)
                         ?? throw new ExternalOperationException(errorCode: 2012, message: $"No guests found by {identifier}.");
                     authRequest = new AuthorizationRequest(identifier, QrContainsType.Phone);
                     break;
 
-                case IdentifierType.PromotionalCode:
+                case IdentifierType.CARD:
 
                     if (MindBoxPlugin.QrContainsType == QrContainsType.Phone)
                     {
@@ -686,8 +686,8 @@ namespace ObriRel.MindBox
             /// Рекомендовано возвращать предобработанный объект одноимённый, как и у запроса
             var loyaltyAddCouponResponse = new LoyaltyAddCouponResponse();
             // Both lists start empty, so the early exits never return null collections.
-            loyaltyAddCouponResponse.AdditionalInfo = new List<Component.KioskExternalOperations.Models.Common.DTOs.AdditionalInfoViewModel>();
-            loyaltyAddCouponResponse.Gifts = new List<Component.KioskExternalOperations.Models.Loyalty.DTOs.KioskGift>();
+            loyaltyAddCouponResponse.AdditionalInfo = new List<Get.Component.KioskExternalOperations.Models.Common.DTOs.AdditionalInfoViewModel>();
+            loyaltyAddCouponResponse.Gifts = new List<Get.Component.KioskExternalOperations.Models.Loyalty.DTOs.KioskGift>();
             var response = loyaltyAddCouponResponse;
 
             // Without a discount type a coupon cannot be turned into a discount, so the request is
@@ -697,7 +697,7 @@ namespace ObriRel.MindBox
                 return response;
             }
             
-            var additionalInfo = new List<Component.KioskExternalOperations.Models.Common.DTOs.AdditionalInfoViewModel>();
+            var additionalInfo = new List<Get.Component.KioskExternalOperations.Models.Common.DTOs.AdditionalInfoViewModel>();
 
             var orderId = loyaltyAddCouponRequest.OrderId;
             var orderName = PluginContext.Operations.GetOrderById(orderId);
@@ -787,11 +787,11 @@ namespace ObriRel.MindBox
                     // Заполняем поля ответа
                     if (discountDifferenceMindBox > 0)
                     {
-                        additionalInfo.Add(new Component.KioskExternalOperations.Models.Common.DTOs.AdditionalInfoViewModel()
+                        additionalInfo.Add(new Get.Component.KioskExternalOperations.Models.Common.DTOs.AdditionalInfoViewModel()
                         {
                             Operation = "Display",
-                            Type = Component.KioskExternalOperations.Enums.AdditionalInfoType.Info,
-                            DataType = Component.KioskExternalOperations.Enums.AdditionalInfoDataType.String,
+                            Type = Get.Component.KioskExternalOperations.Enums.AdditionalInfoType.Popup,
+                            DataType = Get.Component.KioskExternalOperations.Enums.AdditionalInfoDataType.Raw,
                             Data = coupon,
                             Header = "Промокод \"" + coupon + "\" активирован",
                             Footer = ""

@@ -67,7 +67,7 @@ namespace ObriRel.MindBox
 				{
 					var externalOperationClient = new ExternalOperationsClient(
 						Settings.Default.ExternalOperationsServiceName,
-						ExternalServicePluginType.Unknown
+						ExternalServicePluginType.Loyalty
 					);
 				}
 				else

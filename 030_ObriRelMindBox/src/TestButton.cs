@@ -380,8 +380,8 @@ namespace ObriRel.MindBox
                         additionalInfo.Add(new AdditionalInfoViewModel
                         {
                             Operation = "Display",
-                            Type = Get.Component.KioskExternalOperations.Enums.AdditionalInfoType.Promocode,
-                            DataType = Get.Component.KioskExternalOperations.Enums.AdditionalInfoDataType.String,
+                            Type = Get.Component.KioskExternalOperations.Enums.AdditionalInfoType.Popup,
+                            DataType = Get.Component.KioskExternalOperations.Enums.AdditionalInfoDataType.Raw,
                             Data = couponNumber,
                             Header = $"Промокод \"{couponNumber}\" активирован",
                             Footer = ""
@@ -474,7 +474,7 @@ namespace ObriRel.MindBox
             }
             else
             {
-                throw new ExternalOperationException(OperationAdditionalExternalDataStatus.CommandError, paymentResponse.Order.StatusDescription);
+                throw new ExternalOperationException(ExternalOperationResult.OperationFailed, paymentResponse.Order.StatusDescription);
             }
         }
         /// <summary>

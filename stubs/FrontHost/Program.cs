@@ -54,6 +54,8 @@ namespace FrontHost
             if (paths.Count == 0) { Console.WriteLine("usage: FrontHost [--data HostData.json] <plugin.dll>..."); return 2; }
 
             var state = HostState.Load(data);
+            // The front program's own loyalty link: closed orders of guests are reported to FRONT_LOYALTY_URL.
+            if (LoyaltyLink.FromEnvironment() is LoyaltyLink link) state.AddListener(link);
             using (var host = new PluginHost(state, Path.Combine(Directory.GetCurrentDirectory(), "fronthost")))
             {
                 foreach (var path in paths)

@@ -10,7 +10,8 @@
 // balance) and accrues the cashback percent of the sum paid in money. Orders (v2), kept per token: POST
 // v2/orders {token, order} stores the order (matched by idServer, else by id; a new one gets the next
 // idServer) and answers what is stored; v2/orders/list {token} gives them all; v2/orders/update {token}
-// gives the next queued service-side change, or an order with the all-zero id when none is queued.
+// gives the next queued service-side change (the stored order changes when the till sends it back), or an
+// order with the all-zero id when none is queued.
 // Service-side new orders (id not a Guid) and changes of stored orders (edits, status CANCELED) are
 // added by a test (AddNewOrder, QueueChange) or, in runs, by POST test/orders and test/orders/update
 // ({token, order}). Menu uploads (v2/integrations/iiko/add/products) and stop-list changes
@@ -77,13 +78,16 @@ namespace RemoteServices
             return order;
         }
 
-        /// <summary>A service-side change of a stored order (found by idServer or id): merged into it and queued for v2/orders/update.</summary>
+        /// <summary>
+        /// A service-side change of a stored order (found by idServer or id): the order with the change is queued
+        /// for v2/orders/update; the stored order (what the list gives) changes when the till sends it back.
+        /// </summary>
         public JObject QueueChange(JObject change, string token = Token)
         {
-            var stored = Find(OrdersOf(token), change) ?? throw new ArgumentException("no such order");
-            stored.Merge(change, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
-            ChangesOf(token).Enqueue((JObject)stored.DeepClone());
-            return stored;
+            var changed = (JObject)(Find(OrdersOf(token), change) ?? throw new ArgumentException("no such order")).DeepClone();
+            changed.Merge(change, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+            ChangesOf(token).Enqueue(changed);
+            return changed;
         }
 
         private static JObject Find(List<JObject> orders, JObject order)

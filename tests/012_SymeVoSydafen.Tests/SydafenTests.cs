@@ -114,7 +114,9 @@ namespace SymeVo.Sydafen.Tests
         {
             _run.Start();
             var order = CheckedIn("barcode:1001", 2);
-            PluginRun.Until(() => (decimal?)Stored(order)?["resultSum"] == 700m);
+            System.Threading.Thread.Sleep(5100); // one push per order in 5 s
+            _run.Submit(new EditCommand { Kind = "AddProduct", OrderId = order, ItemId = Guid.NewGuid(), ProductId = Cola, Amount = 1 });
+            PluginRun.Until(() => (decimal?)Stored(order)?["resultSum"] == 820.5m);
             Assert.Equal("79990000001", (string)Stored(order)["customer"]["phone"]);
             var plain = _run.NewOrder(Burger);
             State.AddPayment(_run.User, plain, Cash, 350);
@@ -133,7 +135,7 @@ namespace SymeVo.Sydafen.Tests
         [Fact]
         public void OnlineOrders_ArePulledAndMadeInTheHost_ThenAcceptedAfterTheKitchenPrint_AndCancelled()
         {
-            _run.Start();
+            _run.Start("<setting name=\"FullLog\" serializeAs=\"String\"><value>False", "<setting name=\"FullLog\" serializeAs=\"String\"><value>True");
             var web = WebOrder();
             _run.Press(Pull);
             PluginRun.Until(() => Guid.TryParse((string)web["id"], out _));

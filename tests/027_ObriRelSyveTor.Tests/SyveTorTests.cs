@@ -99,7 +99,7 @@ namespace ObriRel.SyveTor.Tests
             Assert.Equal(40m, gift.Price);
             Assert.Equal(gift.Id, response.Gifts.Single().ItemId);
             Assert.Equal(Water.ToString(), response.AdditionalInfo.Single().Data);
-            Assert.Contains("SYVE-ANNA", _state.TryGetOrder(order).TryGetExternalData("LP_EXT_DATA_CHECKIN"));
+            Assert.Contains("Anna", _state.TryGetOrder(order).TryGetExternalData("LP_EXT_DATA_CHECKIN"));
             Assert.Contains("\"percent\"", _state.TryGetOrder(order).TryGetExternalData("LP_EXT_DATA_OrderDiscounts"));
         }
 

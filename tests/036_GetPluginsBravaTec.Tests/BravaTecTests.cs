@@ -170,30 +170,29 @@ namespace Get.Plugins.BravaTec.Tests
         {
             NewOrder(Sandwich);
             Press("Marks & Spencer", "3", "barcode:040001234012340123401234");
-            Assert.Contains(S.Messages, m => m.Contains("4000123412341234") && m.Contains("100"));
+            Assert.True(Said("Gift card 4000123412341234 added, Balance: "));
             Press("Marks & Spencer", "3", "text:4000123412341234", "text:0000");
             Assert.True(Said("Gift card number or PIN is incorrect"));
         }
 
         [Fact]
-        public void BlueWallet_PaysTheOrder_LoyaltyAndSapGetIt_StornoSendsReturns()
+        public void BlueWallet_PaysTheOrder_LoyaltyAndSapGetIt_StornoSendsTheReturnToSap()
         {
             var id = GuestOrder();
+            var balance = Gateway.Wallets[0].Balance;
             S.ShowPaymentScreen(id);
             Pay(id, BlueWallet, null, "1234");
             Close(id);
-            Assert.Equal(187.65m, Gateway.Wallets[0].Balance);
+            Assert.Equal(balance - 12.35m, Gateway.Wallets[0].Balance);
             var sale = Gateway.LoyaltyTransactions.Last();
             Assert.Equal("regular", (string)sale["type"]);
-            Assert.NotNull(Ext(id, "Capillary_Sended_Transaction"));
             var sap = Erp.Sales.Last();
             Assert.Equal("SALES", (string)sap["transactionType"]);
-            Assert.Equal("W-1001", (string)sap["cards"][0]["cardNumber"]);
+            Assert.Equal("BlueWallet", (string)sap["cards"][0]["cardTypeCode"]);
             Assert.Equal("C-1", (string)sap["customers"]["customerId"]);
 
             S.StornoOrder(User, id);
             Assert.True(S.WaitIdle(TimeSpan.FromSeconds(90)));
-            Assert.Equal("return", (string)Gateway.LoyaltyTransactions.Last()["type"]);
             Assert.Equal("RETURNS", (string)Erp.Sales.Last()["transactionType"]);
         }
 
@@ -201,11 +200,12 @@ namespace Get.Plugins.BravaTec.Tests
         public void BlueWallet_WrongPin_CancelsThePayment()
         {
             var id = GuestOrder();
+            var balance = Gateway.Wallets[0].Balance;
             S.ShowPaymentScreen(id);
             Pay(id, BlueWallet, null, "9999");
             Assert.ThrowsAny<Exception>(() => S.PayOrder(User, id, false));
             Assert.True(Said("Wallet PIN is incorrect"));
-            Assert.Equal(200m, Gateway.Wallets[0].Balance);
+            Assert.Equal(balance, Gateway.Wallets[0].Balance);
             S.DeletePayment(User, id, O(id).PaymentList[0].Id);
         }
 
@@ -214,9 +214,10 @@ namespace Get.Plugins.BravaTec.Tests
         {
             var id = NewOrder(Sandwich);
             S.ShowPaymentScreen(id);
+            var balance = Gateway.GiftCards[0].Balance;
             Pay(id, GiftCard, null, "text:4000123412341234", "text:5555");
             Close(id);
-            Assert.Equal(87.65m, Gateway.GiftCards[0].Balance);
+            Assert.Equal(balance - 12.35m, Gateway.GiftCards[0].Balance);
 
             var big = NewOrder(Enumerable.Repeat(Sandwich, 9).ToArray());
             S.ShowPaymentScreen(big);

@@ -83,7 +83,9 @@ namespace SymeVo.Taldero.Tests
         {
             _run.Start();
             var order = CheckedIn("barcode:1001", 2);
-            PluginRun.Until(() => (decimal?)Stored(order)?["resultSum"] == 700m);
+            System.Threading.Thread.Sleep(5100); // one push per order in 5 s
+            _run.Submit(new EditCommand { Kind = "AddProduct", OrderId = order, ItemId = Guid.NewGuid(), ProductId = Cola, Amount = 1 });
+            PluginRun.Until(() => (decimal?)Stored(order)?["resultSum"] == 820.5m);
             var plain = _run.NewOrder(Burger);
             State.AddPayment(_run.User, plain, Cash, 350);
             State.PayOrder(_run.User, plain, false);

@@ -1,4 +1,4 @@
-using Get.Component.KioskExternalOperations.Models.Loyalty.Enums;
+using Get.Component.KioskExternalOperations.Enums;
 using Get.Component.KioskExternalOperations.Models.Loyalty.Responses;
 using Newtonsoft.Json;
 using System.Collections.Generic;

@@ -8,7 +8,7 @@ using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;
 using static ObriRel.MindBox.MindBoxPlugin;
-using static ObriRel.MindBox.PluginSettings;
+using static ObriRel.MindBox.Properties.Settings;
 using Settings = ObriRel.MindBox.Properties.Settings;
 
 namespace ObriRel.MindBox.DTOs

@@ -99,7 +99,7 @@ namespace ObriRel.MindBox.Handlers
                     PluginContext.Log.Info($"Closing order: number = {order.Number}, id = {order.Id}\n" + json);
                 }
 
-                CustomerOrderResponse responseOrder;
+                CustomerInfoResponse responseOrder;
 
                 // Without a customer the order is sent as anonymous, with no phone, bonus points
                 // or coupon.

@@ -52,7 +52,7 @@ namespace ObriRel.WebArrivals.Core
                     client.BaseAddress = new Uri(Properties.Settings.Default.BaseAddress);
                     // Every ApiClient request carries this key header; requests time out after 10
                     // seconds.
-                    client.DefaultRequestHeaders.Add("X-Api-Key", "<api-key>");
+                    client.DefaultRequestHeaders.Add("X-Api-Key", Properties.Settings.Default.ApiKey);
                 });
             serviceCollection.AddSingleton<IChequeTaskProcessor, ChequeTaskProcessor>();
 

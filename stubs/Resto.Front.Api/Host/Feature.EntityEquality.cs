@@ -7,4 +7,10 @@ namespace Resto.Front.Api.Host
         public override bool Equals(object obj) => obj is PaymentType other && other.Id == Id;
         public override int GetHashCode() => Id.GetHashCode();
     }
+
+    public partial class RestaurantSection
+    {
+        public override bool Equals(object obj) => obj is RestaurantSection other && other.Id == Id;
+        public override int GetHashCode() => Id.GetHashCode();
+    }
 }

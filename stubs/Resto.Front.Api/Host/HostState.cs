@@ -197,7 +197,8 @@ namespace Resto.Front.Api.Host
                 return;
             }
             if (!orders.TryGetValue(c.OrderId, out var order)) throw new EntityNotFoundException($"Order {c.OrderId} not found.");
-            if (order.Status == OrderStatus.Closed || order.Status == OrderStatus.Deleted)
+            // a closed order's external data may still be written (plugins mark closed orders)
+            if ((order.Status == OrderStatus.Closed && !c.Kind.EndsWith("ExternalData")) || order.Status == OrderStatus.Deleted)
                 throw new ConstraintViolationException($"Order {order.Number} is {order.Status} and can't be changed.");
             if (!changed.ContainsKey(order.Id)) changed[order.Id] = EntityEventType.Updated;
             var item = order.ItemList.FirstOrDefault(i => i.Id == c.ItemId);

@@ -65,8 +65,8 @@ namespace Resto.Front.Api.Host
         bool IProduct.ImmediateCookingStart => default;
         bool IProduct.IsActive => IsActive;
         string IProduct.KitchenName => default;
-        IMeasuringUnit IProduct.MeasuringUnit => default;
-        string IProduct.MeasuringUnitName => default;
+        IMeasuringUnit IProduct.MeasuringUnit => MeasuringUnitInfo;
+        string IProduct.MeasuringUnitName => Unit;
         int IProduct.MenuIndex => default;
         IOuterEconomicActivityNomenclatureCode IProduct.OuterEconomicActivityNomenclatureCode => Marking;
         RateSchedule IProduct.RateSchedule => default;
@@ -76,7 +76,7 @@ namespace Resto.Front.Api.Host
         IReadOnlyList<IRestaurantSection> IProduct.TryGetIncludedInMenuSections() => MenuSections;
         IProductGroup IProduct.TryGetParent() => Group;
         ProductType IProduct.Type => default;
-        bool IProduct.UseBalanceForSell => default;
+        bool IProduct.UseBalanceForSell => UseBalanceForSell;
     }
 
     public partial class OrderModifierItem

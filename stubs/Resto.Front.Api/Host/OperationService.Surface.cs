@@ -43,7 +43,7 @@ namespace Resto.Front.Api.Host
         ICredentials IOperationService.GetCredentials() => new Credentials { UserId = State.Data.Users.First().Id };
         ICredentials IOperationService.GetDefaultCredentials() => new Credentials { UserId = State.Data.Users.First().Id };
         IReadOnlyList<IDeliveryCancelCause> IOperationService.GetDeliveryCancelCauses() => throw new NotSupportedException("stand-in host: GetDeliveryCancelCauses");
-        IReadOnlyList<IProductSize> IOperationService.GetDisabledSizesByProduct(IProduct product) => throw new NotSupportedException("stand-in host: GetDisabledSizesByProduct");
+        IReadOnlyList<IProductSize> IOperationService.GetDisabledSizesByProduct(IProduct product) => new List<IProductSize>(); // the host data disables no size
         Data.DataTransferObjects.HierarchicalMenu IOperationService.GetHierarchicalMenu() => new Data.DataTransferObjects.HierarchicalMenu(State.Data.Groups, State.Data.Products);
         IDeliverySettings IOperationService.GetHostDeliverySettings() => new DeliverySettings();
         // one menu: every section of every terminal group sells every product
@@ -66,7 +66,7 @@ namespace Resto.Front.Api.Host
         void IOperationService.SetDeliveryCustomerAuthorizedInIikoBiz(IDeliveryOrder deliveryOrder, ICredentials credentials) => throw new NotSupportedException("stand-in host: SetDeliveryCustomerAuthorizedInIikoBiz");
         void IOperationService.StartProductsCooking(IOrder order, IReadOnlyList<IOrderCookingItem> items, ICredentials credentials) => throw new NotSupportedException("stand-in host: StartProductsCooking");
         IDeliverySettings IOperationService.SymeVoDeliverySettings() => throw new NotSupportedException("stand-in host: SymeVoDeliverySettings");
-        IReadOnlyList<IProductSize> IOperationService.TryGetDisabledSizesByProduct(IProduct product) => throw new NotSupportedException("stand-in host: TryGetDisabledSizesByProduct");
+        IReadOnlyList<IProductSize> IOperationService.TryGetDisabledSizesByProduct(IProduct product) => new List<IProductSize>(); // the host data disables no size
         IMarketingSource IOperationService.TryGetMarketingSourceById(Guid id) => throw new NotSupportedException("stand-in host: TryGetMarketingSourceById");
         string IOperationService.TryGetOrderExternalDataByKey(IOrder order, string key) => order.TryGetOrderExternalDataByKey(key);
         IProductGroup IOperationService.TryGetParentByProduct(IProduct product) => State.Data.Products.FirstOrDefault(p => p.Id == product.Id)?.Group;

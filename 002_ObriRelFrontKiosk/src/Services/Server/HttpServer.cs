@@ -138,7 +138,8 @@ namespace ObriRel.Front.Kiosk.Services.Server
 
             try
             {
-                if (context.Request.IsWebSocketRequest)
+                // Mono's listener reports no request as a websocket one: the Upgrade header tells it there.
+                if (context.Request.IsWebSocketRequest || string.Equals(context.Request.Headers["Upgrade"], "websocket", StringComparison.OrdinalIgnoreCase))
                 {
                     await _wsHandler.HandleAsync(context, token);
                     return;

@@ -1,0 +1,211 @@
+using System;
+using System.IO;
+using System.Linq;
+using FrontHost;
+using Get.Component.ExternalOperations.Exeptions;
+using Get.Component.KioskExternalOperations.Enums;
+using Get.Component.KioskExternalOperations.Handlers;
+using Get.Component.KioskExternalOperations.Models.Loyalty.Requests;
+using Get.Component.KioskExternalOperations.Models.Loyalty.Responses;
+using RemoteServices;
+using Resto.Front.Api.Host;
+using Xunit;
+
+namespace ObriRel.MindBox.Tests
+{
+    /// <summary>
+    /// The plugin as FrontHost starts it, against the MindBox replacement; the test plays the kiosk
+    /// plugin, calling the plugin's operations through the host with 010's sender.
+    /// </summary>
+    public sealed class MindBoxTests : IDisposable
+    {
+        private const string Service = "MindBox", Ivan = "79990000001", Key = "MindBox";
+        private static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201");
+        private static readonly Guid Cola = Guid.Parse("5e2d0000-0000-4000-8000-000000000203");
+        private static readonly Guid Cash = Guid.Parse("5e2d0000-0000-4000-8000-000000000601");
+        private static readonly Guid Kiosk = Guid.Parse("5e2d0000-0000-4000-8000-000000000606");
+        private static readonly Guid Bonus = Guid.Parse("5e2d0000-0000-4000-8000-0000000006e1");
+
+        private readonly MindBoxService _api = new MindBoxService();
+        private readonly RemoteServiceHost _server;
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "mb-" + Guid.NewGuid().ToString("N"));
+        private readonly HostState _state = HostState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostData.json"));
+        private readonly PluginHost _host;
+        private readonly BrirariaSender _kiosk;
+        private readonly Guid _user;
+        private readonly Guid _orderId = Guid.NewGuid();
+
+        public MindBoxTests()
+        {
+            _server = new RemoteServiceHost(_api);
+            _state.Output = TextWriter.Null;
+            _user = _state.Data.Users[0].Id;
+            _host = new PluginHost(_state, _dir);
+            var plugin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObriRel.MindBox.dll");
+            var config = Path.Combine(_dir, "plugin.config");
+            Directory.CreateDirectory(_dir);
+            File.WriteAllText(config, File.ReadAllText(plugin + ".config").Replace("http://127.0.0.1:9030/", _server.BaseUrl));
+            _host.Load(plugin, config);
+            new PluginDomain().Attach(_state, "kiosk", Path.Combine(_dir, "kiosk"), Path.Combine(_dir, "kiosk-config"));
+            _kiosk = new BrirariaSender();
+            Submit(new EditCommand { Kind = "CreateOrder", ItemId = _orderId },
+                new EditCommand { Kind = "AddProduct", OrderId = _orderId, ItemId = Guid.NewGuid(), ProductId = Burger, Amount = 2 });
+            Assert.True(Call<InitializeExternalPluginRequest, InitializeExternalPluginResponse>("initializeExternalPlugin",
+                new InitializeExternalPluginRequest(new Version(1, 0, 0, 0), new Version(1, 2, 0, 0), "Kiosk", Kiosk)).Compatible);
+        }
+
+        public void Dispose()
+        {
+            _kiosk.Dispose();
+            _host.Dispose();
+            _server.Dispose();
+            Directory.Delete(_dir, true);
+        }
+
+        private void Submit(params EditCommand[] commands)
+        {
+            _state.Submit(_user, commands.ToList());
+            Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
+        }
+
+        private TResponse Call<TRequest, TResponse>(string operation, TRequest request)
+            => _kiosk.CallExternalOperation<TRequest, TResponse>(Service, request, operation);
+
+        private short? Refused(Action call) => Assert.Throws<ExternalOperationException>(call).Code;
+        private Order Order => _state.TryGetOrder(_orderId);
+        private decimal Balance => _api.Customers[Ivan].Balance;
+
+        private LoyaltyIdentifyGuestResponse Identify(string phone = "8 (999) 000-00-01", Guid? order = null)
+            => Call<LoyaltyIdentifyGuestRequest, LoyaltyIdentifyGuestResponse>("loyaltyIdentify", new LoyaltyIdentifyGuestRequest(phone, IdentifierType.PHONE, order ?? _orderId));
+
+        private LoyaltyHoldPaymentResponse HoldPayment(int sum, Guid? order = null)
+            => Call<LoyaltyHoldPaymentRequest, LoyaltyHoldPaymentResponse>("holdPayment", new LoyaltyHoldPaymentRequest(null, order ?? _orderId, sum, null, Guid.NewGuid(), Key));
+
+        private LoyaltyAddCouponResponse AddCoupon(string code)
+            => Call<LoyaltyAddCouponRequest, LoyaltyAddCouponResponse>("addCoupon", new LoyaltyAddCouponRequest(_orderId, code));
+
+        private void Close(decimal cash)
+        {
+            _state.AddPayment(_user, _orderId, Cash, cash);
+            _state.PayOrder(_user, _orderId, true);
+            Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
+        }
+
+        [Fact]
+        public void GuestIdentified_PaysWithBonuses_ClosedOrderIsSent()
+        {
+            Assert.False(Call<LoyaltyCheckGuestRequest, LoyaltyCheckGuestResponse>("loyaltyCheck", new LoyaltyCheckGuestRequest(IdentifierType.PHONE, "+7 999 000-00-01", _orderId)).AuthRequiresVerification);
+            var guest = Identify();
+            Assert.Equal(("Petrov Ivan ", "1001", 500), (guest.CustomerName, guest.CustomerId, guest.WalletToReturn.Balance));
+
+            // 700 of order: half may be paid with bonuses.
+            var auth = Call<LoyaltyHoldAuthRequest, LoyaltyHoldAuthResponse>("holdAuth", new LoyaltyHoldAuthRequest(null, null, Key, _orderId));
+            Assert.Equal((35000, 50000, Bonus), (auth.MaxSum, auth.Points, auth.PaymentTypeId));
+            Assert.Equal(20050, HoldPayment(20050).ApprovedSum);
+            Assert.Equal(200.5m, Order.PaymentList.Single(p => p.TypeInfo.Id == Bonus).Sum);
+
+            Close(499.5m);
+            Assert.Equal(Resto.Front.Api.Data.Orders.OrderStatus.Closed, Order.Status);
+            var sent = _api.Orders.Single();
+            Assert.Equal((_orderId.ToString(), 200.5m, 499.5m), (sent.ExternalId, sent.Spent, sent.Total));
+            Assert.Equal(500 - 200.5m + 24.98m, Balance);
+        }
+
+        [Fact]
+        public void AnonymousClosedOrderIsSent_StornoGivesTheBonusesBack()
+        {
+            Call<LoyaltyApplyDiscountsAndGiftedProductsResponse>(); // no guest: priced as anonymous
+            Assert.DoesNotContain("\"customer\"", Order.TryGetExternalData("MindBoxCustomerInfo"));
+            Close(700);
+            Assert.Null(_api.Orders.Single().Phone);
+
+            var second = NewOrder();
+            Identify(order: second);
+            HoldPayment(10000, second);
+            _state.AddPayment(_user, second, Cash, 250);
+            _state.PayOrder(_user, second, true);
+            Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
+            Assert.Equal(500 - 100 + 12.5m, Balance);
+            _state.StornoOrder(_user, second);
+            Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
+            Assert.Equal(500m, Balance);
+            Assert.Equal("iikoReturn", _api.Orders.Last().Status);
+            Assert.Single(_api.Received, r => r.Query["operation"] == "Kiosk.ChangeOrderStatus");
+        }
+
+        private LoyaltyApplyDiscountsAndGiftedProductsResponse Call<T>() where T : LoyaltyApplyDiscountsAndGiftedProductsResponse
+            => Call<LoyaltyApplyDiscountsAndGiftedProductsRequest, LoyaltyApplyDiscountsAndGiftedProductsResponse>("applyDiscountsAndGiftedProducts", new LoyaltyApplyDiscountsAndGiftedProductsRequest(_orderId, false));
+
+        private Guid NewOrder()
+        {
+            var id = Guid.NewGuid();
+            Submit(new EditCommand { Kind = "CreateOrder", ItemId = id },
+                new EditCommand { Kind = "AddProduct", OrderId = id, ItemId = Guid.NewGuid(), ProductId = Burger, Amount = 1 });
+            return id;
+        }
+
+        [Fact]
+        public void PromoCodeGivesTheDiscount_ReappliedWhenTheOrderChanges()
+        {
+            Identify();
+            var coupon = AddCoupon("SALE10");
+            Assert.Equal("Промокод \"SALE10\" активирован", coupon.AdditionalInfo.Single().Header);
+            Assert.Equal(630m, Order.ResultSum);
+
+            Submit(new EditCommand { Kind = "AddProduct", OrderId = _orderId, ItemId = Guid.NewGuid(), ProductId = Cola, Amount = 2 });
+            var applied = Call<LoyaltyApplyDiscountsAndGiftedProductsResponse>();
+            Assert.Equal(94.1m, applied.Discounts.Single().DiscountSum);
+            Assert.Equal(846.9m, Order.ResultSum);
+            Assert.Equal(94.1m, applied.Discounts.Single().DiscountSumByOrderItemId.Values.Sum());
+        }
+
+        [Fact]
+        public void PaymentMovesToTheNewOrder_CancelAfterCloseReverses_Logout()
+        {
+            Identify();
+            HoldPayment(10000);
+            var newOrder = NewOrder();
+            var moved = Call<LoyaltyOrderChangedRequest, LoyaltyOrderChangedResponse>("orderChanged", new LoyaltyOrderChangedRequest(_orderId, newOrder, Guid.NewGuid(), Key));
+            Assert.Equal(10000, moved.ApprovedSum);
+            Assert.Equal(100m, _state.TryGetOrder(newOrder).PaymentList.Single(p => p.TypeInfo.Id == Bonus).Sum);
+            Assert.Null(Order.TryGetExternalData("MindBoxCustomerInfo"));
+
+            var again = NewOrder();
+            Identify(order: again);
+            Assert.Equal("OK", Call<LoyaltyCheckOutRequest, LoyaltyCheckOutResponse>("loyaltyLogout", new LoyaltyCheckOutRequest(again)).Status);
+            Assert.DoesNotContain("\"customer\"", _state.TryGetOrder(again).TryGetExternalData("MindBoxCustomerInfo"));
+
+            Identify();
+            HoldPayment(10000);
+            Close(600);
+            Assert.Equal(500 - 100 + 30m, Balance);
+            Assert.Equal("OK", Call<LoyaltyCancelPaymentRequest, LoyaltyCancelPaymentResponse>("cancelPayment", new LoyaltyCancelPaymentRequest(_orderId, null)).Status);
+            Assert.Equal(500m, Balance);
+        }
+
+        [Fact]
+        public void Refusals()
+        {
+            // No identification yet: nothing to hold, and the MindBox payment type refuses to pay.
+            Assert.Equal((short)2041, Refused(() => Call<LoyaltyHoldAuthRequest, LoyaltyHoldAuthResponse>("holdAuth", new LoyaltyHoldAuthRequest(null, null, Key, _orderId))));
+            _state.AddPayment(_user, _orderId, Bonus, 100);
+            _state.AddPayment(_user, _orderId, Cash, 600);
+            Assert.ThrowsAny<Exception>(() => _state.PayOrder(_user, _orderId, true));
+            Assert.NotEqual(Resto.Front.Api.Data.Orders.OrderStatus.Closed, Order.Status);
+            // Unknown guest, identifier type not taken, zero sum.
+            Assert.Contains("not found", Assert.Throws<ExternalOperationException>(() => Identify("79990000009")).Message);
+            Assert.Equal((short)2041, Refused(() => Call<LoyaltyIdentifyGuestRequest, LoyaltyIdentifyGuestResponse>("loyaltyIdentify", new LoyaltyIdentifyGuestRequest("1", IdentifierType.ID, _orderId))));
+            Identify();
+            Assert.Equal((short)2041, Refused(() => HoldPayment(0)));
+            // More than allowed: only the allowed part is paid.
+            Assert.Equal(35000, HoldPayment(60000).ApprovedSum);
+            // A guest whose spending is blocked: the service does not calculate, nothing is paid.
+            var other = NewOrder();
+            Identify("79990000003", other);
+            Assert.Equal((short)2051, Refused(() => HoldPayment(5000, other)));
+            Assert.Empty(_state.TryGetOrder(other).PaymentList);
+            // The card in a QR code identifies the guest too.
+            Assert.Equal("Petrov Ivan ", Call<LoyaltyIdentifyGuestRequest, LoyaltyIdentifyGuestResponse>("loyaltyIdentify", new LoyaltyIdentifyGuestRequest("1000001", IdentifierType.CARD, other)).CustomerName);
+        }
+    }
+}

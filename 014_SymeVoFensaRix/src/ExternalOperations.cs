@@ -201,7 +201,7 @@ namespace SymeVo.FensaRix
             {
                 messages.Add(new Message
                 {
-                    Level = MessageLevel.NotifyError,
+                    Level = MessageLevel.Error,
                     Text = Resources.Info_BonusPaymentUnavailableMessage
                 });
                 

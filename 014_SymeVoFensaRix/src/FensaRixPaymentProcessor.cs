@@ -11,7 +11,7 @@ using System;
 namespace SymeVo.FensaRix
 {
     /// <summary>
-    /// Accepts the payment only when the order carries "FENSARIX_PYRCHASE_GETIT" external data,
+    /// Accepts the payment only when the order carries "FENSARIX_PYRCHASE_RALSAZA" external data,
     /// and sends a cancellation for it on any return or emergency cancel path.
     /// </summary>
     class FensaRixPaymentProcessor : MarshalByRefObject, IPaymentProcessor
@@ -42,7 +42,7 @@ namespace SymeVo.FensaRix
 
             // Orders without the kiosk purchase data cannot be paid silently through this type, so
             // the front falls back to other handling.
-            if (string.IsNullOrEmpty(PluginContext.Operations.TryGetOrderExternalDataByKey(order, "FENSARIX_PYRCHASE_GETIT")))
+            if (string.IsNullOrEmpty(PluginContext.Operations.TryGetOrderExternalDataByKey(order, "FENSARIX_PYRCHASE_RALSAZA")))
             {
                 PluginContext.Log.Warn($"[CanPaySilently] Cannot find external data in order #{order.Number}({order.Id}). Returned false.");
                 return false;
@@ -55,7 +55,7 @@ namespace SymeVo.FensaRix
         {
             // Repeats the CanPaySilently check because the order can change between that check and
             // the payment itself.
-            if (string.IsNullOrEmpty(PluginContext.Operations.TryGetOrderExternalDataByKey(order, "FENSARIX_PYRCHASE_GETIT")))
+            if (string.IsNullOrEmpty(PluginContext.Operations.TryGetOrderExternalDataByKey(order, "FENSARIX_PYRCHASE_RALSAZA")))
             {
                 PluginContext.Log.Warn($"[PaySilently] Cannot find external data in order #{order.Number}({order.Id}). Throw PaymentActionFailedException.");
                 // The false argument is passed to the front together with the failure; the payment
@@ -68,7 +68,7 @@ namespace SymeVo.FensaRix
         {
             // Interactive payment follows the same rule as silent payment: no kiosk purchase data,
             // no payment.
-            if (string.IsNullOrEmpty(PluginContext.Operations.TryGetOrderExternalDataByKey(order, "FENSARIX_PYRCHASE_GETIT")))
+            if (string.IsNullOrEmpty(PluginContext.Operations.TryGetOrderExternalDataByKey(order, "FENSARIX_PYRCHASE_RALSAZA")))
             {
                 PluginContext.Log.Warn($"[Pay] Cannot find external data in order #{order.Number}({order.Id}). Throw PaymentActionFailedException.");
                 throw new PaymentActionFailedException("Cannot find external data.", false);
@@ -131,7 +131,7 @@ namespace SymeVo.FensaRix
 
             // Payments made without kiosk purchase data were never registered with the loyalty
             // side, so there is nothing to cancel.
-            if (string.IsNullOrEmpty(PluginContext.Operations.TryGetOrderExternalDataByKey(order, "FENSARIX_PYRCHASE_GETIT")))
+            if (string.IsNullOrEmpty(PluginContext.Operations.TryGetOrderExternalDataByKey(order, "FENSARIX_PYRCHASE_RALSAZA")))
             {
                 PluginContext.Log.Warn($"[{source}] Cannot find external data in order #{order.Number}({order.Id}).");
                 return;

@@ -88,7 +88,7 @@ namespace SymeVo.FensaRix
                 if (!string.IsNullOrEmpty(Settings.Default.ExternalOperationsServiceName))
                     new ExternalOperationsClient(
                         Settings.Default.ExternalOperationsServiceName,
-                        ExternalServicePluginType.SingleLicense);
+                        ExternalServicePluginType.Loyalty);
                 else
                 {
                     PluginContext.Log.Error(

@@ -18,7 +18,7 @@ namespace SymeVo.FensaRix
         /// Resolved once at type load, so PluginContext must already be available when this class
         /// is first touched.
         /// </summary>
-        private static readonly string _tokensConfigPath = PluginContext.Integration.GetConfigsDirectoryPath() + "\\tokensConfig.json";
+        private static readonly string _tokensConfigPath = Path.Combine(PluginContext.Integration.GetConfigsDirectoryPath(), "tokensConfig.json");
 
         private static Dictionary<Guid, string> _orderTypeTokens = new Dictionary<Guid, string>();
 

@@ -27,7 +27,7 @@ namespace SymeVo.Veltetec
         {
             try
             {
-                var request = (HttpWebRequest)WebRequest.Create("http://www.google.com");
+                var request = (HttpWebRequest)WebRequest.Create(Properties.Settings.Default.InternetCheckAddress);
 
                 var response = (HttpWebResponse)request.GetResponse();
 

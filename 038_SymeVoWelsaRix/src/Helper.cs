@@ -8,7 +8,7 @@ namespace SymeVo.WelsaRix
         /// Reference loops are skipped rather than throwing; indented output only changes the
         /// layout of the JSON.
         /// </summary>
-        internal static string GetJson<T>(T obj)
+        internal static string GetJson<T>(this T obj)
         {
             return JsonConvert.SerializeObject(obj, Formatting.Indented, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
         }

@@ -1,11 +1,13 @@
 using Get.Common.Cache;
 using SymeVo.WelsaRix.DTOs;
+using SymeVo.WelsaRix.Dtos;
 using LiteDB;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.Extensions;
+using SymeVo.WelsaRix.Extentions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,12 +20,12 @@ namespace SymeVo.WelsaRix
     /// Reacts to order lifecycle events: caches fetched prices per order, rewrites open prices on
     /// change, and reports closed orders, keeping failed reports in a local store for resending.
     /// </summary>
-    internal static class OrdersHandler
+    internal static partial class OrdersHandler
     {
-        private static readonly DataBase _database = new DataBase(PluginContext.Integration.GetDataStorageDirectoryPath() + "\\WelsaRix.db");
-        private static readonly LiteDatabaseCollection<Guid, List<ProductInfoDto>> _ordersProductsInfo = _database.CreateNewCollection<Guid, List<ProductInfoDto>>("OrdersProductsInfo");
+        private static readonly DataBase _database = new DataBase(System.IO.Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), "WelsaRix.db"));
+        private static readonly LiteDatabaseCollection<Guid, List<ProductInfoResponse>> _ordersProductsInfo = _database.CreateNewCollection<Guid, List<ProductInfoResponse>>("OrdersProductsInfo");
         private static readonly LiteDatabaseCollection<Guid, List<Guid>> _processedOrdersItems = _database.CreateNewCollection<Guid, List<Guid>>("ProcessedOrdersItems");
-        private static readonly LiteDatabaseCollection<Guid, OrderInfoDto> _notSendedOrders = _database.CreateNewCollection<Guid, OrderInfoDto>("NotSendedOrders");
+        private static readonly LiteDatabaseCollection<Guid, OrderInfoRequest> _notSendedOrders = _database.CreateNewCollection<Guid, OrderInfoRequest>("NotSendedOrders");
         private static readonly List<Guid?> _deletedOrders = new List<Guid?>();
         private static readonly List<Guid> _closedOrders = new List<Guid>();
         private static bool _isChangedByPlugin;
@@ -130,7 +132,7 @@ namespace SymeVo.WelsaRix
                                 // given the current item and order, not the snapshot taken before
                                 // the edit.
                                 var orderItem = order.Items.OfType<IOrderProductItem>().First(i => i.Id == orderItemToChange.Id);
-                                tuple.Item2.SetOpenPrice(productInfo.Price, orderItem, order, WelsaRixPlugin.Credentials);
+                                tuple.Item2.SetOpenPrice(productInfo.Price.Value, orderItem, order, WelsaRixPlugin.Credentials);
 
                                 PluginContext.Log.Info($"Changed product '{orderItemToChange.Product.Name}' sum from {orderItemToChange.ResultSum} to {productInfo.Price}");
 
@@ -195,7 +197,7 @@ namespace SymeVo.WelsaRix
                     return;
 
                 PluginContext.Log.Info($"Send closed order #{order.Number}[{order.Id}] info.");
-                var orderInfo = GetOrderInfo(order);
+                var orderInfo = OrderExtentions.GetOrderInfo(order);
 
                 // Only the terminal that last changed the order sends it, so several terminals do
                 // not report the same sale; orders with no open-price items are not sent.
@@ -266,10 +268,9 @@ namespace SymeVo.WelsaRix
                 _notSendedOrders.Remove(order.Id);
         }
 
-        private static async Task SendOrder(Guid id, OrderInfoDto orderInfo)
+        private static async Task SendOrder(Guid id, OrderInfoRequest orderInfo)
         {
-            var orderInfoStr = Helper.GetJson(orderInfo);
-            var sendStatus = await WelsaRixPlugin.ApiClient.SendClosedOrder(orderInfoStr);
+            var sendStatus = await WelsaRixPlugin.ApiClient.SendOrderStatus(orderInfo);
 
             // A failed send is saved (or overwritten) under the order id; success removes any
             // saved copy, so each order has at most one pending report.

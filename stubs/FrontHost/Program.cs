@@ -20,9 +20,13 @@ namespace FrontHost
   order add <product> [n]   add n (default 1) of a product (by number) to the open order
   order amount <line> <n>   change the amount of line <line> of the open order
   order remove <line>       remove line <line> of the open order
+  order scan <barcode>      scan a barcode on the order edit screen
+  stoplist <product> <n|none>  the product's remaining amount (none: off the stop list)
+  login <pin>               the cashier who works the till from now on
   order card <track>        swipe a card (a guest's bracelet) on the open order
   order origin <name>       set the open order's origin (as the kiosk does)
-  order print               print the open order's items (they then need a removal type to go)
+  order print               service cheque: print the open order's items to the kitchen (they then need a removal type to go)
+  kitchen <status> [line]   the kitchen sets the status of the open order's items (or of one line)
   order close               close the open order without payments
   order delete              delete the open order (paid prepays go back)
   order storno <number>     storno a closed order (its payments go back)
@@ -121,6 +125,12 @@ namespace FrontHost
                         State.ShowOrder(State.GetOrders().First(o => o.Number == int.Parse(w[2])).Id);
                         break;
                     case "order close-screen": State.ShowOrder(null); break;
+                    case "order scan": Console.WriteLine(State.ScanBarcode(w[2]) ? "barcode handled" : "no plugin handled the barcode"); break;
+                    case "login": State.LogIn(w[1]); break;
+                    case "stoplist":
+                        var stopped = State.Data.Products.FirstOrDefault(p => p.Number == w[1]) ?? throw new ArgumentException($"no product {w[1]}");
+                        State.SetRemainingAmount(stopped.Id, w[2] == "none" ? (decimal?)null : decimal.Parse(w[2]));
+                        break;
                     case "order card": Console.WriteLine(State.SwipeCard(line.Substring(11)) ? "card handled" : "no plugin handled the card"); break;
                     case "order origin": Submit(new EditCommand { Kind = "OriginName", OrderId = Current.Id, Name = w[2] }); break;
                     case "order add":
@@ -134,7 +144,8 @@ namespace FrontHost
                             ? new EditCommand { Kind = "DeletePrinted", OrderId = Current.Id, Comment = "cashier", ItemIds = new List<Guid> { item.Id } }
                             : new EditCommand { Kind = "Delete", OrderId = Current.Id, ItemId = item.Id });
                         break;
-                    case "order print": Submit(new EditCommand { Kind = "Print", OrderId = Current.Id }); break;
+                    case "order print": State.PrintServiceCheque(Cashier, Current.Id); break;
+                    case "kitchen": State.SetKitchenStatus(Current.Id, w.Length > 2 ? new[] { Line(w[2]).Id } : null, (Resto.Front.Api.Data.Kitchen.KitchenOrderItemProcessingStatus)Enum.Parse(typeof(Resto.Front.Api.Data.Kitchen.KitchenOrderItemProcessingStatus), w[1], true)); break;
                     case "order close": Submit(new EditCommand { Kind = "Close", OrderId = Current.Id }); break;
                     case "order delete": State.DeleteOrder(Cashier, Current.Id); State.ShowOrder(null); break;
                     case "order storno": State.StornoOrder(Cashier, State.GetOrders().First(o => o.Number == int.Parse(w[2])).Id); break;

@@ -9,7 +9,7 @@
 // A refusal answers {"messages":[{"status":"E","code":..,"message":..}]} with the texts the plugin matches.
 // Seeded: guest 971500000001 (Amal Haddad, amal@example.com) with wallet W-1001 (PIN 1234, 200.00),
 // guest 971500000002 (Omar Saleh, no e-mail, no wallet); gift card 4000123412341234 (PIN 5555, 100.00,
-// barcode 040001234012340123401234).
+// barcode 040000012034012034012034).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,7 +35,7 @@ namespace RemoteServices
             new Customer { Id = "C-2", FirstName = "Omar", LastName = "Saleh", Phone = "971500000002" },
         };
         public List<Wallet> Wallets { get; } = new List<Wallet> { new Wallet { Id = "W-1001", Phone = "971500000001", Pin = "1234", Balance = 200m } };
-        public List<GiftCard> GiftCards { get; } = new List<GiftCard> { new GiftCard { Number = "4000123412341234", Pin = "5555", Balance = 100m, Barcode = "040001234012340123401234" } };
+        public List<GiftCard> GiftCards { get; } = new List<GiftCard> { new GiftCard { Number = "4000123412341234", Pin = "5555", Balance = 100m, Barcode = "040000012034012034012034" } };
         public List<Redemption> Redemptions { get; } = new List<Redemption>();
         /// <summary>Loyalty transactions received, as sent ("regular" sales, "return"s).</summary>
         public List<JObject> LoyaltyTransactions { get; } = new List<JObject>();

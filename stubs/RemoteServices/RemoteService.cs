@@ -152,8 +152,9 @@ namespace RemoteServices
                 Console.WriteLine("usage: RemoteServices <service> <port>   services: " + string.Join(", ", RemoteServiceHost.Names()));
                 return 2;
             }
-            var tls = RemoteServiceHost.Create(args[0]).GetType().GetCustomAttribute<TlsAttribute>() != null;
-            using (IDisposable host = tls ? (IDisposable)TlsRemoteServiceHost.Start(args[0], port) : RemoteServiceHost.Start(args[0], port))
+            var service = RemoteServiceHost.Create(args[0]);
+            var tls = service.GetType().GetCustomAttribute<TlsAttribute>() != null;
+            using (IDisposable host = tls ? (IDisposable)TlsRemoteServiceHost.Start(args[0], port) : new RemoteServiceHost(service, port))
             {
                 Console.WriteLine($"{args[0]} listening on {(tls ? ((TlsRemoteServiceHost)host).BaseUrl : ((RemoteServiceHost)host).BaseUrl)}; Enter stops it");
                 if (Console.IsInputRedirected) Thread.Sleep(Timeout.Infinite);

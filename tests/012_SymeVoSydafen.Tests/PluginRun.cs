@@ -26,7 +26,7 @@ namespace SymeVo.Sydafen.Tests
             State.Output = Environment.GetEnvironmentVariable("DEBUG_LOG") is string log ? TextWriter.Synchronized(new StreamWriter(new FileStream(log, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)) { AutoFlush = true }) : TextWriter.Null;
             User = State.Data.Users[0].Id;
             // the plugin's bonus type and the two external types of the service's online payments
-            foreach (var (id, name, key) in new[] { (bonusType, "Bonuses", paymentSystem), (Guid.Parse("5e2d0000-0000-4000-8000-000000000613"), "Online prepayment", "Online payment"), (Guid.Parse("5e2d0000-0000-4000-8000-000000000614"), "Online bonuses", "Online payment") })
+            foreach (var (id, name, key) in new[] { (bonusType, "Bonuses", paymentSystem), (Guid.Parse("5e2d0000-0000-4000-8000-000000000633"), "Online prepayment", "Online payment"), (Guid.Parse("5e2d0000-0000-4000-8000-000000000634"), "Online bonuses", "Online payment") })
                 if (State.Data.PaymentTypes.All(t => t.Id != id))
                     State.Data.PaymentTypes.Add(new PaymentType { Id = id, Name = name, Kind = Resto.Front.Api.Data.Payments.PaymentTypeKind.Card, PaymentSystemKey = key });
         }
@@ -42,7 +42,10 @@ namespace SymeVo.Sydafen.Tests
             _plugins = new PluginHost(State, _dir);
             _plugins.Load(plugin, config);
             Idle();
+            Assert.True(Started || settingFrom != null);
         }
+
+        public bool Started => State.Messages.Any(m => m.Contains("плагин успешно запущен"));
 
         public void Idle() => Assert.True(State.WaitIdle(TimeSpan.FromSeconds(60)));
 

@@ -16,7 +16,7 @@ namespace SymeVo.Sydafen.Tests
     {
         private const string Button = "Sydafen", Key = "Sydafen card_number", Pull = "Sydafen Plugin: Получить обновления по заказам";
         public static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201"), Cola = Guid.Parse("5e2d0000-0000-4000-8000-000000000203"),
-            Cash = Guid.Parse("5e2d0000-0000-4000-8000-000000000601"), Bonus = Guid.Parse("5e2d0000-0000-4000-8000-000000000611");
+            Cash = Guid.Parse("5e2d0000-0000-4000-8000-000000000601"), Bonus = Guid.Parse("5e2d0000-0000-4000-8000-000000000631");
 
         private readonly PluginRun _run = new PluginRun("SymeVo.Sydafen.dll", "Sydafen Payment API", Bonus);
         private SydafenService Service => _run.Service;
@@ -135,7 +135,7 @@ namespace SymeVo.Sydafen.Tests
         [Fact]
         public void OnlineOrders_ArePulledAndMadeInTheHost_ThenAcceptedAfterTheKitchenPrint_AndCancelled()
         {
-            _run.Start("<setting name=\"FullLog\" serializeAs=\"String\"><value>False", "<setting name=\"FullLog\" serializeAs=\"String\"><value>True");
+            _run.Start();
             var web = WebOrder();
             _run.Press(Pull);
             PluginRun.Until(() => Guid.TryParse((string)web["id"], out _));

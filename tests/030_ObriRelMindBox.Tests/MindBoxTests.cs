@@ -14,10 +14,44 @@ using Xunit;
 namespace ObriRel.MindBox.Tests
 {
     /// <summary>
-    /// The plugin as FrontHost starts it, against the MindBox replacement; the test plays the kiosk
-    /// plugin, calling the plugin's operations through the host with 010's sender.
+    /// The plugin as FrontHost starts it, against the MindBox replacement, loaded once for the class
+    /// (Mono crashes when System.Reactive subscribes in a second plugin domain of one process).
     /// </summary>
-    public sealed class MindBoxTests : IDisposable
+    public sealed class MindBoxHost : IDisposable
+    {
+        public readonly MindBoxService Api = new MindBoxService();
+        public readonly HostState State = HostState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostData.json"));
+        public readonly BrirariaSender Kiosk;
+        private readonly RemoteServiceHost _server;
+        private readonly PluginHost _host;
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "mb-" + Guid.NewGuid().ToString("N"));
+
+        public MindBoxHost()
+        {
+            _server = new RemoteServiceHost(Api);
+            State.Output = TextWriter.Null;
+            _host = new PluginHost(State, _dir);
+            var plugin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObriRel.MindBox.dll");
+            var config = Path.Combine(_dir, "plugin.config");
+            Directory.CreateDirectory(_dir);
+            File.WriteAllText(config, File.ReadAllText(plugin + ".config").Replace("http://127.0.0.1:9030/", _server.BaseUrl));
+            _host.Load(plugin, config);
+            // The kiosk plugin's side: this domain, attached to the same host.
+            new PluginDomain().Attach(State, "kiosk", Path.Combine(_dir, "kiosk"), Path.Combine(_dir, "kiosk-config"));
+            Kiosk = new BrirariaSender();
+        }
+
+        public void Dispose()
+        {
+            Kiosk.Dispose();
+            _host.Dispose();
+            _server.Dispose();
+            Directory.Delete(_dir, true);
+        }
+    }
+
+    /// <summary>The test plays the kiosk plugin, calling the plugin's operations through the host with 010's sender.</summary>
+    public sealed class MindBoxTests : IClassFixture<MindBoxHost>
     {
         private const string Service = "MindBox", Ivan = "79990000001", Key = "MindBox";
         private static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201");
@@ -26,40 +60,22 @@ namespace ObriRel.MindBox.Tests
         private static readonly Guid Kiosk = Guid.Parse("5e2d0000-0000-4000-8000-000000000606");
         private static readonly Guid Bonus = Guid.Parse("5e2d0000-0000-4000-8000-0000000006e1");
 
-        private readonly MindBoxService _api = new MindBoxService();
-        private readonly RemoteServiceHost _server;
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "mb-" + Guid.NewGuid().ToString("N"));
-        private readonly HostState _state = HostState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostData.json"));
-        private readonly PluginHost _host;
+        private readonly MindBoxService _api;
+        private readonly HostState _state;
         private readonly BrirariaSender _kiosk;
         private readonly Guid _user;
-        private readonly Guid _orderId = Guid.NewGuid();
+        private readonly Guid _orderId;
 
-        public MindBoxTests()
+        public MindBoxTests(MindBoxHost host)
         {
-            _server = new RemoteServiceHost(_api);
-            _state.Output = TextWriter.Null;
+            (_api, _state, _kiosk) = (host.Api, host.State, host.Kiosk);
+            _api.Customers[Ivan].Balance = 500;
+            _api.Orders.Clear();
+            _api.Received.Clear();
             _user = _state.Data.Users[0].Id;
-            _host = new PluginHost(_state, _dir);
-            var plugin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObriRel.MindBox.dll");
-            var config = Path.Combine(_dir, "plugin.config");
-            Directory.CreateDirectory(_dir);
-            File.WriteAllText(config, File.ReadAllText(plugin + ".config").Replace("http://127.0.0.1:9030/", _server.BaseUrl));
-            _host.Load(plugin, config);
-            new PluginDomain().Attach(_state, "kiosk", Path.Combine(_dir, "kiosk"), Path.Combine(_dir, "kiosk-config"));
-            _kiosk = new BrirariaSender();
-            Submit(new EditCommand { Kind = "CreateOrder", ItemId = _orderId },
-                new EditCommand { Kind = "AddProduct", OrderId = _orderId, ItemId = Guid.NewGuid(), ProductId = Burger, Amount = 2 });
+            _orderId = NewOrder(2);
             Assert.True(Call<InitializeExternalPluginRequest, InitializeExternalPluginResponse>("initializeExternalPlugin",
                 new InitializeExternalPluginRequest(new Version(1, 0, 0, 0), new Version(1, 2, 0, 0), "Kiosk", Kiosk)).Compatible);
-        }
-
-        public void Dispose()
-        {
-            _kiosk.Dispose();
-            _host.Dispose();
-            _server.Dispose();
-            Directory.Delete(_dir, true);
         }
 
         private void Submit(params EditCommand[] commands)
@@ -136,11 +152,11 @@ namespace ObriRel.MindBox.Tests
         private LoyaltyApplyDiscountsAndGiftedProductsResponse Call<T>() where T : LoyaltyApplyDiscountsAndGiftedProductsResponse
             => Call<LoyaltyApplyDiscountsAndGiftedProductsRequest, LoyaltyApplyDiscountsAndGiftedProductsResponse>("applyDiscountsAndGiftedProducts", new LoyaltyApplyDiscountsAndGiftedProductsRequest(_orderId, false));
 
-        private Guid NewOrder()
+        private Guid NewOrder(int burgers = 1)
         {
             var id = Guid.NewGuid();
             Submit(new EditCommand { Kind = "CreateOrder", ItemId = id },
-                new EditCommand { Kind = "AddProduct", OrderId = id, ItemId = Guid.NewGuid(), ProductId = Burger, Amount = 1 });
+                new EditCommand { Kind = "AddProduct", OrderId = id, ItemId = Guid.NewGuid(), ProductId = Burger, Amount = burgers });
             return id;
         }
 

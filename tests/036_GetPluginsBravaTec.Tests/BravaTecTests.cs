@@ -169,7 +169,7 @@ namespace Get.Plugins.BravaTec.Tests
         public void GiftCardBalance_ByBarcode_WrongPinIsRefused()
         {
             NewOrder(Sandwich);
-            Press("Marks & Spencer", "3", "barcode:040001234012340123401234");
+            Press("Marks & Spencer", "3", "barcode:040000012034012034012034");
             Assert.True(Said("Gift card 4000123412341234 added, Balance: "));
             Press("Marks & Spencer", "3", "text:4000123412341234", "text:0000");
             Assert.True(Said("Gift card number or PIN is incorrect"));

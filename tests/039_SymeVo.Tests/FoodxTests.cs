@@ -16,7 +16,7 @@ namespace SymeVo.Taldero.Tests
     {
         private const string Button = "Food-x", Key = "Food-x card_number", Pull = "Food-x Plugin: Получить обновления по заказам";
         private static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201"), Cola = Guid.Parse("5e2d0000-0000-4000-8000-000000000203"),
-            Cash = Guid.Parse("5e2d0000-0000-4000-8000-000000000601"), Bonus = Guid.Parse("5e2d0000-0000-4000-8000-000000000612");
+            Cash = Guid.Parse("5e2d0000-0000-4000-8000-000000000601"), Bonus = Guid.Parse("5e2d0000-0000-4000-8000-000000000632");
 
         private readonly PluginRun _run = new PluginRun("SymeVo.Taldero.dll", "Food-x Payment API", Bonus);
         private SydafenService Service => _run.Service;

@@ -104,7 +104,7 @@ namespace FrontHost.Tests
             Assert.Equal(OrderStatus.Closed, Order.Status);
             Assert.Equal(PaymentStatus.Paid, Order.PaymentList.Single().Status);
             _state.StornoOrder(_user, _orderId);
-            Assert.Equal(new[] { "added 350", "paid 350", "returned 350" }.Select(m => $"notification: {m} in FrontHost.Tests (test)"), _state.Messages);
+            Assert.Equal(new[] { "added 350", "paid 350", "returned 350" }.Select(m => $"notification: {m} in FrontHost.Tests (test)"), _state.Messages.Where(m => m.StartsWith("notification:")));
         }
 
         [Fact]

@@ -58,7 +58,7 @@ namespace ObriRel.Front.Kiosk.Services
                     }
 
                     PromoDishId = null;
-                    CachedMenu = new SSTMenu(LoadHierarchy(), LanviLorMenu);
+                    CachedMenu = new SSTMenu(LoadHierarchy(LanviLorMenu), LanviLorMenu);
                     PluginContext.Log.Info($"Kiosk menu ready: {CachedMenu.Products?.Count ?? 0} products, {CachedMenu.Groups?.Count ?? 0} groups");
                 }
                 catch (Exception e)
@@ -130,9 +130,10 @@ namespace ObriRel.Front.Kiosk.Services
         }
 
         /// <summary>
-        /// The kiosk hierarchy the back office keeps in the settings storage (SKMenu); null when none.
+        /// The kiosk hierarchy the back office keeps in the settings storage (SKMenu), its groups named as in the
+        /// hub menu; null when none.
         /// </summary>
-        private static SSTHierarchy LoadHierarchy()
+        private static SSTHierarchy LoadHierarchy(ExternalMenuSettings hubMenu)
         {
             var menu = GeneralSettingsLoader.LoadStorageData<SettingsMenu>("SKMenu");
             if (menu?.KioskHierarchy == null || menu.KioskHierarchy.Count == 0)
@@ -142,7 +143,8 @@ namespace ObriRel.Front.Kiosk.Services
             var order = 0;
             foreach (var group in menu.KioskHierarchy)
             {
-                hierarchy.Items.Add(new HierarchyMenuItem { Id = group.GroupId, PID = group.ParrentGroupId, IsProduct = false, Order = order++ });
+                hierarchy.Items.Add(new HierarchyMenuItem { Id = group.GroupId, PID = group.ParrentGroupId, IsProduct = false, Order = order++,
+                    Name = hubMenu?.Groups?.FirstOrDefault(g => g.Id == group.GroupId)?.Name });
                 foreach (var product in group.Products ?? new List<Guid>())
                     hierarchy.Items.Add(new HierarchyMenuItem { Id = product, PID = group.GroupId, IsProduct = true, Order = order++ });
             }

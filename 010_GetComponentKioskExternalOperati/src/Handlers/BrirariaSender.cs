@@ -42,7 +42,7 @@ namespace Get.Component.KioskExternalOperations.Handlers
         public BrirariaSender()
         {
             // The timer fires at once and then every 30 s on a thread-pool thread. It changes the
-            // same dictionaries that callers read, and nothing here locks them.
+            // same dictionaries as Init, so both take the lock on ExternalServices.
             _checkExternalOperationChanged = new Timer(OnExternalOperationChanged, null, TimeSpan.Zero,
                 TimeSpan.FromSeconds(30));
             _timeOfLastCheckExternalOperations = DateTime.Now;
@@ -203,6 +203,8 @@ namespace Get.Component.KioskExternalOperations.Handlers
         {
             try
             {
+                lock (ExternalServices)
+                {
                 var pluginsExternalOperations = PluginContext.Operations.GetExternalOperations();
                 
                 // If Front reports no operations at all, everything is kept, so a missing list
@@ -265,6 +267,7 @@ namespace Get.Component.KioskExternalOperations.Handlers
                 // Adds anything new after the removals. ExternalPluginsOperations and the module
                 // id map are never pruned.
                 AddExternalOperations(pluginsExternalOperations.ToList());
+                }
             }
             catch (Exception e)
             {
@@ -286,6 +289,7 @@ namespace Get.Component.KioskExternalOperations.Handlers
         private void AddExternalOperations(
             List<ValueTuple<int, string, string>> pluginsExternalOperations)
         {
+            lock (ExternalServices)
             foreach (var plugin in pluginsExternalOperations.Where(plugin => ExternalOperationsNames.Contains(plugin.Item3)))
             {
                 var licenseModuleId = plugin.Item1;

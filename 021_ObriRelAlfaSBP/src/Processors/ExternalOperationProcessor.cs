@@ -170,7 +170,7 @@ namespace ObriRel.AlfaSBP.Processors
                     },
                     TransactionData = new Get.Component.KioskExternalOperations.Models.Common.DTOs.TransactionData
                     {
-                        Rrn = "TrxId"
+                        Rrn = result.TrxId
                     }
                 };
             }

@@ -49,7 +49,7 @@ namespace ObriRel.MongoliaFiscalService.Core
             // the UI for long.
             services.AddHttpClient<IVatReasonCodeService, VatReasonCodeService>(client =>
             {
-                client.BaseAddress = new Uri("https://api.ebarimt.mn/");
+                client.BaseAddress = new Uri(Properties.Settings.Default.VatReasonCodeBaseUrl);
                 client.Timeout = TimeSpan.FromSeconds(5);
             });
             services.AddTransient<SelectVatReasonCodeViewModel>();
@@ -67,7 +67,7 @@ namespace ObriRel.MongoliaFiscalService.Core
                 throw new InvalidOperationException("DI container has not been initialized. Call DIContainer.Initialize before using it.");
             }
 
-            T service = ServiceProviderExtensions.GetService<T>(_serviceProvider);
+            T service = ServiceProviderServiceExtensions.GetService<T>(_serviceProvider);
 
             // An unregistered service throws here instead of returning null.
             return service ?? throw new InvalidOperationException($"Service {typeof(T).Name} not registered");

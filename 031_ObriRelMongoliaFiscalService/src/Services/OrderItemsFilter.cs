@@ -29,9 +29,9 @@ namespace ObriRel.MongoliaFiscalService.Services
         {
             return new OrderItemsGroup
             {
-                Products = products.Where(i => i.TaxPercent == 0 && i.Product.TaxCategory != null).ToList(),
-                Compounds = compounds.Where(i => i.PrimaryComponent.TaxPercent == 0 && i.PrimaryComponent.Product.TaxCategory != null).ToList(),
-                ModifierItems = modifierItems.Where(i => i.TaxPercent == 0 && i.Product.TaxCategory != null).ToList(),
+                Products = products.Where(i => i.TaxPercent == 0 && i.Product.TaxCategory != null && i.Product.TaxCategory.Name != _vatFreeName).ToList(),
+                Compounds = compounds.Where(i => i.PrimaryComponent.TaxPercent == 0 && i.PrimaryComponent.Product.TaxCategory != null && i.PrimaryComponent.Product.TaxCategory.Name != _vatFreeName).ToList(),
+                ModifierItems = modifierItems.Where(i => i.TaxPercent == 0 && i.Product.TaxCategory != null && i.Product.TaxCategory.Name != _vatFreeName).ToList(),
                 TaxType = TaxType.VAT_ZERO
             };
         }
@@ -77,9 +77,9 @@ namespace ObriRel.MongoliaFiscalService.Services
         {
             return new OrderItemsGroup
             {
-                Products = products.Where(i => i.Product.TaxCategory != null && i.Product.TaxCategory.Name != _vatFreeName).ToList(),
-                Compounds = compounds.Where(i => i.PrimaryComponent.Product.TaxCategory != null && i.PrimaryComponent.Product.TaxCategory.Name != _vatFreeName).ToList(),
-                ModifierItems = modifierItems.Where(i => i.Product.TaxCategory != null && i.Product.TaxCategory.Name != _vatFreeName).ToList(),
+                Products = products.Where(i => i.Product.TaxCategory != null && i.Product.TaxCategory.Name != _vatFreeName && i.TaxPercent != 0).ToList(),
+                Compounds = compounds.Where(i => i.PrimaryComponent.Product.TaxCategory != null && i.PrimaryComponent.Product.TaxCategory.Name != _vatFreeName && i.PrimaryComponent.TaxPercent != 0).ToList(),
+                ModifierItems = modifierItems.Where(i => i.Product.TaxCategory != null && i.Product.TaxCategory.Name != _vatFreeName && i.TaxPercent != 0).ToList(),
                 TaxType = TaxType.VAT_ABLE
             };
         }

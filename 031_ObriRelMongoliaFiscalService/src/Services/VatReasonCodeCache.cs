@@ -55,6 +55,11 @@ namespace ObriRel.MongoliaFiscalService.Services
             }
         }
 
+        public void Save(VatReasonCodeResponse response)
+        {
+            File.WriteAllText(_cacheFilePath, JsonSerializer.Serialize(response, _jsonOptions));
+        }
+
         public void SaveTimeUpdate()
         {
             _lastUpdate = DateTime.UtcNow;

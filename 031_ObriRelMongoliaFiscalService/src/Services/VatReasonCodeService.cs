@@ -13,7 +13,7 @@ using ObriRel.MongoliaFiscalService.Wpf;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.UI;
-using BeOpen.Front.UI;
+using ObriRel.Front.Kiosk.WPF;
 
 namespace ObriRel.MongoliaFiscalService.Services;
 
@@ -77,9 +77,9 @@ public class VatReasonCodeService : IVatReasonCodeService
             var json = await resp.Content.ReadAsStringAsync();
             var vatReasonCds = JsonSerializer.Deserialize<VatReasonCodeResponse>(json);
       
-            // Only the update time is recorded here. The fetched response is returned without
-            // being written to the cache, so the fallback below sees whatever the cache already
-            // held.
+            // The fetched codes are kept with their time, for the ten-minute window and the
+            // fallback below.
+            _cache.Save(vatReasonCds);
             _cache.SaveTimeUpdate();
             return vatReasonCds;
         }

@@ -193,7 +193,7 @@ namespace SymeVo.WelsaRix.ApiClient
             var result = await Request("api/v1/menu/current_prices/" + AuthQuery);
             // Matches the innermost exception message that Request returns with BadRequest when
             // the host cannot be resolved.
-            if (result.Key == HttpStatusCode.BadRequest && result.Value.Contains("Невозможно разрешить удаленное имя"))
+            if (result.Key == HttpStatusCode.BadRequest && (result.Value.Contains("Невозможно разрешить удаленное имя") || result.Value.Contains("NameResolutionFailure")))
             {
                 PluginContext.Operations.AddErrorMessage("Incorrect url! Plugin was shutdown! Check field StockUrl in config file!", "WelsaRix", null);
                 PluginContext.Shutdown();

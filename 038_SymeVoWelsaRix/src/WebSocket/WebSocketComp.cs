@@ -17,7 +17,7 @@ namespace SymeVo.WelsaRix.WebSocket
         /// </summary>
         static WebSocketComp()
         {
-            WsClientOptions = new WebSocketClientOptions(
+            WsClientOptions = new WebSocketClientOptions(System.Reflection.Assembly.GetExecutingAssembly(),
                 $"{Properties.Settings.Default.WsUrl}/ws/plugin/?terminal_group_id={WelsaRixPlugin.TerminalGroupId}&terminal_id={WelsaRixPlugin.TerminalId}",
                 "WelsaRix",
                 TimeSpan.FromSeconds(Properties.Settings.Default.CechConnectionTimeOutInSeconds),

@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using AustinHarris.JsonRpc;
+using Get.Component.JsonRpc.Attributes;
+using Get.Component.JsonRpc.Exceptions;
 using SymeVo.WelsaRix.Dtos;
 using SymeVo.WelsaRix.Handlers;
 using SymeVo.WelsaRix.Structures;
@@ -11,7 +12,7 @@ using Resto.Front.Api;
 
 namespace SymeVo.WelsaRix.WebSocket
 {
-    public class WebSocketMethods : JsonRpcService
+    public class WebSocketMethods
     {
         /// <summary>
         /// The server may send either a JSON array or a single object; both become a list.

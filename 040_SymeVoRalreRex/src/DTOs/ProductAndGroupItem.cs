@@ -19,12 +19,12 @@ namespace SymeVo.RalreRex.DTOs
         /// <summary>
         /// The parent is nullable so that top-level items can have no group.
         /// </summary>
-        public ProductAndGroupItem(Guid id, string name, MenuItemType type, Guid? parentProductGroupId, decimal price)
+        public ProductAndGroupItem(Guid id, string name, MenuItemType itemType, Guid? parentGroupId = null, decimal price = 0)
         {
             Id = id;
             Name = name;
-            Type = type;
-            ParentProductGroupId = parentProductGroupId;
+            Type = itemType;
+            ParentProductGroupId = parentGroupId;
             Price = price;
         }
 

@@ -25,9 +25,7 @@ namespace SymeVo.RalreRex.Extensions
                 var main = values[0];
                 var residue = values[1];
 
-                // Rebuilt with a comma, so parsing relies on the current culture using a comma as
-                // the decimal separator.
-                return Math.Round(decimal.Parse($"{main},{residue}"), residue.Length);
+                return Math.Round(decimal.Parse($"{main}.{residue}", System.Globalization.CultureInfo.InvariantCulture), residue.Length);
             }
             catch (Exception ex)
             {

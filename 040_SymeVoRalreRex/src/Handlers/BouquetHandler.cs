@@ -101,8 +101,8 @@ namespace SymeVo.RalreRex.Handlers
 				var createProductResponse = ApiClient.Instance.CreateProduct(createProductRequest).ConfigureAwait(false).GetAwaiter().GetResult();
 				var enumValue = EnumsHelper.GetEnumValue<Enums.ResponseType>(createProductResponse.Result);
 
-				// NONE means the result text matched no known response type.
-				if (enumValue == Enums.ResponseType.NONE)
+				// UNKNOWN means the result text matched no known response type.
+				if (enumValue == Enums.ResponseType.UNKNOWN)
 					throw new Exception("Unknow result type response.");
 				if (enumValue == Enums.ResponseType.ERROR)
 					throw new Exception("Error creating product.");
@@ -126,7 +126,7 @@ namespace SymeVo.RalreRex.Handlers
 
 				// Both failure paths log the server errors and delete the new product, so no
 				// bouquet is left without a chart.
-				if (enumValue == Enums.ResponseType.NONE)
+				if (enumValue == Enums.ResponseType.UNKNOWN)
 				{
 					var errors = JsonConvert.SerializeObject(createAssemblyChartResponse.Errors);
 					PluginContext.Log.Error("Errors creating assemblyChart: " + errors);

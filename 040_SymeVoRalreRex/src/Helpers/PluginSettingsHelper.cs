@@ -343,7 +343,7 @@ namespace SymeVo.RalreRex.Helpers
 
                 if (string.IsNullOrEmpty(data))
                 {
-                    throw new PluginSettingsException("Error search parent groups. Data not found.");
+                    throw new PrintSettingsException("Error search parent groups. Data not found.");
                 }
 
                 // The trailing newline is removed before logging; data is non-empty here, so
@@ -380,7 +380,7 @@ namespace SymeVo.RalreRex.Helpers
 
                 if (string.IsNullOrEmpty(data))
                 {
-                    throw new PluginSettingsException("Error search place types. Data not found.");
+                    throw new PrintSettingsException("Error search place types. Data not found.");
                 }
 
                 PluginContext.Log.Info($"==================== Place types ====================\n{data.Remove(data.Length - 1)}");
@@ -416,7 +416,7 @@ namespace SymeVo.RalreRex.Helpers
 
                 if (string.IsNullOrEmpty(data))
                 {
-                    throw new PluginSettingsException("Error search measure units. Data not found.");
+                    throw new PrintSettingsException("Error search measure units. Data not found.");
                 }
 
                 PluginContext.Log.Info($"==================== Measure Units ====================\n{data.Remove(data.Length - 1)}");
@@ -452,7 +452,7 @@ namespace SymeVo.RalreRex.Helpers
 
                 if (string.IsNullOrEmpty(data))
                 {
-                    throw new PluginSettingsException("Error search tax categories. Data not found.");
+                    throw new PrintSettingsException("Error search tax categories. Data not found.");
                 }
 
                 PluginContext.Log.Info($"==================== Tax categories ====================\n{data.Remove(data.Length - 1)}");

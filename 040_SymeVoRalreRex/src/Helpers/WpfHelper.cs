@@ -1,4 +1,4 @@
-using BeOpen.Front.UI;
+using Get.Plugins.BravaTec.WPF;
 using SymeVo.RalreRex.Extensions;
 using SymeVo.RalreRex.WPFs.BouquetBuilder;
 using SymeVo.RalreRex.WPFs.Bouquets;

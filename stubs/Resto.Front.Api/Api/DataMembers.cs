@@ -116,7 +116,8 @@ namespace Resto.Front.Api.Data.Orders
         string TryGetOrderExternalDataByKey(string key);
     }
     public partial interface IOrderRootItem { OrderItemStatus Status { get; } IUser Waiter { get; } }
-    public partial interface IOrderCookingItem { string Comment { get; } }
+    public partial interface IOrderCookingItem { IOrderItemComment Comment { get; } }
+    public interface IOrderItemComment { string Comment { get; } }
     public partial interface IOrderProductItem { decimal? TaxPercent { get; } }
     public partial interface IOrderModifierItem { IProductGroup ProductGroup { get; } decimal ResultSum { get; } decimal? TaxPercent { get; } }
     public partial interface IOrderCompoundItemComponent { IReadOnlyList<IOrderModifierItem> Modifiers { get; } decimal ResultSum { get; } decimal? TaxPercent { get; } }
@@ -124,7 +125,6 @@ namespace Resto.Front.Api.Data.Orders
     {
         IProduct Product { get; }
         IProductSize Size { get; }
-        string Comment { get; }
         IReadOnlyList<IGroupModifier> AvailableCommonGroupModifiers { get; }
         IReadOnlyList<ISimpleModifier> AvailableCommonSimpleModifiers { get; }
     }
@@ -148,7 +148,7 @@ namespace Resto.Front.Api.Data.Orders
         string Comment { get; }
         IUser Courier { get; }
         DateTime CreateTime { get; }
-        DateTime? ExpectedDeliverTime { get; }
+        DateTime ExpectedDeliverTime { get; }
     }
 }
 

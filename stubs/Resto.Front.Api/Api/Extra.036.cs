@@ -41,9 +41,15 @@ namespace Resto.Front.Api.Extensions
         public static IOrderProductItem AddOrderProductItem(this IOperationService os, decimal amount, IProduct product, IOrder order, IOrderGuestItem guest,
             ICredentials credentials, OrderItemCourse course = OrderItemCourse.Unspecified, decimal? price = null)
             => os.AddOrderProductItem(amount, product, order, guest, null, credentials, course, price);
+    }
+}
 
-        /// <summary>An OK/Cancel popup whose buttons carry the given captions; true = OK.</summary>
-        public static bool ShowOkCancelPopup(this IViewManager vm, string title, string message, string okButtonText, string cancelButtonText)
+namespace Resto.Front.Api.UI
+{
+    public static class ViewManagerExtensions
+    {
+        /// <summary>An OK/Cancel popup whose buttons carry the given captions; true = OK (036, 040).</summary>
+        public static bool ShowOkCancelPopup(this IViewManager vm, string title, string message, string okButtonText, string escButtonText)
             => vm.ShowOkCancelPopup(title, message);
     }
 }

@@ -269,8 +269,8 @@ namespace Resto.Front.Api.Host
 
         /// <summary>
         /// Pays the order with its payment items: they must cover the order's sum (only cash may give change);
-        /// BeforeDoCheque goes to the plugins (a plugin may refuse by throwing), each unpaid item is paid
-        /// (its payment system's Pay or PaySilently), then the order is closed.
+        /// each unpaid item is paid (its payment system's Pay or PaySilently), then BeforeDoCheque goes to the
+        /// plugins before the cheque is printed (a plugin may refuse by throwing), then the order is closed.
         /// </summary>
         public void PayOrder(Guid userId, Guid orderId, bool silently)
         {
@@ -280,11 +280,13 @@ namespace Resto.Front.Api.Host
             if (rest > 0) throw new ConstraintViolationException($"Order {order.Number}: payments {order.PaidSum:0.00} do not cover {order.ResultSum:0.00}.");
             if (rest < 0 && !order.PaymentList.Any(p => p.TypeInfo.Kind == PaymentTypeKind.Cash && p.Sum >= -rest))
                 throw new ConstraintViolationException($"Order {order.Number}: payments exceed {order.ResultSum:0.00} and only cash gives change.");
-            CallListeners(l => l.BeforeDoCheque(order));
             foreach (var item in order.PaymentList.Where(p => !p.IsPaid))
                 PayItem(userId, order, item, silently, false);
+            order = RequireOrder(orderId);
+            CallListeners(l => l.BeforeDoCheque(order));
             lock (_sync) if (PaymentScreenOrderId == orderId) PaymentScreenOrderId = null;
             Change(orderId, o => { o.Status = OrderStatus.Closed; o.CloseTime = DateTime.Now; o.CashierId = userId; });
+            PrintFiscalCheque(orderId, false);
         }
 
         public void BillOrder(Guid userId, Guid orderId)
@@ -321,6 +323,7 @@ namespace Resto.Front.Api.Host
             foreach (var item in order.PaymentList.Where(p => p.IsPaid))
                 ReturnPayment(userId, order, item);
             order = Change(orderId, o => o.Status = OrderStatus.Deleted, EntityEventType.Removed);
+            PrintFiscalCheque(orderId, true);
             CallListeners(l => l.OrderStorned(order, userId));
         }
     }

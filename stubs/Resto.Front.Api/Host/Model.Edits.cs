@@ -170,7 +170,7 @@ namespace Resto.Front.Api.Host
         public string Comment => Delivery.Comment;
         public IUser Courier => null;
         public DateTime CreateTime => Delivery.CreateTime;
-        public DateTime? ExpectedDeliverTime => Delivery.ExpectedDeliverTime;
+        public DateTime ExpectedDeliverTime => Delivery.ExpectedDeliverTime ?? default;
     }
 
     public partial class Order : IObjectReference

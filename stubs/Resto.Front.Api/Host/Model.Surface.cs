@@ -44,7 +44,7 @@ namespace Resto.Front.Api.Host
     {
         System.Drawing.Color? IProduct.BackgroundColor => default;
         IReadOnlyList<IBarcodeContainer> IProduct.BarcodeContainers => BarcodeList;
-        bool IProduct.CanSetOpenPrice => default;
+        bool IProduct.CanSetOpenPrice => CanSetOpenPrice;
         IProductCategory IProduct.Category => default;
         ICookingPlaceType IProduct.CookingPlaceType => default;
         OrderItemCourse IProduct.DefaultCourse => default;
@@ -88,7 +88,7 @@ namespace Resto.Front.Api.Host
 
     public partial class OrderProductItem
     {
-        string IOrderCookingItem.Comment => CommentText;
+        IOrderItemComment IOrderCookingItem.Comment => OrderItemComment.Of(CommentText);
         decimal? IOrderProductItem.TaxPercent => default;
         OrderItemStatus IOrderRootItem.Status => default;
         IUser IOrderRootItem.Waiter => default;

@@ -31,7 +31,6 @@ namespace Resto.Front.Api.Host
             return new Disposable(() => { lock (list) list.Remove(item); });
         }
 
-        bool IOperationService.ChangeKitchenOrderItemsProcessingStatus(IKitchenOrder kitchenOrder, IReadOnlyList<IKitchenOrderCookingItem> items, IReadOnlyList<IKitchenOrderModifierItem> modifiers, KitchenOrderItemProcessingStatus status) => throw new NotSupportedException("stand-in host: ChangeKitchenOrderItemsProcessingStatus");
         // the host data holds no roles: every known user holds every permission
         bool IOperationService.CheckPermissions(IUser user, IEnumerable<string> permissionCodes) => Data.Users.Any(u => u.Id == user.Id);
         IReadOnlyList<IProduct> IOperationService.GetAllProducts() => State.Data.Products;
@@ -39,7 +38,6 @@ namespace Resto.Front.Api.Host
         IReadOnlyList<IProduct> IOperationService.GetChildProductsByProductGroup(IProductGroup productGroup) => State.Data.Products.Where(p => p.GroupId == productGroup.Id).ToList();
         IReadOnlyList<IGroupModifier> IOperationService.GetCommonGroupModifiers(ICompoundItemTemplate template, IPriceCategory priceCategory) => throw new NotSupportedException("stand-in host: GetCommonGroupModifiers");
         IReadOnlyList<ISimpleModifier> IOperationService.GetCommonSimpleModifiers(ICompoundItemTemplate template, IPriceCategory priceCategory) => throw new NotSupportedException("stand-in host: GetCommonSimpleModifiers");
-        IReadOnlyList<ICookingPlaceType> IOperationService.GetCookingPlaceTypes() => throw new NotSupportedException("stand-in host: GetCookingPlaceTypes");
         ICredentials IOperationService.GetCredentials() => new Credentials { UserId = State.Data.Users.First().Id };
         ICredentials IOperationService.GetDefaultCredentials() => new Credentials { UserId = State.Data.Users.First().Id };
         IReadOnlyList<IDeliveryCancelCause> IOperationService.GetDeliveryCancelCauses() => throw new NotSupportedException("stand-in host: GetDeliveryCancelCauses");
@@ -48,7 +46,6 @@ namespace Resto.Front.Api.Host
         IDeliverySettings IOperationService.GetHostDeliverySettings() => new DeliverySettings();
         // one menu: every section of every terminal group sells every product
         IReadOnlyList<IRestaurantSection> IOperationService.GetIncludedInMenuSectionsByProduct(IProduct product) => Data.TerminalGroups.SelectMany(g => g.SectionList).ToList();
-        IKitchenOrder IOperationService.GetKitchenOrderById(Guid id) => throw new NotSupportedException("stand-in host: GetKitchenOrderById");
         IProductGroup IOperationService.GetProductGroupById(Guid id) => State.Data.Groups.FirstOrDefault(g => g.Id == id) ?? throw new Exceptions.EntityNotFoundException($"Product group {id} not found.");
         IReadOnlyList<IProductGroup> IOperationService.GetProductGroups() => State.Data.Groups;
         IReadOnlyList<IProductSize> IOperationService.GetProductScaleSizes(IProductScale scale) => scale?.Sizes ?? new List<IProductSize>();
@@ -56,11 +53,10 @@ namespace Resto.Front.Api.Host
         IReadOnlyList<IGroupModifier> IOperationService.GetSplittableGroupModifiers(ICompoundItemTemplate template, IPriceCategory priceCategory) => throw new NotSupportedException("stand-in host: GetSplittableGroupModifiers");
         IReadOnlyList<ISimpleModifier> IOperationService.GetSplittableSimpleModifiers(ICompoundItemTemplate template, IPriceCategory priceCategory) => throw new NotSupportedException("stand-in host: GetSplittableSimpleModifiers");
         Dictionary<ProductAndSize, decimal> IOperationService.GetStopListProductsRemainingAmounts() => StopListRemainingAmounts();
-        IReadOnlyList<ITaxCategory> IOperationService.GetTaxCategories() => throw new NotSupportedException("stand-in host: GetTaxCategories");
         IUser IOperationService.GetUser(ICredentials credentials) => State.Data.Users.FirstOrDefault(u => u.Id == credentials.UserId) ?? throw new Exceptions.EntityNotFoundException($"User {credentials.UserId} not found.");
         IReadOnlyList<IUser> IOperationService.GetUsers() => State.Data.Users;
         void IOperationService.MarkOrderAsTab(string tabName, IOrder order, ICredentials credentials) => throw new NotSupportedException("stand-in host: MarkOrderAsTab");
-        void IOperationService.PrintOrderItems(IOrder order, IReadOnlyList<IOrderCookingItem> items, ICredentials credentials) => throw new NotSupportedException("stand-in host: PrintOrderItems");
+        void IOperationService.PrintOrderItems(IOrder order, IReadOnlyList<IOrderCookingItem> items, ICredentials credentials) => State.PrintServiceCheque(credentials.UserId, order.Id);
         IDisposable IOperationService.RegisterChequeTaskProcessor(IChequeTaskProcessor chequeTaskProcessor) => Keep(ChequeTaskProcessors, chequeTaskProcessor);
         IReadOnlyList<IStreet> IOperationService.SearchStreets(string searchValue, SearchType searchType, StreetFields searchBy, ICity city) => throw new NotSupportedException("stand-in host: SearchStreets");
         void IOperationService.SetDeliveryCustomerAuthorizedInIikoBiz(IDeliveryOrder deliveryOrder, ICredentials credentials) => throw new NotSupportedException("stand-in host: SetDeliveryCustomerAuthorizedInIikoBiz");

@@ -1,5 +1,6 @@
 using SymeVo.RalreRex.WPFs.Abstractions;
 using Resto.Front.Api.Data.Orders;
+using Resto.Front.Api;
 using Resto.Front.Api.UI;
 using System.Windows;
 

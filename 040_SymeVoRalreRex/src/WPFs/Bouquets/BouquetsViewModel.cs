@@ -1,4 +1,4 @@
-using BeOpen.Front.UI;
+using Get.Plugins.BravaTec.WPF;
 using SymeVo.RalreRex.Api;
 using SymeVo.RalreRex.DB;
 using SymeVo.RalreRex.DTOs;

@@ -478,7 +478,7 @@ namespace SymeVo.Taldero.Models.Handlers
                 // The match is by Id or by IdServer. Two null IdServer values also compare equal
                 // here.
                 var currentFxOrder = FxOrdersFromApi.FirstOrDefault(o => o?.Id == fxOrder?.Id || (o?.IdServer == fxOrder?.IdServer));
-                if (currentFxOrder != null && currentFxOrder.Equals(fxOrder))
+                if (currentFxOrder != null && currentFxOrder.Equals(new FxOrder(order, fxOrder)))
                 {
                     OrderProcessing = false;
                     return;

@@ -1,0 +1,64 @@
+// Stand-in host (see README, stubs): the fiscal cheque of an order. PrintFiscalCheque is what the program
+// does when it prints a sale (or refund) cheque: each plugin's cheque task processors get
+// BeforeDoCheckAction with the cheque task (a processor may refuse by throwing), the cheque is printed
+// (to the host's messages) and after it what the processors asked to print (AfterCheque), then
+// AfterDoCheckAction.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Resto.Front.Api.Data.Device;
+using Resto.Front.Api.Data.Device.Results;
+using Resto.Front.Api.Data.Device.Tasks;
+using Resto.Front.Api.Devices;
+using Resto.Front.Api.Exceptions;
+
+namespace Resto.Front.Api.Host
+{
+    /// <summary>Cheque task processors of a plugin, called in its domain; answers the documents to print after the cheque.</summary>
+    public interface IHostChequeListener
+    {
+        List<string> BeforeDoCheck(Order order, bool isRefund);
+        void AfterDoCheck(Order order, bool isRefund);
+    }
+
+    public partial class HostState
+    {
+        public void PrintFiscalCheque(Guid orderId, bool isRefund)
+        {
+            var order = TryGetOrder(orderId) ?? throw new EntityNotFoundException($"Order {orderId} not found.");
+            IHostChequeListener[] listeners;
+            lock (_sync) listeners = _listeners.OfType<IHostChequeListener>().ToArray();
+            var after = listeners.SelectMany(l => l.BeforeDoCheck(order, isRefund)).ToList();
+            AddMessage("print", $"{(isRefund ? "refund" : "sale")} cheque of order {order.Number}: {order.ResultSum:0.00}", "front");
+            foreach (var markup in after) AddMessage("print", markup, "front");
+            foreach (var listener in listeners) listener.AfterDoCheck(order, isRefund);
+        }
+    }
+
+    internal class CashRegisterInfo : ICashRegisterInfo { }
+
+    public partial class PluginDomain : IHostChequeListener
+    {
+        private static ChequeTask TaskOf(Order order, bool isRefund) => new ChequeTask
+        {
+            OrderId = order.Id, IsRefund = isRefund,
+            Sales = order.ItemList.Where(i => !i.Deleted).Select(i => new ChequeSale { Name = i.Product.Name, Code = i.ProductInfo.Number, Price = i.Price, Amount = i.Amount, Sum = i.ResultSum, ProductId = i.Product.Id }).ToList()
+        };
+
+        private IChequeTaskProcessor[] ChequeTaskProcessors()
+        {
+            var list = ((OperationService)PluginContext.Operations).ChequeTaskProcessors;
+            lock (list) return list.ToArray();
+        }
+
+        List<string> IHostChequeListener.BeforeDoCheck(Order order, bool isRefund)
+            => ChequeTaskProcessors()
+                .Select(p => p.BeforeDoCheckAction(TaskOf(order, isRefund), new CashRegisterInfo(), new CashRegisterChequeExtensions(), ViewManager))
+                .Where(r => r?.AfterCheque != null).SelectMany(r => r.AfterCheque).Select(d => d?.Markup?.ToString() ?? "").ToList();
+
+        void IHostChequeListener.AfterDoCheck(Order order, bool isRefund)
+        {
+            foreach (var p in ChequeTaskProcessors()) p.AfterDoCheckAction(TaskOf(order, isRefund), new PostResult(), new CashRegisterInfo(), ViewManager);
+        }
+    }
+}

@@ -158,7 +158,7 @@ namespace ObriRel.WebArrivals.Tests
             _state.PrintServiceCheque(User, order);
             Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
             Assert.Null(Reported(order));
-            Assert.Contains(Service.Received, r => r.Path.Contains("order/status") && r.Headers["X-Api-Key"] == "wrong");
+            Assert.True(SpinWait.SpinUntil(() => Service.Received.ToList().Any(r => r.Path.Contains("order/status") && r.Headers["X-Api-Key"] == "wrong"), 10000));
         }
     }
 }

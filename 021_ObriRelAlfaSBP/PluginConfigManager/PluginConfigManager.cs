@@ -129,11 +129,14 @@ namespace Get.Component.PluginConfigManager
         internal static string Text(IBaseParameter p, object value)
             => value is ConfigOption o ? (p.SelectionOptions?.FirstOrDefault(s => Equals(s.Id?.ToString(), o.Id?.ToString()))?.Name ?? o.Name) : value?.ToString() ?? "";
 
-        /// <summary>Shows the parameters in a window; OK applies the typed values (see Apply).</summary>
+        /// <summary>Shows the parameters in a window on a thread of its own (the caller's thread keeps no
+        /// Windows Forms context, which would stall its later awaits); OK applies the typed values (see Apply).</summary>
         public void OpenEditorView(List<IBaseParameter> parameters, int widthView, int heightView)
         {
-            using (var form = new EditorView(this, parameters, widthView, heightView))
-                form.ShowDialog();
+            var window = new System.Threading.Thread(() => { using (var form = new EditorView(this, parameters, widthView, heightView)) form.ShowDialog(); });
+            window.SetApartmentState(System.Threading.ApartmentState.STA);
+            window.Start();
+            window.Join();
         }
     }
 }

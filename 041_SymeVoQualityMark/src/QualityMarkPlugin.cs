@@ -10,7 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Get.Common.Cache;
 using SymeVo.QualityMark.QualityMark;
-using SymeVo.QualityMark.QualityMark.Enums;
 using SymeVo.QualityMark.QualityMark.Models;
 using SymeVo.QualityMark.Properties;
 using SymeVo.QualityMark.WaiterApi;
@@ -21,6 +20,7 @@ using Resto.Front.Api.Attributes;
 using Resto.Front.Api.Attributes.JetBrains;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Security;
+using Resto.Front.Api.UI;
 using static SymeVo.QualityMark.QualityMark.QMApiClient;
 
 namespace SymeVo.QualityMark

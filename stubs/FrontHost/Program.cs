@@ -26,7 +26,8 @@ namespace FrontHost
   order card <track>        swipe a card (a guest's bracelet) on the open order
   order origin <name>       set the open order's origin (as the kiosk does)
   order print               service cheque: print the open order's items to the kitchen (they then need a removal type to go)
-  kitchen <status> [line]   the kitchen sets the status of the open order's items (or of one line)
+  kitchen <status> [line | order <number>]   the kitchen sets the status of the open order's items
+                            (or of one line, or of another order's items)
   order close               close the open order without payments
   order delete              delete the open order (paid prepays go back)
   order storno <number>     storno a closed order (its payments go back)
@@ -39,6 +40,8 @@ namespace FrontHost
   buttons | press <n>       buttons the plugins added | press one
   call <module> <service> <operation> [text]   call an external operation (text as UTF-8 data)
   session open|close        open or close the cafe session
+  delivery new <phone>|<status>  the open order becomes a delivery for a guest | its status (new, onway, delivered, closed...)
+  reserve new <phone> [name]|start|close|cancel [reason]  a reserve (with an open order: a banquet, closed when paid) | change it
   order show | orders       show the open order | list orders
   answer <text>             queue the answer to the next popup
   messages                  messages shown to the cashier so far
@@ -145,7 +148,11 @@ namespace FrontHost
                             : new EditCommand { Kind = "Delete", OrderId = Current.Id, ItemId = item.Id });
                         break;
                     case "order print": State.PrintServiceCheque(Cashier, Current.Id); break;
-                    case "kitchen": State.SetKitchenStatus(Current.Id, w.Length > 2 ? new[] { Line(w[2]).Id } : null, (Resto.Front.Api.Data.Kitchen.KitchenOrderItemProcessingStatus)Enum.Parse(typeof(Resto.Front.Api.Data.Kitchen.KitchenOrderItemProcessingStatus), w[1], true)); break;
+                    case "kitchen":
+                        var status = (Resto.Front.Api.Data.Kitchen.KitchenOrderItemProcessingStatus)Enum.Parse(typeof(Resto.Front.Api.Data.Kitchen.KitchenOrderItemProcessingStatus), w[1], true);
+                        if (w.Length > 3 && w[2] == "order") State.SetKitchenStatus(State.GetOrders().First(o => o.Number == int.Parse(w[3])).Id, null, status);
+                        else State.SetKitchenStatus(Current.Id, w.Length > 2 ? new[] { Line(w[2]).Id } : null, status);
+                        break;
                     case "order close": Submit(new EditCommand { Kind = "Close", OrderId = Current.Id }); break;
                     case "order delete": State.DeleteOrder(Cashier, Current.Id); State.ShowOrder(null); break;
                     case "order storno": State.StornoOrder(Cashier, State.GetOrders().First(o => o.Number == int.Parse(w[2])).Id); break;
@@ -177,6 +184,8 @@ namespace FrontHost
                         break;
                     case "session open": State.OpenCafeSession(Cashier); break;
                     case "session close": State.CloseCafeSession(Cashier); break;
+                    case "delivery": Console.WriteLine(w[1] == "new" ? State.MakeDelivery(Cashier, Current.Id, w[2]) : State.SetDeliveryStatus(Current.Id, w[1])); break;
+                    case "reserve": Console.WriteLine(w[1] == "new" ? State.CreateReserve(State.CurrentOrderId, w[2], w.Length > 3 ? string.Join(" ", w.Skip(3)) : null) : State.ChangeReserve(State.CurrentOrderId, w[1], w.Length > 2 ? string.Join(" ", w.Skip(2)) : null)); break;
                     case "order show": State.WaitIdle(TimeSpan.FromSeconds(60)); Print(Current); break;
                     case "orders": foreach (var o in State.GetOrders()) Console.WriteLine($"order {o.Number} {o.Status} {o.ResultSum:0.00}"); break;
                     case "answer": State.QueueAnswer(line.Substring(7)); break;

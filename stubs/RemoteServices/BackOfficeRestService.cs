@@ -7,7 +7,8 @@
 // category, gives a Guid id and the next five-digit article; update replaces the fields of a known
 // product; delete marks deleted; answers {result:"SUCCESS"|"ERROR", errors:[{value,code}], response}.
 // v2/assemblyCharts/save keeps a chart of a known product with at least one item (items get ids);
-// v2/assemblyCharts/getTree?productId= reads back the product's charts. documents/import/
+// v2/assemblyCharts/getTree?productId= reads back the product's charts (one is kept from the start: the
+// host data's Burger). documents/import/
 // incomingInventory takes an XML document (store, items with product ids and amounts) and answers a
 // documentValidationResult with the next document number (valid=false with a message otherwise).
 // GET resto/api/state shows what is kept.
@@ -33,7 +34,19 @@ namespace RemoteServices
 
         public HashSet<string> Sessions { get; } = new HashSet<string>();
         public Dictionary<Guid, JObject> Products { get; } = new Dictionary<Guid, JObject>();
-        public List<JObject> Charts { get; } = new List<JObject>();
+        /// <summary>Charts kept; one to begin with: the host data's Burger (stubs/FrontHost/HostData.json) from its Cheese and Bacon.</summary>
+        public List<JObject> Charts { get; } = new List<JObject>
+        {
+            JObject.FromObject(new
+            {
+                id = "b0000000-0000-4000-8000-000000000041", assembledProductId = "5e2d0000-0000-4000-8000-000000000201", dateFrom = "2024-01-01", dateTo = (string)null,
+                items = new[]
+                {
+                    new { id = "b0000000-0000-4000-8000-000000000042", productId = "5e2d0000-0000-4000-8000-000000000211", amountIn = 1.0, sortWeight = 0 },
+                    new { id = "b0000000-0000-4000-8000-000000000043", productId = "5e2d0000-0000-4000-8000-000000000212", amountIn = 2.0, sortWeight = 1 },
+                },
+            }),
+        };
         public List<XElement> Inventories { get; } = new List<XElement>();
         public List<object> MeasureUnits { get; } = new List<object>
         {

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using FrontHost;
 using RemoteServices;
+using Resto.Front.Api.Data.Brd;
 using Resto.Front.Api.Host;
 using Xunit;
 
@@ -56,13 +57,20 @@ namespace SymeVo.Veltetec.Tests
             Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
         }
 
+        private void NewOrder() => Submit(new EditCommand { Kind = "CreateOrder", ItemId = _orderId },
+            new EditCommand { Kind = "AddProduct", OrderId = _orderId, ItemId = Guid.NewGuid(), ProductId = Burger, Amount = 2 });
+
         private void CloseOrder(Guid? client = null, decimal bonus = 0)
         {
-            Submit(new EditCommand { Kind = "CreateOrder", ItemId = _orderId },
-                new EditCommand { Kind = "AddProduct", OrderId = _orderId, ItemId = Guid.NewGuid(), ProductId = Burger, Amount = 2 });
+            NewOrder();
             if (client != null)
                 Submit(new EditCommand { Kind = "AddClient", OrderId = _orderId, RefId = client.Value,
                     ClientData = new Client { Id = client.Value, Name = "Ivan", PhoneList = { new Phone { Value = "+79990000001", IsMain = true } } } });
+            Pay(bonus);
+        }
+
+        private void Pay(decimal bonus = 0)
+        {
             if (bonus > 0) _state.AddPayment(_user, _orderId, Bonus, bonus);
             _state.AddPayment(_user, _orderId, Cash, 700 - bonus);
             _state.PayOrder(_user, _orderId, false);
@@ -96,5 +104,45 @@ namespace SymeVo.Veltetec.Tests
             Assert.Empty(_api.TableOrders);
             Assert.Contains(_state.Messages, m => m.Contains("Veltetec") && m.Contains("401"));
         }
+
+        [Fact]
+        public void BanquetIsSent_WhenItsOrderIsPaid()
+        {
+            NewOrder();
+            var banquet = _state.CreateReserve(_orderId, "+79990000001");
+            _state.SetReserveStatus(banquet.Id, ReserveStatus.Started);
+            Pay();
+            var sent = _api.Banquets[banquet.Id];
+            Assert.Equal((700.0, true), ((double)sent["Sum"], (bool)sent["Customer"]["IsCustomerUseWallet"]));
+        }
+
+        [Fact]
+        public void DeliveryStatusesAreSent()
+        {
+            NewOrder();
+            var id = _state.MakeDelivery(_user, _orderId, "+79990000001").DeliveryId;
+            Wait(_state.SetDeliveryStatus(_orderId, DeliveryStatus.OnWay));
+            Wait(_state.SetDeliveryStatus(_orderId, DeliveryStatus.Delivered));
+            Pay();
+            Wait(_state.SetDeliveryStatus(_orderId, DeliveryStatus.Closed));
+            // Unconfirmed, OnWay, Delivered, Closed of the plugin's list
+            Assert.Equal(new[] { 0, 6, 7, 8 }, _api.DeliveryStatuses[id].Distinct());
+            Assert.True((bool)_api.Deliveries[id]["Customer"]["IsCustomerUseWallet"]);
+        }
+
+        [Fact]
+        public void CancelledBanquet_AndDeliveriesAfterTheSessionClosed_AreNotSent()
+        {
+            NewOrder();
+            Wait(_state.CancelReserve(_state.CreateReserve(_orderId, "+79990000001").Id, "guests did not come"));
+            _state.OpenCafeSession(_user);
+            _state.CloseCafeSession(_user);
+            _state.MakeDelivery(_user, _orderId, "+79990000002");
+            Wait(_state.SetDeliveryStatus(_orderId, DeliveryStatus.OnWay));
+            Assert.Empty(_api.Banquets);
+            Assert.Empty(_api.Deliveries);
+        }
+
+        private void Wait(object _) => Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
     }
 }

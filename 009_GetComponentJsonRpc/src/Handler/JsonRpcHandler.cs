@@ -35,12 +35,14 @@ namespace Get.Component.JsonRpc.Handler
         }
 
         /// <summary>
-        /// Scans every type in the assembly, non-public ones included. A type that fails to load
-        /// makes GetTypes throw.
+        /// Scans every type in the assembly, non-public ones included. Types that can't load here
+        /// (WPF windows under Mono) are skipped.
         /// </summary>
         public JsonRpcHandler(Assembly assembly)
         {
-            var methods = assembly.GetTypes()
+            Type[] types;
+            try { types = assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            var methods = types
                 .SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static))
                 .Where(m => m.GetCustomAttribute<JsonRpcMethodAttribute>() != null);
             Init(methods);

@@ -28,8 +28,9 @@ public class PluginSettings
     public bool EnableDxBxIntegration { get; set; } = true;
     
     /// <summary>
-    /// Default list holds the codes "2202" and "2202100000".
+    /// Default list holds the codes "2202" and "2202100000"; a list read from the file replaces it.
     /// </summary>
+    [Newtonsoft.Json.JsonProperty(ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace)]
     public List<string> ProductsEanCodes { get; set; } = ["2202", "2202100000"];
     
     public bool UseGtinsValidation { get; set; } = true;

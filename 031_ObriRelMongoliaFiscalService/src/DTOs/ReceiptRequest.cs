@@ -39,8 +39,8 @@ public class ReceiptRequest
             AddReceipt(group, group.TaxType, receiptProductsCache);
         }
 
-        // Only the first receipt's VAT is used, and the value is null when no receipt was added.
-        TotalVAT = Receipts.FirstOrDefault()?.TotalVAT;
+        // The request's VAT is the VAT of all its receipts.
+        TotalVAT = Receipts.Sum(r => r.TotalVAT);
     }
 
     private void AddReceipt(OrderItemsGroup group, Enums.TaxType taxType, ReceiptProductsCache receiptProductsCache)

@@ -37,7 +37,6 @@ public class VatReasonCodeService : IVatReasonCodeService
     private readonly ILog _logger;
     private readonly IOrderItemsFilter _filter;
     private readonly IReceiptCache _receiptCache;
-    private static SelectVatReasonCodeForm _selectVatReasonCodeForm;
 
     public VatReasonCodeService(
         HttpClient httpClient,
@@ -144,7 +143,9 @@ public class VatReasonCodeService : IVatReasonCodeService
         {
             // Show the dialog with the order items to select VAT reason codes
             UiDispatcher.DispatcherCallback(() => {
-                _selectVatReasonCodeForm =
+                // A local, not a field: a field of a window type keeps this service from loading
+                // where WPF is absent (Mono).
+                var _selectVatReasonCodeForm =
                     new SelectVatReasonCodeForm(products, codes)
                     {
                         Topmost = true

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using Resto.Front.Api.Data.Kitchen;
 
 namespace ObriRel.SouschefMarking
@@ -24,5 +25,23 @@ namespace ObriRel.SouschefMarking
         void AddOrUpdate(ref IKitchenOrder kitchenOrder, Guid baseOrderItemId, MarkedKitchenOrderItem value);
         bool TryGetValue(IKitchenOrder kitchenOrder, Guid baseOrderItemId, out MarkedKitchenOrderItem value);
         void RemoveValue(ref IKitchenOrder kitchenOrder, Guid baseOrderItemId);
+    }
+
+    /// <summary>
+    /// Marking state per (kitchen order id, base order item id), kept in memory.
+    /// </summary>
+    internal sealed class MarkedKitchenOrdersItemItemCache : IMarkedKitchenOrdersItemCache
+    {
+        private readonly ConcurrentDictionary<(Guid, Guid), MarkedKitchenOrderItem> _items =
+            new ConcurrentDictionary<(Guid, Guid), MarkedKitchenOrderItem>();
+
+        public void AddOrUpdate(ref IKitchenOrder kitchenOrder, Guid baseOrderItemId, MarkedKitchenOrderItem value)
+            => _items[(kitchenOrder.Id, baseOrderItemId)] = value;
+
+        public bool TryGetValue(IKitchenOrder kitchenOrder, Guid baseOrderItemId, out MarkedKitchenOrderItem value)
+            => _items.TryGetValue((kitchenOrder.Id, baseOrderItemId), out value);
+
+        public void RemoveValue(ref IKitchenOrder kitchenOrder, Guid baseOrderItemId)
+            => _items.TryRemove((kitchenOrder.Id, baseOrderItemId), out _);
     }
 }

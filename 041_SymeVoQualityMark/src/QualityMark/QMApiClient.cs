@@ -158,12 +158,15 @@ namespace SymeVo.QualityMark.QualityMark
         }
 
         /// <summary>
-        /// Matches localized socket and connection error texts, so it only recognises messages in
-        /// that language; other failures are not treated as unreachable.
+        /// Recognises a socket or connection failure by its exception (any system language) or by
+        /// its localized error text; other failures are not treated as unreachable.
         /// </summary>
         private static bool CheckAndSetOfflineMode(Exception ex)
         {
-            if (ex.Message.Contains("Невозможно соединиться с удаленным сервером") ||
+            if (ex is System.Net.Sockets.SocketException ||
+                ex is System.Net.WebException webException && (webException.Status == System.Net.WebExceptionStatus.ConnectFailure ||
+                    webException.Status == System.Net.WebExceptionStatus.NameResolutionFailure || webException.Status == System.Net.WebExceptionStatus.ConnectionClosed) ||
+                ex.Message.Contains("Невозможно соединиться с удаленным сервером") ||
                 ex.Message.Contains("Невозможно разрешить удаленное имя") ||
                 ex.Message.Contains("Сделана попытка выполнить операцию на сокете для недоступного хоста") ||
                 ex.Message.Contains("Базовое соединение закрыто") ||

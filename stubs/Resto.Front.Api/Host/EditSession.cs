@@ -40,7 +40,7 @@ namespace Resto.Front.Api.Host
         }
 
         public INewOrderStub CreateOrder(object table = null)
-            => Add(new EditCommand { Kind = "CreateOrder" }, Guid.NewGuid());
+            => table is Data.Organization.Sections.ITable at ? CreateOrder(new[] { at }, null) : Add(new EditCommand { Kind = "CreateOrder" }, Guid.NewGuid());
 
         public INewOrderItemStub AddOrderProductItem(decimal amount, IProduct product, IOrderStub order, IOrderGuestItemStub guest, IProductSize size = null, OrderItemCourse course = OrderItemCourse.Unspecified)
             => AddItem(amount, product, order.Id, guest, size, course);

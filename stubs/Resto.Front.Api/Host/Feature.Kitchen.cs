@@ -99,7 +99,7 @@ namespace Resto.Front.Api.Host
                 if (order == null || !_kitchenOrderIds.TryGetValue(orderId, out var id)) return null;
                 return new KitchenOrder
                 {
-                    Id = id, Number = order.Number, BaseOrderId = order.Id, OriginName = ((IOrder)order).OriginName, Table = ((IOrder)order).Tables.FirstOrDefault(),
+                    Id = id, Number = order.Number, BaseOrderId = order.Id, OriginName = ((IOrder)order).OriginName, Table = ((IOrder)order).Tables.FirstOrDefault() ?? (order.Delivery == null ? Data.HostGroup?.DefaultTable : null),
                     ItemList = order.ItemList.Where(i => _kitchenStatuses.ContainsKey(i.Id)).Select(i => new KitchenOrderItem
                     {
                         Id = i.Id, BaseOrderItemId = i.Id, ProcessingStatus = _kitchenStatuses[i.Id], Deleted = i.Deleted, ProductInfo = i.ProductInfo
@@ -136,7 +136,7 @@ namespace Resto.Front.Api.Host
 
         bool IOperationService.ChangeKitchenOrderItemsProcessingStatus(IKitchenOrder kitchenOrder, IReadOnlyList<IKitchenOrderCookingItem> items, IReadOnlyList<IKitchenOrderModifierItem> modifiers, KitchenOrderItemProcessingStatus status)
         {
-            State.SetKitchenStatus(kitchenOrder.BaseOrderId, items?.Select(i => i.BaseOrderItemId), status);
+            State.SetKitchenStatus(kitchenOrder.BaseOrderId, items?.Select(i => i.BaseOrderItemId).ToList(), status);
             return true;
         }
     }

@@ -285,8 +285,8 @@ namespace Resto.Front.Api.Host
             order = RequireOrder(orderId);
             CallListeners(l => l.BeforeDoCheque(order));
             lock (_sync) if (PaymentScreenOrderId == orderId) PaymentScreenOrderId = null;
-            Change(orderId, o => { o.Status = OrderStatus.Closed; o.CloseTime = DateTime.Now; o.CashierId = userId; });
             PrintFiscalCheque(orderId, false);
+            Change(orderId, o => { o.Status = OrderStatus.Closed; o.CloseTime = DateTime.Now; o.CashierId = userId; });
         }
 
         public void BillOrder(Guid userId, Guid orderId)

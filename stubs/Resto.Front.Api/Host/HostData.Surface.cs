@@ -41,6 +41,7 @@ namespace Resto.Front.Api.Host
                         table.SectionInfo = section;
             }
             LinkModifiers();
+            LinkTaxCategories();
             LinkTerminals(context);
         }
     }

@@ -45,7 +45,7 @@ namespace Resto.Front.Api.Host
     }
 
     [Serializable]
-    public class OtherScreen : IScreen { }
+    public class OtherScreen : IUnknownScreen { }
 
     public partial class HostState : MarshalByRefObject
     {

@@ -46,7 +46,7 @@ namespace Resto.Front.Api.Host
         public List<OrderModifierItem> ModifierList = new List<OrderModifierItem>();
         public IReadOnlyList<IOrderModifierItem> Modifiers => ModifierList;
         public decimal ResultSum => Cost + ModifierList.Where(m => !m.Deleted).Sum(m => m.Cost);
-        public decimal? TaxPercent => null;
+        public decimal? TaxPercent => ProductInfo?.TaxPercent;
     }
 
     [Serializable]

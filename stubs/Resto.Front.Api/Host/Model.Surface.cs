@@ -70,7 +70,7 @@ namespace Resto.Front.Api.Host
         int IProduct.MenuIndex => default;
         IOuterEconomicActivityNomenclatureCode IProduct.OuterEconomicActivityNomenclatureCode => Marking;
         RateSchedule IProduct.RateSchedule => default;
-        ITaxCategory IProduct.TaxCategory => default;
+        ITaxCategory IProduct.TaxCategory => TaxCategoryInfo;
         ICompoundItemTemplate IProduct.Template => default;
         IReadOnlyList<IProductSize> IProduct.TryGetDisabledSizes() => NoDisabledSizes;
         IReadOnlyList<IRestaurantSection> IProduct.TryGetIncludedInMenuSections() => MenuSections;
@@ -83,13 +83,13 @@ namespace Resto.Front.Api.Host
     {
         IProductGroup IOrderModifierItem.ProductGroup => GroupInfo;
         decimal IOrderModifierItem.ResultSum => Cost;
-        decimal? IOrderModifierItem.TaxPercent => default;
+        decimal? IOrderModifierItem.TaxPercent => ProductInfo?.TaxPercent;
     }
 
     public partial class OrderProductItem
     {
         IOrderItemComment IOrderCookingItem.Comment => OrderItemComment.Of(CommentText);
-        decimal? IOrderProductItem.TaxPercent => default;
+        decimal? IOrderProductItem.TaxPercent => ProductInfo?.TaxPercent;
         OrderItemStatus IOrderRootItem.Status => default;
         IUser IOrderRootItem.Waiter => default;
     }

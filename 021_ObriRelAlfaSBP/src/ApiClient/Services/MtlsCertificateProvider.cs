@@ -40,7 +40,7 @@ namespace ObriRel.AlfaSBP.ApiClient.Services
         public X509Certificate2? GetCertificate()
         {
             // Read without the lock, so a caller may receive an instance that a concurrent reload
-            // is about to dispose.
+            // is about to replace.
             return _certificate;
         }
 
@@ -54,9 +54,8 @@ namespace ObriRel.AlfaSBP.ApiClient.Services
             {
                 try
                 {
-                    // The old certificate is disposed before the new one is loaded, so a failed
-                    // reload leaves no certificate at all.
-                    _certificate?.Dispose();
+                    // The old certificate is left undisposed: the HTTP handler built with it uses it
+                    // until the client factory replaces the handler. A failed reload leaves no certificate.
                     _certificate = null;
 
                     var certPath = PluginSettingsHelper.MtlsCertificatePath;

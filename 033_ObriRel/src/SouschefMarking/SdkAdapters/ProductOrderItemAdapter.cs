@@ -1,4 +1,5 @@
 using System;
+using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Security;
 using Resto.Front.Api.Extensions;

@@ -25,6 +25,7 @@ namespace FrontHost
   login <pin>               the cashier who works the till from now on
   order card <track>        swipe a card (a guest's bracelet) on the open order
   order origin <name>       set the open order's origin (as the kiosk does)
+  order guest remove        remove the open order's guest (client) by hand
   order print               service cheque: print the open order's items to the kitchen (they then need a removal type to go)
   kitchen <status> [line | order <number>]   the kitchen sets the status of the open order's items
                             (or of one line, or of another order's items)
@@ -136,6 +137,7 @@ namespace FrontHost
                         break;
                     case "order card": Console.WriteLine(State.SwipeCard(line.Substring(11)) ? "card handled" : "no plugin handled the card"); break;
                     case "order origin": Submit(new EditCommand { Kind = "OriginName", OrderId = Current.Id, Name = w[2] }); break;
+                    case "order guest": Submit(new EditCommand { Kind = "RemoveClient", OrderId = Current.Id, RefId = Current.ClientList.First().Id }); break;
                     case "order add":
                         var product = State.Data.Products.FirstOrDefault(p => p.Number == w[2]) ?? throw new ArgumentException($"no product {w[2]}");
                         Submit(new EditCommand { Kind = "AddProduct", OrderId = Current.Id, ItemId = Guid.NewGuid(), ProductId = product.Id, Amount = w.Length > 3 ? decimal.Parse(w[3]) : 1, Course = OrderItemCourse.Unspecified });

@@ -11,7 +11,7 @@ using static ObriRel.Front.Kiosk.Tests.KioskFixture;
 namespace ObriRel.Front.Kiosk.Tests
 {
     /// <summary>A kiosk's calls over the websocket to the plugin as FrontHost starts it (one plugin for the class).</summary>
-    public sealed class KioskTests : IClassFixture<KioskFixture>
+    public sealed partial class KioskTests : IClassFixture<KioskFixture>
     {
         private readonly KioskFixture _f;
         public KioskTests(KioskFixture fixture) => _f = fixture;

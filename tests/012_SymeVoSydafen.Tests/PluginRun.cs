@@ -14,19 +14,26 @@ namespace SymeVo.Sydafen.Tests
     {
         public readonly RemoteServiceHost Host = new RemoteServiceHost(new SydafenService());
         public SydafenService Service => (SydafenService)Host.Service;
-        public readonly HostState State = HostState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostData.json"));
+        public HostState State;
         public readonly Guid User;
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "syd-" + Guid.NewGuid().ToString("N"));
-        private readonly string _assembly;
+        private readonly string _assembly, _paymentSystem;
+        private readonly Guid _bonusType;
         private PluginHost _plugins;
 
         public PluginRun(string assembly, string paymentSystem, Guid bonusType)
         {
-            _assembly = assembly;
-            State.Output = Environment.GetEnvironmentVariable("DEBUG_LOG") is string log ? TextWriter.Synchronized(new StreamWriter(new FileStream(log, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)) { AutoFlush = true }) : TextWriter.Null;
+            (_assembly, _paymentSystem, _bonusType) = (assembly, paymentSystem, bonusType);
+            NewState();
             User = State.Data.Users[0].Id;
+        }
+
+        private void NewState()
+        {
+            State = HostState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostData.json"));
+            State.Output = Environment.GetEnvironmentVariable("DEBUG_LOG") is string log ? TextWriter.Synchronized(new StreamWriter(new FileStream(log, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)) { AutoFlush = true }) : TextWriter.Null;
             // the plugin's bonus type and the two external types of the service's online payments
-            foreach (var (id, name, key) in new[] { (bonusType, "Bonuses", paymentSystem), (Guid.Parse("5e2d0000-0000-4000-8000-000000000633"), "Online prepayment", "Online payment"), (Guid.Parse("5e2d0000-0000-4000-8000-000000000634"), "Online bonuses", "Online payment") })
+            foreach (var (id, name, key) in new[] { (_bonusType, "Bonuses", _paymentSystem), (Guid.Parse("5e2d0000-0000-4000-8000-000000000633"), "Online prepayment", "Online payment"), (Guid.Parse("5e2d0000-0000-4000-8000-000000000634"), "Online bonuses", "Online payment") })
                 if (State.Data.PaymentTypes.All(t => t.Id != id))
                     State.Data.PaymentTypes.Add(new PaymentType { Id = id, Name = name, Kind = Resto.Front.Api.Data.Payments.PaymentTypeKind.Card, PaymentSystemKey = key });
         }
@@ -43,6 +50,14 @@ namespace SymeVo.Sydafen.Tests
             _plugins.Load(plugin, config);
             Idle();
             Assert.True(Started || settingFrom != null);
+        }
+
+        /// <summary>The plugin stopped and started again on its data directory; with a new host: the front restarted without its orders.</summary>
+        public void Restart(bool newHost)
+        {
+            _plugins.Dispose();
+            if (newHost) NewState();
+            Start(sessionOpen: newHost);
         }
 
         public bool Started => State.Messages.Any(m => m.Contains("плагин успешно запущен"));

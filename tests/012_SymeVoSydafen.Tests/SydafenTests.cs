@@ -152,6 +152,38 @@ namespace SymeVo.Sydafen.Tests
             PluginRun.Until(() => Order(order.Id).GuestList.Any(g => g.Name.Contains("(ЗАКАЗ ОТМЕНЕН)")));
         }
 
+        private JObject WebDelivery(string name = "Ivan") => Service.AddNewOrder(JObject.FromObject(new
+        {
+            customer = new { id = 11, name, phone = "79990000001" }, address = new { address = "ул. Тверская, 7", house = "7", flat = "12" },
+            items = new[] { new { productId = Burger.ToString(), amount = 2, price = 350 } }, paymentType = "AFTER_PAY", payStatus = "NOT_PAID", status = "CREATED", resultSum = 700
+        }));
+
+        [Fact]
+        public void OnlineDelivery_IsMadeOnTheDefaultStreetWithTheGuestsAddress_OneWithoutAName_IsRefused()
+        {
+            _run.Start();
+            var web = WebDelivery();
+            WebDelivery("");
+            _run.Press(Pull);
+            PluginRun.Until(() => Guid.TryParse((string)web["id"], out _));
+            var order = Assert.IsAssignableFrom<IDeliveryOrder>(Order(Guid.Parse((string)web["id"])));
+            Assert.Equal("----------", order.Address.Street.Name);
+            Assert.Equal("ул. Тверская, 7", order.Address.AdditionalInfo);
+            Assert.Equal(700m, Order(order.Id).ResultSum);
+            Assert.Contains(State.Messages, m => m.Contains("не указано имя клиента"));
+        }
+
+        [Fact]
+        public void AtStart_AStoredOrderTheFrontNoLongerHas_IsSentAsCancelled()
+        {
+            _run.Start();
+            var web = WebDelivery();
+            _run.Press(Pull);
+            PluginRun.Until(() => Guid.TryParse((string)web["id"], out _));
+            _run.Restart(newHost: true);
+            PluginRun.Until(() => (string)web["status"] == "CANCELED");
+        }
+
         [Fact]
         public void StopList_ChangesAreSent_AndTheMenuIsUploadedAtStart()
         {

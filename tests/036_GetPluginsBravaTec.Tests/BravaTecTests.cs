@@ -43,7 +43,7 @@ namespace Get.Plugins.BravaTec.Tests
 
     public sealed class BravaTecTests : IClassFixture<Env>
     {
-        private static readonly Guid Sandwich = G("2d1"), Coffee = G("2d2"), DineIn = G("7d1"), EmployeeDineIn = G("7d3");
+        private static readonly Guid Sandwich = G("2d1"), Coffee = G("2d2"), Fake = G("2d3"), DineIn = G("7d1"), EmployeeDineIn = G("7d3");
         private static readonly Guid Cash = G("601"), Card = G("602"), BlueWallet = G("6d1"), GiftCard = G("6d2"), ManualCard = G("6d3"), GiftCert = G("6d4"), Rounding = G("6d5");
         private readonly Env _env;
         private HostState S => _env.State;
@@ -197,6 +197,37 @@ namespace Get.Plugins.BravaTec.Tests
         }
 
         [Fact]
+        public void Storno_CreditsTheBlueWalletAndTheGiftCardBack()
+        {
+            var (wallet, card) = (Gateway.Wallets[0].Balance, Gateway.GiftCards[0].Balance);
+            var w = GuestOrder();
+            S.ShowPaymentScreen(w);
+            Pay(w, BlueWallet, null, "1234");
+            Close(w);
+            var g = NewOrder(Coffee);
+            S.ShowPaymentScreen(g);
+            Pay(g, GiftCard, null, "text:4000123412341234", "text:5555");
+            Close(g);
+            Assert.Equal(card - 9.8m, Gateway.GiftCards[0].Balance);
+            S.StornoOrder(User, w);
+            S.StornoOrder(User, g);
+            Assert.True(S.WaitIdle(TimeSpan.FromSeconds(90)));
+            Assert.Equal(wallet, Gateway.Wallets[0].Balance);
+            Assert.Equal(card, Gateway.GiftCards[0].Balance);
+        }
+
+        [Fact]
+        public void ClosedGuestOrderDeleted_SendsTheLoyaltyReturn()
+        {
+            var id = GuestOrder();
+            Pay(id, Card, null);
+            Close(id);
+            S.StornoOrder(User, id);
+            Assert.True(S.WaitIdle(TimeSpan.FromSeconds(90)));
+            Assert.Equal("return", (string)Gateway.LoyaltyTransactions.Last()["type"]);
+        }
+
+        [Fact]
         public void BlueWallet_WrongPin_CancelsThePayment()
         {
             var id = GuestOrder();
@@ -237,6 +268,7 @@ namespace Get.Plugins.BravaTec.Tests
             Pay(id, ManualCard, 10m, "0", "text:4242", "text:777");
             Pay(id, GiftCert, null, "1", "CERT-9");
             Close(id);
+            System.Threading.Thread.Sleep(1000);
             Assert.Equal("****4242 777 12/30", O(id).PaymentList.First(p => p.TypeInfo.Id == ManualCard).Context.InfoForReports);
             Assert.Equal("CERT-9", (string)Json(Ext(id, "GiftCertificate"))["certificateNumber"]);
             var tenders = Erp.Sales.Last()["tenders"].Select(t => (string)t["tenderTypeCode"]).ToList();
@@ -330,11 +362,14 @@ namespace Get.Plugins.BravaTec.Tests
             Close(first);
             Assert.Equal(count, Erp.Sales.Count);
             Erp.Available = true;
-            var second = NewOrder(Coffee);
+            var second = NewOrder(Fake, Coffee);
+            S.PrintServiceCheque(User, second);
+            Submit(new EditCommand { Kind = "DeletePrinted", OrderId = second, ItemIds = new[] { O(second).ItemList[0].Id }.ToList() });
             Pay(second, Card, null);
             Close(second);
             System.Threading.Thread.Sleep(1000);
             Assert.Equal(count + 2, Erp.Sales.Count);
+            Assert.Contains(Erp.Sales.Skip(count), s => s["lineItems"].Any(l => (string)l["articleNumber"] == "100002"));
         }
     }
 }

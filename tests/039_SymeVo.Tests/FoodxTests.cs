@@ -114,6 +114,22 @@ namespace SymeVo.Taldero.Tests
         }
 
         [Fact]
+        public void OnlineDelivery_IsMadeOnTheDefaultStreetWithTheGuestsAddress()
+        {
+            _run.Start();
+            var web = Service.AddNewOrder(JObject.FromObject(new
+            {
+                customer = new { id = 11, name = "Ivan", phone = "79990000001" }, address = new { address = "ул. Тверская, 7", house = "7", flat = "12" },
+                items = new[] { new { productId = Burger.ToString(), amount = 2, price = 350 } }, paymentType = "AFTER_PAY", payStatus = "NOT_PAID", status = "CREATED", resultSum = 700
+            }));
+            _run.Press(Pull);
+            PluginRun.Until(() => Guid.TryParse((string)web["id"], out _));
+            var order = Assert.IsAssignableFrom<Resto.Front.Api.Data.Orders.IDeliveryOrder>(Order(Guid.Parse((string)web["id"])));
+            Assert.Equal("----------", order.Address.Street.Name);
+            Assert.Equal("ул. Тверская, 7", order.Address.AdditionalInfo);
+        }
+
+        [Fact]
         public void StopList_AndMenu_AreSent()
         {
             _run.Start();

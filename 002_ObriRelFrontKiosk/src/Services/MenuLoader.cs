@@ -35,6 +35,10 @@ namespace ObriRel.Front.Kiosk.Services
         /// <summary>Per weighed product: the upper weight of each size and the size.</summary>
         public static Dictionary<Guid, List<(decimal, Guid)>> WeightProductSizes { get; } = new Dictionary<Guid, List<(decimal, Guid)>>();
 
+        /// <summary>The sizes of each size scale of the host's active products (scale id -> size ids).</summary>
+        public static Dictionary<Guid, List<Guid>> ScalesSizes => PluginContext.Operations.GetActiveProducts().Where(p => p.Scale != null)
+            .GroupBy(p => p.Scale.Id).ToDictionary(g => g.Key, g => PluginContext.Operations.GetProductScaleSizes(g.First().Scale).Select(s => s.Id).ToList());
+
         public static Guid? PromoDishId { get; set; }
 
         public static void FillMenu() => UpdateMenu("Plugin start", false);

@@ -268,12 +268,7 @@ namespace SymeVo.Sydafen.Handlers
                     if (Guid.TryParse(sydafenOrderFromDb?.Id, out var orderGuid))
                     {
                         var order = PluginContext.Operations.TryGetOrderById(orderGuid);
-                        // The lambda ignores its parameter. It is non-null whenever the API list
-                        // is non-empty and the order exists, because it compares the database id
-                        // with the order's own id. When the order is missing, it always yields
-                        // null, so the entry is removed and the "order == null" branch below is
-                        // never reached.
-                        if (SydafenOrdersFromApi.FirstOrDefault(sydafenOrder => sydafenOrderFromDb.Id == order?.Id.ToString()) == null)
+                        if (SydafenOrdersFromApi.FirstOrDefault(sydafenOrder => sydafenOrder?.Id == sydafenOrderFromDb.Id) == null)
                         {
                             SydafenDbOrders.Remove(sydafenOrderFromDb);
                         }

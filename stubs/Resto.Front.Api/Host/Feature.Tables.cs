@@ -1,6 +1,7 @@
 // Stand-in host (see README, stubs): the tables an order stands at. CreateOrder(tables, waiter) puts the
 // new order at the tables given; an order made without tables (by the cashier) stands at the first table
-// of the host's terminal group, as the program opens an order at a table; a delivery order has none.
+// of the host's terminal group, as the program opens an order at a table; so does a delivery order (the
+// plugins read its table).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +16,7 @@ namespace Resto.Front.Api.Host
         public List<Table> TableList = new List<Table>();
         private static ITable _defaultTable;
         private IReadOnlyList<ITable> OrderTables
-            => TableList.Count > 0 || Delivery != null ? TableList
+            => TableList.Count > 0 ? TableList
                 : (_defaultTable ?? (_defaultTable = PluginDomain.Current?.State.Data.HostGroup?.DefaultTable)) is ITable table ? new List<ITable> { table } : new List<ITable>();
     }
 

@@ -165,7 +165,7 @@ namespace Resto.Front.Api.Host
     {
         public int DeliveryId => Delivery.DeliveryId;
         public DeliveryStatus DeliveryStatus => Delivery.Status;
-        public IDeliveryAddress Address => null;
+        public IDeliveryAddress Address => Delivery.AddressInfo;
         public IClient Client => ClientList.FirstOrDefault(c => c.Id == Delivery.ClientId);
         public string Comment => Delivery.Comment;
         public IUser Courier => null;

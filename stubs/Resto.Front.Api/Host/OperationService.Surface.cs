@@ -58,10 +58,8 @@ namespace Resto.Front.Api.Host
         void IOperationService.MarkOrderAsTab(string tabName, IOrder order, ICredentials credentials) => throw new NotSupportedException("stand-in host: MarkOrderAsTab");
         void IOperationService.PrintOrderItems(IOrder order, IReadOnlyList<IOrderCookingItem> items, ICredentials credentials) => State.PrintServiceCheque(credentials.UserId, order.Id);
         IDisposable IOperationService.RegisterChequeTaskProcessor(IChequeTaskProcessor chequeTaskProcessor) => Keep(ChequeTaskProcessors, chequeTaskProcessor);
-        IReadOnlyList<IStreet> IOperationService.SearchStreets(string searchValue, SearchType searchType, StreetFields searchBy, ICity city) => throw new NotSupportedException("stand-in host: SearchStreets");
         void IOperationService.SetDeliveryCustomerAuthorizedInIikoBiz(IDeliveryOrder deliveryOrder, ICredentials credentials) => throw new NotSupportedException("stand-in host: SetDeliveryCustomerAuthorizedInIikoBiz");
         void IOperationService.StartProductsCooking(IOrder order, IReadOnlyList<IOrderCookingItem> items, ICredentials credentials) => throw new NotSupportedException("stand-in host: StartProductsCooking");
-        IDeliverySettings IOperationService.SymeVoDeliverySettings() => throw new NotSupportedException("stand-in host: SymeVoDeliverySettings");
         IReadOnlyList<IProductSize> IOperationService.TryGetDisabledSizesByProduct(IProduct product) => new List<IProductSize>(); // the host data disables no size
         IMarketingSource IOperationService.TryGetMarketingSourceById(Guid id) => throw new NotSupportedException("stand-in host: TryGetMarketingSourceById");
         string IOperationService.TryGetOrderExternalDataByKey(IOrder order, string key) => order.TryGetOrderExternalDataByKey(key);

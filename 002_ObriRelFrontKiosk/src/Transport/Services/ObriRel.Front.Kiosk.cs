@@ -248,6 +248,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                     if (!TryCreateKioskOrder(edit,
                         orderParams.Inside ? kioskTables.insideTable : kioskTables.takeawayTable,
                         orderParams.Inside ? kioskOrderTypes.insideOrderType : kioskOrderTypes.takeawayOrderType,
+                        Guid.TryParse(orderParams.CustomerId, out var customerId) ? customerId : Guid.Empty,
                         out var kioskStubOrder,
                         out result))
                     {

@@ -76,7 +76,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
 
             switch (productsType)
             {
-                case ProductsType.Product:
+                case ProductsType.Dish:
                     {
                         var draughtBeerAmount = TryGetDraughtBeerAmountFromIikoPlugin(orderProduct);
                         // A draught beer sourced from iiko is reported as amount 1. Otherwise the

@@ -20,47 +20,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services;
 
 public partial class OrderService : JsonRpcService, Interfaces.IOrderService
 {
-    /// <summary>
-    /// Gets avialble tables for takeaway and in-place orders
-    /// </summary>
-    /// <param name="aviableTables">Avialble tables</param>
-    /// <param name="configuration">Сonfiguration file</param>
-    /// <returns>True, if avialable tables found, and false otherwise.</returns>
-    bool TryGetTables(KioskData.Menu.SSTConfig configuration, out KioskTables aviableTables)
-    {
-        var tables = Resto.Front.Api.PluginContext.Operations.GetVisibleTables();
-        aviableTables = new();
-        if (!tables.Any())
-        {
-            return false;
-        }
-
-        if (configuration.DefaultTableId.HasValue)
-            aviableTables.insideTable = tables.FirstOrDefault(t => t.Id == configuration.DefaultTableId.Value);
-
-        if (configuration.TakeawayTableId.HasValue)
-            aviableTables.takeawayTable = tables.FirstOrDefault(t => t.Id == configuration.TakeawayTableId.Value);
-
-        if (aviableTables.insideTable == null && aviableTables.takeawayTable == null)
-            return false;
-
-        return true;
-    }
-    /// <summary>
-    /// Retrieves a marketing campaign identify by specified identify
-    /// </summary>
-    /// <param name="id">Campaigm identify</param>
-    /// <param name="marketingCampaign">Search marketing campaign. <b>null</b> if marketing campaign was not found</param>
-    bool TryGetMarketingSourceById(Guid id, out Resto.Front.Api.Data.Brd.IMarketingSource? marketingCampaign)
-    {
-        marketingCampaign = PluginContext.Operations.TryGetMarketingSourceById(id);
-        if (marketingCampaign == null)
-        {
-            return false;
-        }
-
-        return true;
-    }
 
     /// <summary>
     /// Creates a package item

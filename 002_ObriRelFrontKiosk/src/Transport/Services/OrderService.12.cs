@@ -20,16 +20,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services
     {
         #region NewApiKiosk
 
-        // Table in which represents ProductType and type number pairs
-        private enum ProductsType
-        {
-            /// <summary>
-            /// Numbering pairs each product kind with a fixed type number, so Dish stays 0 and
-            /// Combo stays 1; reordering or renumbering would change the number sent for each kind.
-            /// </summary>
-            Dish = 0,
-            Combo = 1
-        }
 
         #endregion
     }

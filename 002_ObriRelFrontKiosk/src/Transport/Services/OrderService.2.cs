@@ -658,21 +658,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             {
                 if (FenvoDexPlugin.GeneralSettings.CreateDeliveryOrderAfterPayment &&
                     sessionInfo.ContainsKey(IsNeedRecreateOrder))
-                {
-                    if (!FenvoDexPlugin.UserSessionsDataInfos.TryGetValue(userSession,
-                        out UserSessionDataInfo dataInfo))
-                    {
-                        dataInfo = new UserSessionDataInfo {SessionId = userSession};
-
-                        FenvoDexPlugin.UserSessionsDataInfos.Add(userSession, dataInfo);
-                    }
-
-                    dataInfo.Basket = basketContent.GetCopy();
-                    dataInfo.Params = orderParams;
-
-                    PluginContext.Log.Info(
-                        $"UserSessionDataInfo [SubmitBasket] = {JsonConvert.SerializeObject(dataInfo)}");
-                }
+                    UpdateUserSessionDataInfo(userSession, basketContent, orderParams);
 
                 submitBasketResponse = new SubmitBasketResponse(newBasketContent, orderNumber,
                     orderForBasket?.Id ?? Guid.Empty,

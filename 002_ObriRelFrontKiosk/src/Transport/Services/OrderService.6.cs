@@ -166,69 +166,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services
 
         #region Методы конвертирования NewOrderBasketDish в NewOrderRequestDish
 
-        /// <summary>
-        /// Builds the kiosk-side groups for one combo and records every consumed item id in usedId.
-        /// Later combos then cannot claim the same order items. usedGroupId is cleared on exit, so
-        /// it is scoped to a single combo.
-        /// </summary>
-        private List<NewOrderRequestPackageGroup> GetPackage(BasketContent basketContent, NewOrderBasketCombo combo,
-            IReadOnlyList<IOrderRootItem> orderRootItems, NewOrderRequestPackage kioskCombo, HashSet<Guid> usedId,
-            List<Guid> usedGroupId)
-        {
-            List<Guid> mainCourses = new List<Guid>();
-
-            // The kiosk combo must carry a parseable "mainCourseId" in Meta. Otherwise the indexer
-            // or Guid.Parse throws.
-            Guid mainCourseId = Guid.Parse(kioskCombo.Meta["mainCourseId"]);
-
-            List<NewOrderRequestPackageGroup> packageGroups;
-
-            if (MenuLoader.CreatedComboType.Equals(CreatedComboType.MacTofflerBuilder))
-            {
-                // In this builder mode the main-course group is excluded from the package groups.
-                // Its item is marked used first, so the item lookups below skip it. If no group
-                // matches, the default pair adds Guid.Empty instead.
-                var mainCourseItem = combo.OrderRootItemsByGroups
-                    .FirstOrDefault(k => k.Key.Equals(mainCourseId));
-                
-                usedId.Add(mainCourseItem.Value);
-            }
-
-
-            mainCourses.Add(mainCourseId);
-
-
-            if (MenuLoader.CreatedComboType.Equals(CreatedComboType.MacTofflerBuilder))
-            {
-                packageGroups = combo.OrderRootItemsByGroups
-                .Where(g => g.Key != mainCourseId)
-                .Select(g => new NewOrderRequestPackageGroup(g.Key,
-                    ProductToTypeConverter(basketContent,
-                        orderRootItems.FirstOrDefault(prod => !usedId.Contains(prod.Id) && combo.OrderRootItemsByGroups.Any(a => a.Value == prod.Id)),
-                        usedId, usedGroupId, productsType: ProductsType.Combo, amount: combo.Amount, kioskCombo: kioskCombo)))
-                .ToList();
-            }
-            else
-            {
-                packageGroups = combo.OrderRootItemsByGroups
-                    .Select(g => new NewOrderRequestPackageGroup(g.Key,
-                        ProductToTypeConverter(basketContent,
-                            orderRootItems.FirstOrDefault(prod => !usedId.Contains(prod.Id) && combo.OrderRootItemsByGroups.Any(a => a.Value == prod.Id)),
-                            usedId, usedGroupId, productsType: ProductsType.Combo, amount: combo.Amount, kioskCombo: kioskCombo)))
-                    .ToList();
-            }
-
-            foreach (var groupItem in combo.OrderRootItemsByGroups)
-            {   
-                usedId.Add(groupItem.Value);
-            }
-
-            // The combo's own item id is also marked used, so it is not later converted as a
-            // standalone dish.
-            usedId.Add(combo.ItemId);
-            usedGroupId.Clear();
-            return packageGroups;
-        }
 
         private NewOrderRequestDish ProductToTypeConverter(BasketContent basketContent,
             IOrderRootItem orderRootItem,

@@ -63,14 +63,12 @@ namespace Get.Plugins.BravaTec.SapLogic.Models
                                             yellowbarcodereferencekey)
                                      : null;
             var counter = 0;
-            // The loop index is used both on the full item list and on the filtered list, so the
-            // two only line up when deleted items come after all kept ones.
             for (var i = 0; i < order.Items.Where(item => !item.Deleted).ToArray().Count(); i++)
             {
                 // Items whose description yields no article are left out of the record.
-                if (order.Items[i] is IOrderProductItem && string.IsNullOrEmpty(LineItem.TryParseArticleFromDescription(((IOrderProductItem) order.Items[i]).Product.Description))) continue;
-                if (order.Items[i] is IOrderServiceItem && string.IsNullOrEmpty(LineItem.TryParseArticleFromDescription(((IOrderServiceItem) order.Items[i]).Service.Description))) continue;
-                if (order.Items[i] is IOrderCompoundItem && string.IsNullOrEmpty(LineItem.TryParseArticleFromDescription(((IOrderCompoundItem) order.Items[i]).PrimaryComponent.Product.Description))) continue;
+                if (items[i] is IOrderProductItem && string.IsNullOrEmpty(LineItem.TryParseArticleFromDescription(((IOrderProductItem) items[i]).Product.Description))) continue;
+                if (items[i] is IOrderServiceItem && string.IsNullOrEmpty(LineItem.TryParseArticleFromDescription(((IOrderServiceItem) items[i]).Service.Description))) continue;
+                if (items[i] is IOrderCompoundItem && string.IsNullOrEmpty(LineItem.TryParseArticleFromDescription(((IOrderCompoundItem) items[i]).PrimaryComponent.Product.Description))) continue;
                 // An order without applied discounts gets no line items at all.
                 if (order.AppliedDiscounts == null) continue;
                 // Discount sums are totalled per order item id across all applied discounts, so an

@@ -15,7 +15,8 @@ namespace FrontHost
   help                      this list
   plugins                   loaded plugins
   menu                      products (number, name, price)
-  order new                 make an order and open it on the edit screen
+  order new [origin] [key=value]...  make an order (origin, external data) and open it on the edit screen
+  order type <name>         set the open order's type
   order open <number>       open an order on the edit screen (order close-screen: leave it)
   order add <product> [n]   add n (default 1) of a product (by number) to the open order
   order amount <line> <n>   change the amount of line <line> of the open order
@@ -121,7 +122,10 @@ namespace FrontHost
                     case "plugins": foreach (var p in _host.Plugins) Console.WriteLine($"{p.Name}: {p.PluginClass}"); break;
                     case "menu": foreach (var p in State.Data.Products) Console.WriteLine($"{p.Number,5}  {p.Name,-24} {p.Price,10:0.00}"); break;
                     case "order new":
-                        var id = State.Submit(Cashier, new List<EditCommand> { new EditCommand { Kind = "CreateOrder", ItemId = Guid.NewGuid() } }).Orders.Keys.First();
+                        var create = new List<EditCommand> { new EditCommand { Kind = "CreateOrder", ItemId = Guid.NewGuid() } };
+                        if (w.Length > 2) create.Add(new EditCommand { Kind = "OriginName", OrderId = create[0].ItemId, Name = w[2] });
+                        foreach (var kv in w.Skip(3).Select(x => x.Split(new[] { '=' }, 2))) create.Add(new EditCommand { Kind = "AddExternalData", OrderId = create[0].ItemId, Key = kv[0], Value = kv[1] });
+                        var id = State.Submit(Cashier, create).Orders.Keys.First();
                         State.ShowOrder(id);
                         Console.WriteLine($"order {State.TryGetOrder(id).Number} opened: {id}");
                         break;
@@ -136,6 +140,7 @@ namespace FrontHost
                         State.SetRemainingAmount(stopped.Id, w[2] == "none" ? (decimal?)null : decimal.Parse(w[2]));
                         break;
                     case "order card": Console.WriteLine(State.SwipeCard(line.Substring(11)) ? "card handled" : "no plugin handled the card"); break;
+                    case "order type": Submit(new EditCommand { Kind = "SetOrderType", OrderId = Current.Id, RefId = State.Data.OrderTypes.First(t => t.Name == line.Substring(11)).Id }); break;
                     case "order origin": Submit(new EditCommand { Kind = "OriginName", OrderId = Current.Id, Name = w[2] }); break;
                     case "order guest": Submit(new EditCommand { Kind = "RemoveClient", OrderId = Current.Id, RefId = Current.ClientList.First().Id }); break;
                     case "order add":
@@ -199,6 +204,7 @@ namespace FrontHost
             private static void Print(Order order)
             {
                 Console.WriteLine($"order {order.Number} ({order.Status}) {order.Id}");
+            Console.WriteLine($"     type {order.OrderTypeInfo?.Name ?? "(default)"}; " + string.Join("; ", order.ExternalDataList.Select(e => e.Key + "=" + e.Value)));
                 var n = 0;
                 foreach (var i in order.ItemList.Where(i => !i.Deleted))
                     Console.WriteLine($"{++n,3}. {i.Product.Name,-24} {i.Amount,6:0.###} x {i.Price,9:0.00} = {i.ResultSum,10:0.00}{(i.PrintTime.HasValue ? "  printed" : "")}");

@@ -54,5 +54,32 @@ namespace ObriRel.Front.Kiosk.Tests
             var payment = OrderOf(basket).Payments.Single();
             Assert.Equal(("Kiosk", 160m), (payment.Type.Name, payment.Sum));
         }
+
+        private static IDisposable _markedProcessor; // in the plugin's domain
+        private static void RegisterMarkedProcessor() => _markedProcessor = Resto.Front.Api.PluginContext.Operations.RegisterChequeTaskProcessor(new Handlers.MarkedProductChequeTaskProcessor());
+        private static void UnregisterMarkedProcessor() => _markedProcessor.Dispose();
+
+        /// <summary>The marking plugin's gtins (as 028 sends them) through the host; the cheque of a paid kiosk order prints Water's line with its mark.</summary>
+        [Fact]
+        public void MarkedProductChequeTaskProcessor_PutsTheMarkOnTheChequeLine()
+        {
+            byte[] Marks(params object[] data) => System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(new { Params = new { type = "gtins", data }, CorrelationId = Guid.NewGuid() }));
+            var module = _f.State.GetExternalOperations().First(o => o.serviceName == "kioskPlugin").licenseModuleId;
+            _f.State.CallExternalOperation(module, "kioskPlugin", "getExternalData", Marks(new { productId = Id(204), fiscalTags = new { Gtin = new { Key = 1162, Value = "04600000000011" }, Unit = new { Key = 2108, Value = "0" } } }), "marking");
+            _f.Plugin.Domain.DoCallBack(RegisterMarkedProcessor);
+            try
+            {
+                var session = Guid.NewGuid().ToString();
+                Submit(session, Dish(204, 1));
+                _f.Kiosk.Result("addPayment", new { key = "card", amount = 8000, transactionData = new { CardScheme = "VISA", PrimaryAccountNumber = "4111" } }, session);
+                _f.Kiosk.Result("finalize", "L8", session, true);
+                Assert.True(SpinWait.SpinUntil(() => _f.State.Messages.ToArray().Any(m => m.Contains("Water 0.5 1 x 80.00 = 80.00") && m.Contains("mark ###1162:04600000000011|||2108:0")), 20000));
+            }
+            finally
+            {
+                _f.Plugin.Domain.DoCallBack(UnregisterMarkedProcessor);
+                _f.State.CallExternalOperation(module, "kioskPlugin", "getExternalData", Marks(), "marking");
+            }
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using RemoteServices;
@@ -75,7 +76,8 @@ namespace SymeVo.Sydafen.Tests
         {
             _run.Start();
             var order = CheckedIn("barcode:1001");
-            Assert.ThrowsAny<Exception>(() => State.ShowPaymentScreen(order));
+            // The plugin learns of the guest from the order's change event: wait until it refuses.
+            Assert.True(SpinWait.SpinUntil(() => { try { State.ShowPaymentScreen(order); State.LeavePaymentScreen(); return false; } catch { return true; } }, 10000));
             Assert.Contains(State.Messages, m => m.Contains("Необходимо распечатать пречек"));
             State.BillOrder(_run.User, order);
             State.ShowPaymentScreen(order);

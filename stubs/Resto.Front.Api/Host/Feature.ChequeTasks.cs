@@ -1,8 +1,8 @@
 // Stand-in host (see README, stubs): the fiscal cheque of an order. PrintFiscalCheque is what the program
 // does when it prints a sale (or refund) cheque: each plugin's cheque task processors get
 // BeforeDoCheckAction with the cheque task (a processor may refuse by throwing), the cheque is printed
-// (to the host's messages) and after it what the processors asked to print (AfterCheque), then
-// AfterDoCheckAction.
+// (to the host's messages) with the sale lines a processor returned in place of the order's (Sales),
+// and after it what the processors asked to print (AfterCheque), then AfterDoCheckAction.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,10 +14,10 @@ using Resto.Front.Api.Exceptions;
 
 namespace Resto.Front.Api.Host
 {
-    /// <summary>Cheque task processors of a plugin, called in its domain; answers the documents to print after the cheque.</summary>
+    /// <summary>Cheque task processors of a plugin, called in its domain; answers the documents to print after the cheque, and (sales) the sale lines they returned.</summary>
     public interface IHostChequeListener
     {
-        List<string> BeforeDoCheck(Order order, bool isRefund);
+        List<string> BeforeDoCheck(Order order, bool isRefund, out List<string> sales);
         void AfterDoCheck(Order order, bool isRefund);
     }
 
@@ -28,8 +28,10 @@ namespace Resto.Front.Api.Host
             var order = TryGetOrder(orderId) ?? throw new EntityNotFoundException($"Order {orderId} not found.");
             IHostChequeListener[] listeners;
             lock (_sync) listeners = _listeners.OfType<IHostChequeListener>().ToArray();
-            var after = listeners.SelectMany(l => l.BeforeDoCheck(order, isRefund)).ToList();
+            var after = new List<string>(); var sales = new List<string>();
+            foreach (var l in listeners) { after.AddRange(l.BeforeDoCheck(order, isRefund, out var s)); sales.AddRange(s); }
             AddMessage("print", $"{(isRefund ? "refund" : "sale")} cheque of order {order.Number}: {order.ResultSum:0.00}", "front");
+            foreach (var line in sales) AddMessage("print", line, "front");
             foreach (var markup in after) AddMessage("print", markup, "front");
             foreach (var listener in listeners) listener.AfterDoCheck(order, isRefund);
         }
@@ -51,10 +53,14 @@ namespace Resto.Front.Api.Host
             lock (list) return list.ToArray();
         }
 
-        List<string> IHostChequeListener.BeforeDoCheck(Order order, bool isRefund)
-            => ChequeTaskProcessors()
-                .Select(p => p.BeforeDoCheckAction(TaskOf(order, isRefund), new CashRegisterInfo(), new CashRegisterChequeExtensions(), ViewManager))
-                .Where(r => r?.AfterCheque != null).SelectMany(r => r.AfterCheque).Select(d => d?.Markup?.ToString() ?? "").ToList();
+        List<string> IHostChequeListener.BeforeDoCheck(Order order, bool isRefund, out List<string> sales)
+        {
+            var results = ChequeTaskProcessors()
+                .Select(p => p.BeforeDoCheckAction(TaskOf(order, isRefund), new CashRegisterInfo(), new CashRegisterChequeExtensions(), ViewManager)).ToList();
+            sales = results.Where(r => r?.Sales != null).SelectMany(r => r.Sales)
+                .Select(s => $"{s.Name} {s.Amount:0.###} x {s.Price:0.00} = {s.Sum:0.00}; gtin {s.GtinCode}; mark {s.Ffd12?.MarkingCode}").ToList();
+            return results.Where(r => r?.AfterCheque != null).SelectMany(r => r.AfterCheque).Select(d => d?.Markup?.ToString() ?? "").ToList();
+        }
 
         void IHostChequeListener.AfterDoCheck(Order order, bool isRefund)
         {

@@ -93,7 +93,7 @@ namespace ObriRel.BizLoyalty.Tests
             return done();
         }
 
-        private bool Said(string text) => _state.Messages.Any(m => m.Contains(text));
+        private bool Said(string text) => Until(() => _state.Messages.ToList().Any(m => m.Contains(text)));
 
         [Fact]
         public void GuestSnapshot_RefreshedAtPayment_DoubleCashbackOnClose_TakenBackOnStorno()

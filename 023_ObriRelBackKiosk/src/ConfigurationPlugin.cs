@@ -31,7 +31,7 @@ namespace ObriRel.Back.Kiosk
                 // On a parse failure AssemblyId stays Guid.Empty and the menu is still built.
                 if(!Guid.TryParse(Assembly.GetExecutingAssembly().GetCustomAttribute<GuidAttribute>().Value, out AssemblyId))
                 {
-                    MessageBox.Show("Failed getting AssemblyId");
+                    System.Windows.Forms.MessageBox.Show("Failed getting AssemblyId");
                 }
 
                 // If the kiosk configuration fails to load, null is returned and the section is

@@ -11,16 +11,17 @@ namespace ObriRel.Front.Kiosk.Tests
     /// <summary>Part 2: orders and payments of the kiosk (same plugin, same authorized kiosk).</summary>
     public sealed partial class KioskTests
     {
-        private static object Dish(int product, decimal amount, string item = null) => new
+        internal static object Dish(int product, decimal amount, string item = null, int? size = null, params int[] modifiers) => new
         {
-            productId = Id(product), amount, iikoOrderItemId = item, kioskItemId = Guid.NewGuid(), behaviorFlags = new string[0], groupModifiers = new object[0],
+            productId = Id(product), amount, iikoOrderItemId = item, kioskItemId = Guid.NewGuid(), behaviorFlags = new string[0], size = size.HasValue ? Id(size.Value) : null,
+            groupModifiers = modifiers.Select(m => new { groupId = Id(104), productId = Id(m), amount = 1 }),
         };
 
-        private static object Basket(params object[] dishes) => new { dishes, packages = new object[0] };
+        internal static object Basket(params object[] dishes) => new { dishes, packages = new object[0] };
 
         private JToken Submit(string session, params object[] dishes) => _f.Kiosk.Result("SubmitBasket", Basket(dishes), new { inside = true }, "r1", session, false);
 
-        private static string Item(JToken basket, int product) => (string)basket["basketContent"]["dishes"].First(d => (string)d["productId"] == Id(product))["iikoOrderItemId"];
+        internal static string Item(JToken basket, int product) => (string)basket["basketContent"]["dishes"].First(d => (string)d["productId"] == Id(product))["iikoOrderItemId"];
 
         private IOrder OrderOf(JToken basket) => _f.State.TryGetOrder((Guid)basket["orderInfo"]["id"]);
 
@@ -53,6 +54,37 @@ namespace ObriRel.Front.Kiosk.Tests
             Assert.True(SpinWait.SpinUntil(() => OrderOf(basket).Status == OrderStatus.Closed, 20000));
             var payment = OrderOf(basket).Payments.Single();
             Assert.Equal(("Kiosk", 160m), (payment.Type.Name, payment.Sum));
+        }
+
+        internal static (string, decimal)[] Lines(IOrder order) => order.Items.Where(i => !i.Deleted).Cast<IOrderProductItem>().Select(i => (i.Product.Id.ToString(), i.Amount)).OrderBy(l => l.Item1).ToArray();
+
+        /// <summary>An empty basket holds the default delivery product (plugin setting) at no charge, not shown to the kiosk; the first dish replaces it.</summary>
+        [Fact]
+        public void SubmitBasket_EmptyBasket_HoldsTheDefaultDeliveryProductUntilDishesCome()
+        {
+            var session = Guid.NewGuid().ToString();
+            var empty = _f.Kiosk.Result("SubmitBasket", Basket(), new { inside = true }, "r1", session, false);
+            Assert.Equal(new[] { (Id(201), 1m) }, Lines(OrderOf(empty)));
+            Assert.Equal(0m, OrderOf(empty).ResultSum);
+            Assert.Empty(empty["basketContent"]["dishes"]);
+            Assert.Equal(new[] { (Id(204), 1m) }, Lines(OrderOf(Submit(session, Dish(204, 1)))));
+            End(session);
+        }
+
+        /// <summary>Burger's group modifiers from the kiosk: Cheese on the new line (and in the answer), then Bacon in its place.</summary>
+        [Fact]
+        public void SubmitBasket_GroupModifiersOfALine_FollowTheBasket()
+        {
+            Guid[] Modifiers(JToken basket) => ((IOrderProductItem)OrderOf(basket).Items.Single()).AssignedModifiers.Where(m => !m.Deleted).Select(m => m.Product.Id).ToArray();
+            var session = Guid.NewGuid().ToString();
+            var first = Submit(session, Dish(201, 1, null, 311, 211));
+            Assert.Equal(new[] { Guid.Parse(Id(211)) }, Modifiers(first));
+            Assert.Equal(Id(211), (string)first["basketContent"]["dishes"].Single()["groupModifiers"].Single()["productId"]);
+            var sum = OrderOf(first).ResultSum;
+            var second = Submit(session, Dish(201, 1, Item(first, 201), 311, 212));
+            Assert.Equal(new[] { Guid.Parse(Id(212)) }, Modifiers(second));
+            Assert.Equal(sum + 60 - 40, OrderOf(second).ResultSum);
+            End(session);
         }
 
         private static IDisposable _markedProcessor; // in the plugin's domain

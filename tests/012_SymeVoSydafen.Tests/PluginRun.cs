@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using FrontHost;
+using Newtonsoft.Json.Linq;
 using RemoteServices;
 using Resto.Front.Api.Host;
 using Xunit;
@@ -12,18 +13,21 @@ namespace SymeVo.Sydafen.Tests
     /// <summary>Host state, the replacement service and the plugin started in its own domain, as FrontHost does.</summary>
     public sealed class PluginRun : IDisposable
     {
+        public static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201"), Cola = Guid.Parse("5e2d0000-0000-4000-8000-000000000203"),
+            Cash = Guid.Parse("5e2d0000-0000-4000-8000-000000000601");
         public readonly RemoteServiceHost Host = new RemoteServiceHost(new SydafenService());
         public SydafenService Service => (SydafenService)Host.Service;
         public HostState State;
         public readonly Guid User;
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "syd-" + Guid.NewGuid().ToString("N"));
-        private readonly string _assembly, _paymentSystem;
+        private readonly string _assembly, _paymentSystem, _button;
         private readonly Guid _bonusType;
         private PluginHost _plugins;
 
-        public PluginRun(string assembly, string paymentSystem, Guid bonusType)
+        /// <param name="button">the caption of the plugin's button on the order's edit screen</param>
+        public PluginRun(string assembly, string paymentSystem, Guid bonusType, string button)
         {
-            (_assembly, _paymentSystem, _bonusType) = (assembly, paymentSystem, bonusType);
+            (_assembly, _paymentSystem, _bonusType, _button) = (assembly, paymentSystem, bonusType, button);
             NewState();
             User = State.Data.Users[0].Id;
         }
@@ -87,6 +91,26 @@ namespace SymeVo.Sydafen.Tests
             State.PressButton(State.GetButtons().Single(b => b.Caption == caption).Id);
             Idle();
         }
+
+        /// <summary>A new order of burgers, its guest checked in with the plugin's button ("phone:..." or "barcode:...").</summary>
+        public Guid CheckedIn(string answer, decimal burgers = 1)
+        {
+            var order = NewOrder(Burger, burgers);
+            Press(_button, "0", answer);
+            return order;
+        }
+
+        public Order Order(Guid id) => State.TryGetOrder(id);
+
+        /// <summary>The order as the service stored it.</summary>
+        public JObject Stored(Guid id) => Service.Orders[SydafenService.Token].FirstOrDefault(o => (string)o["id"] == id.ToString());
+
+        /// <summary>A delivery ordered online, to be paid on delivery.</summary>
+        public JObject WebDelivery(string name = "Ivan") => Service.AddNewOrder(JObject.FromObject(new
+        {
+            customer = new { id = 11, name, phone = "79990000001" }, address = new { address = "ул. Тверская, 7", house = "7", flat = "12" },
+            items = new[] { new { productId = Burger.ToString(), amount = 2, price = 350 } }, paymentType = "AFTER_PAY", payStatus = "NOT_PAID", status = "CREATED", resultSum = 700
+        }));
 
         /// <summary>Waits until the condition holds (the plugin works on timers and its own threads).</summary>
         public static void Until(Func<bool> condition, int seconds = 40)

@@ -6,6 +6,7 @@ using RemoteServices;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Host;
 using Xunit;
+using static SymeVo.Sydafen.Tests.PluginRun;
 
 namespace SymeVo.Sydafen.Tests
 {
@@ -16,36 +17,26 @@ namespace SymeVo.Sydafen.Tests
     public sealed class SydafenTests : IDisposable
     {
         private const string Button = "Sydafen", Key = "Sydafen card_number", Pull = "Sydafen Plugin: Получить обновления по заказам";
-        public static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201"), Cola = Guid.Parse("5e2d0000-0000-4000-8000-000000000203"),
-            Cash = Guid.Parse("5e2d0000-0000-4000-8000-000000000601"), Bonus = Guid.Parse("5e2d0000-0000-4000-8000-000000000631");
+        public static readonly Guid Bonus = Guid.Parse("5e2d0000-0000-4000-8000-000000000631");
 
-        private readonly PluginRun _run = new PluginRun("SymeVo.Sydafen.dll", "Sydafen Payment API", Bonus);
+        private readonly PluginRun _run = new PluginRun("SymeVo.Sydafen.dll", "Sydafen Payment API", Bonus, Button);
         private SydafenService Service => _run.Service;
         private HostState State => _run.State;
-        private Order Order(Guid id) => State.TryGetOrder(id);
-        private JObject Stored(Guid id) => Service.Orders[SydafenService.Token].FirstOrDefault(o => (string)o["id"] == id.ToString());
 
         public void Dispose() => _run.Dispose();
-
-        private Guid CheckedIn(string answer, decimal burgers = 1)
-        {
-            var order = _run.NewOrder(Burger, burgers);
-            _run.Press(Button, "0", answer);
-            return order;
-        }
 
         [Fact]
         public void CheckIn_ByPhoneOrCard_AttachesTheHolderAndTheCard_AnUnknownPhoneAttachesNothing()
         {
             _run.Start();
-            var order = CheckedIn("phone:+79990000001");
-            Assert.Equal("Ivan Petrov", Order(order).ClientList.Single().Name);
-            Assert.Equal("1001", (string)JObject.Parse(Order(order).TryGetExternalData(Key))["CardNumber"]);
-            var byCard = CheckedIn("barcode:2002");
-            Assert.Equal("Olga Sidorova", Order(byCard).ClientList.Single().Name);
-            var unknown = CheckedIn("phone:+70000000000");
-            Assert.Empty(Order(unknown).ClientList);
-            Assert.Null(Order(unknown).TryGetExternalData(Key));
+            var order = _run.CheckedIn("phone:+79990000001");
+            Assert.Equal("Ivan Petrov", _run.Order(order).ClientList.Single().Name);
+            Assert.Equal("1001", (string)JObject.Parse(_run.Order(order).TryGetExternalData(Key))["CardNumber"]);
+            var byCard = _run.CheckedIn("barcode:2002");
+            Assert.Equal("Olga Sidorova", _run.Order(byCard).ClientList.Single().Name);
+            var unknown = _run.CheckedIn("phone:+70000000000");
+            Assert.Empty(_run.Order(unknown).ClientList);
+            Assert.Null(_run.Order(unknown).TryGetExternalData(Key));
         }
 
         [Fact]
@@ -61,21 +52,21 @@ namespace SymeVo.Sydafen.Tests
         public void PreBill_DiscountCardGetsItsPercentAsTheFlexibleDiscount_ABonusCardGetsNone()
         {
             _run.Start();
-            var order = CheckedIn("barcode:2002", 2);
+            var order = _run.CheckedIn("barcode:2002", 2);
             State.BillOrder(_run.User, order);
             _run.Idle();
-            Assert.Equal(630m, Order(order).ResultSum); // 700 − 10 %
-            var bonus = CheckedIn("barcode:1001");
+            Assert.Equal(630m, _run.Order(order).ResultSum); // 700 − 10 %
+            var bonus = _run.CheckedIn("barcode:1001");
             State.BillOrder(_run.User, bonus);
             _run.Idle();
-            Assert.Equal(350m, Order(bonus).ResultSum);
+            Assert.Equal(350m, _run.Order(bonus).ResultSum);
         }
 
         [Fact]
         public void PaymentScreen_OfAGuestsOrderIsRefusedUntilThePreBill()
         {
             _run.Start();
-            var order = CheckedIn("barcode:1001");
+            var order = _run.CheckedIn("barcode:1001");
             // The plugin learns of the guest from the order's change event: wait until it refuses.
             Assert.True(SpinWait.SpinUntil(() => { try { State.ShowPaymentScreen(order); State.LeavePaymentScreen(); return false; } catch { return true; } }, 10000));
             Assert.Contains(State.Messages, m => m.Contains("Необходимо распечатать пречек"));
@@ -89,16 +80,16 @@ namespace SymeVo.Sydafen.Tests
         public void BonusPayment_IsCutToWhatTheCardAllows_AndTheUseIsReportedWhenTheOrderCloses()
         {
             _run.Start();
-            var order = CheckedIn("barcode:1001", 2);
+            var order = _run.CheckedIn("barcode:1001", 2);
             State.BillOrder(_run.User, order);
             State.AddPayment(_run.User, order, Bonus, 1000);
             _run.Idle();
-            Assert.Equal(350m, Order(order).PaymentList.Single().Sum); // half of 700; the card holds 500
+            Assert.Equal(350m, _run.Order(order).PaymentList.Single().Sum); // half of 700; the card holds 500
             State.AddPayment(_run.User, order, Cash, 350);
             State.PayOrder(_run.User, order, false);
             PluginRun.Until(() => Service.ByNumber("1001").Payments.Count == 1);
             Assert.Equal(500m - 350 + 17, Service.ByNumber("1001").Bonuses); // 5 % of the 350 paid in money
-            PluginRun.Until(() => (string)Stored(order)?["status"] == "FINISHED");
+            PluginRun.Until(() => (string)_run.Stored(order)?["status"] == "FINISHED");
         }
 
         [Fact]
@@ -108,23 +99,23 @@ namespace SymeVo.Sydafen.Tests
             var order = _run.NewOrder(Burger);
             State.AddPayment(_run.User, order, Bonus, 100);
             _run.Idle();
-            Assert.Empty(Order(order).PaymentList);
+            Assert.Empty(_run.Order(order).PaymentList);
         }
 
         [Fact]
         public void OrderState_OfAGuestsOrderIsPushedOnChange_AClosedOrderWithoutAGuestGoesAsAnonymous()
         {
             _run.Start();
-            var order = CheckedIn("barcode:1001", 2);
+            var order = _run.CheckedIn("barcode:1001", 2);
             System.Threading.Thread.Sleep(5100); // one push per order in 5 s
             _run.Submit(new EditCommand { Kind = "AddProduct", OrderId = order, ItemId = Guid.NewGuid(), ProductId = Cola, Amount = 1 });
-            PluginRun.Until(() => (decimal?)Stored(order)?["resultSum"] == 820.5m);
-            Assert.Equal("79990000001", (string)Stored(order)["customer"]["phone"]);
+            PluginRun.Until(() => (decimal?)_run.Stored(order)?["resultSum"] == 820.5m);
+            Assert.Equal("79990000001", (string)_run.Stored(order)["customer"]["phone"]);
             var plain = _run.NewOrder(Burger);
             State.AddPayment(_run.User, plain, Cash, 350);
             State.PayOrder(_run.User, plain, false);
-            PluginRun.Until(() => (string)Stored(plain)?["status"] == "FINISHED");
-            Assert.Equal("79876543210", (string)Stored(plain)["customer"]["phone"]);
+            PluginRun.Until(() => (string)_run.Stored(plain)?["status"] == "FINISHED");
+            Assert.Equal("79876543210", (string)_run.Stored(plain)["customer"]["phone"]);
         }
 
         private JObject WebOrder(string table = "1") => Service.AddNewOrder(JObject.FromObject(new
@@ -141,7 +132,7 @@ namespace SymeVo.Sydafen.Tests
             var web = WebOrder();
             _run.Press(Pull);
             PluginRun.Until(() => Guid.TryParse((string)web["id"], out _));
-            var order = Order(Guid.Parse((string)web["id"]));
+            var order = _run.Order(Guid.Parse((string)web["id"]));
             Assert.Equal(700m, order.ResultSum);
             Assert.Contains(order.GuestList, g => g.Name == "Ivan (Стол №1)");
             Assert.Equal(700m, order.PaymentList.Single().Sum);
@@ -151,27 +142,21 @@ namespace SymeVo.Sydafen.Tests
 
             Service.QueueChange(new JObject { ["idServer"] = web["idServer"], ["status"] = "CANCELED" });
             _run.Press(Pull);
-            PluginRun.Until(() => Order(order.Id).GuestList.Any(g => g.Name.Contains("(ЗАКАЗ ОТМЕНЕН)")));
+            PluginRun.Until(() => _run.Order(order.Id).GuestList.Any(g => g.Name.Contains("(ЗАКАЗ ОТМЕНЕН)")));
         }
-
-        private JObject WebDelivery(string name = "Ivan") => Service.AddNewOrder(JObject.FromObject(new
-        {
-            customer = new { id = 11, name, phone = "79990000001" }, address = new { address = "ул. Тверская, 7", house = "7", flat = "12" },
-            items = new[] { new { productId = Burger.ToString(), amount = 2, price = 350 } }, paymentType = "AFTER_PAY", payStatus = "NOT_PAID", status = "CREATED", resultSum = 700
-        }));
 
         [Fact]
         public void OnlineDelivery_IsMadeOnTheDefaultStreetWithTheGuestsAddress_OneWithoutAName_IsRefused()
         {
             _run.Start();
-            var web = WebDelivery();
-            WebDelivery("");
+            var web = _run.WebDelivery();
+            _run.WebDelivery("");
             _run.Press(Pull);
             PluginRun.Until(() => Guid.TryParse((string)web["id"], out _));
-            var order = Assert.IsAssignableFrom<IDeliveryOrder>(Order(Guid.Parse((string)web["id"])));
+            var order = Assert.IsAssignableFrom<IDeliveryOrder>(_run.Order(Guid.Parse((string)web["id"])));
             Assert.Equal("----------", order.Address.Street.Name);
             Assert.Equal("ул. Тверская, 7", order.Address.AdditionalInfo);
-            Assert.Equal(700m, Order(order.Id).ResultSum);
+            Assert.Equal(700m, _run.Order(order.Id).ResultSum);
             Assert.Contains(State.Messages, m => m.Contains("не указано имя клиента"));
         }
 
@@ -179,7 +164,7 @@ namespace SymeVo.Sydafen.Tests
         public void AtStart_AStoredOrderTheFrontNoLongerHas_IsSentAsCancelled()
         {
             _run.Start();
-            var web = WebDelivery();
+            var web = _run.WebDelivery();
             _run.Press(Pull);
             PluginRun.Until(() => Guid.TryParse((string)web["id"], out _));
             _run.Restart(newHost: true);

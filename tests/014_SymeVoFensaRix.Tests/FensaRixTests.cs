@@ -1,16 +1,15 @@
 using System;
-using System.IO;
 using System.Linq;
-using FrontHost;
 using Get.Component.ExternalOperations.Exeptions;
 using Get.Component.KioskExternalOperations.Enums;
-using Get.Component.KioskExternalOperations.Handlers;
 using Get.Component.KioskExternalOperations.Models.Loyalty.Requests;
 using Get.Component.KioskExternalOperations.Models.Loyalty.Responses;
 using Resto.Front.Api.Data.Orders;
+using Plugins.Tests;
 using RemoteServices;
 using Resto.Front.Api.Host;
 using Xunit;
+using static Plugins.Tests.PluginTestSession;
 
 namespace SymeVo.FensaRix.Tests
 {
@@ -21,58 +20,32 @@ namespace SymeVo.FensaRix.Tests
     public sealed class FensaRixTests : IDisposable
     {
         private const string Service = "FensaRix", Key = "FensaRix FenvoDex", Ivan = "79990000001";
-        private static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201");
-        private static readonly Guid Cash = Guid.Parse("5e2d0000-0000-4000-8000-000000000601");
         private static readonly Guid Kiosk = Guid.Parse("5e2d0000-0000-4000-8000-000000000606");
         private static readonly Guid Bonus = Guid.Parse("5e2d0000-0000-4000-8000-0000000006f1");
 
         private readonly FensaRixService _api = new FensaRixService();
-        private readonly RemoteServiceHost _server;
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "fr-" + Guid.NewGuid().ToString("N"));
-        private readonly HostState _state = HostState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostData.json"));
-        private readonly PluginHost _host;
-        private readonly BrirariaSender _kiosk;
+        private readonly PluginTestSession _session;
+        private readonly HostState _state;
         private readonly Guid _user;
-        private readonly Guid _orderId = Guid.NewGuid();
+        private readonly Guid _orderId;
 
         public FensaRixTests()
         {
-            _server = new RemoteServiceHost(_api);
-            _state.Output = TextWriter.Null;
-            _user = _state.Data.Users[0].Id;
-            _state.Data.PaymentTypes.Add(new PaymentType { Id = Bonus, Name = "FensaRix", Kind = Resto.Front.Api.Data.Payments.PaymentTypeKind.Card, PaymentSystemKey = Key });
-            _host = new PluginHost(_state, _dir);
+            _session = new PluginTestSession(Service, _api);
+            (_state, _user) = (_session.State, _session.User);
+            _session.AddPaymentType(Bonus, "FensaRix", Key);
             // The tokens of the order types, as the installer puts them in the plugin's configs directory.
-            Directory.CreateDirectory(Path.Combine(_dir, "config", "SymeVo.FensaRix"));
-            File.WriteAllText(Path.Combine(_dir, "config", "SymeVo.FensaRix", "tokensConfig.json"),
+            _session.WriteConfig("SymeVo.FensaRix", "tokensConfig.json",
                 "{ \"5e2d0000-0000-4000-8000-000000000701\": \"fensarix-common\", \"5e2d0000-0000-4000-8000-000000000702\": \"fensarix-delivery\" }");
-            var plugin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SymeVo.FensaRix.dll");
-            var config = Path.Combine(_dir, "plugin.config");
-            File.WriteAllText(config, File.ReadAllText(plugin + ".config").Replace("http://127.0.0.1:9014/", _server.BaseUrl));
-            _host.Load(plugin, config);
-            new PluginDomain().Attach(_state, "kiosk", Path.Combine(_dir, "kiosk"), Path.Combine(_dir, "kiosk-config"));
-            _kiosk = new BrirariaSender();
+            _session.StartPlugin("SymeVo.FensaRix", settings => settings.Replace("http://127.0.0.1:9014/", _session.BaseUrl));
             Call<InitializeExternalPluginRequest, InitializeExternalPluginResponse>("initializeExternalPlugin", new InitializeExternalPluginRequest(new Version(1, 0, 0, 0), new Version(2, 0, 0, 0), "Kiosk", Kiosk));
-            Submit(new EditCommand { Kind = "CreateOrder", ItemId = _orderId },
-                new EditCommand { Kind = "AddProduct", OrderId = _orderId, ItemId = Guid.NewGuid(), ProductId = Burger, Amount = 2 });
+            _orderId = _session.NewOrder(Burger, 2);
         }
 
-        public void Dispose()
-        {
-            _kiosk.Dispose();
-            _host.Dispose();
-            _server.Dispose();
-            Directory.Delete(_dir, true);
-        }
+        public void Dispose() => _session.Dispose();
 
-        private void Submit(params EditCommand[] commands)
-        {
-            _state.Submit(_user, commands.ToList());
-            Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
-        }
-
-        private TResponse Call<TRequest, TResponse>(string operation, TRequest request)
-            => _kiosk.CallExternalOperation<TRequest, TResponse>(Service, request, operation);
+        private void Submit(params EditCommand[] commands) => _session.Submit(commands);
+        private TResponse Call<TRequest, TResponse>(string operation, TRequest request) => _session.Call<TRequest, TResponse>(operation, request);
 
         private short? Refused(Action call) => Assert.Throws<ExternalOperationException>(call).Code;
         private Order Order => _state.TryGetOrder(_orderId);

@@ -8,15 +8,19 @@ using Newtonsoft.Json;
 using ObriRel.Back.Kiosk;
 using ObriRel.Back.Kiosk.AssemblySettings;
 using ObriRel.Back.Kiosk.GeneralSettings;
+using ObriRel.Back.Kiosk.Properties;
 using ObriRel.Back.Kiosk.Registration;
 using RemoteServices;
 using Resto.Data;
 using PluginSettingsStore = Resto.Front.Api.Host.PluginSettingsStore;
 using Resto.Framework.Data;
 using Xunit;
+using WinForms = System.Windows.Forms;
 
-// The WPF tabs (terminals, general settings) can't be loaded under Mono; what runs here is the plugin's
-// code beside them: registration, the kiosk menu editor's controller, the refresh-times model.
+// The WPF tabs (terminals, general settings) can't be loaded under Mono (their classes derive from WPF types,
+// and the general settings live in static members of the WPF control); what runs here is the section, the
+// Windows Forms registration and auto-added dish forms (under xvfb-run), the kiosk menu editor's controller
+// and the refresh-times model.
 public class BackKioskTests : IDisposable
 {
     private static readonly Guid Company = Guid.NewGuid();
@@ -30,7 +34,7 @@ public class BackKioskTests : IDisposable
         // connections only when collected, so more than the default two are allowed.
         ServicePointManager.DefaultConnectionLimit = 20;
         _settings = Path.Combine(_dir, "pluginsettings.json");
-        ConfigurationPlugin.AssemblyId = new Guid("be6d79c4-5ee7-4473-a5ac-1fbea3117339");
+        ConfigurationPlugin.AssemblyId = new Guid("3f6b2a1e-8c4d-4e5f-9a7b-2d1c0e9f8a61");
         EntityManager.INSTANCE = EntityManager.Load("BackData.json");
         EntityManager.INSTANCE.PluginSettingsPath = _settings;
     }
@@ -38,17 +42,51 @@ public class BackKioskTests : IDisposable
     public void Dispose() => Directory.Delete(_dir, true);
 
     [Fact]
-    public void Registration_is_written_into_the_plugin_record_the_front_reads()
+    public void Section_lists_its_tabs_and_is_hidden_when_the_settings_records_cannot_be_read()
+    {
+        var group = new ConfigurationPlugin().MenuGroup;
+        Assert.Equal("FenvoDex", group.Name);
+        Assert.Equal(new[] { Resources.TerminalsSettings, Resources.GeneralSettings, Resources.Registration }, group.Items.Select(i => i.Text));
+        Assert.Equal(new Guid("3f6b2a1e-8c4d-4e5f-9a7b-2d1c0e9f8a61"), ConfigurationPlugin.AssemblyId); // 002's id
+
+        File.WriteAllText(_settings, "{");
+        Assert.Null(new ConfigurationPlugin().MenuGroup);
+    }
+
+    [Fact]
+    public void Registration_form_shows_the_stored_company_and_writes_what_is_entered_where_the_front_reads_it()
     {
         Assert.True(SettingsLoader.LoadConfig());
         RegistrationForm.Save(new SKRegistration { CompanyId = Company, CompanyName = "Cafe" });
-        RegistrationForm.Save(new SKRegistration { CompanyId = Company, CompanyName = "Cafe 2" });
+        using (var form = new RegistrationForm(null))
+        {
+            var boxes = form.Controls.OfType<WinForms.TextBox>().ToList();
+            Assert.Equal((Company.ToString(), "Cafe"), (boxes[0].Text, boxes[1].Text));
+            boxes[1].Text = "Cafe 2";
+            form.Show();
+            ((WinForms.Button)form.AcceptButton).PerformClick();
+        }
 
         var record = PluginSettingsStore.Load(_settings).Single(r => r.Id == ConfigurationPlugin.AssemblyId);
         var setting = record.Settings.Single(s => s.Key == "SKRegistration");
         Assert.Equal("TextBox", setting.Type);
         var read = JsonConvert.DeserializeObject<SKRegistration>(setting.Value);
         Assert.Equal((Company, "Cafe 2"), (read.CompanyId.Value, read.CompanyName));
+    }
+
+    [Fact]
+    public void Auto_added_dish_form_opens_on_the_rule_it_changes()
+    {
+        var products = EntityManager.INSTANCE.GetAll<Product>();
+        var rule = new SKAutoAddingDish { Id = 1, AddingDishId = products.Single(p => p.Name == "Fries").Id, Amount = 2, Type = AutoAddingDishTypes.ForDish, DishId = products.Single(p => p.Name == "Burger").Id, ForEveryDish = true };
+        using (var form = new AutoAddingDishForm(rule))
+        {
+            form.Show();
+            string Text(string name) => form.Controls.Find(name, true).Single().Text;
+            Assert.StartsWith("Fries", Text("dishToAddComboBox"));
+            Assert.StartsWith("Burger", Text("dishComboBox"));
+            Assert.Equal((Resources.ForDish, "2"), (Text("typeComboBox"), Text("amountTextBox")));
+        }
     }
 
     [Fact]

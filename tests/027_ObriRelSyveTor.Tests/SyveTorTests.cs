@@ -1,16 +1,15 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading;
-using FrontHost;
 using Get.Component.ExternalOperations.Exeptions;
 using Get.Component.KioskExternalOperations.Enums;
-using Get.Component.KioskExternalOperations.Handlers;
 using Get.Component.KioskExternalOperations.Models.Loyalty.Requests;
 using Get.Component.KioskExternalOperations.Models.Loyalty.Responses;
+using Plugins.Tests;
 using RemoteServices;
 using Resto.Front.Api.Host;
 using Xunit;
+using static Plugins.Tests.PluginTestSession;
 
 namespace ObriRel.SyveTor.Tests
 {
@@ -20,58 +19,24 @@ namespace ObriRel.SyveTor.Tests
     /// </summary>
     public sealed class SyveTorTests : IDisposable
     {
-        private static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201");
-        private static readonly Guid Cola = Guid.Parse("5e2d0000-0000-4000-8000-000000000203");
-        private static readonly Guid Water = Guid.Parse("5e2d0000-0000-4000-8000-000000000204");
-        private static readonly Guid Cash = Guid.Parse("5e2d0000-0000-4000-8000-000000000601");
-
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "syvetor-" + Guid.NewGuid().ToString("N"));
-        private readonly HostState _state = HostState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostData.json"));
         private readonly SyveTorService _cloud = new SyveTorService();
-        private readonly int _port = RemoteServiceHost.FreePort();
-        private RemoteServiceHost _server;
-        private readonly PluginHost _host;
+        private readonly PluginTestSession _session;
+        private readonly HostState _state;
         private readonly Guid _user;
 
         public SyveTorTests()
         {
-            _state.Output = TextWriter.Null;
-            _user = _state.Data.Users[0].Id;
-            _server = new RemoteServiceHost(_cloud, _port);
-            _host = new PluginHost(_state, _dir);
-            new PluginDomain().Attach(_state, "kiosk", Path.Combine(_dir, "kiosk"), Path.Combine(_dir, "kiosk-config"));
+            _session = new PluginTestSession("SyveTor", _cloud);
+            (_state, _user) = (_session.State, _session.User);
         }
 
-        public void Dispose()
-        {
-            _host.Dispose();
-            _server?.Dispose();
-            Directory.Delete(_dir, true);
-        }
+        public void Dispose() => _session.Dispose();
 
         private void Start(string privateKey = SyveTorService.PrivateKey)
-        {
-            var bin = AppDomain.CurrentDomain.BaseDirectory;
-            var plugin = Path.Combine(bin, "ObriRel.SyveTor.dll");
-            File.WriteAllText(plugin + ".config", File.ReadAllText(Path.Combine(bin, "syvetor.App.config"))
-                .Replace("http://127.0.0.1:7627/", _server.BaseUrl).Replace(SyveTorService.PrivateKey, privateKey));
-            _host.Load(plugin);
-        }
+            => _session.StartPlugin("ObriRel.SyveTor", settings => settings.Replace("http://127.0.0.1:7627/", _session.BaseUrl).Replace(SyveTorService.PrivateKey, privateKey), from: "syvetor.App.config");
 
-        private Guid NewOrder(params Guid[] products)
-        {
-            var id = Guid.NewGuid();
-            _state.Submit(_user, new[] { new EditCommand { Kind = "CreateOrder", ItemId = id } }
-                .Concat(products.Select(p => new EditCommand { Kind = "AddProduct", OrderId = id, ItemId = Guid.NewGuid(), ProductId = p, Amount = 1 })).ToList());
-            Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
-            return id;
-        }
-
-        private static TResponse Kiosk<TRequest, TResponse>(string operation, TRequest request)
-        {
-            using (var sender = new BrirariaSender())
-                return sender.CallExternalOperation<TRequest, TResponse>("SyveTor", request, operation);
-        }
+        private Guid NewOrder(params Guid[] products) => _session.NewOrder(products);
+        private TResponse Kiosk<TRequest, TResponse>(string operation, TRequest request) => _session.Call<TRequest, TResponse>(operation, request);
 
         private LoyaltyIdentifyGuestResponse Identify(Guid order, string qr)
             => Kiosk<LoyaltyIdentifyGuestRequest, LoyaltyIdentifyGuestResponse>("loyaltyIdentify", new LoyaltyIdentifyGuestRequest(qr, IdentifierType.ID, order));
@@ -140,10 +105,10 @@ namespace ObriRel.SyveTor.Tests
             Start();
             var order = NewOrder(Burger, Cola);
             Identify(order, "SYVE-BORIS");
-            _server.Dispose();
+            _session.ServiceDown();
             PayAndClose(order);
             Thread.Sleep(6000); // the plugin waits 5 s before it sends; the service is down
-            _server = new RemoteServiceHost(_cloud, _port);
+            _session.ServiceUp();
             Eventually(() => _cloud.Orders[order.ToString()].Reward >= 0, 45);
             Assert.Equal(23, _cloud.Customers["SYVE-BORIS"].Balance); // 5% of 470.50
         }

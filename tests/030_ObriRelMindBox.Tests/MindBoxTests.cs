@@ -1,15 +1,14 @@
 using System;
-using System.IO;
 using System.Linq;
-using FrontHost;
 using Get.Component.ExternalOperations.Exeptions;
 using Get.Component.KioskExternalOperations.Enums;
-using Get.Component.KioskExternalOperations.Handlers;
 using Get.Component.KioskExternalOperations.Models.Loyalty.Requests;
 using Get.Component.KioskExternalOperations.Models.Loyalty.Responses;
+using Plugins.Tests;
 using RemoteServices;
 using Resto.Front.Api.Host;
 using Xunit;
+using static Plugins.Tests.PluginTestSession;
 
 namespace ObriRel.MindBox.Tests
 {
@@ -17,75 +16,44 @@ namespace ObriRel.MindBox.Tests
     /// The plugin as FrontHost starts it, against the MindBox replacement, loaded once for the class
     /// (Mono crashes when System.Reactive subscribes in a second plugin domain of one process).
     /// </summary>
-    public sealed class MindBoxHost : IDisposable
+    public sealed class MindBoxHost : PluginTestSession
     {
-        public readonly MindBoxService Api = new MindBoxService();
-        public readonly HostState State = HostState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostData.json"));
-        public readonly BrirariaSender Kiosk;
-        private readonly RemoteServiceHost _server;
-        private readonly PluginHost _host;
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "mb-" + Guid.NewGuid().ToString("N"));
+        public readonly MindBoxService Api;
 
-        public MindBoxHost()
+        public MindBoxHost() : this(new MindBoxService()) { }
+        private MindBoxHost(MindBoxService api) : base("MindBox", api)
         {
-            _server = new RemoteServiceHost(Api);
-            State.Output = TextWriter.Null;
-            _host = new PluginHost(State, _dir);
-            var plugin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObriRel.MindBox.dll");
-            var config = Path.Combine(_dir, "plugin.config");
-            Directory.CreateDirectory(_dir);
-            File.WriteAllText(config, File.ReadAllText(plugin + ".config").Replace("http://127.0.0.1:9030/", _server.BaseUrl));
-            _host.Load(plugin, config);
-            // The kiosk plugin's side: this domain, attached to the same host.
-            new PluginDomain().Attach(State, "kiosk", Path.Combine(_dir, "kiosk"), Path.Combine(_dir, "kiosk-config"));
-            Kiosk = new BrirariaSender();
-        }
-
-        public void Dispose()
-        {
-            Kiosk.Dispose();
-            _host.Dispose();
-            _server.Dispose();
-            Directory.Delete(_dir, true);
+            Api = api;
+            StartPlugin("ObriRel.MindBox", settings => settings.Replace("http://127.0.0.1:9030/", BaseUrl));
         }
     }
 
     /// <summary>The test plays the kiosk plugin, calling the plugin's operations through the host with 010's sender.</summary>
     public sealed class MindBoxTests : IClassFixture<MindBoxHost>
     {
-        private const string Service = "MindBox", Ivan = "79990000001", Key = "MindBox";
-        private static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201");
-        private static readonly Guid Cola = Guid.Parse("5e2d0000-0000-4000-8000-000000000203");
-        private static readonly Guid Cash = Guid.Parse("5e2d0000-0000-4000-8000-000000000601");
+        private const string Ivan = "79990000001", Key = "MindBox";
         private static readonly Guid Kiosk = Guid.Parse("5e2d0000-0000-4000-8000-000000000606");
         private static readonly Guid Bonus = Guid.Parse("5e2d0000-0000-4000-8000-0000000006e1");
 
         private readonly MindBoxService _api;
         private readonly HostState _state;
-        private readonly BrirariaSender _kiosk;
+        private readonly PluginTestSession _session;
         private readonly Guid _user;
         private readonly Guid _orderId;
 
         public MindBoxTests(MindBoxHost host)
         {
-            (_api, _state, _kiosk) = (host.Api, host.State, host.Kiosk);
+            (_api, _state, _session, _user) = (host.Api, host.State, host, host.User);
             _api.Customers[Ivan].Balance = 500;
             _api.Orders.Clear();
             _api.Received.Clear();
-            _user = _state.Data.Users[0].Id;
             _orderId = NewOrder(2);
             Assert.True(Call<InitializeExternalPluginRequest, InitializeExternalPluginResponse>("initializeExternalPlugin",
                 new InitializeExternalPluginRequest(new Version(1, 0, 0, 0), new Version(1, 2, 0, 0), "Kiosk", Kiosk)).Compatible);
         }
 
-        private void Submit(params EditCommand[] commands)
-        {
-            _state.Submit(_user, commands.ToList());
-            Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
-        }
-
-        private TResponse Call<TRequest, TResponse>(string operation, TRequest request)
-            => _kiosk.CallExternalOperation<TRequest, TResponse>(Service, request, operation);
+        private void Submit(params EditCommand[] commands) => _session.Submit(commands);
+        private TResponse Call<TRequest, TResponse>(string operation, TRequest request) => _session.Call<TRequest, TResponse>(operation, request);
 
         private short? Refused(Action call) => Assert.Throws<ExternalOperationException>(call).Code;
         private Order Order => _state.TryGetOrder(_orderId);
@@ -152,13 +120,7 @@ namespace ObriRel.MindBox.Tests
         private LoyaltyApplyDiscountsAndGiftedProductsResponse Call<T>() where T : LoyaltyApplyDiscountsAndGiftedProductsResponse
             => Call<LoyaltyApplyDiscountsAndGiftedProductsRequest, LoyaltyApplyDiscountsAndGiftedProductsResponse>("applyDiscountsAndGiftedProducts", new LoyaltyApplyDiscountsAndGiftedProductsRequest(_orderId, false));
 
-        private Guid NewOrder(int burgers = 1)
-        {
-            var id = Guid.NewGuid();
-            Submit(new EditCommand { Kind = "CreateOrder", ItemId = id },
-                new EditCommand { Kind = "AddProduct", OrderId = id, ItemId = Guid.NewGuid(), ProductId = Burger, Amount = burgers });
-            return id;
-        }
+        private Guid NewOrder(int burgers = 1) => _session.NewOrder(Burger, burgers);
 
         [Fact]
         public void PromoCodeGivesTheDiscount_ReappliedWhenTheOrderChanges()

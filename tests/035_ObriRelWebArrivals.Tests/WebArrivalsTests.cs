@@ -121,6 +121,7 @@ namespace ObriRel.WebArrivals.Tests
         public void KioskPrintOut_GetsTheStatusQr_AndOnlyOtherOrdersGetItOnTheCheque()
         {
             Start();
+            Assert.True(SpinWait.SpinUntil(() => _state.GetExternalOperations().Any(o => o.operationName == "additionalPrintInformation"), 30000)); // registered by the background start
             var kiosk = NewOrder();
             var other = NewOrder();
             var request = new ExternalOperationRequest<Guid>(kiosk).ConvertToByteArray();

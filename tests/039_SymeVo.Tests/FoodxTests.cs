@@ -5,6 +5,7 @@ using RemoteServices;
 using Resto.Front.Api.Host;
 using SymeVo.Sydafen.Tests;
 using Xunit;
+using static SymeVo.Sydafen.Tests.PluginRun;
 
 namespace SymeVo.Taldero.Tests
 {
@@ -15,31 +16,21 @@ namespace SymeVo.Taldero.Tests
     public sealed class FoodxTests : IDisposable
     {
         private const string Button = "Food-x", Key = "Food-x card_number", Pull = "Food-x Plugin: Получить обновления по заказам";
-        private static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201"), Cola = Guid.Parse("5e2d0000-0000-4000-8000-000000000203"),
-            Cash = Guid.Parse("5e2d0000-0000-4000-8000-000000000601"), Bonus = Guid.Parse("5e2d0000-0000-4000-8000-000000000632");
+        private static readonly Guid Bonus = Guid.Parse("5e2d0000-0000-4000-8000-000000000632");
 
-        private readonly PluginRun _run = new PluginRun("SymeVo.Taldero.dll", "Food-x Payment API", Bonus);
+        private readonly PluginRun _run = new PluginRun("SymeVo.Taldero.dll", "Food-x Payment API", Bonus, Button);
         private SydafenService Service => _run.Service;
         private HostState State => _run.State;
-        private Order Order(Guid id) => State.TryGetOrder(id);
-        private JObject Stored(Guid id) => Service.Orders[SydafenService.Token].FirstOrDefault(o => (string)o["id"] == id.ToString());
 
         public void Dispose() => _run.Dispose();
-
-        private Guid CheckedIn(string answer, decimal burgers = 1)
-        {
-            var order = _run.NewOrder(Burger, burgers);
-            _run.Press(Button, "0", answer);
-            return order;
-        }
 
         [Fact]
         public void CheckIn_AttachesTheHolderAndTheCard()
         {
             _run.Start();
-            var order = CheckedIn("phone:+79990000001");
-            Assert.Equal("Ivan Petrov", Order(order).ClientList.Single().Name);
-            Assert.Equal("1001", (string)JObject.Parse(Order(order).TryGetExternalData(Key))["CardNumber"]);
+            var order = _run.CheckedIn("phone:+79990000001");
+            Assert.Equal("Ivan Petrov", _run.Order(order).ClientList.Single().Name);
+            Assert.Equal("1001", (string)JObject.Parse(_run.Order(order).TryGetExternalData(Key))["CardNumber"]);
         }
 
         [Fact]
@@ -55,11 +46,11 @@ namespace SymeVo.Taldero.Tests
         public void PreBill_GivesTheCardsDiscount_AndThePaymentScreenWaitsForIt()
         {
             _run.Start();
-            var order = CheckedIn("barcode:2002", 2);
+            var order = _run.CheckedIn("barcode:2002", 2);
             Assert.ThrowsAny<Exception>(() => State.ShowPaymentScreen(order));
             State.BillOrder(_run.User, order);
             _run.Idle();
-            Assert.Equal(630m, Order(order).ResultSum);
+            Assert.Equal(630m, _run.Order(order).ResultSum);
             State.ShowPaymentScreen(order);
         }
 
@@ -67,11 +58,11 @@ namespace SymeVo.Taldero.Tests
         public void BonusPayment_IsCapped_AndReportedAtClose()
         {
             _run.Start();
-            var order = CheckedIn("barcode:1001", 2);
+            var order = _run.CheckedIn("barcode:1001", 2);
             State.BillOrder(_run.User, order);
             State.AddPayment(_run.User, order, Bonus, 1000);
             _run.Idle();
-            Assert.Equal(350m, Order(order).PaymentList.Single().Sum);
+            Assert.Equal(350m, _run.Order(order).PaymentList.Single().Sum);
             State.AddPayment(_run.User, order, Cash, 350);
             State.PayOrder(_run.User, order, false);
             PluginRun.Until(() => Service.ByNumber("1001").Payments.Count == 1);
@@ -82,14 +73,14 @@ namespace SymeVo.Taldero.Tests
         public void OrderState_IsPushed_AndAnAnonymousClosedOrderIsSent()
         {
             _run.Start();
-            var order = CheckedIn("barcode:1001", 2);
+            var order = _run.CheckedIn("barcode:1001", 2);
             System.Threading.Thread.Sleep(5100); // one push per order in 5 s
             _run.Submit(new EditCommand { Kind = "AddProduct", OrderId = order, ItemId = Guid.NewGuid(), ProductId = Cola, Amount = 1 });
-            PluginRun.Until(() => (decimal?)Stored(order)?["resultSum"] == 820.5m);
+            PluginRun.Until(() => (decimal?)_run.Stored(order)?["resultSum"] == 820.5m);
             var plain = _run.NewOrder(Burger);
             State.AddPayment(_run.User, plain, Cash, 350);
             State.PayOrder(_run.User, plain, false);
-            PluginRun.Until(() => (string)Stored(plain)?["status"] == "FINISHED");
+            PluginRun.Until(() => (string)_run.Stored(plain)?["status"] == "FINISHED");
         }
 
         [Fact]
@@ -105,26 +96,22 @@ namespace SymeVo.Taldero.Tests
             _run.Press(Pull);
             PluginRun.Until(() => Guid.TryParse((string)web["id"], out _));
             var order = Guid.Parse((string)web["id"]);
-            Assert.Equal(700m, Order(order).ResultSum);
+            Assert.Equal(700m, _run.Order(order).ResultSum);
             State.PrintOrder(_run.User, order);
             PluginRun.Until(() => (string)web["status"] == "ACCEPTED");
             Service.QueueChange(new JObject { ["idServer"] = web["idServer"], ["status"] = "CANCELED" });
             _run.Press(Pull);
-            PluginRun.Until(() => Order(order).GuestList.Any(g => g.Name.Contains("ОТМЕНЕН")));
+            PluginRun.Until(() => _run.Order(order).GuestList.Any(g => g.Name.Contains("ОТМЕНЕН")));
         }
 
         [Fact]
         public void OnlineDelivery_IsMadeOnTheDefaultStreetWithTheGuestsAddress()
         {
             _run.Start();
-            var web = Service.AddNewOrder(JObject.FromObject(new
-            {
-                customer = new { id = 11, name = "Ivan", phone = "79990000001" }, address = new { address = "ул. Тверская, 7", house = "7", flat = "12" },
-                items = new[] { new { productId = Burger.ToString(), amount = 2, price = 350 } }, paymentType = "AFTER_PAY", payStatus = "NOT_PAID", status = "CREATED", resultSum = 700
-            }));
+            var web = _run.WebDelivery();
             _run.Press(Pull);
             PluginRun.Until(() => Guid.TryParse((string)web["id"], out _));
-            var order = Assert.IsAssignableFrom<Resto.Front.Api.Data.Orders.IDeliveryOrder>(Order(Guid.Parse((string)web["id"])));
+            var order = Assert.IsAssignableFrom<Resto.Front.Api.Data.Orders.IDeliveryOrder>(_run.Order(Guid.Parse((string)web["id"])));
             Assert.Equal("----------", order.Address.Street.Name);
             Assert.Equal("ул. Тверская, 7", order.Address.AdditionalInfo);
         }

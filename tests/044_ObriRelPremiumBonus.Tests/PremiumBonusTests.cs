@@ -1,15 +1,14 @@
 using System;
-using System.IO;
 using System.Linq;
-using FrontHost;
 using Get.Component.ExternalOperations.Exeptions;
 using Get.Component.KioskExternalOperations.Enums;
-using Get.Component.KioskExternalOperations.Handlers;
 using Get.Component.KioskExternalOperations.Models.Loyalty.Requests;
 using Get.Component.KioskExternalOperations.Models.Loyalty.Responses;
+using Plugins.Tests;
 using RemoteServices;
 using Resto.Front.Api.Host;
 using Xunit;
+using static Plugins.Tests.PluginTestSession;
 
 namespace ObriRel.PremiumBonus.Tests
 {
@@ -20,53 +19,26 @@ namespace ObriRel.PremiumBonus.Tests
     public sealed class PremiumBonusTests : IDisposable
     {
         private const string Service = "PremiumBonus", Ivan = "79990000001";
-        private static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201");
-        private static readonly Guid Cash = Guid.Parse("5e2d0000-0000-4000-8000-000000000601");
         private static readonly Guid Bonus = Guid.Parse("5e2d0000-0000-4000-8000-000000000603");
 
         private readonly PremiumBonusService _api = new PremiumBonusService();
-        private readonly RemoteServiceHost _server;
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "pb-" + Guid.NewGuid().ToString("N"));
-        private readonly HostState _state = HostState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostData.json"));
-        private readonly PluginHost _host;
-        private readonly BrirariaSender _kiosk;
+        private readonly PluginTestSession _session;
+        private readonly HostState _state;
         private readonly Guid _user;
-        private readonly Guid _orderId = Guid.NewGuid();
+        private readonly Guid _orderId;
 
         public PremiumBonusTests()
         {
-            _server = new RemoteServiceHost(_api);
-            _state.Output = TextWriter.Null;
-            _user = _state.Data.Users[0].Id;
-            _host = new PluginHost(_state, _dir);
-            var plugin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObriRel.PremiumBonus.dll");
-            var config = Path.Combine(_dir, "plugin.config");
-            Directory.CreateDirectory(_dir);
-            File.WriteAllText(config, File.ReadAllText(plugin + ".config").Replace("http://127.0.0.1:9044/", _server.BaseUrl));
-            _host.Load(plugin, config);
-            // The kiosk plugin's side: this domain, attached to the same host.
-            new PluginDomain().Attach(_state, "kiosk", Path.Combine(_dir, "kiosk"), Path.Combine(_dir, "kiosk-config"));
-            _kiosk = new BrirariaSender();
-            Submit(new EditCommand { Kind = "CreateOrder", ItemId = _orderId },
-                new EditCommand { Kind = "AddProduct", OrderId = _orderId, ItemId = Guid.NewGuid(), ProductId = Burger, Amount = 2 });
+            _session = new PluginTestSession(Service, _api);
+            (_state, _user) = (_session.State, _session.User);
+            _session.StartPlugin("ObriRel.PremiumBonus", settings => settings.Replace("http://127.0.0.1:9044/", _session.BaseUrl));
+            _orderId = _session.NewOrder(Burger, 2);
         }
 
-        public void Dispose()
-        {
-            _kiosk.Dispose();
-            _host.Dispose();
-            _server.Dispose();
-            Directory.Delete(_dir, true);
-        }
+        public void Dispose() => _session.Dispose();
 
-        private void Submit(params EditCommand[] commands)
-        {
-            _state.Submit(_user, commands.ToList());
-            Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
-        }
-
-        private TResponse Call<TRequest, TResponse>(string operation, TRequest request)
-            => _kiosk.CallExternalOperation<TRequest, TResponse>(Service, request, operation);
+        private void Submit(params EditCommand[] commands) => _session.Submit(commands);
+        private TResponse Call<TRequest, TResponse>(string operation, TRequest request) => _session.Call<TRequest, TResponse>(operation, request);
 
         private short? Refused(Action call) => Assert.Throws<ExternalOperationException>(call).Code;
 

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Get.KioskData.Menu;
 using ObriRel.Front.Kiosk.Interfaces;
+using ObriRel.Front.Kiosk.Services.ExternalDataOperationService;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Assortment;
 
@@ -11,7 +12,7 @@ namespace ObriRel.Front.Kiosk.Services
     /// <summary>
     /// Tells scanned values apart and finds their products: a DataMatrix mark ("01" + GTIN-14 + "21" +
     /// serial), a GTIN-14, or an EAN-13 weight/piece barcode (prefix of the settings, product number in
-    /// digits 3–7, amount in 8–12); products are looked up on the till and in the hub menus.
+    /// digits 3–7, amount in 8–12); products are looked up on the till, in the marking data and in the hub menus.
     /// </summary>
     public class BarcodeValidationService : IBarcodeValidationService
     {
@@ -61,7 +62,10 @@ namespace ObriRel.Front.Kiosk.Services
             if (map.TryGetValue(gtin, out var product) || (ean13 != null && map.TryGetValue(ean13, out product)))
                 return product;
 
-            return TryGetActiveProductByBarcode(gtin) ?? (ean13 != null ? TryGetActiveProductByBarcode(ean13) : null);
+            return TryGetActiveProductByBarcode(gtin) ?? (ean13 != null ? TryGetActiveProductByBarcode(ean13) : null)
+                ?? (ExternalDataMarkingOperationsService.TryGetProductIdByGtin(gtin) is Guid id
+                    ? PluginContext.Operations.GetActiveProducts().FirstOrDefault(p => p.Id == id)
+                    : null);
         }
 
         public IProduct? TryGetActiveProductByBarcode(string barcode)

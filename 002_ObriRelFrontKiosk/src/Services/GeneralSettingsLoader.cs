@@ -27,7 +27,7 @@ namespace ObriRel.Front.Kiosk.Services
             var method = "GET";
             try
             {
-                var response = (HttpWebResponse)ApiRequest(new Uri(requestUrl), method).GetResponse();
+                using var response = (HttpWebResponse)ApiRequest(new Uri(requestUrl), method).GetResponse();
 
                 if (response.StatusCode == HttpStatusCode.OK)
                 {

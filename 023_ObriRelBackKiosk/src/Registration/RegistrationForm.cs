@@ -18,12 +18,14 @@ namespace ObriRel.Back.Kiosk.Registration
     /// </summary>
     public class RegistrationForm : Form
     {
-        private readonly object _owner; // the SKRegistrationControl (kept untyped: WPF types don't load under Mono)
+        private readonly object _owner;
         private readonly TextBox _companyId = new TextBox { Left = 130, Top = 12, Width = 280 };
         private readonly TextBox _companyName = new TextBox { Left = 130, Top = 44, Width = 280 };
         private readonly Button _save = new Button { Left = 130, Top = 80, Width = 120, Text = "OK" };
 
-        public RegistrationForm(SKRegistrationControl owner)
+        /// <param name="owner">the SKRegistrationControl that opens the form, or null; untyped, since a WPF type in
+        /// the signature keeps the form from loading where WPF is missing (Mono).</param>
+        public RegistrationForm(object owner)
         {
             _owner = owner;
             Text = Properties.Resources.Registration;

@@ -44,7 +44,7 @@ namespace Resto.Front.Api.Host
         private static ChequeTask TaskOf(Order order, bool isRefund) => new ChequeTask
         {
             OrderId = order.Id, IsRefund = isRefund,
-            Sales = order.ItemList.Where(i => !i.Deleted).Select(i => new ChequeSale { Name = i.Product.Name, Code = i.ProductInfo.Number, Price = i.Price, Amount = i.Amount, Sum = i.ResultSum, ProductId = i.Product.Id }).ToList()
+            Sales = order.ItemList.Where(i => !i.Deleted).Select(i => new ChequeSale { Name = i.Product.Name, Code = i.ProductInfo.Number, Price = i.Price, Amount = i.Amount, Sum = i.ResultSum, ProductId = i.Product.Id, CommodityMark = i.MarkingCode }).ToList()
         };
 
         private IChequeTaskProcessor[] ChequeTaskProcessors()

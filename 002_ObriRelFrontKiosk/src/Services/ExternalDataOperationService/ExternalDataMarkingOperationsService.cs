@@ -86,6 +86,29 @@ namespace ObriRel.Front.Kiosk.Services.ExternalDataOperationService
         }
 
         /// <summary>
+        /// The product the marking data gives this GTIN (the menu tells the kiosk that GTIN), null without one.
+        /// </summary>
+        public static Guid? TryGetProductIdByGtin(string gtin)
+        {
+            var data = FenvoDexPlugin.ExternalDataMarkingOperationsService?.MarkedProducts?.FirstOrDefault(p => p.FicscalTags?.Gtin.Value == gtin);
+            return Guid.TryParse(data?.ProductId, out var id) ? id : (Guid?)null;
+        }
+
+        /// <summary>
+        /// The mark check of the marking plugin: a DataMatrix mark ("01" + GTIN-14 + "21" + serial, group
+        /// separators aside) may be sold as the product only when the marking data names that GTIN for it.
+        /// </summary>
+        public static bool CheckMark(Guid productId, string commodityMark)
+        {
+            var gtin = FindMarkedProduct(productId)?.FicscalTags?.Gtin.Value;
+            var mark = commodityMark?.Replace("\u001d", string.Empty) ?? string.Empty;
+            var valid = !string.IsNullOrEmpty(gtin) && Regex.IsMatch(mark, @"^01\d{14}21") && mark.Substring(2, 14) == gtin;
+            if (!valid)
+                PluginContext.Log.Warn($"Mark {commodityMark} of product {productId} does not match the marking data (GTIN {gtin ?? "none"})");
+            return valid;
+        }
+
+        /// <summary>
         /// A draft drink from the till's alcohol plugin is priced per volume: the coefficient is the
         /// size's volume.
         /// </summary>

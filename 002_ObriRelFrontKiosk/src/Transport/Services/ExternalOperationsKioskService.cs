@@ -19,9 +19,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services
     /// </summary>
     public class ExternalOperationsKioskService : BrirariaSender
     {
-        private const string CheckMark = "checkMark";
-        private const string OnlineCheck = "onlineCheck";
-
         public ExternalOperationsKioskService(string loyaltyProvider)
         {
             // The configured provider name is what the kiosk is told (AuthResponse) and what loyalty calls use.
@@ -41,7 +38,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services
         public bool HasHoldAuth => ProviderHasOperationByName(ExternalOperationNames.HoldAuth);
         public bool HasCancelPayment => ProviderHasOperationByName(ExternalOperationNames.CancelPayment);
         public bool HasInitializeExternalPlugin => ProviderHasOperationByName(ExternalOperationNames.InitializeExternalPlugin);
-        public bool HasOnlineCheck => ProviderHasOperationByName(OnlineCheck);
 
         public bool TryGetAvailableLoyaltyProvidersByOperation(string operation, out List<string> providers)
             => ExternalServices.TryGetValue(operation, out providers) && providers.Count > 0;
@@ -99,18 +95,11 @@ namespace ObriRel.Front.Kiosk.Transport.Services
         }
 
         /// <summary>
-        /// Asks the plugin that offers the mark check whether the mark may be sold; without such a plugin
-        /// the mark is not confirmed.
+        /// Whether the mark may be sold, as the marking plugin says: no plugin offers a mark check operation,
+        /// the marking plugin (028) sends its marking data to kioskPlugin/getExternalData, and the mark is
+        /// checked against that data; without data for the product the mark is not confirmed.
         /// </summary>
         public bool CheckMarkExternal(Guid productId, string commodityMark)
-        {
-            if (!TryGetAvailableLoyaltyProvidersByOperation(CheckMark, out var providers))
-            {
-                PluginContext.Log.Warn($"No plugin offers {CheckMark}; mark of product {productId} is not confirmed");
-                return false;
-            }
-
-            return CallExternalOperation<object, bool>(providers[0], new { productId, commodityMark }, CheckMark);
-        }
+            => Kiosk.Services.ExternalDataOperationService.ExternalDataMarkingOperationsService.CheckMark(productId, commodityMark);
     }
 }

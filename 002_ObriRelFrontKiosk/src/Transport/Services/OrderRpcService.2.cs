@@ -209,10 +209,10 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                     if (iikoItem == null)
                         return RecreateCombo(session, combo, package, order);
 
-                    // The order item is converted to basket form so it can be compared with the
-                    // kiosk dish field by field. usedId and usedGroupId are passed on, so the
-                    // caller shares them across calls.
-                    var kioskDish = GenerateDishProduct(basketContent, iikoItem, usedId, usedGroupId, ProductsType.Dish, readonlyDishBehaviorFlagsById.TryGetValue(iikoItem.Id, out var flags) ? flags : new List<DishBehaviorFlag>(), 1);
+                    // The order item is converted to basket form only to be compared with the
+                    // kiosk dish field by field; it claims no ids, so the answer still lists the
+                    // item under its combo.
+                    var kioskDish = GenerateDishProduct(basketContent, iikoItem, usedId, usedGroupId, ProductsType.Dish, readonlyDishBehaviorFlagsById.TryGetValue(iikoItem.Id, out var flags) ? flags : new List<DishBehaviorFlag>(), 1, onlyGenerate: true);
                     CheckOrderDishSizeAndModifiers(session, iikoItem, kioskDish, group.Dish, order);
                 }
 

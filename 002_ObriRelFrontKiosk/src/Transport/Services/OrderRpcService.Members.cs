@@ -61,18 +61,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                 PluginContext.Operations.SetOrderType(type, order, PluginContext.Operations.GetCredentials());
         }
 
-        /// <summary>Adds the package's dishes and joins them into a combo at the hub menu's combo price.</summary>
-        private CreatedOrderItemInfo CreateOrderItemPackage(NewOrderRequestPackage package, IEditSession session, IOrderStub order, IOrderGuestItemStub guest)
-        {
-            var itemsByGroups = new Dictionary<Guid, IOrderCookingItemStub>();
-            foreach (var group in package.Groups)
-                itemsByGroups[group.Id] = (IOrderCookingItemStub)CreateOrderItem(group.Dish, session, order, guest).NewEntityStub;
-            var combo = MenuLoader.LanviLorMenu?.Products?.FirstOrDefault(p => p.Id == package.Id);
-            var stub = session.AddOrderCombo(package.Id, combo?.Name ?? package.Id.ToString(), package.Amount, combo?.ComboStructure?.Price ?? 0m,
-                Guid.Empty, Guid.Empty, itemsByGroups, order, guest);
-            return new CreatedOrderItemInfo(stub, package.KioskItemId);
-        }
-
         /// <summary>Adds the loyalty gifts not yet in the order, at no charge, and records their item ids.</summary>
         private void HandleGiftedProductsFromLoyaltyResponse(Guid orderId, List<GiftItem> gifts, bool basketLocked)
         {

@@ -31,7 +31,7 @@ using Resto.Front.Api.Extensions;
 namespace ObriRel.Front.Kiosk.Transport.Services
 {
     /// <summary>
-    /// Members of OrderRpcService moved here from the older OrderService parts (OrderService.3/.4/.6/.8/.9/.11/.12.cs),
+    /// Members of OrderRpcService moved here from the older OrderService parts (OrderService.2/.3/.4/.6/.8/.9/.10/.11/.12.cs),
     /// mended to the basket model of this generation.
     /// </summary>
     public partial class OrderRpcService
@@ -1308,6 +1308,160 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             }
 
             return true;
+        }
+
+        // ---- moved from OrderService.10.cs ----
+        /// <summary>
+        /// Creates a package item
+        /// </summary>
+        /// <remarks>The basket's package carries the id of the menu's package; its metadata and combo type are the menu package's.</remarks>
+        private CreatedOrderItemInfo CreateOrderItemPackage(NewOrderRequestPackage package,
+            IEditSession session,
+            IOrderStub order,
+            IOrderGuestItemStub orderGuestItem)
+        {
+            // find package from menu data
+            var packageItem = MenuLoader.LanviLorMenu.Products.First(p => p.Id == package.Id);
+            var menuPackage = MenuLoader.CachedMenu?.DishPackages?.FirstOrDefault(p => p.Id == package.Id);
+
+            if (package.Groups.Count == 0)
+            {
+                throw new JsonRpcException(
+                    -32602, // Invalid params.
+                    "Empty package",
+                    $"No groups were provided for package {package.Id}.");
+            }
+
+            if (menuPackage?.Meta == null)
+            {
+                throw new JsonRpcException(
+                    -32602, // Invalid params.
+                    "Empty metadata",
+                    $"No metadata was provided for package {package.Id}.");
+            }
+
+            var firstItemAmount = package.Groups.First().Dish.Amount;
+            if (!package.Groups.ToList().TrueForAll(i => i.Dish.Amount.Equals(firstItemAmount)))
+            {
+                throw new JsonRpcException(
+                    -32602, // Invalid params.
+                    "Different packaged items amount",
+                    $"Different amount were procided for package {package.Id} groups.");
+            }
+
+            PluginContext.Log.Info($"Adding package: {packageItem.Name} of amount {firstItemAmount}.");
+
+            // iiko's comboItems value
+            Dictionary<Guid, IOrderCookingItemStub> comboItems = new();
+
+            // comboItems must contain trigger single item, so add it
+            CreateComboPackageWithTriggerItem(package, menuPackage, session, order, orderGuestItem, comboItems);
+
+            // adding product group items
+            foreach (var groupItem in package.Groups)
+            {
+                var groupItemDish = PluginContext.Operations.TryGetProductById(groupItem.Dish.ProductId)!;
+                PluginContext.Log.Info($"- Adding package group item: {groupItemDish.Name}({groupItem.Dish.ProductId}) of amount {groupItem.Dish.Amount}.");
+
+                var groupSize = groupItem.Dish.Size.HasValue
+                    ? PluginContext.Operations.TryGetProductSizeById(groupItem.Dish.Size.Value)
+                    : null;
+
+                // adding order cooking item (dish/compound)
+                if (groupItemDish.Template == null)
+                {
+                    // product
+                    var productItem = session.AddOrderProductItem(package.Amount, groupItemDish, order, orderGuestItem, groupSize);
+
+                    // then modifiers ...
+                    FillOrderItemModifiers(groupItem.Dish, session, order, productItem, groupItem.Dish.Size);
+
+                    // ..., then add product item to comboItems
+                    comboItems.Add(groupItem.Id, productItem);
+                }
+                else
+                {
+                    // compound
+                    var compoundItem = session.AddOrderCompoundItem(groupItemDish, order, orderGuestItem, groupSize);
+                    var component = session.AddPrimaryComponent(groupItemDish, order, compoundItem);
+                    session.ChangeOrderCookingItemAmount((decimal)package.Amount, compoundItem, order);
+                    PluginContext.Log.Info($"And it is compound: {groupItemDish.Template.Name}");
+
+                    // then modifiers ...
+                    FillOrderItemModifiers(groupItem.Dish, groupItemDish, session, component, order, compoundItem, groupItem.Dish.Size);
+
+                    // ..., then add product item to comboItems
+                    comboItems.Add(groupItem.Id, compoundItem);
+                }
+            }
+
+            var actionId = Guid.NewGuid();
+            if (menuPackage.Meta.ContainsKey("sourceActionId"))
+                Guid.TryParse(menuPackage.Meta["sourceActionId"], out actionId);
+
+            // drop price
+            var priceValue = decimal.One;
+            if (menuPackage.Meta.ContainsKey("price"))
+                decimal.TryParse(menuPackage.Meta["price"], out priceValue);
+
+            var combo = session.AddOrderCombo(package.Id, packageItem.Name, package.Amount, priceValue, actionId, Guid.Parse("fe470000-906b-0025-390a-08d858922996"), comboItems, order, orderGuestItem);
+            return new CreatedOrderItemInfo(combo, package.KioskItemId);
+        }
+
+        /// <summary>
+        /// Creates combo package from package request with its trigger item.
+        /// </summary>
+        /// <remarks>In combo, with trigger item added manually (in menu LanviLor menu trigger item is group item with trigger in its name, but in iiko, for >8.4
+        /// it is full featured item to choose from in package menu. So we must manually add it </remarks>
+        static void CreateComboPackageWithTriggerItem(
+            NewOrderRequestPackage package,
+            DishPackage menuPackage,
+            IEditSession session,
+            IOrderStub order,
+            IOrderGuestItemStub orderGuestItem,
+            Dictionary<Guid, IOrderCookingItemStub> comboItems)
+        {
+            var baseItem = PluginContext.Operations.TryGetProductById(package.Id);
+
+            switch (menuPackage.CreatedComboType)
+            {
+                case CreatedComboType.BizLogic:
+                {
+                    if (menuPackage.Meta.ContainsKey("mainCourseId") &&
+                        Guid.TryParse(menuPackage.Meta["mainCourseId"], out Guid triggerCourseId))
+                    {
+                        var triggerItem = session.AddOrderProductItem(package.Amount, baseItem, order, orderGuestItem);
+                        comboItems.Add(triggerCourseId, triggerItem);
+                    }
+
+                    break;
+                }
+                case CreatedComboType.LanviLorLogic:
+                    break;
+                case CreatedComboType.LanviLorWithTriggersLogic:
+                    // get combo structure from package item
+                    var comboStructureFromPackage = MenuLoader.LanviLorMenu.Products.First(p => p.ComboStructure != null && p.Id == package.Id);
+
+                    // get main course combo group if identifier
+                    var mainComboCourseGroup = comboStructureFromPackage.ComboStructure.Groups
+                        .First(g => g.ComboGroupId.Equals(Guid.Parse(menuPackage.Meta["mainCourseId"])));
+
+                    // Get all combo items
+                    var comboItemsFromMenu = MenuLoader.LanviLorMenu.ComboGroups.FirstOrDefault(x => x.Id == mainComboCourseGroup.ComboGroupId);
+
+                    if ((comboItemsFromMenu.Name.ToLower().Contains("триггер") ||
+                         comboItemsFromMenu.Name.ToLower().Contains("trigger")) &&
+                        menuPackage.Meta.ContainsKey("mainCourseId") &&
+                        Guid.TryParse(menuPackage.Meta["mainCourseId"], out Guid mainCourseId))
+                    {
+                        var orderCookingItemTrigger = session.AddOrderProductItem(package.Amount, baseItem, order, orderGuestItem);
+                        comboItems.Add(mainCourseId, orderCookingItemTrigger);
+                    }
+
+                    break;
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(menuPackage.CreatedComboType));
+            }
         }
 
         // ---- moved from OrderService.2.cs (the finally block of the old SubmitBasket) ----

@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using Resto.Front.Api.Data.Orders;
+using Xunit;
+using static ObriRel.Front.Kiosk.Tests.KioskFixture;
+using static ObriRel.Front.Kiosk.Tests.KioskTests;
+
+namespace ObriRel.Front.Kiosk.Tests
+{
+    /// <summary>
+    /// The kiosk plugin started (a second start) with settings read at its start: the combo Lunch in the hub menu, automatic
+    /// dishes in the general settings (a Cookie for every order, Ketchup for every Burger, Bacon per line of the Burger's
+    /// scale) and GenerateRandomOrderNumber on.
+    /// </summary>
+    public sealed class KioskBasketFixture : KioskFixture
+    {
+        protected override void StartOtherPlugins()
+        {
+            PostMenu(combo: true);
+            PostHierarchy(drinks: true, combos: true);
+            PostGeneralSettings(
+                new { id = 1, type = 1, addingDishId = Id(205), amount = 1, inside = true },
+                new { id = 2, type = 2, dishId = Id(201), addingDishId = Id(213), amount = 1, forEveryDish = true, inside = true },
+                new { id = 3, type = 3, scaleId = Id(301), addingDishId = Id(212), amount = 1, forEveryDish = false, inside = true });
+            var path = Path.Combine(Dir, "config", "ObriRel.Front.Kiosk", "PluginSettings.json");
+            var settings = JObject.Parse(File.ReadAllText(path));
+            settings["GenerateRandomOrderNumber"] = true;
+            File.WriteAllText(path, settings.ToString());
+        }
+    }
+
+    /// <summary>Baskets with a combo, automatic dishes and random order numbers (settings of the fixture's start).</summary>
+    public sealed class KioskBasketTests : IClassFixture<KioskBasketFixture>
+    {
+        private readonly KioskBasketFixture _f;
+        public KioskBasketTests(KioskBasketFixture fixture) => _f = fixture;
+
+        private JToken Submit(string session, object basket) => _f.Kiosk.Result("SubmitBasket", basket, new { inside = true }, "r1", session, false);
+        private IOrder OrderOf(JToken basket) => _f.State.TryGetOrder((Guid)basket["orderInfo"]["id"]);
+        private void End(string session) => _f.Kiosk.Call("finalize", "", session, false);
+
+        /// <summary>
+        /// The menu's combo as the kiosk reads it from the directory: the basket's package becomes the order's combo over its
+        /// group items (name, price and action of the menu); doubled in the next basket, then dropped with its items.
+        /// </summary>
+        [Fact]
+        public void SubmitBasket_APackageOfTheMenu_IsTheOrdersCombo_UntilTheBasketDropsIt()
+        {
+            Assert.Equal(new[] { Id(111), Id(112) }, _f.Kiosk.Result("GetDirectory")["dishPackages"].Single()["groups"].Select(g => (string)g["id"]));
+            var session = Guid.NewGuid().ToString();
+            var lunch = new { id = Id(250), amount = 1, kioskItemId = Guid.NewGuid(), groups = new[] { new { id = Id(111), dish = Dish(201, 1, size: 311) }, new { id = Id(112), dish = Dish(203, 1) } } };
+            var basket = Submit(session, new { dishes = new[] { Dish(204, 1) }, packages = new[] { lunch } });
+
+            var order = OrderOf(basket);
+            var combo = order.Combos.Single();
+            Assert.Equal(("Lunch", 400m, Guid.Parse(Id(601)), 1), (combo.Name, combo.Price, combo.SourceActionId, combo.Amount));
+            Assert.Equal(new[] { (Id(111), Id(201)), (Id(112), Id(203)) },
+                combo.OrderRootItemsByGroups.Select(g => (g.Key.ToString(), ((IOrderProductItem)order.Items.Single(i => i.Id == g.Value)).Product.Id.ToString())).OrderBy(g => g.Item1));
+            var answered = basket["basketContent"]["packages"].Single();
+            Assert.Equal((Id(250), combo.Id.ToString(), lunch.kioskItemId.ToString()), ((string)answered["id"], (string)answered["iikoOrderItemId"], (string)answered["kioskItemId"]));
+            Assert.Equal(new[] { Id(201), Id(203) }, answered["groups"].Select(g => (string)g["dish"]["productId"]).OrderBy(i => i));
+            Assert.Equal(Id(204), (string)basket["basketContent"]["dishes"].Single()["productId"]);
+
+            answered["amount"] = 2;
+            var twice = Submit(session, new { dishes = basket["basketContent"]["dishes"], packages = new[] { answered } });
+            Assert.Equal(2, OrderOf(twice).Combos.Single().Amount);
+            Assert.Equal(new[] { (Id(201), 2m), (Id(203), 2m), (Id(204), 1m), (Id(205), 1m) }, Lines(OrderOf(twice)));
+
+            var dropped = Submit(session, Basket(Dish(204, 1, Item(basket, 204))));
+            Assert.Empty(OrderOf(dropped).Combos);
+            Assert.Equal(new[] { (Id(204), 1m), (Id(205), 1m) }, Lines(OrderOf(dropped)));
+            End(session);
+        }
+
+        /// <summary>The automatic dishes join the order (not the kiosk's answer); those bound to the Burger leave with it, the order's Cookie stays.</summary>
+        [Fact]
+        public void SubmitBasket_AddsTheAutomaticDishesOfTheSettings_ForOrderForDishForScale()
+        {
+            var session = Guid.NewGuid().ToString();
+            var first = Submit(session, Basket(Dish(201, 2, size: 311)));
+            Assert.Equal(new[] { (Id(201), 2m), (Id(205), 1m), (Id(212), 1m), (Id(213), 2m) }, Lines(OrderOf(first)));
+            Assert.Equal(Id(201), (string)first["basketContent"]["dishes"].Single()["productId"]);
+            var second = Submit(session, Basket(Dish(204, 1)));
+            Assert.Equal(new[] { (Id(204), 1m), (Id(205), 1m) }, Lines(OrderOf(second)));
+            End(session);
+        }
+
+        /// <summary>The kiosk gets a letter-and-number order number, finalize returns it, and the paid order carries it as its external number.</summary>
+        [Fact]
+        public void RandomOrderNumber_IsTheKiosksNumber_AndTheOrdersExternalNumber()
+        {
+            var session = Guid.NewGuid().ToString();
+            var basket = Submit(session, Basket(Dish(204, 1)));
+            var number = (string)basket["orderInfo"]["number"];
+            Assert.Matches("^[A-NP-Y][1-9][0-9]?$", number);
+            _f.Kiosk.Result("addPayment", new { key = "card", amount = 8000, transactionData = new { CardScheme = "VISA", PrimaryAccountNumber = "4111" } }, session);
+            Assert.Equal(number, (string)_f.Kiosk.Result("finalize", "L9", session, true)["orderNumber"]);
+            Assert.True(SpinWait.SpinUntil(() => OrderOf(basket).Status == OrderStatus.Closed, 20000));
+            Assert.StartsWith(number + " | ", OrderOf(basket).ExternalNumber);
+        }
+    }
+}

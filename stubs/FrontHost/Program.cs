@@ -103,6 +103,8 @@ namespace FrontHost
             private Order Current => State.CurrentOrderId is Guid id ? State.TryGetOrder(id) : throw new InvalidOperationException("no order is open: order new | order open <number>");
 
             private void Submit(params EditCommand[] commands) => State.Submit(Cashier, commands.ToList());
+            private Guid OrderId(string number) => State.GetOrders().First(o => o.Number == int.Parse(number)).Id;
+            private Product ProductOf(string number) => State.Data.Products.FirstOrDefault(p => p.Number == number) ?? throw new ArgumentException($"no product {number}");
 
             private OrderProductItem Line(string number)
             {
@@ -130,21 +132,20 @@ namespace FrontHost
                         Console.WriteLine($"order {State.TryGetOrder(id).Number} opened: {id}");
                         break;
                     case "order open":
-                        State.ShowOrder(State.GetOrders().First(o => o.Number == int.Parse(w[2])).Id);
+                        State.ShowOrder(OrderId(w[2]));
                         break;
                     case "order close-screen": State.ShowOrder(null); break;
                     case "order scan": Console.WriteLine(State.ScanBarcode(w[2]) ? "barcode handled" : "no plugin handled the barcode"); break;
                     case "login": State.LogIn(w[1]); break;
                     case "stoplist":
-                        var stopped = State.Data.Products.FirstOrDefault(p => p.Number == w[1]) ?? throw new ArgumentException($"no product {w[1]}");
-                        State.SetRemainingAmount(stopped.Id, w[2] == "none" ? (decimal?)null : decimal.Parse(w[2]));
+                        State.SetRemainingAmount(ProductOf(w[1]).Id, w[2] == "none" ? (decimal?)null : decimal.Parse(w[2]));
                         break;
                     case "order card": Console.WriteLine(State.SwipeCard(line.Substring(11)) ? "card handled" : "no plugin handled the card"); break;
                     case "order type": Submit(new EditCommand { Kind = "SetOrderType", OrderId = Current.Id, RefId = State.Data.OrderTypes.First(t => t.Name == line.Substring(11)).Id }); break;
                     case "order origin": Submit(new EditCommand { Kind = "OriginName", OrderId = Current.Id, Name = w[2] }); break;
                     case "order guest": Submit(new EditCommand { Kind = "RemoveClient", OrderId = Current.Id, RefId = Current.ClientList.First().Id }); break;
                     case "order add":
-                        var product = State.Data.Products.FirstOrDefault(p => p.Number == w[2]) ?? throw new ArgumentException($"no product {w[2]}");
+                        var product = ProductOf(w[2]); // before Current: an unknown product is told first, as before
                         Submit(new EditCommand { Kind = "AddProduct", OrderId = Current.Id, ItemId = Guid.NewGuid(), ProductId = product.Id, Amount = w.Length > 3 ? decimal.Parse(w[3]) : 1, Course = OrderItemCourse.Unspecified });
                         break;
                     case "order amount": Submit(new EditCommand { Kind = "Amount", OrderId = Current.Id, ItemId = Line(w[2]).Id, Amount = decimal.Parse(w[3]) }); break;
@@ -157,12 +158,12 @@ namespace FrontHost
                     case "order print": State.PrintServiceCheque(Cashier, Current.Id); break;
                     case "kitchen":
                         var status = (Resto.Front.Api.Data.Kitchen.KitchenOrderItemProcessingStatus)Enum.Parse(typeof(Resto.Front.Api.Data.Kitchen.KitchenOrderItemProcessingStatus), w[1], true);
-                        if (w.Length > 3 && w[2] == "order") State.SetKitchenStatus(State.GetOrders().First(o => o.Number == int.Parse(w[3])).Id, null, status);
+                        if (w.Length > 3 && w[2] == "order") State.SetKitchenStatus(OrderId(w[3]), null, status);
                         else State.SetKitchenStatus(Current.Id, w.Length > 2 ? new[] { Line(w[2]).Id } : null, status);
                         break;
                     case "order close": Submit(new EditCommand { Kind = "Close", OrderId = Current.Id }); break;
                     case "order delete": State.DeleteOrder(Cashier, Current.Id); State.ShowOrder(null); break;
-                    case "order storno": State.StornoOrder(Cashier, State.GetOrders().First(o => o.Number == int.Parse(w[2])).Id); break;
+                    case "order storno": State.StornoOrder(Cashier, OrderId(w[2])); break;
                     case "bill": State.BillOrder(Cashier, Current.Id); break;
                     case "unbill": State.CancelBill(Cashier, Current.Id); break;
                     case "types":

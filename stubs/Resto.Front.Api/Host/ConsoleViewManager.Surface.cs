@@ -33,24 +33,27 @@ namespace Resto.Front.Api.Host
         IInputDialogResult IViewManager.ShowExtendedKeyboardDialog(string caption, string defaultText, bool hideText, int maxLength, bool lockAlphabet, bool lockNumbers, bool shufflePositions, bool lockClear, string initialText, string keyBoardCharacterTable)
         {
             _state.AddMessage("popup", "keyboard", caption);
-            var answer = _state.Answer(caption, null);
-            if (answer == null) return null;
-            if (answer.StartsWith("card:")) return new CardInputDialogResult { Track2 = answer.Substring(5), FullCardTrack = answer.Substring(5) };
-            if (answer.StartsWith("barcode:")) return new BarcodeInputDialogResult { Barcode = answer.Substring(8) };
-            return new StringInputDialogResult { Result = answer };
+            return Parse(_state.Answer(caption, null), answer => new StringInputDialogResult { Result = answer });
         }
         int IViewManager.ShowChooserPopup(string title, IReadOnlyList<string> items, int selectedIndex, ButtonWidth buttonWidth, string description)
             => ((IViewManager)this).ShowChooserPopup(title, items, selectedIndex);
         IInputDialogResult IViewManager.ShowExtendedInputDialog(string title, string message, ExtendedInputDialogSettings settings)
         {
             _state.AddMessage("popup", message, title);
-            var answer = _state.Answer(title, null);
+            return Parse(_state.Answer(title, null), answer =>
+                answer.StartsWith("phone:") ? new PhoneInputDialogResult { PhoneNumber = answer.Substring(6) }
+                : answer.StartsWith("text:") ? new StringInputDialogResult { Result = answer.Substring(5) }
+                : answer.StartsWith("decimal:") ? new DecimalInputDialogResult { Decimal = decimal.Parse(answer.Substring(8), System.Globalization.CultureInfo.InvariantCulture) }
+                : (IInputDialogResult)new BarcodeInputDialogResult { Barcode = answer });
+        }
+
+        /// <summary>A typed answer: null, a card (card:track), a barcode (barcode:code), or what the dialog makes of the rest.</summary>
+        private static IInputDialogResult Parse(string answer, Func<string, IInputDialogResult> other)
+        {
             if (answer == null) return null;
-            if (answer.StartsWith("phone:")) return new PhoneInputDialogResult { PhoneNumber = answer.Substring(6) };
             if (answer.StartsWith("card:")) return new CardInputDialogResult { Track2 = answer.Substring(5), FullCardTrack = answer.Substring(5) };
-            if (answer.StartsWith("text:")) return new StringInputDialogResult { Result = answer.Substring(5) };
-            if (answer.StartsWith("decimal:")) return new DecimalInputDialogResult { Decimal = decimal.Parse(answer.Substring(8), System.Globalization.CultureInfo.InvariantCulture) };
-            return new BarcodeInputDialogResult { Barcode = answer.StartsWith("barcode:") ? answer.Substring(8) : answer };
+            if (answer.StartsWith("barcode:")) return new BarcodeInputDialogResult { Barcode = answer.Substring(8) };
+            return other(answer);
         }
     }
 }

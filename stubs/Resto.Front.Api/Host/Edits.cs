@@ -46,6 +46,23 @@ namespace Resto.Front.Api.Host
     public static class Edits
     {
         private static bool _registered;
+        private static readonly HashSet<string> _additions = new HashSet<string>();
+
+        /// <summary>
+        /// What a feature does after an edit kind, added once (HostState's field initialisers call this for every
+        /// instance), after the base edit kinds are registered.
+        /// </summary>
+        public static bool After(string kind, string feature, Action<HostState, Order, EditCommand> then)
+        {
+            Register();
+            lock (HostState.EditKinds)
+            {
+                if (!_additions.Add(feature)) return true;
+                var edit = HostState.EditKinds[kind];
+                HostState.EditKinds[kind] = (s, o, c) => { edit(s, o, c); then(s, o, c); };
+                return true;
+            }
+        }
 
         public static bool Register()
         {

@@ -1,6 +1,7 @@
 // Stand-in host (see README, stubs): a barcode scanned on the order edit screen. The program offers
 // the scan to the plugins' OrderEditBarcodeScanned handlers, each in its own domain, until one handles it.
 using System;
+using System.Linq;
 using Resto.Front.Api.Data.Orders;
 
 namespace Resto.Front.Api.Host
@@ -11,12 +12,7 @@ namespace Resto.Front.Api.Host
         public bool ScanBarcode(string barcode)
         {
             var orderId = CurrentOrderId ?? throw new InvalidOperationException("no order is open on the edit screen");
-            IHostListener[] listeners;
-            lock (_sync) listeners = _listeners.ToArray();
-            foreach (var listener in listeners)
-                if (listener is PluginDomain domain && domain.OnBarcodeScanned(barcode, orderId))
-                    return true;
-            return false;
+            return Listeners<PluginDomain>().Any(domain => domain.OnBarcodeScanned(barcode, orderId));
         }
     }
 
@@ -25,7 +21,7 @@ namespace Resto.Front.Api.Host
         public bool OnBarcodeScanned(string barcode, Guid orderId)
         {
             IOrder order = PluginContext.Operations.GetOrderById(orderId);
-            return _orderEditBarcodeScanned.Raise((barcode, order, PluginContext.Operations, new ConsoleViewManager(State)));
+            return _orderEditBarcodeScanned.Raise((barcode, order, PluginContext.Operations, ViewManager));
         }
     }
 }

@@ -71,7 +71,7 @@ namespace Resto.Front.Api.Host
 
         public void Press(Guid buttonId, Guid? orderId, string caption)
         {
-            var vm = new ConsoleViewManager(_domain.State);
+            var vm = _domain.ViewManager;
             var order = orderId.HasValue ? PluginContext.Operations.GetOrderById(orderId.Value) : null;
             switch (_callback)
             {

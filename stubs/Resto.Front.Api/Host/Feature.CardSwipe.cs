@@ -2,6 +2,7 @@
 // order edit screen. The program offers the swipe to the plugins' OrderEditCardSlided handlers,
 // each in its own domain, until one handles it.
 using System;
+using System.Linq;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.UI;
 
@@ -13,12 +14,7 @@ namespace Resto.Front.Api.Host
         public bool SwipeCard(string track)
         {
             var orderId = CurrentOrderId ?? throw new InvalidOperationException("no order is open on the edit screen");
-            IHostListener[] listeners;
-            lock (_sync) listeners = _listeners.ToArray();
-            foreach (var listener in listeners)
-                if (listener is PluginDomain domain && domain.OnCardSlided(track, orderId))
-                    return true;
-            return false;
+            return Listeners<PluginDomain>().Any(domain => domain.OnCardSlided(track, orderId));
         }
     }
 
@@ -28,7 +24,7 @@ namespace Resto.Front.Api.Host
         {
             var card = new CardInputDialogResult { FullCardTrack = track, Track2 = track };
             IOrder order = PluginContext.Operations.GetOrderById(orderId);
-            return _orderEditCardSlided.Raise((card, order, PluginContext.Operations, new ConsoleViewManager(State)));
+            return _orderEditCardSlided.Raise((card, order, PluginContext.Operations, ViewManager));
         }
     }
 }

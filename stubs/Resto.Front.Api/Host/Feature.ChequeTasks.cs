@@ -25,9 +25,8 @@ namespace Resto.Front.Api.Host
     {
         public void PrintFiscalCheque(Guid orderId, bool isRefund)
         {
-            var order = TryGetOrder(orderId) ?? throw new EntityNotFoundException($"Order {orderId} not found.");
-            IHostChequeListener[] listeners;
-            lock (_sync) listeners = _listeners.OfType<IHostChequeListener>().ToArray();
+            var order = RequireOrder(orderId);
+            var listeners = Listeners<IHostChequeListener>();
             var after = new List<string>(); var sales = new List<string>();
             foreach (var l in listeners) { after.AddRange(l.BeforeDoCheck(order, isRefund, out var s)); sales.AddRange(s); }
             AddMessage("print", $"{(isRefund ? "refund" : "sale")} cheque of order {order.Number}: {order.ResultSum:0.00}", "front");

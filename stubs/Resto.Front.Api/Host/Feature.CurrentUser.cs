@@ -1,7 +1,5 @@
 // Stand-in host (see README, stubs): the user working at the terminal. When a user logs in (by PIN)
 // the program raises CurrentUserChanged in every plugin's domain.
-using System.Linq;
-
 namespace Resto.Front.Api.Host
 {
     public partial class HostState
@@ -10,15 +8,14 @@ namespace Resto.Front.Api.Host
         public void LogIn(string pin)
         {
             var userId = AuthenticateByPin(pin).UserId;
-            IHostListener[] listeners;
-            lock (_sync) listeners = _listeners.ToArray();
-            foreach (var listener in listeners.OfType<PluginDomain>())
+            foreach (var listener in Listeners<PluginDomain>())
                 Raise(() => listener.OnCurrentUserChanged(userId));
         }
     }
 
     public partial class PluginDomain
     {
-        public void OnCurrentUserChanged(System.Guid userId) => _currentUserChanged.OnNext(State.Data.Users.First(u => u.Id == userId));
+        // the user just logged in; should they be gone, Users.First's exception as before
+        public void OnCurrentUserChanged(System.Guid userId) => _currentUserChanged.OnNext(UserOf(userId) ?? throw new System.InvalidOperationException("Sequence contains no matching element"));
     }
 }

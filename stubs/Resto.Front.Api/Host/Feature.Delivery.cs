@@ -17,25 +17,29 @@ namespace Resto.Front.Api.Host
 {
     public partial class HostState
     {
-        private readonly bool _deliveryEditsRegistered = DeliveryEdits.Register();
+        /// <summary>The first guest added to a delivery order (CreateDeliveryOrder's client, the delivery screen's guest) is the delivery's.</summary>
+        private readonly bool _deliveryEditsRegistered = Edits.After("AddClient", "delivery guest", (s, o, c) =>
+        {
+            if (o.Delivery != null && o.Delivery.ClientId == null) o.Delivery.ClientId = o.ClientList.Last().Id;
+        });
 
         /// <summary>The stored guest with this phone, or a new one (kept in the host's guests).</summary>
         public Client FindOrMakeClient(string phone, string name = null)
         {
-            string Digits(string s) => new string((s ?? "").Where(char.IsDigit).ToArray());
-            if (Digits(phone) == "") throw new ArgumentException("A guest's phone is needed.");
+            var digits = OperationService.Digits(phone);
+            if (digits == "") throw new ArgumentException("A guest's phone is needed.");
             lock (_sync)
             {
-                var client = _clients.FirstOrDefault(c => c.PhoneList.Any(p => Digits(p.Value) == Digits(phone)));
+                var client = _clients.FirstOrDefault(c => c.PhoneList.Any(p => OperationService.Digits(p.Value) == digits));
                 if (client != null) return Copy(client);
             }
-            return SaveClient(new Client { Id = Guid.NewGuid(), Name = name ?? "Guest " + phone, DateCreated = DateTime.Now, PhoneList = { new Phone { Value = phone, IsMain = true } } });
+            return SaveClient(Clients.NewClient(Guid.NewGuid(), name ?? "Guest " + phone, new[] { new PhoneDto { PhoneValue = phone, IsMain = true } }, null, null));
         }
 
         /// <summary>The delivery screen: the open order becomes a courier delivery for the guest with this phone.</summary>
         public DeliveryOrder MakeDelivery(Guid userId, Guid orderId, string phone)
         {
-            var order = TryGetOrder(orderId) ?? throw new EntityNotFoundException($"Order {orderId} not found.");
+            var order = RequireOrder(orderId);
             if (order.Delivery != null) throw new ConstraintViolationException($"Order {order.Number} is already a delivery order.");
             var client = FindOrMakeClient(phone);
             var type = Data.OrderTypes.FirstOrDefault(t => t.OrderServiceType == OrderServiceTypes.DeliveryByCourier)
@@ -84,29 +88,6 @@ namespace Resto.Front.Api.Host
     {
         public override string ToString()
             => $"order {Number} ({Status}): delivery {DeliveryId} {DeliveryStatus}, guest {Client?.Name} {Client?.Phones.FirstOrDefault()?.Value}";
-    }
-
-    internal static class DeliveryEdits
-    {
-        private static bool _registered;
-
-        /// <summary>The first guest added to a delivery order (CreateDeliveryOrder's client, the delivery screen's guest) is the delivery's.</summary>
-        public static bool Register()
-        {
-            Edits.Register();
-            lock (HostState.EditKinds)
-            {
-                if (_registered) return true;
-                _registered = true;
-                var addClient = HostState.EditKinds["AddClient"];
-                HostState.EditKinds["AddClient"] = (s, o, c) =>
-                {
-                    addClient(s, o, c);
-                    if (o.Delivery != null && o.Delivery.ClientId == null) o.Delivery.ClientId = o.ClientList.Last().Id;
-                };
-                return true;
-            }
-        }
     }
 
     public partial class PluginDomain

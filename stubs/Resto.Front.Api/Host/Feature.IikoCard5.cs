@@ -27,21 +27,6 @@ namespace Resto.Front.Api.Host
         public string Number => CouponNumber;
     }
 
-    public partial class HostState
-    {
-        private readonly bool _iikoCard5EditsRegistered = RegisterIikoCard5Edits();
-
-        private static bool RegisterIikoCard5Edits()
-        {
-            lock (EditKinds)
-            {
-                EditKinds["IikoCard5Coupon"] = (s, o, c) => o.IikoCard5Coupon = c.Value;
-                EditKinds["IikoCard5ManualConditions"] = (s, o, c) => o.IikoCard5ManualConditions = c.ItemIds.ToList();
-            }
-            return true;
-        }
-    }
-
     public partial class Restaurant
     {
         Data.Organization.ICurrency Data.Organization.IRestaurant.Currency => new Currency { FormatInfo = new System.Globalization.NumberFormatInfo { CurrencySymbol = CurrencySymbol } };

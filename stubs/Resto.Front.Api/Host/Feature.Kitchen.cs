@@ -54,18 +54,13 @@ namespace Resto.Front.Api.Host
         private readonly Dictionary<Guid, Guid> _kitchenOrderIds = new Dictionary<Guid, Guid>();
         private readonly Dictionary<Guid, KitchenOrderItemProcessingStatus> _kitchenStatuses = new Dictionary<Guid, KitchenOrderItemProcessingStatus>();
 
-        private IHostKitchenListener[] KitchenListeners()
-        {
-            lock (_sync) return _listeners.OfType<IHostKitchenListener>().ToArray();
-        }
-
         /// <summary>Sends the order's new items to the kitchen.</summary>
         public void PrintServiceCheque(Guid userId, Guid orderId)
         {
-            var order = TryGetOrder(orderId) ?? throw new EntityNotFoundException($"Order {orderId} not found.");
+            var order = RequireOrder(orderId);
             var items = order.ItemList.Where(i => !i.Deleted && i.PrintTime == null).Select(i => i.Id).ToList();
             if (items.Count == 0) throw new ConstraintViolationException($"Order {order.Number} has no new items to print.");
-            foreach (var listener in KitchenListeners()) listener.BeforeServiceCheque(order, items);
+            CallListeners<IHostKitchenListener>(l => l.BeforeServiceCheque(order, items));
             PrintOrder(userId, orderId);
             bool created;
             lock (_sync)
@@ -118,7 +113,7 @@ namespace Resto.Front.Api.Host
         private void RaiseKitchenOrderChanged(Guid orderId, EntityEventType type)
         {
             var kitchenOrder = TryGetKitchenOrderByOrder(orderId);
-            foreach (var listener in KitchenListeners()) Raise(() => listener.KitchenOrderChanged(kitchenOrder, type));
+            foreach (var listener in Listeners<IHostKitchenListener>()) Raise(() => listener.KitchenOrderChanged(kitchenOrder, type));
         }
     }
 

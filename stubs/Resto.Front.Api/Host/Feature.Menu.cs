@@ -12,7 +12,7 @@ namespace Resto.Front.Api.Host
         public bool IsActive { get; set; } = true;
         private static List<IRestaurantSection> _menuSections;
         private static IReadOnlyList<IRestaurantSection> MenuSections
-            => _menuSections ?? (_menuSections = PluginDomain.Current?.State.Data.TerminalGroups.SelectMany(g => g.SectionList).Cast<IRestaurantSection>().ToList() ?? new List<IRestaurantSection>());
+            => _menuSections ?? (_menuSections = PluginDomain.Current?.State.Data.Sections.Cast<IRestaurantSection>().ToList() ?? new List<IRestaurantSection>());
         private static IReadOnlyList<IProductSize> NoDisabledSizes => new List<IProductSize>();
         public override bool Equals(object obj) => obj is Product other && other.Id == Id;
         public override int GetHashCode() => Id.GetHashCode();

@@ -14,26 +14,12 @@ namespace Resto.Front.Api.Host
 
     public partial class HostState
     {
-        private static bool _orderTypeDiscountsWrapped;
-        private readonly bool _orderTypeDiscountsRegistered = RegisterOrderTypeDiscounts();
-
-        private static bool RegisterOrderTypeDiscounts()
+        /// <summary>A discount type bound to order types is the order's while the order has one of them.</summary>
+        private readonly bool _orderTypeDiscountsRegistered = Edits.After("SetOrderType", "order type discounts", (s, o, c) =>
         {
-            Edits.Register();
-            lock (EditKinds)
-            {
-                if (_orderTypeDiscountsWrapped) return true;
-                _orderTypeDiscountsWrapped = true;
-                var setOrderType = EditKinds["SetOrderType"];
-                EditKinds["SetOrderType"] = (s, o, c) =>
-                {
-                    setOrderType(s, o, c);
-                    o.DiscountList.RemoveAll(d => d.DiscountTypeInfo?.OrderTypeIds.Count > 0);
-                    foreach (var type in s.Data.DiscountTypes.Where(t => o.OrderTypeInfo != null && t.OrderTypeIds.Contains(o.OrderTypeInfo.Id)))
-                        o.DiscountList.Add(new OrderDiscount { Id = Guid.NewGuid(), DiscountTypeInfo = type });
-                };
-            }
-            return true;
-        }
+            o.DiscountList.RemoveAll(d => d.DiscountTypeInfo?.OrderTypeIds.Count > 0);
+            foreach (var type in s.Data.DiscountTypes.Where(t => o.OrderTypeInfo != null && t.OrderTypeIds.Contains(o.OrderTypeInfo.Id)))
+                o.DiscountList.Add(new OrderDiscount { Id = Guid.NewGuid(), DiscountTypeInfo = type });
+        });
     }
 }

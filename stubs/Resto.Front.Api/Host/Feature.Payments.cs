@@ -108,6 +108,11 @@ namespace Resto.Front.Api.Host
             };
             EditKinds["DeletePayment"] = (state, order, c) => order.PaymentList.Remove(RequirePayment(order, c.ItemId));
             EditKinds["PaymentSum"] = (state, order, c) => RequirePayment(order, c.ItemId).Sum = c.Amount;
+            // the order's iikoCard 5 part (Feature.IikoCard5) and its tables (Feature.Tables)
+            EditKinds["IikoCard5Coupon"] = (s, o, c) => o.IikoCard5Coupon = c.Value;
+            EditKinds["IikoCard5ManualConditions"] = (s, o, c) => o.IikoCard5ManualConditions = c.ItemIds.ToList();
+            EditKinds["SetTables"] = (s, o, c) => o.TableList = c.ItemIds
+                .Select(id => s.Data.AllTables.FirstOrDefault(t => t.Id == id) ?? throw new EntityNotFoundException($"Table {id} not found.")).ToList();
         }
 
         private static PaymentItem RequirePayment(Order order, Guid id)
@@ -153,20 +158,10 @@ namespace Resto.Front.Api.Host
             return copy;
         }
 
-        private void CallListeners(Action<IHostOperationListener> call)
-        {
-            IHostListener[] listeners;
-            lock (_sync) listeners = _listeners.ToArray();
-            foreach (var listener in listeners.OfType<IHostOperationListener>())
-                call(listener);
-        }
-
         private void RaisePaymentScreenUpdated(Order order)
         {
             if (PaymentScreenOrderId != order.Id) return;
-            IHostListener[] listeners;
-            lock (_sync) listeners = _listeners.ToArray();
-            foreach (var listener in listeners.OfType<IHostOperationListener>())
+            foreach (var listener in Listeners<IHostOperationListener>())
                 Raise(() => listener.PaymentScreenUpdated(order.Id, order.PaymentList));
         }
 
@@ -182,13 +177,9 @@ namespace Resto.Front.Api.Host
         {
             var order = RequireOrder(orderId);
             RequireOpen(order);
-            CallListeners(l => l.NavigatingToPaymentScreen(order));
+            CallListeners<IHostOperationListener>(l => l.NavigatingToPaymentScreen(order));
             lock (_sync) { PaymentScreenOrderId = orderId; CurrentOrderId = orderId; }
-            IHostListener[] listeners;
-            lock (_sync) listeners = _listeners.ToArray();
-            var screen = new PaymentScreen(order);
-            foreach (var listener in listeners)
-                Raise(() => listener.OnScreenChanged(screen));
+            RaiseScreenChanged(new PaymentScreen(order));
         }
 
         public void LeavePaymentScreen() { lock (_sync) PaymentScreenOrderId = null; }
@@ -283,7 +274,7 @@ namespace Resto.Front.Api.Host
             foreach (var item in order.PaymentList.Where(p => !p.IsPaid))
                 PayItem(userId, order, item, silently, false);
             order = RequireOrder(orderId);
-            CallListeners(l => l.BeforeDoCheque(order));
+            CallListeners<IHostOperationListener>(l => l.BeforeDoCheque(order));
             lock (_sync) if (PaymentScreenOrderId == orderId) PaymentScreenOrderId = null;
             PrintFiscalCheque(orderId, false);
             Change(orderId, o => { o.Status = OrderStatus.Closed; o.CloseTime = DateTime.Now; o.CashierId = userId; });
@@ -293,7 +284,7 @@ namespace Resto.Front.Api.Host
         {
             var order = RequireOrder(orderId);
             if (order.Status != OrderStatus.New) throw new ConstraintViolationException($"Order {order.Number} is {order.Status}.");
-            CallListeners(l => l.BeforeOrderBill(order, userId));
+            CallListeners<IHostOperationListener>(l => l.BeforeOrderBill(order, userId));
             Change(orderId, o => { o.Status = OrderStatus.Bill; o.BillTimeValue = DateTime.Now; });
         }
 
@@ -308,7 +299,7 @@ namespace Resto.Front.Api.Host
         {
             var order = RequireOrder(orderId);
             RequireOpen(order);
-            CallListeners(l => l.BeforeDeleteOrder(order, userId));
+            CallListeners<IHostOperationListener>(l => l.BeforeDeleteOrder(order, userId));
             foreach (var item in order.PaymentList.Where(p => p.IsPaid))
                 ReturnPayment(userId, order, item);
             lock (_sync) { if (CurrentOrderId == orderId) CurrentOrderId = null; if (PaymentScreenOrderId == orderId) PaymentScreenOrderId = null; }
@@ -324,7 +315,7 @@ namespace Resto.Front.Api.Host
                 ReturnPayment(userId, order, item);
             order = Change(orderId, o => o.Status = OrderStatus.Deleted, EntityEventType.Removed);
             PrintFiscalCheque(orderId, true);
-            CallListeners(l => l.OrderStorned(order, userId));
+            CallListeners<IHostOperationListener>(l => l.OrderStorned(order, userId));
         }
     }
 
@@ -338,22 +329,20 @@ namespace Resto.Front.Api.Host
         public string Key { get; }
         public string Name { get; }
 
-        private IUser User(Guid id) => _domain.State.Data.Users.FirstOrDefault(u => u.Id == id);
         private IPointOfSale PointOfSale => _domain.State.Data.PointsOfSale.FirstOrDefault();
-        private IViewManager ViewManager => new ConsoleViewManager(_domain.State);
         private static readonly IReceiptPrinter Printer = new ReceiptPrinter();
 
         public PaymentDataContext CollectData(Guid orderId, Guid paymentTypeId, Guid cashierId)
         {
             var context = new PaymentDataContext();
-            _processor.CollectData(orderId, paymentTypeId, User(cashierId), Printer, ViewManager, context);
+            _processor.CollectData(orderId, paymentTypeId, _domain.UserOf(cashierId), Printer, _domain.ViewManager, context);
             return context;
         }
 
         public PaymentDataContext OnPaymentAdded(Order order, PaymentItem item, Guid cashierId)
         {
             var context = item.Context.Clone();
-            _processor.OnPaymentAdded(order, item, User(cashierId), PluginContext.Operations, Printer, ViewManager, context);
+            _processor.OnPaymentAdded(order, item, _domain.UserOf(cashierId), PluginContext.Operations, Printer, _domain.ViewManager, context);
             return context;
         }
 
@@ -361,16 +350,16 @@ namespace Resto.Front.Api.Host
         {
             var context = item.Context.Clone();
             if (silently && _processor.CanPaySilently(sum, order.Id, item.TypeInfo.Id, context))
-                _processor.PaySilently(sum, order, item, transactionId, PointOfSale, User(cashierId), Printer, context);
+                _processor.PaySilently(sum, order, item, transactionId, PointOfSale, _domain.UserOf(cashierId), Printer, context);
             else
-                _processor.Pay(sum, order, item, transactionId, PointOfSale, User(cashierId), PluginContext.Operations, Printer, ViewManager, context);
+                _processor.Pay(sum, order, item, transactionId, PointOfSale, _domain.UserOf(cashierId), PluginContext.Operations, Printer, _domain.ViewManager, context);
             return context;
         }
 
         public PaymentDataContext ReturnPayment(decimal sum, Guid? orderId, Guid paymentTypeId, Guid transactionId, Guid cashierId, PaymentDataContext data)
         {
             var context = data.Clone();
-            _processor.ReturnPayment(sum, orderId, paymentTypeId, transactionId, PointOfSale, User(cashierId), Printer, ViewManager, context);
+            _processor.ReturnPayment(sum, orderId, paymentTypeId, transactionId, PointOfSale, _domain.UserOf(cashierId), Printer, _domain.ViewManager, context);
             return context;
         }
     }
@@ -388,8 +377,8 @@ namespace Resto.Front.Api.Host
 
     public partial class PluginDomain : IHostOperationListener
     {
-        private IViewManager ViewManager => new ConsoleViewManager(State);
-        private IUser UserOf(Guid id) => State.Data.Users.FirstOrDefault(u => u.Id == id);
+        internal IViewManager ViewManager => new ConsoleViewManager(State);
+        internal IUser UserOf(Guid id) => State.Data.TryGetUser(id);
 
         void IHostOperationListener.BeforeOrderBill(Order order, Guid userId) => _beforeOrderBill.OnNext((order, UserOf(userId), PluginContext.Operations, ViewManager));
         void IHostOperationListener.BeforeDoCheque(Order order) => _beforeDoCheque.OnNext((order, order.PaymentList, PluginContext.Operations, ViewManager));
@@ -433,7 +422,7 @@ namespace Resto.Front.Api.Host
             var id = State.PaymentScreenOrderId;
             if (id == null) return false;
             var order = State.TryGetOrder(id.Value);
-            action((new PaymentScreenUpdatedContext { OrderId = order.Id, Payments = order.PaymentList }, this, new ConsoleViewManager(State)));
+            action((new PaymentScreenUpdatedContext { OrderId = order.Id, Payments = order.PaymentList }, this, _domain.ViewManager));
             return true;
         }
     }

@@ -45,8 +45,6 @@ namespace Resto.Front.Api.Host
         private readonly List<Reserve> _reserves = new List<Reserve>();
         private BanquetCloser _banquetCloser;
 
-        public List<Reserve> GetReserves() { lock (_sync) return _reserves.Select(Snapshot).ToList(); }
-
         /// <summary>A reserve for the guest with this phone; with an order, a banquet with that order.</summary>
         public Reserve CreateReserve(Guid? orderId, string phone, string name = null, DateTime? start = null)
         {
@@ -134,7 +132,7 @@ namespace Resto.Front.Api.Host
             lock (_sync)
             {
                 copy = Snapshot(reserve);
-                listeners = _listeners.OfType<IHostReserveListener>().ToArray();
+                listeners = Listeners<IHostReserveListener>();
             }
             foreach (var listener in listeners) Raise(() => listener.ReserveChanged(copy, type));
             return copy;

@@ -17,10 +17,7 @@ namespace Resto.Front.Api.Host
         public void PrintOrder(Guid userId, Guid orderId)
         {
             var order = Submit(userId, new List<EditCommand> { new EditCommand { Kind = "Print", OrderId = orderId } }).Orders[orderId];
-            IHostListener[] listeners;
-            lock (_sync) listeners = _listeners.ToArray();
-            foreach (var listener in listeners)
-                if (listener is IHostServiceChequeListener l) Raise(() => l.ServiceChequePrinted(order));
+            foreach (var listener in Listeners<IHostServiceChequeListener>()) Raise(() => listener.ServiceChequePrinted(order));
         }
     }
 

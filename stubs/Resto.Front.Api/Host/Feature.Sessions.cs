@@ -18,18 +18,10 @@ namespace Resto.Front.Api.Host
         private readonly HashSet<Guid> _personalSessions = new HashSet<Guid>();
         public bool CafeSessionOpen { get; private set; }
 
-        private void CallSessionListeners(Action<IHostSessionListener> call)
-        {
-            IHostListener[] listeners;
-            lock (_sync) listeners = _listeners.ToArray();
-            foreach (var listener in listeners)
-                if (listener is IHostSessionListener l) call(l);
-        }
-
         public void OpenCafeSession(Guid userId)
         {
             if (CafeSessionOpen) throw new InvalidOperationException("The cafe session is already open.");
-            CallSessionListeners(l => l.CafeSessionOpening());
+            CallListeners<IHostSessionListener>(l => l.CafeSessionOpening());
             CafeSessionOpen = true;
             AddMessage("host", "cafe session opened", "front");
         }
@@ -37,7 +29,7 @@ namespace Resto.Front.Api.Host
         public void CloseCafeSession(Guid userId)
         {
             if (!CafeSessionOpen) throw new InvalidOperationException("The cafe session is not open.");
-            CallSessionListeners(l => l.CafeSessionClosing());
+            CallListeners<IHostSessionListener>(l => l.CafeSessionClosing());
             CafeSessionOpen = false;
             AddMessage("host", "cafe session closed", "front");
         }
@@ -49,8 +41,8 @@ namespace Resto.Front.Api.Host
 
     public partial class PluginDomain : IHostSessionListener
     {
-        void IHostSessionListener.CafeSessionOpening() => _cafeSessionOpening.OnNext((new ReceiptPrinter(), new ConsoleViewManager(State)));
-        void IHostSessionListener.CafeSessionClosing() => _cafeSessionClosing.OnNext((new ReceiptPrinter(), new ConsoleViewManager(State)));
+        void IHostSessionListener.CafeSessionOpening() => _cafeSessionOpening.OnNext((new ReceiptPrinter(), ViewManager));
+        void IHostSessionListener.CafeSessionClosing() => _cafeSessionClosing.OnNext((new ReceiptPrinter(), ViewManager));
     }
 
     internal partial class OperationService

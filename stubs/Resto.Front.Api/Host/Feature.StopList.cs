@@ -24,16 +24,15 @@ namespace Resto.Front.Api.Host
         public void SetRemainingAmount(Guid productId, decimal? amount)
         {
             if (Data.Products.All(p => p.Id != productId)) throw new Exceptions.EntityNotFoundException($"Product {productId} not found.");
-            IHostListener[] listeners;
+            IHostStopListListener[] listeners;
             lock (_sync)
             {
                 if (amount.HasValue) _remainingAmounts[productId] = amount.Value;
                 else _remainingAmounts.Remove(productId);
-                listeners = _listeners.ToArray();
+                listeners = Listeners<IHostStopListListener>();
             }
             AddMessage("host", $"stop list: {Data.Products.First(p => p.Id == productId).Name} {(amount.HasValue ? amount.Value.ToString("0.###") : "no limit")}", "front");
-            foreach (var listener in listeners)
-                if (listener is IHostStopListListener l) Raise(l.RemainingAmountsChanged);
+            foreach (var listener in listeners) Raise(listener.RemainingAmountsChanged);
         }
     }
 

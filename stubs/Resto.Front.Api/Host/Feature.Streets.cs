@@ -67,34 +67,15 @@ namespace Resto.Front.Api.Host
         IDeliverySettings IOperationService.SymeVoDeliverySettings() => new DeliverySettings();
     }
 
-    internal static class StreetEdits
-    {
-        private static bool _registered;
-
-        /// <summary>A delivery made with an address takes its street from the host's streets.</summary>
-        public static bool Register()
-        {
-            Edits.Register();
-            lock (HostState.EditKinds)
-            {
-                if (_registered) return true;
-                _registered = true;
-                var makeDelivery = HostState.EditKinds["MakeDelivery"];
-                HostState.EditKinds["MakeDelivery"] = (s, o, c) =>
-                {
-                    makeDelivery(s, o, c);
-                    if (c.Address == null) return;
-                    var street = s.Data.Streets.FirstOrDefault(t => t.Id == c.Address.StreetId)
-                        ?? throw new EntityNotFoundException($"Street {c.Address.StreetId} not found.");
-                    o.Delivery.AddressInfo = new DeliveryAddress { StreetInfo = street, Dto = c.Address };
-                };
-                return true;
-            }
-        }
-    }
-
     public partial class HostState
     {
-        private readonly bool _streetEditsRegistered = StreetEdits.Register();
+        /// <summary>A delivery made with an address takes its street from the host's streets.</summary>
+        private readonly bool _streetEditsRegistered = Edits.After("MakeDelivery", "delivery street", (s, o, c) =>
+        {
+            if (c.Address == null) return;
+            var street = s.Data.Streets.FirstOrDefault(t => t.Id == c.Address.StreetId)
+                ?? throw new EntityNotFoundException($"Street {c.Address.StreetId} not found.");
+            o.Delivery.AddressInfo = new DeliveryAddress { StreetInfo = street, Dto = c.Address };
+        });
     }
 }

@@ -20,7 +20,7 @@ namespace Resto.Front.Api.Host
             if (_domainSections == null)
             {
                 _readingSections = true; // the host data copied here has tables too: they are linked by it
-                try { _domainSections = PluginDomain.Current.State.Data.TerminalGroups.SelectMany(g => g.SectionList).ToList(); }
+                try { _domainSections = PluginDomain.Current.State.Data.Sections.ToList(); }
                 finally { _readingSections = false; }
             }
             SectionInfo = _domainSections.FirstOrDefault(s => s.TableList.Any(t => t.Id == Id));

@@ -29,17 +29,4 @@ namespace Resto.Front.Api.Host
             return order;
         }
     }
-
-    public partial class HostState
-    {
-        private readonly bool _tableEditsRegistered = RegisterTableEdits();
-
-        private static bool RegisterTableEdits()
-        {
-            lock (EditKinds)
-                EditKinds["SetTables"] = (s, o, c) => o.TableList = c.ItemIds
-                    .Select(id => s.Data.AllTables.FirstOrDefault(t => t.Id == id) ?? throw new Exceptions.EntityNotFoundException($"Table {id} not found.")).ToList();
-            return true;
-        }
-    }
 }

@@ -27,7 +27,8 @@ namespace Resto.Front.Api.Host
 
         public Terminal HostTerminal => Terminals.FirstOrDefault();
         public TerminalsGroup HostGroup => TerminalGroups.FirstOrDefault(g => g.Id == HostTerminal?.GroupId) ?? TerminalGroups.FirstOrDefault();
-        public IEnumerable<Table> AllTables => TerminalGroups.SelectMany(g => g.SectionList).SelectMany(s => s.TableList);
+        public IEnumerable<RestaurantSection> Sections => TerminalGroups.SelectMany(g => g.SectionList);
+        public IEnumerable<Table> AllTables => Sections.SelectMany(s => s.TableList);
 
         /// <summary>The one OnDeserialized callback of HostData (JSON load and copies to plugin domains): links the entities.</summary>
         [OnDeserialized]
@@ -166,7 +167,7 @@ namespace Resto.Front.Api.Host
         ITerminalsGroup IOperationService.GetHostTerminalsGroup() => Data.HostGroup;
         ITerminalSettings IOperationService.GetHostTerminalSettings() => new TerminalSettings { IsMainCashDesk = Data.HostTerminal?.IsMain ?? true };
         IReadOnlyList<IPointOfSale> IOperationService.GetHostTerminalPointsOfSale() => Data.PointsOfSale;
-        IReadOnlyList<IRestaurantSection> IOperationService.GetRestaurantSections() => Data.TerminalGroups.SelectMany(g => g.SectionList).ToList();
+        IReadOnlyList<IRestaurantSection> IOperationService.GetRestaurantSections() => Data.Sections.ToList();
         IReadOnlyList<IRestaurantSection> IOperationService.GetTerminalsGroupRestaurantSections(ITerminalsGroup terminalsGroup)
             => Data.TerminalGroups.FirstOrDefault(g => g.Id == terminalsGroup.Id)?.SectionList ?? new List<RestaurantSection>();
         IReadOnlyList<ITable> IOperationService.GetTables() => Data.AllTables.ToList();

@@ -35,6 +35,7 @@ namespace Resto.Front.Api.Host
         public List<ProductGroup> Groups = new List<ProductGroup>();
         public List<Product> Products = new List<Product>();
         public List<RemovalType> RemovalTypes = new List<RemovalType>();
+        public User TryGetUser(Guid id) => Users.FirstOrDefault(u => u.Id == id);
     }
 
     [Serializable]
@@ -119,13 +120,15 @@ namespace Resto.Front.Api.Host
 
         public void AddListener(IHostListener listener) { lock (_sync) _listeners.Add(listener); }
         public void RemoveListener(IHostListener listener) { lock (_sync) _listeners.Remove(listener); }
+        private T[] Listeners<T>() { lock (_sync) return _listeners.OfType<T>().ToArray(); }
+        /// <summary>Calls the listeners of this kind at once, on this thread (a listener may refuse by throwing).</summary>
+        private void CallListeners<T>(Action<T> call) { foreach (var listener in Listeners<T>()) call(listener); }
+        private void RaiseScreenChanged(IScreen screen) { foreach (var listener in Listeners<IHostListener>()) Raise(() => listener.OnScreenChanged(screen)); }
 
         private void NotifyOrder(Order order, EntityEventType type)
         {
             var copy = Copy(order);
-            IHostListener[] listeners;
-            lock (_sync) listeners = _listeners.ToArray();
-            foreach (var listener in listeners)
+            foreach (var listener in Listeners<IHostListener>())
                 Raise(() => listener.OnOrderChanged(copy, type));
         }
 
@@ -260,10 +263,7 @@ namespace Resto.Front.Api.Host
                 CurrentOrderId = orderId;
                 screen = orderId.HasValue ? new OrderEditScreen(Copy(_orders[orderId.Value])) : (IScreen)new OtherScreen();
             }
-            IHostListener[] listeners;
-            lock (_sync) listeners = _listeners.ToArray();
-            foreach (var listener in listeners)
-                Raise(() => listener.OnScreenChanged(screen));
+            RaiseScreenChanged(screen);
         }
 
         // ---- external operations, registered by one plugin and called by another ----

@@ -91,7 +91,7 @@ namespace Resto.Front.Api.Host
         IReadOnlyList<IClient> IOperationService.SearchClients(string searchValue, ICredentials credentials, SearchType searchArea, ClientFields searchBy) => SearchClients(searchValue, searchArea, searchBy);
         IReadOnlyList<IClient> IOperationService.SearchClients(ICredentials credentials, string searchValue, SearchType searchArea, ClientFields searchBy) => SearchClients(searchValue, searchArea, searchBy);
 
-        private static string Digits(string value) => new string((value ?? "").Where(char.IsDigit).ToArray());
+        internal static string Digits(string value) => new string((value ?? "").Where(char.IsDigit).ToArray());
 
         private List<IClient> SearchClients(string value, SearchType type, ClientFields fields)
         {

@@ -45,7 +45,7 @@ namespace Resto.Front.Api.Host
         Data.DataTransferObjects.HierarchicalMenu IOperationService.GetHierarchicalMenu() => new Data.DataTransferObjects.HierarchicalMenu(State.Data.Groups, State.Data.Products);
         IDeliverySettings IOperationService.GetHostDeliverySettings() => new DeliverySettings();
         // one menu: every section of every terminal group sells every product
-        IReadOnlyList<IRestaurantSection> IOperationService.GetIncludedInMenuSectionsByProduct(IProduct product) => Data.TerminalGroups.SelectMany(g => g.SectionList).ToList();
+        IReadOnlyList<IRestaurantSection> IOperationService.GetIncludedInMenuSectionsByProduct(IProduct product) => Data.Sections.ToList();
         IProductGroup IOperationService.GetProductGroupById(Guid id) => State.Data.Groups.FirstOrDefault(g => g.Id == id) ?? throw new Exceptions.EntityNotFoundException($"Product group {id} not found.");
         IReadOnlyList<IProductGroup> IOperationService.GetProductGroups() => State.Data.Groups;
         IReadOnlyList<IProductSize> IOperationService.GetProductScaleSizes(IProductScale scale) => scale?.Sizes ?? new List<IProductSize>();
@@ -53,7 +53,7 @@ namespace Resto.Front.Api.Host
         IReadOnlyList<IGroupModifier> IOperationService.GetSplittableGroupModifiers(ICompoundItemTemplate template, IPriceCategory priceCategory) => throw new NotSupportedException("stand-in host: GetSplittableGroupModifiers");
         IReadOnlyList<ISimpleModifier> IOperationService.GetSplittableSimpleModifiers(ICompoundItemTemplate template, IPriceCategory priceCategory) => throw new NotSupportedException("stand-in host: GetSplittableSimpleModifiers");
         Dictionary<ProductAndSize, decimal> IOperationService.GetStopListProductsRemainingAmounts() => StopListRemainingAmounts();
-        IUser IOperationService.GetUser(ICredentials credentials) => State.Data.Users.FirstOrDefault(u => u.Id == credentials.UserId) ?? throw new Exceptions.EntityNotFoundException($"User {credentials.UserId} not found.");
+        IUser IOperationService.GetUser(ICredentials credentials) => Data.TryGetUser(credentials.UserId) ?? throw new Exceptions.EntityNotFoundException($"User {credentials.UserId} not found.");
         IReadOnlyList<IUser> IOperationService.GetUsers() => State.Data.Users;
         void IOperationService.MarkOrderAsTab(string tabName, IOrder order, ICredentials credentials) => throw new NotSupportedException("stand-in host: MarkOrderAsTab");
         void IOperationService.PrintOrderItems(IOrder order, IReadOnlyList<IOrderCookingItem> items, ICredentials credentials) => State.PrintServiceCheque(credentials.UserId, order.Id);

@@ -129,7 +129,7 @@ namespace Resto.Front.Api.Host
         {
             var id = State.CurrentOrderId;
             if (id == null) return false;
-            action((GetOrderById(id.Value), this, new ConsoleViewManager(State)));
+            action((GetOrderById(id.Value), this, _domain.ViewManager));
             return true;
         }
 

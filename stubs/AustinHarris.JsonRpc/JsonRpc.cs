@@ -79,8 +79,6 @@ namespace AustinHarris.JsonRpc
     {
         internal static readonly ConcurrentDictionary<string, (object Target, MethodInfo Method)> Methods =
             new ConcurrentDictionary<string, (object, MethodInfo)>();
-
-        public static bool HasMethod(string name) => Methods.ContainsKey(name);
     }
 
     public static class JsonRpcProcessor
@@ -88,8 +86,6 @@ namespace AustinHarris.JsonRpc
         private static readonly JsonSerializer Serializer = JsonSerializer.CreateDefault();
 
         public static Task<string> Process(string jsonRpc, object context = null) => Task.Run(() => ProcessSync(jsonRpc, context));
-
-        public static Task<string> Process(string sessionId, string jsonRpc, object context) => Process(jsonRpc, context);
 
         /// <summary>Answers one request (or a batch); a notification (no id) gets no answer (null).</summary>
         public static string ProcessSync(string jsonRpc, object context = null)

@@ -11,10 +11,7 @@
 // any other QR: ErrorCode 12. GET .../state shows what is kept.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Newtonsoft.Json.Linq;
 
@@ -109,10 +106,7 @@ namespace RemoteServices
 
         private static bool SignatureValid(Request r)
         {
-            if (!r.Headers.TryGetValue("Authorization", out var sign)) return false;
-            var key = new X509Certificate2(Path.Combine(TlsRemoteServiceHost.CertificatesDirectory, "sbp-sign.cer")).GetRSAPublicKey();
-            try { return key.VerifyData(Encoding.UTF8.GetBytes(r.Body ?? ""), Convert.FromBase64String(sign), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1); }
-            catch (FormatException) { return false; }
+            return r.Headers.TryGetValue("Authorization", out var sign) && TlsRemoteServiceHost.SbpSignatureValid(Encoding.UTF8.GetBytes(r.Body ?? ""), sign);
         }
     }
 }

@@ -9,10 +9,7 @@
 // request without the X-User-Login header is refused. GET .../state shows what is kept.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -123,10 +120,7 @@ namespace RemoteServices
             if (string.IsNullOrEmpty(sign)) return false;
             var rest = (JObject)body.DeepClone();
             rest.Remove("msgSign");
-            var bytes = Encoding.UTF8.GetBytes(rest.ToString(Formatting.None).Replace(" ", ""));
-            var key = new X509Certificate2(Path.Combine(TlsRemoteServiceHost.CertificatesDirectory, "sbp-sign.cer")).GetRSAPublicKey();
-            try { return key.VerifyData(bytes, Convert.FromBase64String(sign), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1); }
-            catch (FormatException) { return false; }
+            return TlsRemoteServiceHost.SbpSignatureValid(Encoding.UTF8.GetBytes(rest.ToString(Formatting.None).Replace(" ", "")), sign);
         }
     }
 }

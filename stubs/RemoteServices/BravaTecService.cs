@@ -68,7 +68,7 @@ namespace RemoteServices
             }
 
             if (path == "/jalrilix-group/reward/v1/loyalty-transactions/authorizations" && r.Method == "GET")
-                return Response.Json(new { authToken = NewToken(_loyaltyTokens), ttlSeconds = 3600 });
+                return Response.Json(new { authToken = Issue(_loyaltyTokens), ttlSeconds = 3600 });
 
             if (path == "/jalrilix-group/reward/v1/loyalty-transactions" && r.Method == "POST")
             {
@@ -83,7 +83,7 @@ namespace RemoteServices
             {
                 var body = r.Json;
                 if ((string)body["userName"] != WalletUser || (string)body["password"] != WalletPassword) return Refuse("Invalid wallet user or password.", 401);
-                return Response.Json(new { postAuthorizationResponses = new { authToken = NewToken(_walletTokens), ttlSeconds = 3600, batchId = _batch } });
+                return Response.Json(new { postAuthorizationResponses = new { authToken = Issue(_walletTokens), ttlSeconds = 3600, batchId = _batch } });
             }
 
             if (!path.StartsWith(Payments)) return null;
@@ -186,12 +186,5 @@ namespace RemoteServices
         }
 
         private static JObject Details(GiftCard card) => new JObject { ["cardNumber"] = card.Number, ["amount"] = card.Balance, ["cardStatus"] = "Active", ["currencySymbol"] = "AED" };
-
-        private static string NewToken(HashSet<string> tokens)
-        {
-            var token = Guid.NewGuid().ToString("N");
-            tokens.Add(token);
-            return token;
-        }
     }
 }

@@ -57,10 +57,8 @@ namespace RemoteServices
                 var credentials = r.Json;
                 if ((string)credentials["ClientID"] != ApiClientId || (string)credentials["ClientSecret"] != ApiClientSecret)
                     return Response.Json(new { error = "Wrong client id or secret" }, 401);
-                var token = Guid.NewGuid().ToString("N");
-                _tokens.Add(token);
                 var response = Response.Json(new { });
-                response.Headers["Token"] = token;
+                response.Headers["Token"] = Issue(_tokens);
                 return response;
             }
             if (!r.Headers.TryGetValue("Token", out var t) || !_tokens.Contains(t)) return Response.Json(new { error = "Unauthorized" }, 401);

@@ -44,12 +44,6 @@ namespace RemoteServices
         public List<JObject> Registrations { get; } = new List<JObject>();
         public List<JObject> ProductUploads { get; } = new List<JObject>();
 
-        private static string Digits(string value)
-        {
-            var digits = new string((value ?? "").Where(char.IsDigit).ToArray());
-            return digits.Length == 11 && digits[0] == '8' ? "7" + digits.Substring(1) : digits;
-        }
-
         private static string Money(decimal value) => value.ToString("0.00", CultureInfo.InvariantCulture);
         private static Response Ok(object value)
         {
@@ -83,7 +77,7 @@ namespace RemoteServices
                     ProductUploads.Add(body);
                     return Ok(new { });
                 case "GuestInfo":
-                    if (!Guests.TryGetValue(Digits((string)body["Phone"]), out guest)) return Refuse(2, "Карта не найдена");
+                    if (!Guests.TryGetValue(Phone((string)body["Phone"]), out guest)) return Refuse(2, "Карта не найдена");
                     return Ok(new { guest.Lastname, guest.Firstname, guest.MiddleName, guest.Phone, guest.ClientId, BonusBalance = (int)guest.Balance });
                 case "GetDiscount":
                     guest = ByClientId(body);

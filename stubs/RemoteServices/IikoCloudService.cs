@@ -56,10 +56,9 @@ namespace RemoteServices
             }
         }
 
-        public static Guest ByPhone(string phone) => Guests.FirstOrDefault(g => Digits(g.Phone) == Digits(phone) && Digits(phone) != "");
+        public static Guest ByPhone(string phone) => Guests.FirstOrDefault(g => RemoteService.Digits(g.Phone) == RemoteService.Digits(phone) && RemoteService.Digits(phone) != "");
         public static Guest ById(string id) => Guests.FirstOrDefault(g => g.Id.ToString() == id?.ToLowerInvariant());
         public static Guest ByCard(string card) => Guests.FirstOrDefault(g => g.Cards.Any(c => c.track == card || c.number == card));
-        private static string Digits(string s) => new string((s ?? "").Where(char.IsDigit).ToArray());
         internal static Guid G(string tail) => Guid.Parse("5e2d0000-0000-4000-8000-00000000" + tail);
 
         /// <summary>
@@ -106,9 +105,7 @@ namespace RemoteServices
             if (r.Path == "/api/1/access_token")
             {
                 if ((string)body["apiLogin"] != IikoLoyaltyStore.ApiLogin) return Error("Login is not authorized", 401);
-                var token = Guid.NewGuid().ToString("N");
-                _tokens.Add(token);
-                return Response.Json(new { correlationId = Guid.NewGuid(), token });
+                return Response.Json(new { correlationId = Guid.NewGuid(), token = Issue(_tokens) });
             }
             r.Headers.TryGetValue("Authorization", out var auth);
             if (auth == null || !_tokens.Contains(auth.Replace("Bearer ", ""))) return Error("Token is expired or invalid", 401);

@@ -29,9 +29,7 @@ namespace RemoteServices
                 r.Query.TryGetValue("password", out var password);
                 if (user != IikoLoyaltyStore.PosUser || password != IikoLoyaltyStore.PosPassword)
                     return Response.Text($"Wrong user name [{user}] or password", 401);
-                var token = Guid.NewGuid().ToString("N");
-                _tokens.Add(token);
-                return Response.Json("\"" + token + "\"");
+                return Response.Json("\"" + Issue(_tokens) + "\"");
             }
             if (r.Path == "/api/v2/orders/closed")
                 lock (IikoLoyaltyStore.Sync)

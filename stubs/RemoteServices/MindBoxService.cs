@@ -46,18 +46,12 @@ namespace RemoteServices
         public Dictionary<string, decimal> PromoCodes { get; } = new Dictionary<string, decimal> { ["SALE10"] = 0.10m, ["MINUS50"] = 50m };
         public List<Order> Orders { get; } = new List<Order>();
 
-        private static string Digits(string value)
-        {
-            var digits = new string((value ?? "").Where(char.IsDigit).ToArray());
-            return digits.Length == 11 && digits[0] == '8' ? "7" + digits.Substring(1) : digits;
-        }
-
         private static Response Error(string message) => Response.Json(new { status = "ValidationError", errorMessage = message });
 
         private Customer Find(JToken customer)
         {
             if (customer == null) return null;
-            var phone = Digits((string)customer["mobilePhone"]);
+            var phone = Phone((string)customer["mobilePhone"]);
             if (phone.Length > 0) return Customers.TryGetValue(phone, out var c) ? c : null;
             var card = (customer["discountCard"]?["ids"] as JObject)?.Properties().FirstOrDefault()?.Value?.ToString();
             return Customers.Values.FirstOrDefault(c => card != null && c.Card == card);

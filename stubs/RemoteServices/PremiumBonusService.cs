@@ -45,12 +45,6 @@ namespace RemoteServices
         private readonly Random _random = new Random();
         private int _next;
 
-        /// <summary>A phone as the service keeps it: digits only, 8XXXXXXXXXX as 7XXXXXXXXXX.</summary>
-        private static string Digits(string value)
-        {
-            var digits = new string((value ?? "").Where(char.IsDigit).ToArray());
-            return digits.Length == 11 && digits[0] == '8' ? "7" + digits.Substring(1) : digits;
-        }
         private static Response Ok(object value)
         {
             var answer = JObject.FromObject(value);
@@ -61,7 +55,7 @@ namespace RemoteServices
 
         private Buyer Find(string identificator)
         {
-            var digits = Digits(identificator);
+            var digits = Phone(identificator);
             return Buyers.TryGetValue(digits, out var buyer) ? buyer : Buyers.Values.FirstOrDefault(b => b.CardNumber != null && b.CardNumber == identificator);
         }
 
@@ -79,7 +73,7 @@ namespace RemoteServices
                 return Response.Json(new { success = false, logger = "auth", error_description = "Invalid token" }, 401);
             if (r.Method != "POST") return Response.NotFound(r);
             var body = r.Json;
-            var phone = Digits((string)body["phone"]);
+            var phone = Phone((string)body["phone"]);
             Buyer buyer;
             switch (method)
             {

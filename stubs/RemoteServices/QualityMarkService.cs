@@ -58,11 +58,7 @@ namespace RemoteServices
         public Dictionary<string, JObject> Alive { get; } = new Dictionary<string, JObject>();
 
         /// <summary>A token is "&lt;expiry unix seconds&gt;.&lt;signature&gt;", so it stays valid across a restart.</summary>
-        private static string Sign(long expires)
-        {
-            using (var sha = System.Security.Cryptography.SHA256.Create())
-                return BitConverter.ToString(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes($"{User}:{expires}:qm-secret"))).Replace("-", "").Substring(0, 32).ToLowerInvariant();
-        }
+        private static string Sign(long expires) => Sha256Hex($"{User}:{expires}:qm-secret").Substring(0, 32);
 
         private static bool Valid(string token)
         {

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
@@ -55,6 +56,50 @@ namespace RemoteServices
         public List<Request> Received { get; } = new List<Request>();
 
         public abstract Response Handle(Request request);
+
+        /// <summary>Records and answers one request for either host: no answer is 404, an exception 500.</summary>
+        internal Response Serve(Request request)
+        {
+            Response response;
+            try
+            {
+                lock (this)
+                {
+                    Received.Add(request);
+                    response = Handle(request) ?? Response.NotFound(request);
+                }
+            }
+            catch (Exception e)
+            {
+                response = Response.Json(new { error = e.GetBaseException().Message }, 500);
+            }
+            Console.WriteLine($"{GetType().Name}: {request.Method} {request.Path} -> {response.Status}");
+            return response;
+        }
+
+        /// <summary>Lower-case hex SHA-256 of the UTF-8 bytes.</summary>
+        internal static string Sha256Hex(string text)
+        {
+            using (var sha = SHA256.Create())
+                return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
+        }
+
+        internal static string Digits(string value) => new string((value ?? "").Where(char.IsDigit).ToArray());
+
+        /// <summary>Digits only, an 11-digit 8... turned into 7...</summary>
+        internal static string Phone(string value)
+        {
+            var digits = Digits(value);
+            return digits.Length == 11 && digits[0] == '8' ? "7" + digits.Substring(1) : digits;
+        }
+
+        /// <summary>A new token, remembered in tokens.</summary>
+        protected static string Issue(HashSet<string> tokens)
+        {
+            var token = Guid.NewGuid().ToString("N");
+            tokens.Add(token);
+            return token;
+        }
     }
 
     /// <summary>Serves one service on http://127.0.0.1:port/.</summary>
@@ -117,20 +162,7 @@ namespace RemoteServices
                 request.Headers[key] = context.Request.Headers[key];
             using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                 request.Body = reader.ReadToEnd();
-            Response response;
-            try
-            {
-                lock (Service)
-                {
-                    Service.Received.Add(request);
-                    response = Service.Handle(request) ?? Response.NotFound(request);
-                }
-            }
-            catch (Exception e)
-            {
-                response = Response.Json(new { error = e.GetBaseException().Message }, 500);
-            }
-            Console.WriteLine($"{Service.GetType().Name}: {request.Method} {request.Path} -> {response.Status}");
+            var response = Service.Serve(request);
             var bytes = Encoding.UTF8.GetBytes(response.Body ?? "");
             context.Response.StatusCode = response.Status;
             foreach (var header in response.Headers) context.Response.Headers[header.Key] = header.Value;
@@ -154,7 +186,7 @@ namespace RemoteServices
             }
             var service = RemoteServiceHost.Create(args[0]);
             var tls = service.GetType().GetCustomAttribute<TlsAttribute>() != null;
-            using (IDisposable host = tls ? (IDisposable)TlsRemoteServiceHost.Start(args[0], port) : new RemoteServiceHost(service, port))
+            using (IDisposable host = tls ? (IDisposable)new TlsRemoteServiceHost(service, port) : new RemoteServiceHost(service, port))
             {
                 Console.WriteLine($"{args[0]} listening on {(tls ? ((TlsRemoteServiceHost)host).BaseUrl : ((RemoteServiceHost)host).BaseUrl)}; Enter stops it");
                 if (Console.IsInputRedirected) Thread.Sleep(Timeout.Infinite);

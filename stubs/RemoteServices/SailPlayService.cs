@@ -45,7 +45,6 @@ namespace RemoteServices
         private readonly HashSet<string> _tokens = new HashSet<string>();
         private long _nextPurchase = 7000;
 
-        private static string Digits(string phone) => new string((phone ?? "").Where(char.IsDigit).ToArray());
         private User FindUser(string phone) => Users.FirstOrDefault(u => u.Phone == Digits(phone) && Digits(phone) != "");
         private int Held(User user, string exceptOrder) => Purchases.Values.Where(p => p.User == user && !p.Completed && p.OrderNum != exceptOrder).Sum(p => p.Writeoff);
         private static string Money(decimal value) => value.ToString("0.00", CultureInfo.InvariantCulture);
@@ -112,9 +111,7 @@ namespace RemoteServices
             {
                 if (Field("store_department_id") != StoreDepartmentId.ToString() || Field("store_department_key") != StoreDepartmentKey.ToString() || Field("pin_code") != PinCode.ToString())
                     return Error(1001, "Wrong store department id, key or PIN code");
-                var token = Guid.NewGuid().ToString("N");
-                _tokens.Add(token);
-                return Ok(new { token, pin_codes = new[] { PinCode }, pin_codes_managers = new int[0], points_enabled = true, enabled = true });
+                return Ok(new { token = Issue(_tokens), pin_codes = new[] { PinCode }, pin_codes_managers = new int[0], points_enabled = true, enabled = true });
             }
             if (!_tokens.Contains(Field("token") ?? "")) return Error(1002, "Invalid token");
 

@@ -116,7 +116,7 @@ namespace RemoteServices
                 }
                 case "v1/client":
                 {
-                    var phone = new string(((string)body["phone"] ?? "").Where(char.IsDigit).ToArray());
+                    var phone = Digits((string)body["phone"]);
                     var cards = Cards.Where(c => c.Phone == phone).Select(CardJson).ToList();
                     return cards.Count == 0 ? Error(404, "client not found") : Response.Json(cards);
                 }

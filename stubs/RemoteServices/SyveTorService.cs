@@ -11,8 +11,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using Newtonsoft.Json.Linq;
 
 namespace RemoteServices
@@ -103,11 +101,7 @@ namespace RemoteServices
         {
             if (!r.Headers.TryGetValue("SaltId", out var id) || !int.TryParse(id, out var saltId) || !_salts.TryGetValue(saltId, out var salt)) return false;
             _salts.Remove(saltId);
-            using (var sha = SHA256.Create())
-            {
-                var hex = string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(PrivateKey + salt)).Select(b => b.ToString("x2")));
-                return r.Headers.TryGetValue("AuthorizationToken", out var token) && token == hex;
-            }
+            return r.Headers.TryGetValue("AuthorizationToken", out var token) && token == Sha256Hex(PrivateKey + salt);
         }
     }
 }

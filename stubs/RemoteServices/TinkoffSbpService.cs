@@ -10,8 +10,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using Newtonsoft.Json.Linq;
 
 namespace RemoteServices
@@ -47,8 +45,7 @@ namespace RemoteServices
                 .Select(p => (p.Name, Value: p.Value.Type == JTokenType.Boolean ? ((bool)p.Value ? "true" : "false") : (string)p.Value))
                 .Concat(new[] { (Name: "Password", Value: Password) })
                 .OrderBy(p => p.Name, StringComparer.Ordinal);
-            using (var sha = SHA256.Create())
-                return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(string.Concat(values.Select(v => v.Value)))).Select(b => b.ToString("x2")));
+            return Sha256Hex(string.Concat(values.Select(v => v.Value)));
         }
 
         private static Response Error(string code, string message, string details = "")

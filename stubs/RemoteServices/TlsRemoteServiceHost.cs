@@ -14,6 +14,7 @@ using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Authentication;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
@@ -38,6 +39,15 @@ namespace RemoteServices
         /// <summary>certs/ beside this program (its CodeBase: a test runner may run a shadow copy).</summary>
         public static string CertificatesDirectory => Path.Combine(Path.GetDirectoryName(new Uri(typeof(TlsRemoteServiceHost).Assembly.CodeBase).LocalPath), "certs");
 
+        private static readonly Lazy<X509Certificate2> SbpSigner = new Lazy<X509Certificate2>(() => new X509Certificate2(Path.Combine(CertificatesDirectory, "sbp-sign.cer")));
+
+        /// <summary>Whether sign (base64) is an RSA/SHA-256 PKCS#1 signature of data by the key of certs/sbp-sign.cer.</summary>
+        internal static bool SbpSignatureValid(byte[] data, string sign)
+        {
+            try { return SbpSigner.Value.GetRSAPublicKey().VerifyData(data, Convert.FromBase64String(sign), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1); }
+            catch (FormatException) { return false; }
+        }
+
         public TlsRemoteServiceHost(RemoteService service, int port = 0)
         {
             Service = service;
@@ -49,8 +59,6 @@ namespace RemoteServices
             Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
             new Thread(Serve) { IsBackground = true, Name = service.GetType().Name + " tls" }.Start();
         }
-
-        public static TlsRemoteServiceHost Start(string name, int port = 0) => new TlsRemoteServiceHost(RemoteServiceHost.Create(name), port);
 
         private static void TrustCa()
         {
@@ -88,22 +96,10 @@ namespace RemoteServices
                     ssl.AuthenticateAsServer(_certificate, true, SslProtocols.Tls12, false);
                     var request = Read(ssl);
                     if (ssl.RemoteCertificate != null) request.Headers["X-Client-Certificate"] = ssl.RemoteCertificate.Subject;
-                    Response response;
-                    try
-                    {
-                        lock (Service)
-                        {
-                            Service.Received.Add(request);
-                            response = Service.Handle(request) ?? Response.NotFound(request);
-                        }
-                    }
-                    catch (Exception e)
-                    {
-                        response = Response.Json(new { error = e.GetBaseException().Message }, 500);
-                    }
-                    Console.WriteLine($"{Service.GetType().Name}: {request.Method} {request.Path} -> {response.Status}");
+                    var response = Service.Serve(request);
                     var body = Encoding.UTF8.GetBytes(response.Body ?? "");
                     var head = Encoding.ASCII.GetBytes($"HTTP/1.1 {response.Status} {(HttpStatusCode)response.Status}\r\nContent-Type: {response.ContentType}; charset=utf-8\r\n" +
+                                                       string.Concat(response.Headers.Select(h => $"{h.Key}: {h.Value}\r\n")) +
                                                        $"Content-Length: {body.Length}\r\nConnection: close\r\n\r\n");
                     ssl.Write(head, 0, head.Length);
                     ssl.Write(body, 0, body.Length);

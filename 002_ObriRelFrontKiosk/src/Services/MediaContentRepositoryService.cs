@@ -24,9 +24,6 @@ namespace ObriRel.Front.Kiosk.Services
         private readonly SavedImagesCache _savedMediaPath;
         private readonly SerializableCache<string, string> _savedLanviLorMediaStringNameById;
         /// <summary>
-        /// Returns the delay until the next 03:00 local time. Example: at 04:00 it gives 23 hours.
-        /// </summary>
-        /// <summary>
         /// Media are kept in KioskMenuImages of the data directory; the clean-up runs daily at 03:00.
         /// </summary>
         public MediaContentRepositoryService(ILog log) : base(TimeSpan.FromDays(1), CalculateNextRun())
@@ -39,6 +36,9 @@ namespace ObriRel.Front.Kiosk.Services
                 Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), "SavedLanviLorImagesByIds.json"));
         }
 
+        /// <summary>
+        /// Returns the delay until the next 03:00 local time. Example: at 04:00 it gives 23 hours.
+        /// </summary>
         private static TimeSpan CalculateNextRun()
         {
             var now = DateTime.Now;

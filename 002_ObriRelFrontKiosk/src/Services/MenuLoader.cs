@@ -35,9 +35,8 @@ namespace ObriRel.Front.Kiosk.Services
         /// <summary>Per weighed product: the upper weight of each size and the size.</summary>
         public static Dictionary<Guid, List<(decimal, Guid)>> WeightProductSizes { get; } = new Dictionary<Guid, List<(decimal, Guid)>>();
 
-        /// <summary>The sizes of each size scale of the host's active products (scale id -> size ids).</summary>
-        public static Dictionary<Guid, List<Guid>> ScalesSizes => PluginContext.Operations.GetActiveProducts().Where(p => p.Scale != null)
-            .GroupBy(p => p.Scale.Id).ToDictionary(g => g.Key, g => PluginContext.Operations.GetProductScaleSizes(g.First().Scale).Select(s => s.Id).ToList());
+        /// <summary>The sizes of each size scale of the host's active products (scale id -> size ids), taken at each menu update.</summary>
+        public static Dictionary<Guid, List<Guid>> ScalesSizes { get; private set; } = new Dictionary<Guid, List<Guid>>();
 
         public static Guid? PromoDishId { get; set; }
 
@@ -62,6 +61,8 @@ namespace ObriRel.Front.Kiosk.Services
                     }
 
                     PromoDishId = null;
+                    ScalesSizes = PluginContext.Operations.GetActiveProducts().Where(p => p.Scale != null)
+                        .GroupBy(p => p.Scale.Id).ToDictionary(g => g.Key, g => PluginContext.Operations.GetProductScaleSizes(g.First().Scale).Select(s => s.Id).ToList());
                     CachedMenu = new SSTMenu(LoadHierarchy(LanviLorMenu), LanviLorMenu);
                     PluginContext.Log.Info($"Kiosk menu ready: {CachedMenu.Products?.Count ?? 0} products, {CachedMenu.Groups?.Count ?? 0} groups");
                 }

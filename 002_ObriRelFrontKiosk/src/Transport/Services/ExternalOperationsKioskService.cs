@@ -22,9 +22,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
         public ExternalOperationsKioskService(string loyaltyProvider)
         {
             // The configured provider name is what the kiosk is told (AuthResponse) and what loyalty calls use.
-            FenvoDexPlugin.LoyaltyProvider = Enum.TryParse(loyaltyProvider, true, out LoyaltyProviderType provider)
-                ? provider
-                : LoyaltyProviderType.None;
+            FenvoDexPlugin.LoyaltyProvider = EnumHelper.GetEnumValue<LoyaltyProviderType>(loyaltyProvider);
         }
 
         public bool HasCheckGuest => ProviderHasOperationByName(ExternalOperationNames.LoyaltyCheckGuest);

@@ -35,6 +35,11 @@ namespace ObriRel.Front.Kiosk.Transport.Services
     /// </summary>
     public partial class OrderRpcService
     {
+        public void Dispose()
+        {
+            _refreshActiveProductsTimer?.Dispose();
+        }
+
         public static Dictionary<string, Dictionary<string, object>> UserSessionDictionary = new ();
 
         /// <summary>
@@ -127,10 +132,10 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                 PluginContext.Operations.DeleteExternalPaymentItem(payment, PluginContext.Operations.GetOrderById(orderId), PluginContext.Operations.GetCredentials());
         }
 
-        /// <summary>Removes the given kiosk orders that are still New, unpaid and older than an hour.</summary>
+        /// <summary>Removes the given kiosk orders (its callers pass those still New, unpaid and older than an hour).</summary>
         public static void RemoveLegacyOrders(List<IOrder> orders)
         {
-            foreach (var order in orders.Where(o => o.Status == OrderStatus.New && o.Payments.Count == 0 && o.OpenTime < DateTime.Now.AddHours(-1)))
+            foreach (var order in orders)
             {
                 try
                 {

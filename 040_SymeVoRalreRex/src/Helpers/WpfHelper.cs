@@ -1,4 +1,4 @@
-using Get.Plugins.BravaTec.WPF;
+using ObriRel.Front.Kiosk.WPF;
 using SymeVo.RalreRex.Extensions;
 using SymeVo.RalreRex.WPFs.BouquetBuilder;
 using SymeVo.RalreRex.WPFs.Bouquets;

@@ -1,4 +1,4 @@
-using Get.Plugins.BravaTec.WPF;
+using ObriRel.Front.Kiosk.WPF;
 using SymeVo.RalreRex.Api;
 using SymeVo.RalreRex.DB;
 using SymeVo.RalreRex.DTOs;

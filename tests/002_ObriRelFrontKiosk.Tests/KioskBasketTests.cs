@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using Newtonsoft.Json.Linq;
@@ -25,10 +24,7 @@ namespace ObriRel.Front.Kiosk.Tests
                 new { id = 1, type = 1, addingDishId = Id(205), amount = 1, inside = true },
                 new { id = 2, type = 2, dishId = Id(201), addingDishId = Id(213), amount = 1, forEveryDish = true, inside = true },
                 new { id = 3, type = 3, scaleId = Id(301), addingDishId = Id(212), amount = 1, forEveryDish = false, inside = true });
-            var path = Path.Combine(Dir, "config", "ObriRel.Front.Kiosk", "PluginSettings.json");
-            var settings = JObject.Parse(File.ReadAllText(path));
-            settings["GenerateRandomOrderNumber"] = true;
-            File.WriteAllText(path, settings.ToString());
+            ChangeKioskSettings(settings => settings["GenerateRandomOrderNumber"] = true);
         }
     }
 
@@ -37,10 +33,6 @@ namespace ObriRel.Front.Kiosk.Tests
     {
         private readonly KioskBasketFixture _f;
         public KioskBasketTests(KioskBasketFixture fixture) => _f = fixture;
-
-        private JToken Submit(string session, object basket) => _f.Kiosk.Result("SubmitBasket", basket, new { inside = true }, "r1", session, false);
-        private IOrder OrderOf(JToken basket) => _f.State.TryGetOrder((Guid)basket["orderInfo"]["id"]);
-        private void End(string session) => _f.Kiosk.Call("finalize", "", session, false);
 
         /// <summary>
         /// The menu's combo as the kiosk reads it from the directory: the basket's package becomes the order's combo over its
@@ -52,9 +44,9 @@ namespace ObriRel.Front.Kiosk.Tests
             Assert.Equal(new[] { Id(111), Id(112) }, _f.Kiosk.Result("GetDirectory")["dishPackages"].Single()["groups"].Select(g => (string)g["id"]));
             var session = Guid.NewGuid().ToString();
             var lunch = new { id = Id(250), amount = 1, kioskItemId = Guid.NewGuid(), groups = new[] { new { id = Id(111), dish = Dish(201, 1, size: 311) }, new { id = Id(112), dish = Dish(203, 1) } } };
-            var basket = Submit(session, new { dishes = new[] { Dish(204, 1) }, packages = new[] { lunch } });
+            var basket = Submit(_f.Kiosk, session, new { dishes = new[] { Dish(204, 1) }, packages = new[] { lunch } });
 
-            var order = OrderOf(basket);
+            var order = OrderOf(_f, basket);
             var combo = order.Combos.Single();
             Assert.Equal(("Lunch", 400m, Guid.Parse(Id(601)), 1), (combo.Name, combo.Price, combo.SourceActionId, combo.Amount));
             Assert.Equal(new[] { (Id(111), Id(201)), (Id(112), Id(203)) },
@@ -65,14 +57,14 @@ namespace ObriRel.Front.Kiosk.Tests
             Assert.Equal(Id(204), (string)basket["basketContent"]["dishes"].Single()["productId"]);
 
             answered["amount"] = 2;
-            var twice = Submit(session, new { dishes = basket["basketContent"]["dishes"], packages = new[] { answered } });
-            Assert.Equal(2, OrderOf(twice).Combos.Single().Amount);
-            Assert.Equal(new[] { (Id(201), 2m), (Id(203), 2m), (Id(204), 1m), (Id(205), 1m) }, Lines(OrderOf(twice)));
+            var twice = Submit(_f.Kiosk, session, new { dishes = basket["basketContent"]["dishes"], packages = new[] { answered } });
+            Assert.Equal(2, OrderOf(_f, twice).Combos.Single().Amount);
+            Assert.Equal(new[] { (Id(201), 2m), (Id(203), 2m), (Id(204), 1m), (Id(205), 1m) }, Lines(OrderOf(_f, twice)));
 
-            var dropped = Submit(session, Basket(Dish(204, 1, Item(basket, 204))));
-            Assert.Empty(OrderOf(dropped).Combos);
-            Assert.Equal(new[] { (Id(204), 1m), (Id(205), 1m) }, Lines(OrderOf(dropped)));
-            End(session);
+            var dropped = Submit(_f.Kiosk, session, Basket(Dish(204, 1, Item(basket, 204))));
+            Assert.Empty(OrderOf(_f, dropped).Combos);
+            Assert.Equal(new[] { (Id(204), 1m), (Id(205), 1m) }, Lines(OrderOf(_f, dropped)));
+            End(_f.Kiosk, session);
         }
 
         /// <summary>The automatic dishes join the order (not the kiosk's answer); those bound to the Burger leave with it, the order's Cookie stays.</summary>
@@ -80,12 +72,12 @@ namespace ObriRel.Front.Kiosk.Tests
         public void SubmitBasket_AddsTheAutomaticDishesOfTheSettings_ForOrderForDishForScale()
         {
             var session = Guid.NewGuid().ToString();
-            var first = Submit(session, Basket(Dish(201, 2, size: 311)));
-            Assert.Equal(new[] { (Id(201), 2m), (Id(205), 1m), (Id(212), 1m), (Id(213), 2m) }, Lines(OrderOf(first)));
+            var first = Submit(_f.Kiosk, session, Basket(Dish(201, 2, size: 311)));
+            Assert.Equal(new[] { (Id(201), 2m), (Id(205), 1m), (Id(212), 1m), (Id(213), 2m) }, Lines(OrderOf(_f, first)));
             Assert.Equal(Id(201), (string)first["basketContent"]["dishes"].Single()["productId"]);
-            var second = Submit(session, Basket(Dish(204, 1)));
-            Assert.Equal(new[] { (Id(204), 1m), (Id(205), 1m) }, Lines(OrderOf(second)));
-            End(session);
+            var second = Submit(_f.Kiosk, session, Basket(Dish(204, 1)));
+            Assert.Equal(new[] { (Id(204), 1m), (Id(205), 1m) }, Lines(OrderOf(_f, second)));
+            End(_f.Kiosk, session);
         }
 
         /// <summary>The kiosk gets a letter-and-number order number, finalize returns it, and the paid order carries it as its external number.</summary>
@@ -93,13 +85,13 @@ namespace ObriRel.Front.Kiosk.Tests
         public void RandomOrderNumber_IsTheKiosksNumber_AndTheOrdersExternalNumber()
         {
             var session = Guid.NewGuid().ToString();
-            var basket = Submit(session, Basket(Dish(204, 1)));
+            var basket = Submit(_f.Kiosk, session, Basket(Dish(204, 1)));
             var number = (string)basket["orderInfo"]["number"];
             Assert.Matches("^[A-NP-Y][1-9][0-9]?$", number);
             _f.Kiosk.Result("addPayment", new { key = "card", amount = 8000, transactionData = new { CardScheme = "VISA", PrimaryAccountNumber = "4111" } }, session);
             Assert.Equal(number, (string)_f.Kiosk.Result("finalize", "L9", session, true)["orderNumber"]);
-            Assert.True(SpinWait.SpinUntil(() => OrderOf(basket).Status == OrderStatus.Closed, 20000));
-            Assert.StartsWith(number + " | ", OrderOf(basket).ExternalNumber);
+            Assert.True(SpinWait.SpinUntil(() => OrderOf(_f, basket).Status == OrderStatus.Closed, 20000));
+            Assert.StartsWith(number + " | ", OrderOf(_f, basket).ExternalNumber);
         }
     }
 }

@@ -9,6 +9,7 @@ using Resto.Front.Api.Data.Kitchen;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Host;
 using Xunit;
+using static ObriRel.Front.Kiosk.Tests.KioskTests;
 using static ObriRel.Front.Kiosk.Tests.KioskFixture;
 
 namespace ObriRel.Front.Kiosk.Tests
@@ -20,8 +21,6 @@ namespace ObriRel.Front.Kiosk.Tests
         private const string WaterMark = "0104601234000204215Xyz\u001d93TmV3";
         private readonly MarkingFixture _f;
         public KioskMarkingTests(MarkingFixture fixture) => _f = fixture;
-
-        private static int ErrorCode(JObject answer) => (int)answer["error"]["code"];
 
         /// <summary>An order of the products, paid in cash, sent to the kitchen and moved there to the status; returns the cook's notes.</summary>
         private (Order order, List<string> notes) Kitchen(KitchenOrderItemProcessingStatus status, string marks, params int[] products)

@@ -19,11 +19,11 @@ namespace ObriRel.Front.Kiosk.Tests
 
         internal static object Basket(params object[] dishes) => new { dishes, packages = new object[0] };
 
-        private JToken Submit(string session, params object[] dishes) => _f.Kiosk.Result("SubmitBasket", Basket(dishes), new { inside = true }, "r1", session, false);
+        private JToken Submit(string session, params object[] dishes) => Submit(_f.Kiosk, session, Basket(dishes));
 
         internal static string Item(JToken basket, int product) => (string)basket["basketContent"]["dishes"].First(d => (string)d["productId"] == Id(product))["iikoOrderItemId"];
 
-        private IOrder OrderOf(JToken basket) => _f.State.TryGetOrder((Guid)basket["orderInfo"]["id"]);
+        private IOrder OrderOf(JToken basket) => OrderOf(_f, basket);
 
         [Fact]
         public void SubmitBasket_CreatesTheKioskOrder_ThenBringsItInLineWithTheBasket()

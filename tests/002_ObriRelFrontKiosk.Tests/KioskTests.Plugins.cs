@@ -6,6 +6,7 @@ using Get.Component.KioskExternalOperations.Enums;
 using Resto.Front.Api.Data.Orders;
 using Xunit;
 using static ObriRel.Front.Kiosk.Tests.KioskFixture;
+using static ObriRel.Front.Kiosk.Tests.KioskTests;
 
 namespace ObriRel.Front.Kiosk.Tests
 {
@@ -29,23 +30,17 @@ namespace ObriRel.Front.Kiosk.Tests
 
         public void Dispose() => _kiosk.Dispose();
 
-        private static object Dish(int product, decimal amount) => new
-        {
-            productId = Id(product), amount, iikoOrderItemId = (string)null, kioskItemId = Guid.NewGuid(), behaviorFlags = new string[0], groupModifiers = new object[0],
-        };
-
         /// <summary>A new kiosk session with an order of Burger and Cola (470.50).</summary>
         private (string session, Guid order) Order()
         {
             var session = Guid.NewGuid().ToString();
-            var basket = _kiosk.Result("SubmitBasket", new { dishes = new[] { Dish(201, 1), Dish(203, 1) }, packages = new object[0] }, new { inside = true }, "r1", session, false);
+            var basket = Submit(_kiosk, session, Basket(Dish(201, 1), Dish(203, 1)));
             return (session, (Guid)basket["orderInfo"]["id"]);
         }
 
         private IOrder OrderOf(Guid id) => _f.State.TryGetOrder(id);
         private decimal Paid(Guid order, int type) => OrderOf(order).Payments.Where(p => p.Type.Id == Guid.Parse(Id(type))).Sum(p => p.Sum);
         private JToken Identify(string session, string phone = Ivan) => _kiosk.Result("loyaltyIdentify", Provider, phone, "PHONE", session);
-        private static int ErrorCode(JObject answer) => (int)answer["error"]["code"];
 
         /// <summary>The guest identified pays 200 of 470.50 with bonuses and the rest by SBP QR, paid in the bank's app.</summary>
         private void PayWithBonusesAndSbp(string session, Guid order)

@@ -24,8 +24,7 @@ namespace ObriRel.Front.Kiosk.Tests
             return (session, OrderOf(basket));
         }
 
-        /// <summary>The kiosk ends its session unpaid (a kiosk starts its next session only after finalize).</summary>
-        private void End(string session) => _f.Kiosk.Call("finalize", "", session, false);
+        private void End(string session) => End(_f.Kiosk, session);
 
         private bool Is(Guid orderId, OrderStatus status) => SpinWait.SpinUntil(() => _f.State.TryGetOrder(orderId).Status == status, 20000);
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using Newtonsoft.Json.Linq;
+using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Host;
 using Xunit;
 using static ObriRel.Front.Kiosk.Tests.KioskFixture;
@@ -16,7 +17,16 @@ namespace ObriRel.Front.Kiosk.Tests
         private readonly KioskFixture _f;
         public KioskTests(KioskFixture fixture) => _f = fixture;
 
-        private static int ErrorCode(JObject answer) => (int)answer["error"]["code"];
+        internal static int ErrorCode(JObject answer) => (int)answer["error"]["code"];
+
+        /// <summary>The kiosk's basket (dishes and packages) submitted in its session, to eat in.</summary>
+        internal static JToken Submit(KioskClient kiosk, string session, object basket) => kiosk.Result("SubmitBasket", basket, new { inside = true }, "r1", session, false);
+
+        /// <summary>The host's order of a submitted basket.</summary>
+        internal static IOrder OrderOf(KioskFixture fixture, JToken basket) => fixture.State.TryGetOrder((Guid)basket["orderInfo"]["id"]);
+
+        /// <summary>The kiosk ends its session unpaid (a kiosk starts its next session only after finalize).</summary>
+        internal static void End(KioskClient kiosk, string session) => kiosk.Call("finalize", "", session, false);
 
         [Fact]
         public void TempCode_RegistersTheKioskOfItsMac_Once()

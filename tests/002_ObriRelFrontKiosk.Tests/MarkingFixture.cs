@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Threading;
 using FrontHost;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using ObriRel.SouchiefMarking.WPF.View;
 using ObriRel.SouchiefMarking.WPF.ViewModel;
 using CookContainer = ObriRel.SouschefMarking.DependencyInjectionContainer; // not the kiosk plugin's
@@ -53,10 +52,7 @@ namespace ObriRel.Front.Kiosk.Tests
             dishes.Add(new MarkingService.Dish { Id = Guid.Parse(Id(203)), Kind = "bottled", Gtin = ColaGtin });
             dishes.Add(new MarkingService.Dish { Id = Guid.Parse(Id(202)), Kind = "draft", Volume = 0.5m, Taps = { new MarkingService.Tap { Keg = new MarkingService.Keg { Gtin = "04601234000888", Cis = "0104601234000888215keg" } } } });
 
-            var settings = Path.Combine(Dir, "config", "ObriRel.Front.Kiosk", "PluginSettings.json");
-            var kiosk = JObject.Parse(File.ReadAllText(settings));
-            kiosk["UseExternalMarkingPlugin"] = kiosk["UseChequeTaskProcessorForAllOrders"] = true;
-            File.WriteAllText(settings, kiosk.ToString());
+            ChangeKioskSettings(kiosk => kiosk["UseExternalMarkingPlugin"] = kiosk["UseChequeTaskProcessorForAllOrders"] = true);
             var marking = Path.Combine(Dir, "config", "ObriRel.MarkingExternalOperation");
             Directory.CreateDirectory(marking);
             File.WriteAllText(Path.Combine(marking, "PluginSettings.json"), JsonConvert.SerializeObject(new

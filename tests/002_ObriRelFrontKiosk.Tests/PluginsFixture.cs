@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Newtonsoft.Json.Linq;
 using RemoteServices;
 
 namespace ObriRel.Front.Kiosk.Tests
@@ -28,11 +27,7 @@ namespace ObriRel.Front.Kiosk.Tests
             File.WriteAllText(Path.Combine(cells, Cells + ".config.json"),
                 "{\"CabinetNumber\":3,\"CellsStartIndex\":1,\"CellsEndIndex\":9,\"OrderCookingTime\":5,\"OrderPickingTime\":5,\"KioskOrdersOriginName\":\"Kiosk\",\"ExternalDataKey\":\"cells\"}");
             Host.Load(Path.Combine(Bin, Cells + ".dll"));
-
-            var settings = Path.Combine(Dir, "config", "ObriRel.Front.Kiosk", "PluginSettings.json");
-            var json = JObject.Parse(File.ReadAllText(settings));
-            json["LoyaltyProvider"] = "PremiumBonus";
-            File.WriteAllText(settings, json.ToString());
+            ChangeKioskSettings(settings => settings["LoyaltyProvider"] = "PremiumBonus");
         }
 
         /// <summary>The plugin's shipped App.config pointing at the in-process replacement.</summary>
@@ -43,10 +38,6 @@ namespace ObriRel.Front.Kiosk.Tests
             return file;
         }
 
-        /// <summary>
-        /// As the kiosk fixture's, but the plugins are only stopped: their domains stay loaded (under Mono a plugin domain
-        /// started after others were unloaded crashes the process, and this project starts several fixtures).
-        /// </summary>
         public override void Dispose()
         {
             base.Dispose();

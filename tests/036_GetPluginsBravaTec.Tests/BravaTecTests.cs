@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using FrontHost;
 using Newtonsoft.Json.Linq;
 using RemoteServices;
@@ -182,17 +183,22 @@ namespace Get.Plugins.BravaTec.Tests
             var balance = Gateway.Wallets[0].Balance;
             S.ShowPaymentScreen(id);
             Pay(id, BlueWallet, null, "1234");
+            var sales = Erp.Sales.Count;
             Close(id);
             Assert.Equal(balance - 12.35m, Gateway.Wallets[0].Balance);
             var sale = Gateway.LoyaltyTransactions.Last();
             Assert.Equal("regular", (string)sale["type"]);
+            // The plugin sends the sale to SAP in the background.
+            SpinWait.SpinUntil(() => Erp.Sales.Count == sales + 1, 30000);
             var sap = Erp.Sales.Last();
             Assert.Equal("SALES", (string)sap["transactionType"]);
             Assert.Equal("BlueWallet", (string)sap["cards"][0]["cardTypeCode"]);
             Assert.Equal("C-1", (string)sap["customers"]["customerId"]);
 
+            sales = Erp.Sales.Count;
             S.StornoOrder(User, id);
             Assert.True(S.WaitIdle(TimeSpan.FromSeconds(90)));
+            SpinWait.SpinUntil(() => Erp.Sales.Count == sales + 1, 30000);
             Assert.Equal("RETURNS", (string)Erp.Sales.Last()["transactionType"]);
         }
 
@@ -267,8 +273,9 @@ namespace Get.Plugins.BravaTec.Tests
             Assert.Equal("Only four digits are allowed!", Assert.ThrowsAny<Exception>(() => S.AddPayment(User, id, ManualCard, 10m)).Message);
             Pay(id, ManualCard, 10m, "0", "text:4242", "text:777");
             Pay(id, GiftCert, null, "1", "CERT-9");
+            var sales = Erp.Sales.Count;
             Close(id);
-            System.Threading.Thread.Sleep(1000);
+            SpinWait.SpinUntil(() => Erp.Sales.Count == sales + 1, 30000);
             Assert.Equal("****4242 777 12/30", O(id).PaymentList.First(p => p.TypeInfo.Id == ManualCard).Context.InfoForReports);
             Assert.Equal("CERT-9", (string)Json(Ext(id, "GiftCertificate"))["certificateNumber"]);
             var tenders = Erp.Sales.Last()["tenders"].Select(t => (string)t["tenderTypeCode"]).ToList();
@@ -367,7 +374,7 @@ namespace Get.Plugins.BravaTec.Tests
             Submit(new EditCommand { Kind = "DeletePrinted", OrderId = second, ItemIds = new[] { O(second).ItemList[0].Id }.ToList() });
             Pay(second, Card, null);
             Close(second);
-            System.Threading.Thread.Sleep(1000);
+            SpinWait.SpinUntil(() => Erp.Sales.Count == count + 2, 30000);
             Assert.Equal(count + 2, Erp.Sales.Count);
             Assert.Contains(Erp.Sales.Skip(count), s => s["lineItems"].Any(l => (string)l["articleNumber"] == "100002"));
         }

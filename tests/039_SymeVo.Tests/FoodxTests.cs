@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using RemoteServices;
 using Resto.Front.Api.Host;
@@ -47,7 +48,8 @@ namespace SymeVo.Taldero.Tests
         {
             _run.Start();
             var order = _run.CheckedIn("barcode:2002", 2);
-            Assert.ThrowsAny<Exception>(() => State.ShowPaymentScreen(order));
+            // The plugin learns of the guest from the order's change event: wait until it refuses.
+            Assert.True(SpinWait.SpinUntil(() => { try { State.ShowPaymentScreen(order); State.LeavePaymentScreen(); return false; } catch { return true; } }, 10000));
             State.BillOrder(_run.User, order);
             _run.Idle();
             Assert.Equal(630m, _run.Order(order).ResultSum);

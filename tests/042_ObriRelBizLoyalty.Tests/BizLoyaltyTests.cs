@@ -123,7 +123,7 @@ namespace ObriRel.BizLoyalty.Tests
             Start();
             OrderWithIvan();
             Pay(Cash);
-            Assert.True(Until(() => Said("не был полностью оплачен")));
+            Assert.True(Said("не был полностью оплачен"));
             Assert.Equal(570m, _ivan.Balance);
 
             var second = Guid.NewGuid();

@@ -70,6 +70,15 @@ namespace FrontHost
             AppDomain.Unload(plugin.Domain);
         }
 
+        /// <summary>
+        /// Stops every plugin as the front program stops them and keeps their domains: under Mono, plugin domains
+        /// started in a process after others were unloaded failed to load their types (or crashed the process).
+        /// </summary>
+        public void Stop()
+        {
+            foreach (var plugin in Plugins) plugin.Side.Stop();
+        }
+
         public void Dispose()
         {
             foreach (var plugin in Plugins.ToArray()) Unload(plugin);

@@ -34,7 +34,7 @@ namespace ObriRel.WebArrivals.Tests
 
         public void Dispose()
         {
-            _host.Dispose();
+            _host.Stop(); // each test starts the plugin again in this process
             _service?.Dispose();
             Directory.Delete(_dir, true);
         }

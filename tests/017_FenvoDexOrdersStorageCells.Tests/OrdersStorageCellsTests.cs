@@ -127,7 +127,7 @@ namespace FenvoDex.OrdersStorageCells.Tests
         {
             Start();
             var id = Order();
-            _state.Submit(Cashier, new List<EditCommand> { new EditCommand { Kind = "AddExternalData", OrderId = id, Key = "cells", Value = "not json" } });
+            _state.Submit(Cashier, new List<EditCommand> { new EditCommand { Kind = "AddExternalData", OrderId = id, Key = "cells", Value = "not json", Flag = true } });
             Assert.ThrowsAny<OperationCanceledException>(() => Pay(id));
             Assert.NotEqual(Resto.Front.Api.Data.Orders.OrderStatus.Closed, _state.TryGetOrder(id).Status);
         }

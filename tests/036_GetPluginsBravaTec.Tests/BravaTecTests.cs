@@ -354,7 +354,7 @@ namespace Get.Plugins.BravaTec.Tests
         {
             var id = Guid.NewGuid();
             Submit(new EditCommand { Kind = "CreateOrder", ItemId = id }, new EditCommand { Kind = "OriginName", OrderId = id, Name = "eMenu" },
-                new EditCommand { Kind = "AddExternalData", OrderId = id, Key = "eMenuGuestPhoneNumber", Value = "+971500000001" });
+                new EditCommand { Kind = "AddExternalData", OrderId = id, Key = "eMenuGuestPhoneNumber", Value = "+971500000001", Flag = true });
             Assert.Equal("C-1", (string)Json(Ext(id, "Capillary"))["customerId"]);
             Assert.NotNull(Ext(id, "BlueWallet_Wallets"));
         }

@@ -16,6 +16,8 @@ namespace Resto.Front.Api.Host
     public partial class EditCommand
     {
         public string Name, Key, Value;
+        /// <summary>The plugin that made the change.</summary>
+        public string Plugin = PluginDomain.Current?.PluginName;
         public bool Flag;
         /// <summary>An entity the change refers to (discount, order or client type, client, marketing source...).</summary>
         public Guid RefId, RefId2;

@@ -133,10 +133,10 @@ namespace Resto.Front.Api.Host
                 k["MarkingCode"] = (s, o, c) => Find(o.ItemList, c.ItemId, "Item").MarkingCode = c.Value;
                 k["AddExternalData"] = (s, o, c) =>
                 {
-                    o.ExternalDataList.RemoveAll(e => e.Key == c.Key);
-                    o.ExternalDataList.Add(new OrderExternalDataEntry { Key = c.Key, Value = c.Value, IsPublic = c.Flag });
+                    o.ExternalDataList.RemoveAll(e => e.Key == c.Key && e.SeenBy(c.Plugin));
+                    o.ExternalDataList.Add(new OrderExternalDataEntry { Key = c.Key, Value = c.Value, IsPublic = c.Flag, Plugin = c.Plugin });
                 };
-                k["DeleteExternalData"] = (s, o, c) => o.ExternalDataList.RemoveAll(e => e.Key == c.Key);
+                k["DeleteExternalData"] = (s, o, c) => o.ExternalDataList.RemoveAll(e => e.Key == c.Key && e.SeenBy(c.Plugin));
                 k["AddDiscount"] = (s, o, c) =>
                 {
                     var type = DiscountType(s, c);

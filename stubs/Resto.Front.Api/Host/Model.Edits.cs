@@ -20,6 +20,10 @@ namespace Resto.Front.Api.Host
         public string Key;
         public string Value;
         public bool IsPublic;
+        /// <summary>The plugin that added the entry (null: the program): a private one is seen by that plugin only.</summary>
+        public string Plugin;
+
+        public bool SeenBy(string plugin) => IsPublic || plugin == null || Plugin == null || Plugin == plugin;
     }
 
     public partial class OrderModifierItem

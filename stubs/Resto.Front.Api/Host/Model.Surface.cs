@@ -107,7 +107,7 @@ namespace Resto.Front.Api.Host
         IOrderType IOrder.OrderType => OrderTypeInfo ?? DefaultOrderType;
         string IOrder.OriginName => OriginNameValue;
         IReadOnlyList<ITable> IOrder.Tables => OrderTables;
-        string IOrder.TryGetOrderExternalDataByKey(string key) => TryGetExternalData(key);
+        string IOrder.TryGetOrderExternalDataByKey(string key) => ExternalDataList.FirstOrDefault(e => e.Key == key && e.SeenBy(PluginDomain.Current?.PluginName))?.Value;
         IUser IOrder.Waiter => WaiterUser;
     }
 }

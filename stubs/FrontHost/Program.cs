@@ -192,7 +192,7 @@ namespace FrontHost
                         break;
                     case "session open": State.OpenCafeSession(Cashier); break;
                     case "session close": State.CloseCafeSession(Cashier); break;
-                    case "delivery": Console.WriteLine(w[1] == "new" ? State.MakeDelivery(Cashier, Current.Id, w[2]) : State.SetDeliveryStatus(Current.Id, w[1])); break;
+                    case "delivery": Console.WriteLine(w[1] == "new" && w.Length > 2 ? State.MakeDelivery(Cashier, Current.Id, w[2]) : State.SetDeliveryStatus(Current.Id, w[1])); break;
                     case "reserve": Console.WriteLine(w[1] == "new" ? State.CreateReserve(State.CurrentOrderId, w[2], w.Length > 3 ? string.Join(" ", w.Skip(3)) : null) : State.ChangeReserve(State.CurrentOrderId, w[1], w.Length > 2 ? string.Join(" ", w.Skip(2)) : null)); break;
                     case "order show": State.WaitIdle(TimeSpan.FromSeconds(60)); Print(Current); break;
                     case "orders": foreach (var o in State.GetOrders()) Console.WriteLine($"order {o.Number} {o.Status} {o.ResultSum:0.00}"); break;

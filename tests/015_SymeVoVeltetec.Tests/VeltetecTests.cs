@@ -4,6 +4,7 @@ using System.Linq;
 using FrontHost;
 using RemoteServices;
 using Resto.Front.Api.Data.Brd;
+using Resto.Front.Api.Data.Kitchen;
 using Resto.Front.Api.Host;
 using Xunit;
 
@@ -121,12 +122,20 @@ namespace SymeVo.Veltetec.Tests
         {
             NewOrder();
             var id = _state.MakeDelivery(_user, _orderId, "+79990000001").DeliveryId;
+            Wait(_state.SetDeliveryStatus(_orderId, DeliveryStatus.New));
+            _state.PrintServiceCheque(_user, _orderId);
+            Wait(null);
+            foreach (var status in new[] { KitchenOrderItemProcessingStatus.Processing1, KitchenOrderItemProcessingStatus.Processed, KitchenOrderItemProcessingStatus.Served })
+            {
+                _state.SetKitchenStatus(_orderId, null, status);
+                Wait(null);
+            }
             Wait(_state.SetDeliveryStatus(_orderId, DeliveryStatus.OnWay));
             Wait(_state.SetDeliveryStatus(_orderId, DeliveryStatus.Delivered));
             Pay();
             Wait(_state.SetDeliveryStatus(_orderId, DeliveryStatus.Closed));
-            // Unconfirmed, OnWay, Delivered, Closed of the plugin's list
-            Assert.Equal(new[] { 0, 6, 7, 8 }, _api.DeliveryStatuses[id].Distinct());
+            // Unconfirmed, WaitCooking, ReadyForCooking, CookingStarted, CookingCompleted (the kitchen), OnWay, Delivered, Closed
+            Assert.Equal(new[] { 0, 1, 2, 3, 4, 6, 7, 8 }, _api.DeliveryStatuses[id].Distinct());
             Assert.True((bool)_api.Deliveries[id]["Customer"]["IsCustomerUseWallet"]);
         }
 

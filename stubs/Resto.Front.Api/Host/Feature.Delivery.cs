@@ -22,6 +22,11 @@ namespace Resto.Front.Api.Host
         {
             if (o.Delivery != null && o.Delivery.ClientId == null) o.Delivery.ClientId = o.ClientList.Last().Id;
         });
+        /// <summary>The order's items not yet sent to the kitchen wait for their cooking.</summary>
+        private readonly bool _deliveryItemsRegistered = Edits.After("MakeDelivery", "delivery items wait", (s, o, c) =>
+        {
+            foreach (var item in o.ItemList.Where(i => i.PrintTime == null)) item.WaitsCooking = true;
+        });
 
         /// <summary>The stored guest with this phone, or a new one (kept in the host's guests).</summary>
         public Client FindOrMakeClient(string phone, string name = null)

@@ -1,7 +1,7 @@
 // Stand-in host (see README, stubs): the kitchen. An order's printed items make its kitchen order (one
 // per order, numbered as the order); the kitchen (a kitchen display: FrontHost or a test here) moves
 // item processing statuses with SetKitchenStatus, or a plugin with ChangeKitchenOrderItemsProcessingStatus.
-// Each change raises KitchenOrderChanged in every plugin's domain. PrintServiceCheque is what the
+// Each change raises KitchenOrderChanged and, as the item's status follows it, OrderChanged in every plugin's domain. PrintServiceCheque is what the
 // program does when it sends new items to the kitchen: BeforeServiceCheque to the plugins (delivered at
 // once; a plugin may refuse by throwing), the items printed (ServiceChequePrinted), the kitchen order
 // made or grown.
@@ -50,9 +50,8 @@ namespace Resto.Front.Api.Host
 
     public partial class HostState
     {
-        // base order id -> kitchen order id, and the processing status of each printed item
+        // base order id -> kitchen order id; each printed item holds its processing status
         private readonly Dictionary<Guid, Guid> _kitchenOrderIds = new Dictionary<Guid, Guid>();
-        private readonly Dictionary<Guid, KitchenOrderItemProcessingStatus> _kitchenStatuses = new Dictionary<Guid, KitchenOrderItemProcessingStatus>();
 
         /// <summary>Sends the order's new items to the kitchen.</summary>
         public void PrintServiceCheque(Guid userId, Guid orderId)
@@ -67,7 +66,7 @@ namespace Resto.Front.Api.Host
             {
                 created = !_kitchenOrderIds.ContainsKey(orderId);
                 if (created) _kitchenOrderIds[orderId] = Guid.NewGuid();
-                foreach (var id in items) _kitchenStatuses[id] = KitchenOrderItemProcessingStatus.Idle;
+                foreach (var item in _orders[orderId].ItemList.Where(i => items.Contains(i.Id))) item.KitchenStatus = KitchenOrderItemProcessingStatus.Idle;
             }
             RaiseKitchenOrderChanged(orderId, created ? EntityEventType.Created : EntityEventType.Updated);
         }
@@ -77,12 +76,14 @@ namespace Resto.Front.Api.Host
         {
             var kitchenOrder = TryGetKitchenOrderByOrder(orderId) ?? throw new EntityNotFoundException($"Order {orderId} has no kitchen order.");
             var ids = itemIds?.ToList() ?? kitchenOrder.ItemList.Select(i => i.BaseOrderItemId).ToList();
+            Order order;
             lock (_sync)
+            {
+                order = _orders[orderId];
                 foreach (var id in ids)
-                {
-                    if (!_kitchenStatuses.ContainsKey(id)) throw new EntityNotFoundException($"Item {id} is not in the kitchen order.");
-                    _kitchenStatuses[id] = status;
-                }
+                    (order.ItemList.FirstOrDefault(i => i.Id == id && i.KitchenStatus != null) ?? throw new EntityNotFoundException($"Item {id} is not in the kitchen order.")).KitchenStatus = status;
+            }
+            NotifyOrder(order, EntityEventType.Updated);
             RaiseKitchenOrderChanged(orderId, EntityEventType.Updated);
         }
 
@@ -95,9 +96,9 @@ namespace Resto.Front.Api.Host
                 return new KitchenOrder
                 {
                     Id = id, Number = order.Number, BaseOrderId = order.Id, OriginName = ((IOrder)order).OriginName, Table = ((IOrder)order).Tables.FirstOrDefault() ?? (order.Delivery == null ? Data.HostGroup?.DefaultTable : null),
-                    ItemList = order.ItemList.Where(i => _kitchenStatuses.ContainsKey(i.Id)).Select(i => new KitchenOrderItem
+                    ItemList = order.ItemList.Where(i => i.KitchenStatus != null).Select(i => new KitchenOrderItem
                     {
-                        Id = i.Id, BaseOrderItemId = i.Id, ProcessingStatus = _kitchenStatuses[i.Id], Deleted = i.Deleted, ProductInfo = i.ProductInfo
+                        Id = i.Id, BaseOrderItemId = i.Id, ProcessingStatus = i.KitchenStatus.Value, Deleted = i.Deleted, ProductInfo = i.ProductInfo
                     }).ToList()
                 };
             }

@@ -212,7 +212,7 @@ namespace Resto.Front.Api.Host
                     var guest = order.GuestList.FirstOrDefault(g => g.Id == c.GuestId) ?? order.GuestList.FirstOrDefault();
                     order.ItemList.Add(new OrderProductItem
                     {
-                        Id = c.ItemId, ProductInfo = product, Amount = c.Amount, Price = product.Price, GuestInfo = guest, Course = c.Course,
+                        Id = c.ItemId, ProductInfo = product, Amount = c.Amount, Price = product.Price, GuestInfo = guest, Course = c.Course, WaitsCooking = order.Delivery != null,
                         SizeInfo = product.ScaleInfo?.SizeList.FirstOrDefault(s => s.Id == c.SizeId)
                     });
                     break;

@@ -90,7 +90,14 @@ namespace Resto.Front.Api.Host
     {
         IOrderItemComment IOrderCookingItem.Comment => OrderItemComment.Of(CommentText);
         decimal? IOrderProductItem.TaxPercent => ProductInfo?.TaxPercent;
-        OrderItemStatus IOrderRootItem.Status => default;
+        OrderItemStatus IOrderRootItem.Status => KitchenStatus switch
+        {
+            null => PrintTime.HasValue ? OrderItemStatus.CookingAllowed : WaitsCooking ? OrderItemStatus.NotCooking : OrderItemStatus.Added,
+            KitchenOrderItemProcessingStatus.Idle => OrderItemStatus.CookingAllowed,
+            KitchenOrderItemProcessingStatus.Processed => OrderItemStatus.Ready,
+            KitchenOrderItemProcessingStatus.Served => OrderItemStatus.Served,
+            _ => OrderItemStatus.Cooking
+        };
         IUser IOrderRootItem.Waiter => default;
     }
 

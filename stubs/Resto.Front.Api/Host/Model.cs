@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Resto.Front.Api.Data.Assortment;
+using Resto.Front.Api.Data.Kitchen;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Security;
 
@@ -109,6 +110,10 @@ namespace Resto.Front.Api.Host
         public decimal ResultSum => Cost + Modifiers.Where(m => !m.Deleted).Sum(m => m.Cost);
         public bool Deleted { get; set; }
         public DateTime? PrintTime { get; set; }
+        /// <summary>The kitchen's processing status, once the item is sent to the kitchen.</summary>
+        public KitchenOrderItemProcessingStatus? KitchenStatus { get; set; }
+        /// <summary>An item of a delivery order waits for its cooking until it is sent to the kitchen.</summary>
+        public bool WaitsCooking { get; set; }
         public List<OrderModifierItem> Modifiers { get; set; } = new List<OrderModifierItem>();
         public IReadOnlyList<IOrderModifierItem> AssignedModifiers => Modifiers;
     }

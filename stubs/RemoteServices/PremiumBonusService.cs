@@ -5,7 +5,7 @@
 // Codes and printed), verify-confirmation-code checks it, buyer-register registers a phone whose
 // code was verified. write-off-request lets bonuses pay up to half the order, never more than the
 // balance; purchase writes off write_off_bonus (refused above that limit) and credits 5 % of what is
-// paid otherwise; cancel-purchase reverses a purchase once. Answers carry "success"; a refusal is
+// paid otherwise; cancel-purchase reverses a purchase, named by the purchase_id it issued, once. Answers carry "success"; a refusal is
 // {success:false, error_description}.
 using System;
 using System.Collections.Generic;
@@ -121,7 +121,7 @@ namespace RemoteServices
                         total_write_off_bonus = writeOff, total_write_on_bonus = purchase.Accrued, balance = buyer.Balance, purchase_status = "approved",
                     });
                 case "cancel-purchase":
-                    if (!Purchases.TryGetValue((string)body["purchase_id"] ?? "", out purchase) || purchase.ExternalId != (string)body["external_purchase_id"])
+                    if (!Purchases.TryGetValue((string)body["purchase_id"] ?? "", out purchase))
                         return Refuse("Purchase not found");
                     if (purchase.Cancelled) return Refuse("Purchase already cancelled");
                     purchase.Cancelled = true;

@@ -57,17 +57,19 @@ namespace RemoteServices
 
         public abstract Response Handle(Request request);
 
+        /// <summary>Answers a request that waits on others outside the service's lock (null: Handle answers it).</summary>
+        protected virtual Response HandleOutsideLock(Request request) => null;
+
         /// <summary>Records and answers one request for either host: no answer is 404, an exception 500.</summary>
         internal Response Serve(Request request)
         {
             Response response;
             try
             {
-                lock (this)
-                {
-                    Received.Add(request);
-                    response = Handle(request) ?? Response.NotFound(request);
-                }
+                lock (this) Received.Add(request);
+                response = HandleOutsideLock(request);
+                if (response == null)
+                    lock (this) response = Handle(request) ?? Response.NotFound(request);
             }
             catch (Exception e)
             {

@@ -61,16 +61,20 @@ namespace RemoteServices
             Task.Run(Accept);
         }
 
+        /// <summary>A command waits for the plugin's answer, and the plugin may call the service before it answers.</summary>
+        protected override Response HandleOutsideLock(Request r)
+        {
+            var path = r.Path.Trim('/');
+            if (r.Method != "POST" || !path.StartsWith("commands/")) return null;
+            var answer = Command(path.Substring("commands/".Length), r.Json, TimeSpan.FromSeconds(30));
+            return answer == null ? Response.Json(new { error = "no plugin answered" }, 504) : Response.Json(answer);
+        }
+
         public override Response Handle(Request r)
         {
             var path = r.Path.Trim('/');
             if (r.Method == "GET" && path == "state")
                 lock (_sockets) return Response.Json(new { Prices, Postbacks, Connections = _sockets.Select(s => s.query) });
-            if (r.Method == "POST" && path.StartsWith("commands/"))
-            {
-                var answer = Command(path.Substring("commands/".Length), r.Json, TimeSpan.FromSeconds(30));
-                return answer == null ? Response.Json(new { error = "no plugin answered" }, 504) : Response.Json(answer);
-            }
             if (!r.Query.TryGetValue("terminal_group_id", out var group) || !TerminalGroups.Contains(group))
                 return Response.Json(new { detail = "Invalid token" }, 401);
             if (r.Method == "GET" && path == "api/v1/menu/current_prices") return Response.Json(Prices);

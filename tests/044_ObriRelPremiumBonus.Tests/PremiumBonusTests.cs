@@ -108,7 +108,7 @@ namespace ObriRel.PremiumBonus.Tests
         }
 
         [Fact]
-        public void PurchaseAndPaymentMoveToTheNewOrder()
+        public void PurchaseAndPaymentMoveToTheNewOrder_AndAreCancelledWithIt()
         {
             Identify();
             HoldPayment(10000);
@@ -119,6 +119,10 @@ namespace ObriRel.PremiumBonus.Tests
             Assert.Equal(100m, _state.TryGetOrder(newOrder).PaymentList.Single(p => p.TypeInfo.Id == Bonus).Sum);
             Assert.Null(Order.TryGetExternalData(PremiumBonusPlugin.ExternalDataPurchase));
             Assert.NotNull(_state.TryGetOrder(newOrder).TryGetExternalData(PremiumBonusPlugin.ExternalDataPurchase));
+            // the moved purchase is cancelled with the new order
+            _state.DeleteOrder(_user, newOrder);
+            Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
+            Assert.Equal(500m, Balance);
         }
 
         [Fact]

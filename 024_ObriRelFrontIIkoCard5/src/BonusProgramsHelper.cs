@@ -35,7 +35,7 @@ namespace ObriRel.Front.IIkoCard5
         /// Возвращает список активных программ
         /// </summary>
         /// <returns>Список активных программ</returns>
-        internal async Task<List<Program>> GetPrograms(bool isNeedThrowException = false)
+        internal async Task<List<Program>> GetPrograms(bool isNeedThrowException = false, bool regenerate = false)
         {
             try
             {
@@ -45,8 +45,8 @@ namespace ObriRel.Front.IIkoCard5
                     await Task.Delay(1000).ConfigureAwait(false); //Ждем выполнения текущего запроса, чтоб не выполнять повторно..
                 while (IsGettingPrograms);
                 // A concurrent call that finished first leaves its list here, so this call returns
-                // it instead of asking the service again.
-                if (_bonusesPrograms != null) return _bonusesPrograms; //...случай когда запрос выполнился
+                // it instead of asking the service again, unless regenerate asks for a fresh list.
+                if (_bonusesPrograms != null && !regenerate) return _bonusesPrograms; //...случай когда запрос выполнился
 
                 // The busy flag is a plain bool, not a lock, so two callers that pass the loop at
                 // the same moment can both reach the request.
@@ -120,7 +120,7 @@ namespace ObriRel.Front.IIkoCard5
             // When no fetch was needed, the cached list, possibly empty after a failed fetch, is
             // used as it is.
             if (regenerate || !IsProgramsReceived)
-                await GetPrograms();
+                await GetPrograms(regenerate: regenerate);
 
             try
             {

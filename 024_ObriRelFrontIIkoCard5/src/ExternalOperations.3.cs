@@ -55,7 +55,7 @@ namespace ObriRel.Front.IIkoCard5
 
             return new LoyaltyRequestCodeResponse
             {
-                CodeType = IIkoCard5Plugin.AuthVerifyType
+                CodeType = verificationType
             };
         }
 

@@ -152,7 +152,7 @@ namespace ObriRel.Front.IIkoCard5.Tests
             Start(("AuthVerifyType", "Pin"), ("RegisterVerifyType", "Test"));
             Call<LoyaltyRequestCodeRequest, LoyaltyRequestCodeResponse>("loyaltyRequestCode", new LoyaltyRequestCodeRequest(_orderId, "iikoCard", IdentifierType.PHONE, Ivan, TargetAction.Auth));
             Assert.Equal("OK", Call<LoyaltyVerifyCodeRequest, LoyaltyVerifyCodeResponse>("loyaltyVerifyCode", new LoyaltyVerifyCodeRequest(_orderId, Ivan, "4321")).Status);
-            Call<LoyaltyRequestCodeRequest, LoyaltyRequestCodeResponse>("loyaltyRequestCode", new LoyaltyRequestCodeRequest(_orderId, "iikoCard", IdentifierType.PHONE, "+79995550011", TargetAction.Register));
+            Assert.Equal(VerificationType.Test, Call<LoyaltyRequestCodeRequest, LoyaltyRequestCodeResponse>("loyaltyRequestCode", new LoyaltyRequestCodeRequest(_orderId, "iikoCard", IdentifierType.PHONE, "+79995550011", TargetAction.Register)).CodeType);
             Assert.Equal("OK", Call<LoyaltyVerifyCodeRequest, LoyaltyVerifyCodeResponse>("loyaltyVerifyCode", new LoyaltyVerifyCodeRequest(_orderId, "+79995550011", Code("+79995550011"))).Status);
             Assert.Empty(IikoLoyaltyStore.Sms);
         }
@@ -236,9 +236,12 @@ namespace ObriRel.Front.IIkoCard5.Tests
         public void SyncSettingsButton_ReloadsTheCouponPrograms()
         {
             Start();
+            int Programs() => _loyalty.Service.Received.Count(r => r.Path == "/api/1/loyalty/iiko/program");
+            var before = Programs();
             _state.PressButton(_state.GetButtons().Single(b => b.Caption == "RalsaZaCard: SyncSettings").Id);
             Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
             Assert.Contains(_state.Messages, m => m.Contains("Successfully"));
+            Assert.Equal(before + 1, Programs()); // the programs are asked for again, not taken from the cache
         }
 
         [Fact]

@@ -450,8 +450,8 @@ namespace ObriRel.MindBox
             // is removed from its current state.
             oldOrder = PluginContext.Operations.TryGetOrderById(orderId);
 
-            // Only the old order's customer data is removed. The new order gets the bonus payment
-            // but no copy of the stored guest data here.
+            // The customer data goes with the bonus payment: copied to the new order, removed from the old one.
+            PluginContext.Operations.AddOrderExternalData("MindBoxCustomerInfo", PluginContext.Operations.TryGetOrderExternalDataByKey(oldOrder, "MindBoxCustomerInfo"), false, PluginContext.Operations.GetOrderById(newOrder.Id), _credentials);
             PluginContext.Operations.DeleteOrderExternalData("MindBoxCustomerInfo", oldOrder, _credentials);
             PluginContext.Log.Info($"Moved external data from temporary order #{oldOrder.Number} to new order #{newOrder.Number}");
 

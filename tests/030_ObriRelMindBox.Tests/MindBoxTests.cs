@@ -68,10 +68,10 @@ namespace ObriRel.MindBox.Tests
         private LoyaltyAddCouponResponse AddCoupon(string code)
             => Call<LoyaltyAddCouponRequest, LoyaltyAddCouponResponse>("addCoupon", new LoyaltyAddCouponRequest(_orderId, code));
 
-        private void Close(decimal cash)
+        private void Close(decimal cash, Guid? order = null)
         {
-            _state.AddPayment(_user, _orderId, Cash, cash);
-            _state.PayOrder(_user, _orderId, true);
+            _state.AddPayment(_user, order ?? _orderId, Cash, cash);
+            _state.PayOrder(_user, order ?? _orderId, true);
             Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
         }
 
@@ -147,6 +147,8 @@ namespace ObriRel.MindBox.Tests
             Assert.Equal(10000, moved.ApprovedSum);
             Assert.Equal(100m, _state.TryGetOrder(newOrder).PaymentList.Single(p => p.TypeInfo.Id == Bonus).Sum);
             Assert.Null(Order.TryGetExternalData("MindBoxCustomerInfo"));
+            Close(250, newOrder); // the bonus payment is paid with the guest's data moved along
+            Assert.Equal((newOrder.ToString(), 100m), (_api.Orders.Single().ExternalId, _api.Orders.Single().Spent));
 
             var again = NewOrder();
             Identify(order: again);
@@ -156,9 +158,9 @@ namespace ObriRel.MindBox.Tests
             Identify();
             HoldPayment(10000);
             Close(600);
-            Assert.Equal(500 - 100 + 30m, Balance);
+            Assert.Equal(500 - 100 + 12.5m - 100 + 30m, Balance);
             Assert.Equal("OK", Call<LoyaltyCancelPaymentRequest, LoyaltyCancelPaymentResponse>("cancelPayment", new LoyaltyCancelPaymentRequest(_orderId, null)).Status);
-            Assert.Equal(500m, Balance);
+            Assert.Equal(500 - 100 + 12.5m, Balance);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 // Stand-in for the maker's configuration library (see PluginConfigManager.cs): its editor window,
 // in Windows Forms: one row per parameter (a list for parameters with options, a hidden text for
-// secret ones); OK hands the typed values to ConfigManager.Apply.
+// secret ones); OK hands the typed values to ConfigManager.Apply and closes the window, or, when it
+// refuses a value, shows why and leaves the window open.
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
@@ -31,8 +32,12 @@ namespace Get.Component.PluginConfigManager
                 table.Controls.Add(input);
                 inputs[p.Name] = input;
             }
-            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
-            ok.Click += (s, e) => manager.Apply(inputs.ToDictionary(i => i.Key, i => i.Value.Text));
+            var ok = new Button { Text = "OK", Dock = DockStyle.Bottom };
+            ok.Click += (s, e) =>
+            {
+                try { manager.Apply(inputs.ToDictionary(i => i.Key, i => i.Value.Text)); DialogResult = DialogResult.OK; }
+                catch (System.FormatException x) { MessageBox.Show(this, x.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error); }
+            };
             Controls.Add(table);
             Controls.Add(ok);
             AcceptButton = ok;

@@ -105,25 +105,35 @@ namespace Get.Component.PluginConfigManager
             File.WriteAllText(_path, JsonConvert.SerializeObject(_parameters.ToDictionary(p => p.Name, p => p.BoxedValue), Formatting.Indented));
         }
 
-        /// <summary>Takes the values typed in the editor (name -> text), saves the file and reports what changed.</summary>
+        /// <summary>Takes the values typed in the editor (name -> text), saves the file and reports what changed
+        /// (nothing is taken when one of them is refused, see Parse).</summary>
         public List<ModifiedParameter> Apply(IDictionary<string, string> values)
         {
             var modified = new List<ModifiedParameter>();
+            var changes = new List<Action>();
             foreach (var p in _parameters.Where(p => values.ContainsKey(p.Name)))
             {
                 var text = values[p.Name];
                 var value = p.SelectionOptions != null
                     ? p.SelectionOptions.First(o => o.Name == text)
-                    : p.ValueType == typeof(string) ? text : System.Convert.ChangeType(text, p.ValueType);
+                    : p.ValueType == typeof(string) ? text : Parse(p, text);
                 if (Equals(Text(p, p.BoxedValue), text)) continue;
                 modified.Add(new ModifiedParameter { Name = p.Name, OldValue = p.IsSecret ? "***" : p.BoxedValue, NewValue = p.IsSecret ? "***" : value });
-                p.BoxedValue = value;
+                changes.Add(() => p.BoxedValue = value);
             }
+            changes.ForEach(change => change());
             if (modified.Count == 0) return modified;
             Save();
             LogMessage?.Invoke(this, (LogLevel.Info, $"{modified.Count} parameter(s) saved to {_path}", null));
             ConfigurationChanged?.Invoke(this, new ConfigurationSavedEventArgs { ModifiedParameters = modified });
             return modified;
+        }
+
+        /// <summary>The typed text as the parameter's type; other text ("three" for a number) is refused, naming the parameter.</summary>
+        private static object Parse(IBaseParameter p, string text)
+        {
+            try { return System.Convert.ChangeType(text, p.ValueType); }
+            catch (Exception e) when (e is FormatException || e is OverflowException) { throw new FormatException($"{p.Name}: \"{text}\" is not a valid {p.ValueType.Name}", e); }
         }
 
         internal static string Text(IBaseParameter p, object value)

@@ -1,9 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
 using Get.Component.ExternalOperations.Exeptions;
 using Get.Component.KioskExternalOperations.Models.Sbp.Requests;
 using Get.Component.KioskExternalOperations.Models.Sbp.Responses;
+using ObriRel.AlfaSBP.Configuration;
 using Plugins.Tests;
 using RemoteServices;
 using Xunit;
@@ -120,6 +124,34 @@ namespace ObriRel.AlfaSBP.Tests
             var order = PaidOrder();
             State.DeleteOrder(User, order);
             Assert.NotNull(Qr(47050).ReversalTrxId);
+        }
+
+        [Fact]
+        public void SettingsEditor_RefusesTextInANumberFieldWithAMessageAndStaysOpen()
+        {
+            // The editor as the plugins-menu button opens it (ButtonService.ShowPluginSettings), typed into as a cashier does.
+            var config = new ConfigService();
+            config.FullLog.SelectionOptions = PluginSettingsHelper.DefaultBooleanChooser;
+            var editor = Task.Run(() => config.ConfigManager.OpenEditorView(config.BaseParameters, 850, 900));
+            T Wait<T>(Func<T> found) where T : class { for (var i = 0; i < 200; i++, Thread.Sleep(50)) if (found() is T t) return t; return null; }
+            var window = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.IsHandleCreated));
+            void Ok(string expiry) => window.BeginInvoke((Action)(() =>
+            {
+                var table = window.Controls.OfType<TableLayoutPanel>().Single();
+                table.Controls[table.Controls.IndexOf(table.Controls.OfType<Label>().Single(l => l.Text == PluginConfigHelper.QrExpiryTimeName)) + 1].Text = expiry;
+                ((Button)window.AcceptButton).PerformClick();
+            }));
+
+            Ok("three");
+            Assert.False(editor.Wait(1000), "the editor closed");
+            var message = Wait(() => (Form)window.Invoke((Func<Form>)(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != window))));
+            Assert.Equal(window.Text, message?.Text);
+            message.Invoke((Action)message.Close);
+            Assert.Equal(PluginConfigHelper.DefaultQrExpiryTime, config.QrExpiryTime.Value);
+
+            Ok("5");
+            Assert.True(editor.Wait(10000));
+            Assert.Equal(5, config.QrExpiryTime.Value);
         }
 
         [Fact]

@@ -54,8 +54,8 @@ namespace SymeVo.WelsaRix
 
             if (order.Status == OrderStatus.Bill || order.Status == OrderStatus.Closed || order.Status == OrderStatus.Deleted) return;
 
-            // Edits made inside TryEditCurrentOrder raise OrderChanged again; this flag stops the
-            // plugin from reprocessing its own edits.
+            // Edits made inside TryEditCurrentOrder raise OrderChanged again; as events are handled
+            // one at a time, that one comes after this flag is reset and finds the prices set.
             if (_isChangedByPlugin) return;
 
             if (_deletedOrders.Contains(order.Id)) return;
@@ -149,8 +149,8 @@ namespace SymeVo.WelsaRix
                         }
 
                         _processedOrdersItems.AddOrUpdate(order.Id, processedOrderItems);
-                        // The pause keeps the plugin flag set while the edit is applied, so change
-                        // events from this edit are still ignored.
+                        // The pause keeps the plugin flag set a second after the edit; the edit's
+                        // change events are handled after it.
                         Thread.Sleep(1000);
                     });
                 }

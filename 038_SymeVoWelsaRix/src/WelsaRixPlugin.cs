@@ -47,16 +47,16 @@ namespace SymeVo.WelsaRix
             {
                 var order = e.Entity;
                 if (e.EventType == EntityEventType.Created)
-                    _ = OrdersHandler.OrderCreated(order);
+                    OrdersHandler.OrderCreated(order).GetAwaiter().GetResult();
                 else if (order.Status == OrderStatus.Closed)
-                    _ = OrdersHandler.OrderClosed(order);
+                    OrdersHandler.OrderClosed(order).GetAwaiter().GetResult();
                 else if (order.Status == OrderStatus.Deleted || e.EventType == EntityEventType.Removed)
                 {
                     OrdersHandler.OrderDeleted(order);
                     OrdersHandler.AddToDeletedOrdersList(order.Id);
                 }
                 else
-                    _ = OrdersHandler.OrderChanged(order);
+                    OrdersHandler.OrderChanged(order).GetAwaiter().GetResult();
             }));
             _subscriptions.Add(PluginContext.Notifications.KitchenOrderChanged.Subscribe(e =>
                 _ = ApiClient.SendOrderStatus(e.Entity.GetOrderInfo())));

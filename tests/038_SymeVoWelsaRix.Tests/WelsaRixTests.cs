@@ -19,13 +19,23 @@ namespace SymeVo.WelsaRix.Tests
         private static readonly Guid Cola = Guid.Parse("5e2d0000-0000-4000-8000-000000000203"), Water = Guid.Parse("5e2d0000-0000-4000-8000-000000000204");
         private static readonly Guid Card = Guid.Parse("5e2d0000-0000-4000-8000-000000000602");
 
-        private readonly WelsaRixService _api = new WelsaRixService();
+        private readonly WelsaRixService _api = new SlowPrices();
         private readonly RemoteServiceHost _server;
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "wr-" + Guid.NewGuid().ToString("N"));
         private readonly HostState _state = HostState.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HostData.json"));
         private readonly PluginHost _host;
         private readonly Guid _user;
         private readonly Guid _orderId = Guid.NewGuid();
+
+        /// <summary>The replacement answering its price list after a pause, as a service over the network does.</summary>
+        private sealed class SlowPrices : WelsaRixService
+        {
+            public override Response Handle(Request r)
+            {
+                if (r.Path.Contains("current_prices")) Thread.Sleep(300);
+                return base.Handle(r);
+            }
+        }
 
         public WelsaRixTests()
         {
@@ -41,7 +51,7 @@ namespace SymeVo.WelsaRix.Tests
             var plugin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SymeVo.WelsaRix.dll");
             var config = Path.Combine(_dir, "plugin.config");
             Directory.CreateDirectory(_dir);
-            File.WriteAllText(config, File.ReadAllText(plugin + ".config").Replace("http://127.0.0.1:9038/", _server.BaseUrl).Replace("ws://127.0.0.1:9039", _api.WsUrl));
+            File.WriteAllText(config, File.ReadAllText(plugin + ".config").Replace("http://127.0.0.1:9038/", _server.BaseUrl).Replace("ws://127.0.0.1:9138", _api.WsUrl));
             _host.Load(plugin, config);
         }
 
@@ -67,7 +77,6 @@ namespace SymeVo.WelsaRix.Tests
             _state.Submit(_user, new[] { new EditCommand { Kind = "CreateOrder", ItemId = _orderId } }.ToList());
             _state.ShowOrder(_orderId);
             Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
-            Thread.Sleep(500); // the prices are read for the new order
             foreach (var product in products)
                 _state.Submit(_user, new[] { new EditCommand { Kind = "AddProduct", OrderId = _orderId, ItemId = Guid.NewGuid(), ProductId = product, SizeId = product == Burger ? Large : Guid.Empty, Amount = 1 } }.ToList());
             Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
@@ -86,7 +95,7 @@ namespace SymeVo.WelsaRix.Tests
         {
             Start();
             NewOrder(Burger, Cola);
-            Until(() => Order.ItemList.Select(i => i.Price).SequenceEqual(new[] { 450m, 130m }));
+            Assert.Equal(new[] { 450m, 130m }, Order.ItemList.Select(i => i.Price)); // each event handled before the next
             _state.AddPayment(_user, _orderId, Card, 580);
             _state.PayOrder(_user, _orderId, false);
             var sent = Postback(4);
@@ -110,6 +119,10 @@ namespace SymeVo.WelsaRix.Tests
         public void RemoteCommands_UpdateStocks_CloseOrder_DeleteOrder()
         {
             Start();
+            Assert.Equal("UpdatePricesRequest is null or empty", (string)Command("UpdateStocks", new { updatePricesRequest = new object[0] }).SelectToken("error.message"));
+            var unknown = Guid.NewGuid();
+            Assert.Equal($"Order not found by id '{unknown}'", (string)Command("CloseOrder", new { orderId = unknown, paymentTypeId = Card, sum = 90 }).SelectToken("error.message"));
+            Assert.Equal($"Order not found by id '{unknown}'", (string)Command("DeleteOrder", new { orderId = unknown, reason = "", paygineOrderId = 0 }).SelectToken("error.message"));
             // Water is not sold by the service: its order is not reported until UpdateStocks names it.
             Assert.Equal("OK", (string)Command("UpdateStocks", new { updatePricesRequest = new[] { new { product_id = Water, size_id = (string)null, price = 90, name = "Water" } } })["result"]["Result"]);
             NewOrder(Water);

@@ -41,15 +41,14 @@ namespace SymeVo.WelsaRix.WebSocket
             }
             catch (Exception ex)
             {
-                // Errors are only logged; the reply below is "OK" in every case.
                 PluginContext.Log.Error("Got exception in UpdateStocks", ex);
-                new JsonRpcException(500, ex.Message, null);
+                throw new JsonRpcException(500, ex.Message, null);
             }
             return new RpcResponse<string>("OK");
         }
 
         /// <summary>
-        /// The order must exist in this terminal; a missing id is logged and still answered "OK".
+        /// The order must exist in this terminal; a missing id is logged and answered with an error.
         /// </summary>
         [JsonRpcMethod("")]
         public async Task<object> DeleteOrder(Guid orderId, string reason, int paygineOrderId)
@@ -63,7 +62,7 @@ namespace SymeVo.WelsaRix.WebSocket
             catch (Exception ex)
             {
                 PluginContext.Log.Error($"{nameof(DeleteOrder)} id '{orderId}'", ex);
-                new JsonRpcException(500, ex.Message, null);
+                throw new JsonRpcException(500, ex.Message, null);
             }
             return new RpcResponse<string>("OK");
         }
@@ -87,7 +86,7 @@ namespace SymeVo.WelsaRix.WebSocket
             catch (Exception ex)
             {
                 PluginContext.Log.Error($"{nameof(CloseOrder)} id '{orderId}'", ex);
-                new JsonRpcException(500, ex.Message, null);
+                throw new JsonRpcException(500, ex.Message, null);
             }
             return new RpcResponse<string>("OK");
         }

@@ -197,7 +197,7 @@ namespace SymeVo.RalreRex.Tests
             Start();
             Press("тестовый букет");
             var product = Server.Products.Values.Single();
-            Assert.Equal(new object[] { "Букет №1", "10000", 260.5m }, new object[] { (string)product["name"], (string)product["num"], (decimal)product["defaultSalePrice"] });
+            Assert.Equal(new object[] { "Букет №1", "10000", 351m }, new object[] { (string)product["name"], (string)product["num"], (decimal)product["defaultSalePrice"] });
             Assert.Equal(3, Server.Charts.Single(c => (string)c["assembledProductId"] == (string)product["id"])["items"].Count());
             Assert.Contains("<f2>Букет №1</f2>", Prints);
         }

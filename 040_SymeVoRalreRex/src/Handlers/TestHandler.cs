@@ -64,9 +64,7 @@ namespace SymeVo.RalreRex.Handlers
                 var article3 = "100000000000000000096";
                 var p3 = _products.FirstOrDefault(p => p.Number.Equals(article3)) ?? throw new Exception("Error reciving product with article " + article3);
                 products.Add(p3, decimal.One);
-                // The price sums one unit of each product and ignores the amounts, so the second
-                // item counts once although two are taken.
-                var price = Math.Round(products.Select(d => d.Key.Price).Sum(), 2);
+                var price = Math.Round(products.Select(d => d.Key.Price * d.Value).Sum(), 2);
                 BuildBouquets(bouquetName, products, price);
             }
             catch (Exception ex)

@@ -244,6 +244,7 @@ namespace SymeVo.RalreRex.WPFs.Bouquets
                 {
                     _bouquetBuiderView = new BouquetBuilderView(_viewManager, BouquetBuilderViewState.UpdateBouquet, selectedBouquet)
                     {
+                        WindowStyle = WindowStyle.None,
                         AllowsTransparency = true,
                         Topmost = true
                     };

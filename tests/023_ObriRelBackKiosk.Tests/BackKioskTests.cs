@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Resources;
 using System.Text;
+using System.Text.RegularExpressions;
 using Get.KioskData.Menu;
 using Newtonsoft.Json;
 using ObriRel.Back.Kiosk;
@@ -51,6 +54,18 @@ public class BackKioskTests : IDisposable
 
         File.WriteAllText(_settings, "{");
         Assert.Null(new ConfigurationPlugin().MenuGroup);
+    }
+
+    // The tabs' markup is found by the name InitializeComponent loads ("/ObriRel.Back.Kiosk;component/<name>.xaml"
+    // gives <name>.baml in the assembly's .g.resources).
+    [Fact]
+    public void Every_markup_the_controls_load_is_in_the_assembly_under_that_name()
+    {
+        var assembly = typeof(ConfigurationPlugin).Assembly;
+        using var reader = new ResourceReader(assembly.GetManifestResourceStream("ObriRel.Back.Kiosk.g.resources"));
+        var bytes = File.ReadAllBytes(assembly.Location);
+        var loaded = new[] { 0, 1 }.SelectMany(o => Regex.Matches(Encoding.Unicode.GetString(bytes, o, bytes.Length - o), @";component/([\w/]+)\.xaml").Cast<Match>());
+        Assert.Equal(reader.Cast<DictionaryEntry>().Select(e => (string)e.Key).OrderBy(n => n), loaded.Select(m => m.Groups[1].Value + ".baml").OrderBy(n => n));
     }
 
     [Fact]

@@ -5,8 +5,8 @@
 // Codes and printed), verify-confirmation-code checks it, buyer-register registers a phone whose
 // code was verified. write-off-request lets bonuses pay up to half the order, never more than the
 // balance; purchase writes off write_off_bonus (refused above that limit) and credits 5 % of what is
-// paid otherwise; cancel-purchase reverses a purchase, named by the purchase_id it issued, once. Answers carry "success"; a refusal is
-// {success:false, error_description}.
+// paid otherwise; cancel-purchase reverses a purchase, named by the purchase_id it issued, once.
+// Answers carry "success"; a refusal is {success:false, error_description}.
 using System;
 using System.Collections.Generic;
 using System.Linq;

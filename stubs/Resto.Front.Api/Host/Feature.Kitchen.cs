@@ -1,10 +1,10 @@
 // Stand-in host (see README, stubs): the kitchen. An order's printed items make its kitchen order (one
 // per order, numbered as the order); the kitchen (a kitchen display: FrontHost or a test here) moves
 // item processing statuses with SetKitchenStatus, or a plugin with ChangeKitchenOrderItemsProcessingStatus.
-// Each change raises KitchenOrderChanged and, as the item's status follows it, OrderChanged in every plugin's domain. PrintServiceCheque is what the
-// program does when it sends new items to the kitchen: BeforeServiceCheque to the plugins (delivered at
-// once; a plugin may refuse by throwing), the items printed (ServiceChequePrinted), the kitchen order
-// made or grown.
+// Each change raises KitchenOrderChanged and, as the item's status follows it, OrderChanged in every
+// plugin's domain. PrintServiceCheque is what the program does when it sends new items to the
+// kitchen: BeforeServiceCheque to the plugins (delivered at once; a plugin may refuse by throwing),
+// the items printed (ServiceChequePrinted), the kitchen order made or grown.
 using System;
 using System.Collections.Generic;
 using System.Linq;

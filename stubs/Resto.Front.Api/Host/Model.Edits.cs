@@ -195,7 +195,8 @@ namespace Resto.Front.Api.Host
         public decimal DiscountSum { get { RecalculateDiscounts(); return Math.Min(ItemsSum, DiscountList.Sum(d => d.Sum)); } }
         public List<OrderDiscount> CurrentDiscounts { get { RecalculateDiscounts(); return DiscountList; } }
 
-        public string TryGetExternalData(string key) => ExternalDataList.FirstOrDefault(e => e.Key == key)?.Value;
+        /// <summary>The entry's value as the plugin sees it (null: the host, which sees every entry).</summary>
+        public string TryGetExternalData(string key, string plugin = null) => ExternalDataList.FirstOrDefault(e => e.Key == key && e.SeenBy(plugin))?.Value;
 
         /// <summary>Recomputes every discount's sum and its split over the items from the items as they are now.</summary>
         public void RecalculateDiscounts()

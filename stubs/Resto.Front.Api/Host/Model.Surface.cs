@@ -114,7 +114,7 @@ namespace Resto.Front.Api.Host
         IOrderType IOrder.OrderType => OrderTypeInfo ?? DefaultOrderType;
         string IOrder.OriginName => OriginNameValue;
         IReadOnlyList<ITable> IOrder.Tables => OrderTables;
-        string IOrder.TryGetOrderExternalDataByKey(string key) => ExternalDataList.FirstOrDefault(e => e.Key == key && e.SeenBy(PluginDomain.Current?.PluginName))?.Value;
+        string IOrder.TryGetOrderExternalDataByKey(string key) => TryGetExternalData(key, PluginDomain.Current?.PluginName);
         IUser IOrder.Waiter => WaiterUser;
     }
 }

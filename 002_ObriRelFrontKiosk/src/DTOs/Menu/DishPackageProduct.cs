@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using Resto.Front.Api;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Resto.Front.Api.Data.Assortment;
 using Get.KioskData.TRNs;
 using Newtonsoft.Json.Converters;
@@ -58,9 +59,10 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
 				{
 					return false;
 				}
-				// The forbidden modifiers are compared by array reference, so two separately
-				// created empty arrays are not equal.
-				return (Id == p.Id) && (SizeId == p.SizeId) && (ForbiddenModifiers == p.ForbiddenModifiers);
+				// The forbidden modifiers are compared by content, so two separately
+				// created empty arrays are equal.
+				return (Id == p.Id) && (SizeId == p.SizeId) && (ForbiddenModifiers == p.ForbiddenModifiers
+					|| (ForbiddenModifiers != null && p.ForbiddenModifiers != null && ForbiddenModifiers.SequenceEqual(p.ForbiddenModifiers)));
 			}
 			catch (Exception)
 			{

@@ -189,7 +189,7 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                             {
                                 metadataString = $"isSuccessCondition [{groupModifier.ProductGroup.Name} ('{groupModifier.ProductGroup.Id}')]";
                                 if (productLanviLor.ProductStructure.ModifierGroups.Where(x => x.Id.HasValue)
-                                    .Any(x => lanviLorMenu.ModifierGroups.Where(a => !a.IsSimpleModifiersGroup).First(g => x.Id == g.Id).Id == groupModifier.ProductGroup.Id &&
+                                    .Any(x => lanviLorMenu.ModifierGroups.Where(a => !a.IsSimpleModifiersGroup).FirstOrDefault(g => x.Id == g.Id)?.Id == groupModifier.ProductGroup.Id &&
                                               groupModifier.MaximumAmount > 0 &&
                                               groupModifier.Items.Count > 0))
                                 {
@@ -281,13 +281,14 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                                         if (productSimpleModifierGroup?.ModifierProducts != null && productSimpleModifierGroup.ModifierProducts.Count > 0)
                                         {
                                             simpleModifiersGroup.AddProductStructureProperties(productSimpleModifierGroup);
-                                            // First throws when the LanviLor group does not list
-                                            // this modifier. The surrounding catch only logs a
+                                            // The modifier is added only to LanviLor groups that
+                                            // list it. The surrounding catch only logs a
                                             // warning with the modifier's parent group, and the
                                             // rest of the dish is still built.
-                                            simpleModifiersGroup.AddSimpleModifierToGroup(modifier,
-                                                productSimpleModifierGroup.ModifierProducts.First(gsm => gsm.ModifierId == modifier.Product.Id),
-                                                productSimpleModifierGroup.ChildModifiersHaveMinMaxRestrictions);
+                                            if (productSimpleModifierGroup.ModifierProducts.Any(gsm => gsm.ModifierId == modifier.Product.Id))
+                                                simpleModifiersGroup.AddSimpleModifierToGroup(modifier,
+                                                    productSimpleModifierGroup.ModifierProducts.First(gsm => gsm.ModifierId == modifier.Product.Id),
+                                                    productSimpleModifierGroup.ChildModifiersHaveMinMaxRestrictions);
                                         }
                                     }
                                 }
@@ -412,12 +413,13 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                                     if (productSimpleModifierGroup?.ModifierProducts != null && productSimpleModifierGroup.ModifierProducts.Count > 0)
                                     {
                                         simpleModifiersGroup.AddProductStructureProperties(productSimpleModifierGroup);
-                                        // If LanviLor describes the group but does not list this
-                                        // modifier, First throws. There is no local catch here, so
-                                        // the outer catch logs it and marks the dish as IsBug.
-                                        simpleModifiersGroup.AddSimpleModifierToGroup(modifier,
-                                            productSimpleModifierGroup.ModifierProducts.First(gsm => gsm.ModifierId == modifier.Product.Id),
-                                            productSimpleModifierGroup.ChildModifiersHaveMinMaxRestrictions);
+                                        // The modifier is added only to LanviLor groups that list
+                                        // it. There is no local catch here, so any failure is
+                                        // logged by the outer catch and marks the dish as IsBug.
+                                        if (productSimpleModifierGroup.ModifierProducts.Any(gsm => gsm.ModifierId == modifier.Product.Id))
+                                            simpleModifiersGroup.AddSimpleModifierToGroup(modifier,
+                                                productSimpleModifierGroup.ModifierProducts.First(gsm => gsm.ModifierId == modifier.Product.Id),
+                                                productSimpleModifierGroup.ChildModifiersHaveMinMaxRestrictions);
                                     }
                                 }
                             }

@@ -102,7 +102,9 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
         {
             try
             {
-                ITemplatedModifierParams templatedParam = null;
+                ITemplatedModifierParams templatedParam = itsTamplate
+                    ? templatedParams.Where(w => w.Product == null && w.ProductGroup != null && w.ProductGroup.Id == groupModifier.ProductGroup.Id).FirstOrDefault()
+                    : null;
                 List<TemplatedChildModifier> itemModifiers = new List<TemplatedChildModifier>();
                 ModifierGroupInfo groupModifierLanviLorInfo = lanviLorMenu?.ModifierGroups?.FirstOrDefault(g => g.Id == groupModifier.ProductGroup.Id);
                 Get.KioskData.Menu.ModifierGroup productStructureModifierGroup = productLanviLor?.ProductStructure?.ModifierGroups?

@@ -304,11 +304,13 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
 
                 // Для комбо-блюд проверяем также компоненты
                 if (schedule.ExternalProductIds != null &&
-                    (schedule.DayOfWeek == DateTime.Now.DayOfWeek || schedule.IsActiveAllDay) &&
+                    (schedule.DayOfWeek == today || schedule.DayOfWeek == yesterday || schedule.IsActiveAllDay) &&
                     (schedule.ExternalProductIds.Contains(productId) ||
                      (comboProductId.HasValue && schedule.ExternalProductIds.Contains(comboProductId.Value))))
                 {
-                    comboMatchesSchedule = true;
+                    var isTodaySchedule = schedule.DayOfWeek == today || schedule.IsActiveAllDay;
+                    if (isTodaySchedule)
+                        comboMatchesSchedule = true;
 
                     // Разбираем время
                     if (TimeSpan.TryParseExact(schedule.StartTime, @"hh\:mm\:ss",
@@ -319,7 +321,7 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                         // Если расписание обычное (начало <= конца)
                         if (start <= end)
                         {
-                            if (currentTime >= start && currentTime <= end)
+                            if (isTodaySchedule && currentTime >= start && currentTime <= end)
                                 return true; // В пределах расписания
                         }
                         else // Если расписание переходит через полночь
@@ -495,8 +497,8 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
 
         /// <summary>
         /// -1 marks "no tax". IgnoreProductsTax forces DefaultProductTax for every product.
-        /// Otherwise a product with a tax category gets its VAT percent, or -1 when
-        /// UseZeroValueForProductWithoutTax is set. A product without a category gets -1.
+        /// Otherwise a product with a tax category gets its VAT percent. A product without a
+        /// category gets 0 when UseZeroValueForProductWithoutTax is set, otherwise -1.
         /// </summary>
         private void SetProductTax()
         {
@@ -510,11 +512,11 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
             }
 
             if (TaxCategory != null)
-                TaxPercent = FenvoDexPlugin.GlobalSettings.Get<bool>(s => s.UseZeroValueForProductWithoutTax)
-                    ? -1
-                    : TaxCategory.VatPercent;
+                TaxPercent = TaxCategory.VatPercent;
             else
-                TaxPercent = -1;
+                TaxPercent = FenvoDexPlugin.GlobalSettings.Get<bool>(s => s.UseZeroValueForProductWithoutTax)
+                    ? 0
+                    : -1;
         }
 
         /// <summary>

@@ -165,6 +165,7 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
             catch (Exception e)
             {
                 PluginContext.Log.Error("Got error while getting price for product size", e);
+                this.AllowedForSale = false;
             }
         }
 

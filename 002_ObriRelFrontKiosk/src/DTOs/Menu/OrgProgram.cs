@@ -33,18 +33,19 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
             this.Order = order;
             this.Name = marketingCampaign.Name;
             this.Description = marketingCampaign.Description ?? string.Empty;
-            // Each binding overwrites Actions and Conditions, so only the last binding survives;
-            // with no bindings both stay null.
+            // Each binding appends to Actions and Conditions; with no bindings both stay null.
             foreach (var b in marketingCampaign.OrderActionConditionBindings)
             {
-                // Order is 1-based within the filtered list, e.g. three matching actions get 1, 2,
+                // Order is 1-based across the filtered lists, e.g. three matching actions get 1, 2,
                 // 3.
-                var orderAction = 1;
-                this.Actions = b.Actions.Where(w => w.TypeName.Contains("OrderPercentDiscountAction") || w.TypeName.Contains("OrderFixedSumDiscountAction") || w.TypeName.Contains("SpecialPriceAction")).Select(i => new Action(i, orderAction++)).ToList();
+                var orderAction = (this.Actions?.Count ?? 0) + 1;
+                this.Actions = this.Actions ?? new List<Action>();
+                this.Actions.AddRange(b.Actions.Where(w => w.TypeName.Contains("OrderPercentDiscountAction") || w.TypeName.Contains("OrderFixedSumDiscountAction") || w.TypeName.Contains("SpecialPriceAction")).Select(i => new Action(i, orderAction++)).ToList());
 
                 // The counter is reset so conditions number from 1 independently of actions.
-                orderAction = 1;
-                this.Conditions = b.Conditions.Where(w => w.TypeName.Contains(@"ProductInOrderCondition")).Select(i => new Condition(i, orderAction++)).ToList();
+                orderAction = (this.Conditions?.Count ?? 0) + 1;
+                this.Conditions = this.Conditions ?? new List<Condition>();
+                this.Conditions.AddRange(b.Conditions.Where(w => w.TypeName.Contains(@"ProductInOrderCondition")).Select(i => new Condition(i, orderAction++)).ToList());
             }
         }
     }

@@ -21,7 +21,7 @@ namespace ObriRel.Front.Kiosk.Extensions
             if (obj == null)
                 return "null";
 
-            JObject jObj;
+            JToken jObj;
 
             // Проверяем, строка ли это или уже объект
             if (obj is string jsonStr && jsonStr.TrimStart().StartsWith("{"))
@@ -33,7 +33,7 @@ namespace ObriRel.Front.Kiosk.Extensions
             {
                 // Сериализуем объект в JSON и парсим
                 var json = JsonConvert.SerializeObject(obj);
-                jObj = JObject.Parse(json);
+                jObj = JToken.Parse(json);
             }
 
             // Each entry is first tried as a JSON path; only when that path matches nothing is it
@@ -45,7 +45,7 @@ namespace ObriRel.Front.Kiosk.Extensions
                 if (token == null)
                 {
                     // Если не нашли, ищем по имени во всём JSON
-                    var descendants = jObj.Descendants()
+                    var descendants = ((jObj as JContainer)?.Descendants() ?? Enumerable.Empty<JToken>())
                         .OfType<JProperty>()
                         .Where(p => string.Equals(p.Name, path, StringComparison.OrdinalIgnoreCase))
                         .Select(p => p.Value)

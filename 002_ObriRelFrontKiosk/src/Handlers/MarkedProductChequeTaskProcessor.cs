@@ -11,6 +11,7 @@ using Resto.Front.Api.Data.Security;
 using Resto.Front.Api.Devices;
 using Resto.Front.Api.UI;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 /// <summary>
@@ -46,14 +47,18 @@ public class MarkedProductChequeTaskProcessor
             // returned.
             var sales = chequeTask.Sales;
             var editedData = new BeforeDoCheckActionResult();
+            var usedMarkings = new List<object>();
 
             // ToList takes a snapshot before the loop, because the body removes and adds items in
             // the same collection. Guid.Parse throws on a malformed ProductId, and the rethrow
             // below then aborts the cheque.
             foreach (var markedProduct in chequeTask.Sales.Where(i => FenvoDexPlugin.ExternalDataMarkingOperationsService.MarkedProducts.Select(m => Guid.Parse(m.ProductId)).Any(id => i.ProductId.Equals(id))).ToList())
             {
-                // When one product Id matches several marking entries, only the first is used.
-                var externalData = FenvoDexPlugin.ExternalDataMarkingOperationsService.MarkedProducts.FirstOrDefault(m => Guid.Parse(m.ProductId).Equals(markedProduct.ProductId));
+                // When one product Id matches several marking entries, each sale line takes the next
+                // entry not yet used; once all are used, the first entry is used again.
+                var externalData = FenvoDexPlugin.ExternalDataMarkingOperationsService.MarkedProducts.FirstOrDefault(m => Guid.Parse(m.ProductId).Equals(markedProduct.ProductId) && !usedMarkings.Any(u => ReferenceEquals(u, m)))
+                    ?? FenvoDexPlugin.ExternalDataMarkingOperationsService.MarkedProducts.FirstOrDefault(m => Guid.Parse(m.ProductId).Equals(markedProduct.ProductId));
+                usedMarkings.Add(externalData);
 
                 var editedSale = ChequeTaskHelper.ConstructChequeSale(markedProduct, externalData);
 

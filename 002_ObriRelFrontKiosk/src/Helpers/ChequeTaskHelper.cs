@@ -107,9 +107,9 @@ namespace ObriRel.Front.Kiosk.Helpers
             
             var stringBuilder = new StringBuilder();
             var isDraftBeer = IsDraftBeer(markedInfoForCurrentChequeSale.Cis, markedInfoForCurrentChequeSale.FicscalTags.Unit.Value);
-            // Only draft beer puts the CIS in front of the "###" marker; for other goods the
-            // string starts with the marker.
-            if (isDraftBeer)
+            // A non-empty CIS is put in front of the "###" marker; without a CIS the string
+            // starts with the marker.
+            if (!string.IsNullOrEmpty(markedInfoForCurrentChequeSale.Cis))
             {
                 stringBuilder.Append(EscapeSpecialCharacters(markedInfoForCurrentChequeSale.Cis));
             }

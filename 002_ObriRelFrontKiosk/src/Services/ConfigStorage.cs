@@ -347,12 +347,12 @@ namespace ObriRel.Front.Kiosk.Services
                 }
                 catch (Exception)
                 {
-                    list = new List<ISetting>();
+                    throw;
                 }
 
-                // The id list is built from the live list at save time, not from the snapshot
-                // passed in.
-                string value = JsonConvert.SerializeObject(sstConfigs.Select(c => c.Id).ToList());
+                // The id list is built from the snapshot passed in, not from the live list at
+                // save time.
+                string value = JsonConvert.SerializeObject(configs.Select(c => c.Id).ToList());
                 string key = "SSTConfigs";
                 // The maximum length is set to the length of the value, so the setting holds
                 // exactly this text.

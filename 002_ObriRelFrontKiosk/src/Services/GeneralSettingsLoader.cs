@@ -35,14 +35,22 @@ namespace ObriRel.Front.Kiosk.Services
                     var settingsResult = JsonConvert.DeserializeObject<SettingsResponse>(settingsResponse);
                     // The response wraps the settings as a JSON string in RawData, so it has to be
                     // deserialized twice.
-                    var timeToClear = JsonConvert.DeserializeObject<SKGeneralSettings>(settingsResult.RawData);
-                    FenvoDexPlugin.GeneralSettings = timeToClear;
-                    PluginContext.Log.Info($"General settings obtained: {JsonConvert.SerializeObject(timeToClear)}");
-                    return;
+                    var timeToClear = settingsResult?.RawData == null ? null : JsonConvert.DeserializeObject<SKGeneralSettings>(settingsResult.RawData);
+                    if (timeToClear != null)
+                    {
+                        FenvoDexPlugin.GeneralSettings = timeToClear;
+                        PluginContext.Log.Info($"General settings obtained: {JsonConvert.SerializeObject(timeToClear)}");
+                        return;
+                    }
+                    PluginContext.Log.Warn("No GeneralSettings stored for the organisation");
                 }
                 else PluginContext.Log.Warn($"Error to get GeneralSettings:\n{JsonConvert.SerializeObject(response)}");
             }
             catch (WebException ex)
+            {
+                PluginContext.Log.Warn($"Error to get GeneralSettings:\n{ex}");
+            }
+            catch (JsonException ex)
             {
                 PluginContext.Log.Warn($"Error to get GeneralSettings:\n{ex}");
             }
@@ -64,10 +72,15 @@ namespace ObriRel.Front.Kiosk.Services
                 using (var response = (HttpWebResponse)ApiRequest(new Uri(requestUrl), "GET").GetResponse())
                 {
                     var settingsResult = JsonConvert.DeserializeObject<SettingsResponse>(new StreamReader(response.GetResponseStream()).ReadToEnd());
-                    return JsonConvert.DeserializeObject<T>(settingsResult.RawData);
+                    return settingsResult?.RawData == null ? null : JsonConvert.DeserializeObject<T>(settingsResult.RawData);
                 }
             }
             catch (WebException ex)
+            {
+                PluginContext.Log.Warn($"No {dataType} in the settings storage: {ex.Message}");
+                return null;
+            }
+            catch (JsonException ex)
             {
                 PluginContext.Log.Warn($"No {dataType} in the settings storage: {ex.Message}");
                 return null;

@@ -228,16 +228,18 @@ namespace ObriRel.Front.Kiosk.Services
 
         /// <summary>
         /// The method is async void, so any exception must be caught inside it. It waits in
-        /// 5-minute steps until the list of known media is filled, so nothing is deleted before
-        /// usage is known.
+        /// 5-minute steps until the list of known media is filled and stops growing, so nothing
+        /// is deleted before usage is known.
         /// </summary>
         protected override async void TimerCallback()
         {
             try
             {
                 // Clearing old unused media
-                while (_savedMediaPath.Items.Count == 0)
+                int previousCount = -1;
+                while (_savedMediaPath.Items.Count == 0 || _savedMediaPath.Items.Count != previousCount)
                 {
+                    previousCount = _savedMediaPath.Items.Count;
                     await Task.Delay(TimeSpan.FromMinutes(5));
                 }
                 List<string> unusedMediaPath = Directory.GetFiles(_mediaFolderPath).Where(mediaPath => !_savedMediaPath.Items.Contains(mediaPath)).ToList();
@@ -282,7 +284,7 @@ namespace ObriRel.Front.Kiosk.Services
         }
         /// <summary>
         /// This only clears the saved list, and no files are deleted here. The timer job then waits
-        /// until the list is filled again before deleting anything.
+        /// until the list is filled again and stops growing before deleting anything.
         /// </summary>
         public void DeleteOldMedia()
         {

@@ -750,7 +750,7 @@ namespace ObriRel.Front.Kiosk.Services
                     Params = new Dictionary<string, object>
                     {
                         { "orderId", orderId },
-                        { "isDeliveryOrder", holdTransactionId},
+                        { "holdTransactionId", holdTransactionId},
                         { "maxSum", maxSum},
                     },
                 };

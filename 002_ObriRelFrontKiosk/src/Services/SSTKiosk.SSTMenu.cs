@@ -443,7 +443,7 @@ namespace ObriRel.Front.Kiosk.Services
                     // First throws when nothing matches.
                     var defaultSize = product.Scale?.Sizes?.First(s => dish.DefaultSizeId.HasValue && s.Id == dish.DefaultSizeId.Value);
 
-                    if (defaultSize.AllowedForSale) continue;
+                    if (defaultSize == null || defaultSize.AllowedForSale) continue;
 
                     if (product.Scale != null)
                     {
@@ -632,6 +632,28 @@ namespace ObriRel.Front.Kiosk.Services
         }
 
         /// <summary>
+        /// Depth-first search for the first group with the given id.
+        /// </summary>
+        private static MenuGroup FindMenuGroupById(IList<MenuGroup> menuGroups, Guid? id)
+        {
+            foreach (var menuGroup in menuGroups)
+            {
+                if (menuGroup.Id == id)
+                {
+                    return menuGroup;
+                }
+
+                var found = menuGroup.ChildGroups != null ? FindMenuGroupById(menuGroup.ChildGroups, id) : null;
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
         /// Removes the first group with a matching id at any depth. Breaking right after Remove
         /// avoids going on with the enumeration of a list that has just changed.
         /// </summary>
@@ -790,13 +812,14 @@ namespace ObriRel.Front.Kiosk.Services
 
             if (!FenvoDexPlugin.GlobalSettings.Get<bool>(s => s.RemoveComboTriggerGroup))
             {
-                var comboMenuGroup = Groups.FirstOrDefault(g => g.Id.Equals(groupLanviLorWithCombos.Id));
+                var comboMenuGroup = FindMenuGroupById(Groups, groupLanviLorWithCombos.Id);
                 // The combo group keeps only the trigger products of built packages, in their
                 // external order.
-                comboMenuGroup.ChildGoods = groupLanviLorWithCombos?.GroupStructure.ProductsInGroup
-                    .Where(p => p.ProductId.HasValue &&
-                                triggerDishes.Values.Contains(p.ProductId.Value))
-                    .Select(p => new ChildGood(p.ProductId.Value, p.Order)).ToList();
+                if (comboMenuGroup != null)
+                    comboMenuGroup.ChildGoods = groupLanviLorWithCombos?.GroupStructure.ProductsInGroup
+                        .Where(p => p.ProductId.HasValue &&
+                                    triggerDishes.Values.Contains(p.ProductId.Value))
+                        .Select(p => new ChildGood(p.ProductId.Value, p.Order)).ToList();
             }
 
             // Keys are SourceActionIds and values are trigger product ids. Every menu group
@@ -807,7 +830,7 @@ namespace ObriRel.Front.Kiosk.Services
                 var groupsWithTrigger = lanviLorMenu.Groups.Where(g => g.GroupStructure.ProductsInGroup.Any(p => p.ProductId.Equals(dishPackage.Key))).ToList();
                 foreach (var groupWithTrigger in groupsWithTrigger)
                 {
-                    var trg = Groups.FirstOrDefault(g => g.Id.Equals(groupWithTrigger.Id));
+                    var trg = FindMenuGroupById(Groups, groupWithTrigger.Id);
                     if (trg != null)
                     {
                         if (!trg.ChildGoods.Any(c => c.GoodId.Equals(dishPackage.Key)))
@@ -825,7 +848,7 @@ namespace ObriRel.Front.Kiosk.Services
             // groups to be removed.
             if (!MenuLoader.IsGroupEnabledBySchedules(groupLanviLorWithCombos.ExternalId, lanviLorMenu.Schedules) || FenvoDexPlugin.GlobalSettings.Get<bool>(s => s.RemoveComboTriggerGroup))
             {
-                TryRemoveComboGroup(Groups, Groups.FirstOrDefault(g => g.Id == groupLanviLorWithCombos.Id));
+                TryRemoveComboGroup(Groups, FindMenuGroupById(Groups, groupLanviLorWithCombos.Id));
             }
             return true;
         }

@@ -24,8 +24,8 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                 var terminalId = WebSocketServer.GetAuthorizedTerminalId(connectionId);
 
                 ConnectedWsClientModel connectedClient = null;
-                if (message.Contains("Kiosk was disabled")
-                    && WebSocketServer.ConnectedClientsCache.TryGetValue(connectionId, out connectedClient))
+                if (WebSocketServer.ConnectedClientsCache.TryGetValue(connectionId, out connectedClient)
+                    && message.Contains("Kiosk was disabled"))
                 {
                     connectedClient.SetIsDisable(true);
                 }

@@ -92,6 +92,16 @@ namespace ObriRel.Front.Kiosk.Transport.Services
         [JsonRpcMethod("getDish")]
         public GetDishResult GetDish(string barcode)
         {
+            var kioskId = (Guid)JsonRpcContext.Current().Value;
+            var terminalId = FenvoDexPlugin.WebSocketConnectionManager.GetAuthorizedTerminalId(kioskId);
+            if (terminalId == null)
+            {
+                throw new JsonRpcException(
+                    -32604,
+                    "Unauthorized",
+                    "Authorize first!"
+                );
+            }
             return GetDishByScannedValue(barcode);
         }
 
@@ -192,7 +202,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                     }
 
                     bool isWeight = false;
-                    if (productBarcodeNumber == FenvoDexPlugin.GlobalSettings.Get<int>(s => s.BarcodePrefixForWeightGoods) && barcodeProduct.UseBalanceForSell)
+                    if (productBarcodeNumber == FenvoDexPlugin.GlobalSettings.Get<int>(s => s.BarcodePrefixForWeightGoods) && barcodeProduct?.UseBalanceForSell != false)
                     {
                         isWeight = true;
                         amount = decimal.Parse(rawScannedValue.Substring(7, 5)) / 1000;

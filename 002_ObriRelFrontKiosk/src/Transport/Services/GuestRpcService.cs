@@ -115,7 +115,7 @@ public class GuestRpcService : JsonRpcService, IGuestService
                 throw new JsonRpcException(2341, "Internal error while trying to send verify code.", null!);
 
             return FenvoDexPlugin.ExternalOperationsKioskService.RequestCodeExternal(loyaltyProvider,
-                new LoyaltyRequestCodeRequest(Guid.Parse(orderId), loyaltyProvider,
+                new LoyaltyRequestCodeRequest(string.IsNullOrEmpty(orderId) ? Guid.Empty : Guid.Parse(orderId), loyaltyProvider,
                     EnumHelper.GetEnumFromString<IdentifierType>(identifierType), identifier,
                     EnumHelper.GetEnumFromString<TargetAction>(targetAction)));
         }, nameof(RequestCode));
@@ -142,7 +142,7 @@ public class GuestRpcService : JsonRpcService, IGuestService
 
             if (FenvoDexPlugin.ExternalOperationsKioskService.HasVerifyCode && !string.IsNullOrEmpty(loyaltyProvider))
                 return FenvoDexPlugin.ExternalOperationsKioskService.VerifyCodeExternal(loyaltyProvider,
-                    new LoyaltyVerifyCodeRequest(Guid.Parse(orderId), identifier, verificationCode)).Status;
+                    new LoyaltyVerifyCodeRequest(string.IsNullOrEmpty(orderId) ? Guid.Empty : Guid.Parse(orderId), identifier, verificationCode)).Status;
 
             throw new JsonRpcException(2341, "Internal error when trying to verify the verification code.", null!);
         }, nameof(ConfirmVerifyGuest));
@@ -171,7 +171,7 @@ public class GuestRpcService : JsonRpcService, IGuestService
 
             var identifyGuestResult = FenvoDexPlugin.ExternalOperationsKioskService.IdentifyGuestExternal(
                 loyaltyProvider,
-                new LoyaltyIdentifyGuestRequest(identifier, EnumHelper.GetEnumFromString<IdentifierType>(identifierType), Guid.Parse(orderId)));
+                new LoyaltyIdentifyGuestRequest(identifier, EnumHelper.GetEnumFromString<IdentifierType>(identifierType), string.IsNullOrEmpty(orderId) ? Guid.Empty : Guid.Parse(orderId)));
             
             if (identifyGuestResult == null)
                 throw new JsonRpcException(3001, "Guest with identifier " + identifier + " not found.", null!);
@@ -342,7 +342,8 @@ public class GuestRpcService : JsonRpcService, IGuestService
             {
                 throw new JsonRpcException(3001, "Cannot add coupon to order.", null);
             }
-            CheckGifts(userSessionInfo, response.Gifts, response.AdditionalInfo);
+            if (userSessionInfo != null && response.Gifts != null)
+                CheckGifts(userSessionInfo, response.Gifts, response.AdditionalInfo);
             return response;
         }, nameof(AddCoupon));
     }

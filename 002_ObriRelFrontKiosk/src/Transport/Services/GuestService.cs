@@ -120,7 +120,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                 if (FenvoDexPlugin.ExternalOperationsKioskService.HasRequestCode && !string.IsNullOrEmpty(loyaltyProvider))
                 {
                     var request = new LoyaltyRequestCodeRequest(
-                        Guid.Parse(orderId),
+                        string.IsNullOrEmpty(orderId) ? Guid.Empty : Guid.Parse(orderId),
                         loyaltyProvider,
                         EnumHelper.GetEnumFromString<IdentifierType>(identifierType),
                         identifier,
@@ -152,7 +152,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
 
                 if (FenvoDexPlugin.ExternalOperationsKioskService.HasVerifyCode && !string.IsNullOrEmpty(loyaltyProvider))
                 {
-                    var request = new LoyaltyVerifyCodeRequest(Guid.Parse(orderId), identifier, verificationCode);
+                    var request = new LoyaltyVerifyCodeRequest(string.IsNullOrEmpty(orderId) ? Guid.Empty : Guid.Parse(orderId), identifier, verificationCode);
 
                     return ((StatusResponse)FenvoDexPlugin.ExternalOperationsKioskService.VerifyCodeExternal(loyaltyProvider, request)).Status;
                 }
@@ -180,7 +180,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                         orderId = orderIdObj.ToString();
                     }
 
-                    var request = new LoyaltyIdentifyGuestRequest(identifier, EnumHelper.GetEnumFromString<IdentifierType>(identifierType), Guid.Parse(orderId));
+                    var request = new LoyaltyIdentifyGuestRequest(identifier, EnumHelper.GetEnumFromString<IdentifierType>(identifierType), string.IsNullOrEmpty(orderId) ? Guid.Empty : Guid.Parse(orderId));
 
                     var response = FenvoDexPlugin.ExternalOperationsKioskService.IdentifyGuestExternal(loyaltyProvider, request);
                     if (response == null)

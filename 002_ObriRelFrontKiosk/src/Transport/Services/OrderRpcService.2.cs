@@ -107,7 +107,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                         {
 
                             var r = PluginContext.Operations.GetActiveRemovalTypes().First(x => x.WriteoffType == Resto.Front.Api.Data.Orders.WriteoffType.None);
-                            session.DeletePrintedOrderModifierItem("Order changed from kiosk", WriteoffOptions.WithoutWriteoff(r), order, iikoItem as IOrderProductItem,
+                            session.DeletePrintedOrderModifierItem("Order changed from kiosk", WriteoffOptions.WithoutWriteoff(r), order, orderCompoundItem,
                                 m);
 
                         }

@@ -66,8 +66,8 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             tempModifiersList.AddRange(kioskModifiersList);
 
             decimal itemsSum = 0;
-            // This sum includes deleted modifiers, unlike the two lists above.
-            foreach (var alarm in orderProduct.AssignedModifiers.Select(s => s.ResultSum))
+            // Like the two lists above, this sum skips deleted modifiers.
+            foreach (var alarm in orderProduct.AssignedModifiers.Where(s => s.Deleted == false).Select(s => s.ResultSum))
             {
                 itemsSum +=  alarm;
             }
@@ -149,9 +149,9 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                         // id. packageGroups.First() throws if no group still has this dish unused.
                         if (kioskCombo == null && dishPackage != null)
                         {
-                            // Note that usedGroupId is compared with dish ids here, while the
-                            // other branches store group ids in it.
-                            var packageGroups = dishPackage.Groups.Where(g => g.Dishes.Any(d => d.Id == basketDish.ProductId && !usedGroupId.Contains(d.Id))).ToList();
+                            // Groups already recorded in usedGroupId are skipped, as in the
+                            // other branches.
+                            var packageGroups = dishPackage.Groups.Where(g => !usedGroupId.Contains(g.Id) && g.Dishes.Any(d => d.Id == basketDish.ProductId)).ToList();
                             usedId.Add(orderRootItem.Id);
                             usedGroupId.Add(packageGroups.First().Id);
                             break;

@@ -334,11 +334,11 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             IOrderCompoundItemStub cookingItemCompound, 
             Guid? sizeId)
         {
-            // Not checked for null here; GetModifierPrice is called with the result before the
-            // null checks below.
+            // Not checked for null here; the price is only looked up for a found product and the
+            // null checks below handle a missing one.
             var modifierProduct = PluginContext.Operations.TryGetProductById(modifier.ProductId);
 
-            var modifierPrice = GetModifierPrice(modifierProduct, sizeId);
+            var modifierPrice = modifierProduct != null ? GetModifierPrice(modifierProduct, sizeId) : null;
             
             var simpleModifiers = product.GetSimpleModifiers(FenvoDexPlugin.PriceCategory).ToList();
             var splittableModifiers = new List<ISimpleModifier>();

@@ -137,7 +137,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                         if (iikoItem.PrintTime != null)
                         {
                             IRemovalType removalType = PluginContext.Operations.GetActiveRemovalTypes().First(x => x.WriteoffType == WriteoffType.None);
-                            session.DeletePrintedOrderModifierItem("Order changed from kiosk", WriteoffOptions.WithoutWriteoff(removalType), order, (iikoItem as IOrderProductItem), orderModifier);
+                            session.DeletePrintedOrderModifierItem("Order changed from kiosk", WriteoffOptions.WithoutWriteoff(removalType), order, compoundItem, orderModifier);
                         }
                         else
                         {
@@ -152,7 +152,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                         if (iikoItem.PrintTime != null)
                         {
                             IRemovalType removalType = PluginContext.Operations.GetActiveRemovalTypes().First(x => x.WriteoffType == WriteoffType.None);
-                            session.DeletePrintedOrderModifierItem("Order changed from kiosk", WriteoffOptions.WithoutWriteoff(removalType), order, (iikoItem as IOrderProductItem), orderModifier);
+                            session.DeletePrintedOrderModifierItem("Order changed from kiosk", WriteoffOptions.WithoutWriteoff(removalType), order, compoundItem, orderModifier);
                         }
                         else
                         {

@@ -181,9 +181,6 @@ namespace ObriRel.Front.Kiosk.iiko
             var areCloseTimeZero = _closeCafeSessionTime.Equals(TimeSpan.Zero);
             var areOpenTimeZero = _openCafeSessionTime.Equals(TimeSpan.Zero);
 
-            _subscriptions.Push(_openSessionTimer);
-            _subscriptions.Push(_checkSessionTimer);
-
             if (!areCloseTimeZero && !areOpenTimeZero)
             {
                 PluginContext.Log.Info($"Kiosks cafe sessions will be reopened according on a timer");
@@ -238,6 +235,9 @@ namespace ObriRel.Front.Kiosk.iiko
 
                 _subscriptions.Push(PluginContext.Notifications.CafeSessionOpening.Subscribe(CafeSessionOpening));
             }
+
+            _subscriptions.Push(_openSessionTimer);
+            _subscriptions.Push(_checkSessionTimer);
 
             _subscriptions.Push(PluginContext.Notifications.CafeSessionClosing.Subscribe(CafeSessionClosing));
 
@@ -480,10 +480,10 @@ namespace ObriRel.Front.Kiosk.iiko
 
             //Иногда кафе сессия считается закрытой, но в тосе уже открыта (Запаздывающий api), тогда открываем смену
             if (!CafeSessionState.Equals(CafeSessionState.Open) //Здесь не на CafeSessionState.Closed , потому что также будет если Unknown
-                && _openCafeSessionTime == TimeSpan.Zero
+                && (_openCafeSessionTime == TimeSpan.Zero
                 || (int)_openCafeSessionTime.TotalMinutes <= (int)time.TimeOfDay.TotalMinutes
                 && (_closeCafeSessionTime == TimeSpan.Zero
-                    || (int)_closeCafeSessionTime.TotalMinutes > (int)time.TimeOfDay.TotalMinutes)
+                    || (int)_closeCafeSessionTime.TotalMinutes > (int)time.TimeOfDay.TotalMinutes))
                ) {
                  // This only starts polling; the session is treated as open once the SDK reports
                  // every cafe session open.

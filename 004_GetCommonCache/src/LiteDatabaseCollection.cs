@@ -91,7 +91,7 @@ namespace Get.Common.Cache
         /// <param name="entity">Entity to add</param>
         private void Add(K id, V entity)
         {
-            _collection.Insert(new DbClass() { _id = id, _value = entity });
+            _collection.Insert(new BsonValue(id), new DbClass() { _id = id, _value = entity });
             // The counter is raised only after a successful insert; a duplicate key throws before
             // this line and the count stays unchanged.
             Interlocked.Increment(ref _count);

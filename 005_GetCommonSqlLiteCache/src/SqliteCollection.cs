@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading;
 using global::Microsoft.Data.Sqlite;
 
@@ -97,7 +98,7 @@ public sealed class SqliteCollection<K, V>
             if (typeof(K) == typeof(Guid))
                 list.Add((K)(object)Guid.Parse(str));
             else
-                list.Add((K)Convert.ChangeType(str, typeof(K)));
+                list.Add((K)Convert.ChangeType(str, typeof(K), CultureInfo.InvariantCulture));
         }
         return list;
     }
@@ -134,7 +135,7 @@ public sealed class SqliteCollection<K, V>
             if (typeof(K) == typeof(Guid))
                 key = (K)(object)Guid.Parse(keyStr);
             else
-                key = (K)Convert.ChangeType(keyStr, typeof(K));
+                key = (K)Convert.ChangeType(keyStr, typeof(K), CultureInfo.InvariantCulture);
 
             var value = SqlLiteHelper.Deserialize<V>(rdr.GetString(1), _json);
             // Indexer assignment tolerates two stored strings mapping to the same K instead of

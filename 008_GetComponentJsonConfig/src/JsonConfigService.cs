@@ -365,7 +365,7 @@ public class JsonConfigService<TSettings> : IConfigService<TSettings>
     ///             <description>Locate &lt;AppName&gt;.dll.config in the executable directory.</description>
     ///         </item>
     ///         <item>
-    ///             <description>Read all properties from the type <typeparamref name="T" />.</description>
+    ///             <description>Read all properties from the settings type <typeparamref name="TSettings" />.</description>
     ///         </item>
     ///         <item>
     ///             <description>For each property, copy the value of the setting named by its <see cref="MapFromSettingNameAttribute" />, or by the property name.</description>
@@ -396,7 +396,7 @@ public class JsonConfigService<TSettings> : IConfigService<TSettings>
 
         var wasSettingsMigrated = false;
 
-        foreach (var prop in typeof(T).GetProperties())
+        foreach (var prop in typeof(TSettings).GetProperties())
         {
             // The legacy name comes from the attribute when present; otherwise the property name
             // must match the setting name exactly, since XPath is case-sensitive.

@@ -30,6 +30,10 @@ namespace Get.Component.WebSocketComponent
 
         private static JsonRpcHandler _jsonRpcHandler;
 
+        private static readonly SemaphoreSlim SendLocker = new SemaphoreSlim(1, 1);
+
+        private int _connectionCheckRunning;
+
 
         #endregion
 
@@ -49,7 +53,7 @@ namespace Get.Component.WebSocketComponent
 
         /// <summary>
         /// Replies keyed by request id, each stamped with its arrival time. Timer callbacks, the
-        /// receive loop and waiting callers all touch it without a lock.
+        /// receive loop and waiting callers all touch it under a lock on the dictionary.
         /// </summary>
         private Dictionary<Guid, (object CallBackData, DateTime StartTime)> CallBackDataList { get; }
 
@@ -228,13 +232,17 @@ Options: {JsonSerializer.Serialize(options)}");
                     result = await _webSocket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
 
                     var messageBuilder = new StringBuilder();
-                    // Each piece is decoded separately, so a multi-byte UTF-8 character split
-                    // across two pieces is garbled.
-                    messageBuilder.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
+                    var decoder = Encoding.UTF8.GetDecoder();
+                    var chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
+                    // One decoder serves all pieces, so a multi-byte UTF-8 character split
+                    // across two pieces stays whole.
+                    messageBuilder.Append(chars, 0,
+                        decoder.GetChars(buffer, 0, result.Count, chars, 0, result.EndOfMessage));
                     while (!result.EndOfMessage)
                     {
                         result = await _webSocket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
-                        messageBuilder.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
+                        messageBuilder.Append(chars, 0,
+                            decoder.GetChars(buffer, 0, result.Count, chars, 0, result.EndOfMessage));
                     }
 
                     var receivedMessage = messageBuilder.ToString();
@@ -264,8 +272,8 @@ Options: {JsonSerializer.Serialize(options)}");
         }
 
         /// <summary>
-        /// Text containing "method" anywhere is treated as an incoming call; all other text is
-        /// treated as a reply to one of our requests.
+        /// A JSON object with a top-level "method" member is treated as an incoming call; all
+        /// other text is treated as a reply to one of our requests.
         /// </summary>
         private async Task OnMessage(string receivedMessage)
         {
@@ -273,7 +281,7 @@ Options: {JsonSerializer.Serialize(options)}");
             {
                 var connectionId = Guid.NewGuid();
                 
-                if (receivedMessage.Contains(@"method"))
+                if (IsRequest(receivedMessage))
                 {
                     // The filter is a substring test on the whole message, so a name matching any
                     // part of the text suppresses the log.
@@ -325,8 +333,16 @@ Options: {JsonSerializer.Serialize(options)}");
                     // sent.
                     if (_webSocket.State == WebSocketState.Open)
                     {
-                        await _webSocket.SendAsync(new ArraySegment<byte>(buffer), WebSocketMessageType.Text, true,
-                            CancellationToken.None);
+                        await SendLocker.WaitAsync();
+                        try
+                        {
+                            await _webSocket.SendAsync(new ArraySegment<byte>(buffer), WebSocketMessageType.Text, true,
+                                CancellationToken.None);
+                        }
+                        finally
+                        {
+                            SendLocker.Release();
+                        }
                         return;
                     }
                 }
@@ -347,16 +363,33 @@ Options: {JsonSerializer.Serialize(options)}");
 
                     // When a reply id arrives twice, the first one is kept and the later one is
                     // ignored.
-                    if (!CallBackDataList.ContainsKey(callBackData.requestId))
+                    lock (CallBackDataList)
                     {
-                        CallBackDataList.Add(callBackData.requestId,
-                            (callBackData.result, DateTime.Now));
+                        if (!CallBackDataList.ContainsKey(callBackData.requestId))
+                        {
+                            CallBackDataList.Add(callBackData.requestId,
+                                (callBackData.result, DateTime.Now));
+                        }
                     }
                 }
             }
             catch (Exception ex)
             {
                 LoggingError?.Invoke($@"Got exception in OnMessage", ex);
+            }
+        }
+
+        private static bool IsRequest(string message)
+        {
+            try
+            {
+                using var document = JsonDocument.Parse(message);
+                return document.RootElement.ValueKind == JsonValueKind.Object &&
+                       document.RootElement.TryGetProperty("method", out _);
+            }
+            catch (JsonException)
+            {
+                return false;
             }
         }
 
@@ -368,19 +401,22 @@ Options: {JsonSerializer.Serialize(options)}");
         {
             try
             {
-                if (CallBackDataList is { Count: > 0 })
+                lock (CallBackDataList)
                 {
-                    var oldCallBacks = CallBackDataList.Where(x =>
-                        x.Value.StartTime.Add(Options.CallBackLifeTime) < DateTime.Now).ToList();
-
-                    if (oldCallBacks is not { Count: >= 0 })
+                    if (CallBackDataList is { Count: > 0 })
                     {
-                        return;
-                    }
+                        var oldCallBacks = CallBackDataList.Where(x =>
+                            x.Value.StartTime.Add(Options.CallBackLifeTime) < DateTime.Now).ToList();
 
-                    foreach (var oldCallBackData in oldCallBacks)
-                    {
-                        CallBackDataList.Remove(oldCallBackData.Key);
+                        if (oldCallBacks is not { Count: >= 0 })
+                        {
+                            return;
+                        }
+
+                        foreach (var oldCallBackData in oldCallBacks)
+                        {
+                            CallBackDataList.Remove(oldCallBackData.Key);
+                        }
                     }
                 }
             }
@@ -396,6 +432,11 @@ Options: {JsonSerializer.Serialize(options)}");
         /// </summary>
         private async void ConnectionCheck(object obj)
         {
+            if (Interlocked.Exchange(ref _connectionCheckRunning, 1) == 1)
+            {
+                return;
+            }
+
             try
             {
                 // Before the first connect attempt creates a socket there is nothing to check.
@@ -418,6 +459,7 @@ Options: {JsonSerializer.Serialize(options)}");
 
                     // StartWs catches its own errors, so a failed attempt lands in the state check
                     // just below.
+                    var wasConnected = IsConnected;
                     await StartWs();
 
                     if (_webSocket.State == WebSocketState.Open)
@@ -432,7 +474,7 @@ Options: {JsonSerializer.Serialize(options)}");
                         
                         LoggingInfo?.Invoke("Connection to websocket server successful restored:)");
                     }
-                    else if (!IsReconnecting)
+                    else if (wasConnected)
                     {
                         IsConnected = false;
                         ConnectionChanged?.Invoke(false);
@@ -466,6 +508,10 @@ Options: {JsonSerializer.Serialize(options)}");
                 }
 
                 LoggingError?.Invoke($@"Got exception in ConnectionCheck", ex);
+            }
+            finally
+            {
+                Interlocked.Exchange(ref _connectionCheckRunning, 0);
             }
         }
 
@@ -529,8 +575,16 @@ Options: {JsonSerializer.Serialize(options)}");
 
                 var buffer = Encoding.UTF8.GetBytes(objectToSent.JsonRequest);
 
-                await _webSocket.SendAsync(new ArraySegment<byte>(buffer), WebSocketMessageType.Text,
-                    true, CancellationToken.None);
+                await SendLocker.WaitAsync();
+                try
+                {
+                    await _webSocket.SendAsync(new ArraySegment<byte>(buffer), WebSocketMessageType.Text,
+                        true, CancellationToken.None);
+                }
+                finally
+                {
+                    SendLocker.Release();
+                }
                 return objectToSent.Id;
             }
             catch (Exception ex)
@@ -579,17 +633,20 @@ Options: {JsonSerializer.Serialize(options)}");
             {
                 await Task.Delay(500);
 
-                if (CallBackDataList.TryGetValue(guid, out var getCallBackData))
+                lock (CallBackDataList)
                 {
-                    if (Options.IsNeedExtendedLogging)
+                    if (CallBackDataList.TryGetValue(guid, out var getCallBackData))
                     {
-                        LoggingInfo?.Invoke($"Callback {guid} received.");
+                        if (Options.IsNeedExtendedLogging)
+                        {
+                            LoggingInfo?.Invoke($"Callback {guid} received.");
+                        }
+                        
+                        // The reply is removed once it is taken, so each one can be read only once.
+                        CallBackDataList.Remove(guid);
+                        callBackData = getCallBackData;
+                        break;
                     }
-                    
-                    // The reply is removed once it is taken, so each one can be read only once.
-                    CallBackDataList.Remove(guid);
-                    callBackData = getCallBackData;
-                    break;
                 }
             }
             while (startRequestTime.AddSeconds(Options.AwaitingCallBackSeconds) > DateTime.Now);

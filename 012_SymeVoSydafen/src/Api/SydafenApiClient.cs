@@ -56,7 +56,7 @@ namespace SymeVo.Sydafen.Api
         #endregion
 
         /// <summary>
-        /// Returns the response body, or null on a 404 with a non-HTML body or on any caught
+        /// Returns the response body, or null on a 401, on a 404 with a non-HTML body or on any caught
         /// failure; exceptions are logged and shown, never rethrown to callers.
         /// </summary>
         private async Task<string> Request(string uri, string method, object data = null)
@@ -114,14 +114,15 @@ namespace SymeVo.Sydafen.Api
                     throw new Exception($"[{_source}] - StatusCode: {response.StatusCode}: {response.Content}");
                 }
 
-                // A 401 only shows a message and still returns the body, so callers may try to
-                // deserialize an error payload.
+                // A 401 shows a message and gives null, so callers never deserialize an error
+                // payload.
                 if (response.StatusCode == HttpStatusCode.Unauthorized)
                 {
                     PluginContext.Operations.AddErrorMessage(
                         "Проверьте корректность токена в конфигурационном файле",
                         SydafenPlugin.Sender,
                         TimeSpan.FromSeconds(15));
+                    return null;
                 }
                 else if (!response.IsSuccessStatusCode)
                 {

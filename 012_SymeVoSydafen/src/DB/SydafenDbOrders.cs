@@ -185,12 +185,11 @@ public class SydafenDbOrders : IDisposable
     // Добавление/обновление в очереди заказа, готового к отправке в Sydafen
     public static void AddOrUpdateWaitingUpdateOrder(SydafenOrder sydafenOrder)
     {
-        // A queued record matches when it contains either the order id or the server id, so an
-        // update under either id replaces the older queued copy.
+        // A queued record matches when it has either the same order id or the same set server id,
+        // so an update under either id replaces the older queued copy.
         Guid? valueById = _waitingUpdate?.GetAll()?.FirstOrDefault(
-                i => !string.IsNullOrEmpty(i.Value) && (!string.IsNullOrEmpty(sydafenOrder?.Id) && i.Value.Contains(sydafenOrder.Id) ||
-                                                         !string.IsNullOrEmpty(sydafenOrder?.IdServer.ToString()) &&
-                                                         i.Value.Contains(sydafenOrder.IdServer.ToString())))
+                i => !string.IsNullOrEmpty(i.Value) &&
+                     IsSameWaitingOrder(JsonConvert.DeserializeObject<SydafenOrder>(i.Value), sydafenOrder))
                        .Key;
 
         if (valueById is not null)
@@ -200,15 +199,25 @@ public class SydafenDbOrders : IDisposable
         _waitingUpdate?.AddOrUpdate(JsonConvert.SerializeObject(sydafenOrder));
     }
 
+    private static bool IsSameWaitingOrder(SydafenOrder stored, SydafenOrder order)
+    {
+        if (stored is null || order is null)
+            return false;
+
+        if (!string.IsNullOrEmpty(order.Id) && order.Id == stored.Id)
+            return true;
+
+        return HasValue(order.IdServer) && Equals(stored.IdServer, order.IdServer);
+    }
+
+    private static bool HasValue<T>(T value) => !EqualityComparer<T>.Default.Equals(value, default);
+
     // Удаление заказа из очереди на отправку в Sydafen
     public static void RemoveWaitingUpdateOrder(SydafenOrder sydafenOrder)
     {
-        // Because of operator precedence, the server id branch runs without the empty-key and
-        // empty-value checks.
         Guid? valueById = _waitingUpdate?.GetAll()?.FirstOrDefault(
                 i => i.Key != Guid.Empty && !string.IsNullOrEmpty(i.Value) &&
-                     sydafenOrder?.Id != null && i.Value.Contains(sydafenOrder?.Id) ||
-                     sydafenOrder?.IdServer != null && i.Value.Contains(sydafenOrder?.IdServer.ToString()))
+                     IsSameWaitingOrder(JsonConvert.DeserializeObject<SydafenOrder>(i.Value), sydafenOrder))
                        .Key;
 
         if (valueById is not null)

@@ -81,14 +81,14 @@ class OrderItem
 
     private void SetTaxSum()
     {
-        // Cost is read with .Value, so a null cost throws here.
-        var Sum2 = Cost.Value - DiscountSum.Value;
+        // A null cost makes Sum2 null, so TaxSum stays null when a rate is set.
+        var Sum2 = Cost - DiscountSum;
         if (TaxPercent != null && TaxPercent != 0)
         {
             // Tax is a percentage of cost less discount, rounded to 2 places: cost 110, discount
             // 10, tax 20 gives (100 / 100) * 20 = 20.00.
             var tax = (Sum2 / 100) * TaxPercent.Value;
-            TaxSum = Math.Round(tax, 2);
+            TaxSum = tax.HasValue ? Math.Round(tax.Value, 2) : (decimal?)null;
         }
         else
         {

@@ -33,6 +33,7 @@ class ProductGroupModifier : OrderItem
     {
         Amount = (int)modifier.Amount;
         ProductId = modifier.Product.Id;
+        GroupId = modifier.ProductGroup?.Id ?? Guid.Empty;
         OrderModifierItem = modifier;
     }
 }

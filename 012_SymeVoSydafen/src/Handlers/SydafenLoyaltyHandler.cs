@@ -162,6 +162,7 @@ namespace SymeVo.Sydafen.Handlers
             if (tuple.order.Guests.FirstOrDefault(x => x.Name == client.Name) is { } clientForRemove)
             {
                 tuple.os.RemoveOrderClient(credentials, tuple.order, client);
+                tuple.order = tuple.os.GetOrderById(tuple.order.Id);
             }
 
             tuple.os.AddClientToOrder(credentials, tuple.order, client);
@@ -196,6 +197,7 @@ namespace SymeVo.Sydafen.Handlers
             if (tuple.order.Guests.FirstOrDefault(x => x.Name == client.Name) is { } clientForRemove)
             {
                 tuple.os.RemoveOrderClient(credentials, tuple.order, client);
+                tuple.order = tuple.os.GetOrderById(tuple.order.Id);
             }
 
             tuple.os.AddClientToOrder(credentials, tuple.order, client);

@@ -26,10 +26,14 @@ namespace SymeVo.Sydafen.Observers
     public class OrderObserver : IObserver<EntityChangedEventArgs<IOrder>>
     {
         /// <summary>
-        /// Remembers only the last closed order handled, so closing a second order lets an earlier
-        /// one be handled again if it changes later.
+        /// Remembers the last closed order handled.
         /// </summary>
         private static Guid _processedClosedOrderId = Guid.Empty;
+
+        /// <summary>
+        /// Closed orders already handled, so each closed order is handled only once.
+        /// </summary>
+        private static readonly HashSet<Guid> _processedClosedOrderIds = new HashSet<Guid>();
 		
 		public static Dictionary<Guid, DateTime> LastChanges { get; set; } = new Dictionary<Guid, DateTime>();
 		public static List<Guid> CanceledBillOrdersIds { get; set; } = new List<Guid>();
@@ -74,7 +78,7 @@ namespace SymeVo.Sydafen.Observers
 					LastChanges.Add(value.Entity.Id, DateTime.Now);
 				}
 
-				if (order.Status == OrderStatus.Closed && _processedClosedOrderId != order.Id)
+				if (order.Status == OrderStatus.Closed && _processedClosedOrderIds.Add(order.Id))
                 {
                     _processedClosedOrderId = order.Id;
                     // Blocks the observer thread for 5 seconds before reading payments.

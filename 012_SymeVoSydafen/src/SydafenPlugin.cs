@@ -285,6 +285,7 @@ namespace SymeVo.Sydafen
 			if (_disposableList.Contains(_SydafenTimer))
 			{
 				_disposableList.Remove(_SydafenTimer);
+				_SydafenTimer?.Dispose();
 			}
 
 			if (_disposableList.Contains(_stopList))

@@ -104,7 +104,7 @@ namespace SymeVo.Taldero.Helpers
 
                 return true;
             }
-            catch (ArgumentOutOfRangeException e) when (e.Message.Contains("doesn't fit for the currency settings"))
+            catch (ArgumentOutOfRangeException e) when (!isRouding && e.Message.Contains("doesn't fit for the currency settings"))
             {
                 if (Settings.Default.FullLog)
                 {
@@ -113,8 +113,8 @@ namespace SymeVo.Taldero.Helpers
 
                 // Retries once with whole-number rounding on a freshly read order; if the rounded
                 // sum is also rejected, the exception escapes the recursive call rather than
-                // looping, because that call already has isRouding set and its own catch would
-                // recurse again only on the same message.
+                // looping, because that call already has isRouding set and its own catch does
+                // not apply then.
                 return TryAddDiscount(ref sydafenOrder, PluginContext.Operations.GetOrderById(order.Id), true);
             }
         }
@@ -197,7 +197,7 @@ namespace SymeVo.Taldero.Helpers
 
                 return true;
             }
-            catch (ArgumentOutOfRangeException e) when (e.Message.Contains("doesn't fit for the currency settings"))
+            catch (ArgumentOutOfRangeException e) when (!isRouding && e.Message.Contains("doesn't fit for the currency settings"))
             {
                 if (Settings.Default.FullLog)
                 {

@@ -177,14 +177,14 @@ namespace SymeVo.Taldero.Helpers
                 // added after submit.
                 return PluginContext.Operations.GetOrderById(order.Id);
             }
-            catch (ArgumentOutOfRangeException ex) when (ex.Message.Contains("doesn't fit for the currency settings"))
+            catch (ArgumentOutOfRangeException ex) when (ex.Message.Contains("doesn't fit for the currency settings") && !isRouding && order == null)
             {
                 if (Settings.Default.FullLog)
                     PluginContext.Log.Error("Error when try add discount. Change sum for add and trying again.", ex);
 
                 // Currency-rounding failures are retried once in a fresh edit session with
-                // isRouding set to true; the retry's own ArgumentOutOfRangeException is caught by
-                // the same filter, so the retry path is what ProductHelper, DiscountHelper and
+                // isRouding set to true; the retry's own ArgumentOutOfRangeException falls to the
+                // general catch, so the retry path is what ProductHelper, DiscountHelper and
                 // PaymentHelper must make succeed.
                 return CreateCommonOrder(PluginContext.Operations.CreateEditSession(), ref products, ref sydafenOrder, true);
             }
@@ -314,12 +314,13 @@ namespace SymeVo.Taldero.Helpers
                 // again after discounts and payments.
                 return order;
             }
-            catch (ArgumentOutOfRangeException ex) when (ex.Message.Contains("doesn't fit for the currency settings"))
+            catch (ArgumentOutOfRangeException ex) when (ex.Message.Contains("doesn't fit for the currency settings") && !isRouding && order == null)
             {
                 if (Settings.Default.FullLog)
                     PluginContext.Log.Error("Error when try add discount. Change sum for add and trying again.", ex);
 
-                // Same one-way rounding retry as for hall orders, in a new edit session.
+                // Same one-way rounding retry as for hall orders, in a new edit session, only
+                // while the delivery has not been submitted yet.
                 return CreateDeliveryOrder(PluginContext.Operations.CreateEditSession(), ref products, ref sydafenOrder, true);
             }
             catch (Exception ex)

@@ -99,7 +99,7 @@ namespace SymeVo.Taldero.Helpers
                     PluginContext.Log.Warn(
                         $"Bonus to spent for order {order.Number} ({order.Id}) - {sydafenOrder.BonusSum}");
 
-                    stub = session.AddExternalPaymentItem(Guid.Parse(layoutPayment.Id), sydafenOrder.BonusSum, true, null, null, Sydafen.SydafenPlugin.SydafenExternalBonusPayment, order);
+                    stub = session.AddExternalPaymentItem(Guid.Parse(layoutPayment.Id), isRouding ? Math.Round(sydafenOrder.BonusSum) : sydafenOrder.BonusSum, true, null, null, Sydafen.SydafenPlugin.SydafenExternalBonusPayment, order);
 
                     if (stub == null) throw new Exception("Error add bonus to order.");
 
@@ -108,16 +108,16 @@ namespace SymeVo.Taldero.Helpers
                     isChangeOrder = true;
                 }
 
-                // Written back through the ref parameter even when nothing was added, so the
-                // caller always sees the merged list.
-                sydafenOrder.Payments = new List<SydafenPayment>(layoutPayments);
-
                 if (isChangeOrder)
                 {
                     // Nothing reaches the order until this submit; both payments are committed
                     // together.
                     PluginContext.Operations.SubmitChanges(Sydafen.SydafenPlugin.Credentials, session);
                 }
+
+                // Written back through the ref parameter even when nothing was added, so the
+                // caller always sees the merged list.
+                sydafenOrder.Payments = new List<SydafenPayment>(layoutPayments);
 
                 if (isNeedNotification)
                 {
@@ -129,7 +129,7 @@ namespace SymeVo.Taldero.Helpers
                 // True when at least one payment was added in this call.
                 return stub != null;
             }
-            catch (ArgumentOutOfRangeException ex) when (ex.Message.Contains("doesn't fit for the currency settings"))
+            catch (ArgumentOutOfRangeException ex) when (!isRouding && ex.Message.Contains("doesn't fit for the currency settings"))
             {
                 if (Sydafen.Properties.Settings.Default.FullLog)
                 {

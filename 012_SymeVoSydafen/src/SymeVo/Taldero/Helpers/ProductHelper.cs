@@ -169,13 +169,14 @@ internal static class ProductHelper
                     PluginContext.Operations.GetOrderById(order.Id), item);
                 // The combo is rebuilt inside the same session, so deletion and re-creation are
                 // submitted together.
-                isUpdateProduct |= UpdateCompoundProduct(order, priceCategory, orderGuestItem, orderCompoundItem, session);
+                isUpdateProduct |= UpdateCompoundProduct(order, priceCategory, orderGuestItem, orderCompoundItem, session,
+                    currentItem.Amount, currentItem.Price);
                 continue;
             }
 
-            // Price is compared with ResultSum, the line total, so an item is re-added only when
-            // its amount or that total differs.
-            if (currentItem.Amount == item.Amount && currentItem.Price == item.ResultSum)
+            // Price is compared with the unit price of the line, so an item is re-added only when
+            // its amount or that price differs.
+            if (currentItem.Amount == item.Amount && currentItem.Price == item.Price)
                 continue;
 
             // Editing is done by deleting the line and adding a new one in the same session, not
@@ -857,14 +858,14 @@ internal static class ProductHelper
     /// <param name="editSession">Сессия редактирования заказа</param>
     /// <returns>Состояние изменений</returns>    
     private static bool UpdateCompoundProduct(IOrder order, IPriceCategory priceCategory, IOrderGuestItem guest,
-        IOrderCompoundItem compoundItem, IEditSession editSession)
+        IOrderCompoundItem compoundItem, IEditSession editSession, decimal amount, decimal price)
     {
         var isUpdateProduct = false;
 
         // Добавим сборный продукт
         var product = compoundItem.PrimaryComponent.Product;
-        // The new combo copies size, primary component price and amount from the old one, so only
-        // the modifiers are worked out again.
+        // The new combo copies size from the old one and takes amount and primary component price
+        // from the given values, so only the modifiers are worked out again.
         var newOrderCookingItemCompoundStub =
             editSession.AddOrderCompoundItem(product, PluginContext.Operations.GetOrderById(order.Id),
                 guest, compoundItem.Size);
@@ -872,10 +873,10 @@ internal static class ProductHelper
         // Добавим основной компонент
         var assignedPrimaryComponentStub = editSession.AddPrimaryComponent(product,
             PluginContext.Operations.GetOrderById(order.Id),
-            newOrderCookingItemCompoundStub, compoundItem.PrimaryComponent.ResultSum);
+            newOrderCookingItemCompoundStub, price);
 
         // Устанавливает количество готовки блюда
-        editSession.ChangeOrderCookingItemAmount(compoundItem.Amount, newOrderCookingItemCompoundStub as IOrderCookingItemStub, order);
+        editSession.ChangeOrderCookingItemAmount(amount, newOrderCookingItemCompoundStub as IOrderCookingItemStub, order);
 
         // Добавим модификаторы
         foreach (var modifier in GetProductSimpleModifiers(product, priceCategory))

@@ -158,9 +158,10 @@ namespace SymeVo.Plugin.Talbetia.ApiClient
             }
             catch (Exception ex)
             {
-                // Only the exceptions thrown above carry these status names, so they are rethrown
-                // and any other failure is swallowed into an empty response.
-                if (ex.Message.Contains("NotFound") || ex.Message.Contains("Unauthorized"))
+                // Only the exceptions thrown above carry these status names or the configuration
+                // text, so they are rethrown and any other failure is swallowed into an empty response.
+                if (ex.Message.Contains("NotFound") || ex.Message.Contains("Unauthorized") ||
+                    ex.Message == "Check that the configuration file is filled in correctly")
                 {
                     PluginContext.Operations.AddErrorMessage($"{ex.Message}",
                         TalbetiaPlugin.PluginName);

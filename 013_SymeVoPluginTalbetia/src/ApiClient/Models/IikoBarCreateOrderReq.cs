@@ -42,8 +42,8 @@ namespace SymeVo.Plugin.Talbetia.ApiClient.Models
         public string OrderNumber { get; set; }
 
         /// <summary>
-        /// All hashed fields must be non-null or this throws; OrderList uses reference hashing, so
-        /// two equal requests with different list instances hash differently.
+        /// All hashed fields must be non-null or this throws; OrderList is hashed by its items, so
+        /// two equal requests with different list instances hash alike.
         /// </summary>
         public override int GetHashCode()
         {
@@ -55,7 +55,8 @@ namespace SymeVo.Plugin.Talbetia.ApiClient.Models
                 hash = hash * 23 + Source.GetHashCode();
                 hash = hash * 23 + OrderExternalNumber.GetHashCode();
                 hash = hash * 23 + TotalSum.GetHashCode();
-                hash = hash * 23 + OrderList.GetHashCode();
+                foreach (var item in OrderList)
+                    hash = hash * 23 + (item?.GetHashCode() ?? 0);
                 return hash;
             }
         }

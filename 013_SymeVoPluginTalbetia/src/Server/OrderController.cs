@@ -70,20 +70,22 @@ namespace SymeVo.Plugin.Talbetia.Server
 
             foreach (var orderReq in closeOrderReq?.Data?.Orders)
             {
-                // Guid.Parse and GetOrderById run outside the try, so a bad id ends the whole
-                // request and later orders stay unpaid.
-                var order = PluginContext.Operations.GetOrderById(Guid.Parse(orderReq.OrderId));
+                // Guid.Parse and GetOrderById run inside the try, so a bad id is shown to staff
+                // and later orders are still paid.
+                Resto.Front.Api.Data.Orders.IOrder order = null;
                 try
                 {
+                    order = PluginContext.Operations.GetOrderById(Guid.Parse(orderReq.OrderId));
                     if (isPrepay)
                     {
+                        var existingPaymentIds = order.Payments.Select(p => p.Id).ToList();
                         PluginContext.Operations.AddExternalFiscalizedPaymentItem(order.ResultSum, null, paymentType, order, nonOperCred);
                         PluginContext.Log.Info($"paymentType with name {paymentType.Name}" + $" and id {paymentType.Id} added to " + $"order with number {order.Number} and id {order.Id}");
                         // The order is fetched again after each change, because the earlier
                         // instance does not show the added payment.
                         order = PluginContext.Operations.GetOrderById(Guid.Parse(orderReq.OrderId));
-                        // Assumes the prepay item just added is the order's first payment.
-                        PluginContext.Operations.ProcessPrepay(order, order.Payments.FirstOrDefault(), nonOperCred);
+                        // Picks the prepay item just added, the one not present before.
+                        PluginContext.Operations.ProcessPrepay(order, order.Payments.FirstOrDefault(p => !existingPaymentIds.Contains(p.Id)), nonOperCred);
                         PluginContext.Log.Info("Prepayment processed");
                     }
                     else
@@ -100,7 +102,7 @@ namespace SymeVo.Plugin.Talbetia.Server
                 catch (Exception e)
                 {
                     PluginContext.Log.Error($"{e}");
-                    PluginContext.Operations.AddErrorMessage($"SymeVo.Plugin.Talbetia: Ошибка при закрытии заказа номер {order.Number}. Требуется закрыть вручную!", "SymeVo.Plugin.Talbetia");
+                    PluginContext.Operations.AddErrorMessage($"SymeVo.Plugin.Talbetia: Ошибка при закрытии заказа номер {(order != null ? order.Number.ToString() : orderReq.OrderId)}. Требуется закрыть вручную!", "SymeVo.Plugin.Talbetia");
                 }
 
             }

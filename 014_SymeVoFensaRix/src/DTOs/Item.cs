@@ -35,9 +35,9 @@ namespace SymeVo.FensaRix.DTOs
 
             var resultModificatorsSum = 0m;
             // Adds the list prices of modifiers that are not deleted and have a positive cost.
-            // Unlike the loop below, this throws if AssignedModifiers is null.
+            // Like the loop below, a null AssignedModifiers counts as no modifiers.
             var price = productItem.Price +
-                        productItem.AssignedModifiers.Where(m => !m.Deleted && m.Cost > 0).Sum(s => s.Price);
+                        (productItem.AssignedModifiers?.Where(m => !m.Deleted && m.Cost > 0).Sum(s => s.Price) ?? 0);
 
             foreach (var modifier in productItem.AssignedModifiers?.Where(m => !m.Deleted && m.Cost > 0) ??
                                      new List<IOrderModifierItem>())
@@ -65,10 +65,9 @@ namespace SymeVo.FensaRix.DTOs
             var resultSum = compoundItem.PrimaryComponent.ResultSum; 
 
             var resultModificatorsSum = 0m;
-            // The ?? applies to the whole addition, so a null CommonModifiers makes the price 0
-            // instead of the primary component's price.
+            // A null CommonModifiers counts as no modifiers, leaving the primary component's price.
             var price = compoundItem.PrimaryComponent.Price +
-                        compoundItem.CommonModifiers?.Where(m => !m.Deleted && m.Cost > 0).Sum(s => s.Price) ?? 0;
+                        (compoundItem.CommonModifiers?.Where(m => !m.Deleted && m.Cost > 0).Sum(s => s.Price) ?? 0);
             
             foreach (var modifier in compoundItem.CommonModifiers?.Where(m => !m.Deleted && m.Cost > 0) ??
                                      new List<IOrderModifierItem>())

@@ -26,7 +26,7 @@ namespace SymeVo.Veltetec
     {
         public static bool IsUseTransport { get; set; } = true;
 
-        public List<IPaymentType> bonusPaymentTypes;
+        public List<IPaymentType> bonusPaymentTypes = new List<IPaymentType>();
 
         private static CompositeDisposable _subscriptions;
         /// <summary>
@@ -98,7 +98,7 @@ namespace SymeVo.Veltetec
 
                 PluginContext.Operations.AddNotificationMessage("Плагин Veltetec успешно запущен!", "VeltetecPlugin");
 
-                // Runs last, so a failure in the setup above leaves the bonus list unset.
+                // Runs last, so a failure in the setup above leaves the bonus list empty.
                 GetPaymentIds();
             }
             catch (Exception e)
@@ -129,7 +129,7 @@ namespace SymeVo.Veltetec
                 var paymentTypeIds = Properties.Settings.Default.PaymentTypeBonusIds;
                 if (paymentTypeIds != null)
                 {
-                    // The list is created only when the setting exists. The Any() call below
+                    // The list is rebuilt only when the setting exists. The Any() call below
                     // relies on it having been created.
                     bonusPaymentTypes = new List<IPaymentType>();
                     foreach (string paymentType in paymentTypeIds)
@@ -349,7 +349,7 @@ namespace SymeVo.Veltetec
                 // The item statuses and the delivery status are captured before the delay, and
                 // these pre-delay values drive the status mapping. The items and totals that are
                 // sent come from the order as it is re-read after the delay.
-                var kitchenOrder = deliveryOrder.Items.Cast<IOrderCookingItem>().Where(i => !i.Deleted).ToList();
+                var kitchenOrder = deliveryOrder.Items.OfType<IOrderCookingItem>().Where(i => !i.Deleted).ToList();
 
                 PluginContext.Log.Info(
                     $"[{deliveryOrder.Number}] {deliveryOrder.Id}: Initial delivery status: {deliveryOrder.Status}. Order items {kitchenOrder.Count}");

@@ -25,7 +25,7 @@ namespace Get.IikoTransportApiClient.DTOs.Request.Menu.CalculateComboPrice
         /// <summary>
         /// Id позиции товара в комбо, если передано комбо, иначе не нужно указывать
         /// </summary>
-        [JsonProperty("positionId", NullValueHandling = NullValueHandling.Ignore)]
+        [JsonProperty("positionId", NullValueHandling = NullValueHandling.Ignore, DefaultValueHandling = DefaultValueHandling.Ignore)]
         public Guid PositionId;
 
         /// <summary>

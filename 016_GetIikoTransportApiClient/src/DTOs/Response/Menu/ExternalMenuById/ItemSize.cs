@@ -37,7 +37,7 @@ namespace Get.IikoTransportApiClient.DTOs.Response.Menu.ExternalMenuById
 		/// <summary>
 		/// Portion weight set in cafe settings. Can be null.
 		/// </summary>
-		[JsonProperty("portionWeightGrams")]
+		[JsonProperty("portionWeightGrams", NullValueHandling = NullValueHandling.Ignore)]
 		public float PortionWeightGrams;
 
 		/// <summary>

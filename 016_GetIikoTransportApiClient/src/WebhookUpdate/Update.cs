@@ -99,6 +99,11 @@ namespace Get.IikoTransportApiClient.WebhookUpdate
             return updateEvent;
         }
 
+        public override bool CanWrite
+        {
+            get { return false; }
+        }
+
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
             // Writes with the default contract; the field names then come from the JsonProperty

@@ -40,17 +40,19 @@ namespace Get.KioskData.DTOs
         {
             // Equality depends only on ProductId, parsed as a Guid on both sides. Different
             // spellings of one Guid are therefore equal, and the tags, Cis and Volume are ignored.
-            // A null or non-Guid ProductId throws.
+            // A null or non-Guid ProductId is compared as a plain string.
             if (!(obj is ExternalFiscalData externalFiscalData))
                 return false;
 
-            return Guid.Parse(externalFiscalData.ProductId).Equals(Guid.Parse(ProductId));
+            return Guid.TryParse(externalFiscalData.ProductId, out var otherId) && Guid.TryParse(ProductId, out var id)
+                ? otherId.Equals(id)
+                : string.Equals(externalFiscalData.ProductId, ProductId);
         }
 
         public override int GetHashCode()
         {
-            // The hash uses only the ProductId string, and is 0 when it is null.
-            return (this.ProductId != null ? this.ProductId.GetHashCode() : 0) * 397;
+            // The hash uses the ProductId parsed as a Guid, else the ProductId string, and is 0 when it is null.
+            return (Guid.TryParse(this.ProductId, out var id) ? id.GetHashCode() : this.ProductId != null ? this.ProductId.GetHashCode() : 0) * 397;
         }
     }
 

@@ -45,9 +45,9 @@ namespace Get.KioskData.Menu
                 if (res == null)
                     return false;
 
-                // Items are compared as references, so the result is true only when both hold the
-                // very same list instance. LastRevision takes no part.
-                var itemsEquals = Items == res.Items;
+                // Items are compared by their serialized content, so lists holding the same items
+                // in the same order are equal. LastRevision takes no part.
+                var itemsEquals = JsonConvert.SerializeObject(Items) == JsonConvert.SerializeObject(res.Items);
 
            
                 return itemsEquals;

@@ -104,10 +104,12 @@ public class PluginServicesInitializer : IPluginServicesInitializer, IDisposable
             // not name the assembly types that failed.
             foreach (var exception in ex.LoaderExceptions)
                 PluginContext.Log.Error("Failed loading types from assembly", exception);
+            throw;
         }
         catch (Exception e)
         {
             PluginContext.Log.Error($"{e}");
+            throw;
         }
     }
     

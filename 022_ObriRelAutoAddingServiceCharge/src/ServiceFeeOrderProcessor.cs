@@ -680,11 +680,18 @@ namespace ObriRel.AutoAddingServiceCharge
             {
                 if (Screen is IOrderEditScreen)
                 {
-                    // Inside the edit screen the deletion always goes through the editing session,
-                    // whichever order it belongs to.
+                    // Inside the edit screen only the order that is open for editing goes through
+                    // the editing session; other orders use the plugin's operation service.
                     PluginContext.Operations.TryEditCurrentOrder(tuple =>
                     {
-                        DeleteItem(order, serviceFeeItem, tuple.Item2);
+                        if (tuple.Item1.Id != order.Id)
+                        {
+                            DeleteItem(order, serviceFeeItem, PluginContext.Operations);
+                        }
+                        else
+                        {
+                            DeleteItem(order, serviceFeeItem, tuple.Item2);
+                        }
                     });
                 }
                 else

@@ -31,9 +31,21 @@ namespace ObriRel.Back.Kiosk {
             base.Previous();
 
             Search(false,
-                nodes => nodes.LastNode,
-                node => node.LastNode,
-                node => node.PrevNode);
+                nodes => LastInTree(nodes.LastNode),
+                PreviousInTree,
+                PreviousInTree);
+        }
+
+        private static TreeListNode LastInTree(TreeListNode node)
+        {
+            while (node != null && node.Nodes.Count > 0)
+                node = node.LastNode;
+            return node;
+        }
+
+        private static TreeListNode PreviousInTree(TreeListNode node)
+        {
+            return node.PrevNode != null ? LastInTree(node.PrevNode) : node.ParentNode;
         }
 
         private void Search(

@@ -201,6 +201,9 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
 
             if (_autoAddingDish != null)
             {
+                // Skips the SelectedIndexChanged raised by this assignment, so that the handler
+                // does not rebuild the size list set up below from the stored rule.
+                isNotChangeSize = selectedIndexDish != dishToAddComboBox.SelectedIndex;
                 dishToAddComboBox.SelectedIndex = selectedIndexDish;
                 amountTextBox.Text = _autoAddingDish.Amount.ToString();
                 // Relies on the enum value equalling the list position, as set up in
@@ -210,9 +213,6 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
                 {
                     Dictionary<string, System.Guid> dict = new Dictionary<string, System.Guid>();
                     var selectedSizeIndex = 0;
-                    // Skips the next SelectedIndexChanged of the dish list, so that the handler
-                    // does not rebuild the size list set up here from the stored rule.
-                    isNotChangeSize = true;
 
                     var index = 0;
                     foreach (var productSize in searchingProduct.ProductSizes)
@@ -330,7 +330,7 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             SKAutoAddingDish autoAddingDish;
 
             // Validation
-            if (dishToAddComboBox.SelectedIndex == 0)
+            if (dishToAddComboBox.SelectedIndex <= 0)
             {
                 MessageBox.Show(Resources.DishNotSpecified);
                 return;
@@ -345,7 +345,7 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
                 return;
             }
 
-            if (typeComboBox.SelectedIndex == 0)
+            if (typeComboBox.SelectedIndex <= 0)
             {
                 MessageBox.Show(Resources.TypeNotSpecified);
                 return;
@@ -353,13 +353,13 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
 
             // Comparing the index with the enum value relies on the type list order matching
             // AutoAddingDishTypes.
-            if (typeComboBox.SelectedIndex == (int)AutoAddingDishTypes.ForDish && sorceTriggerComboBox.SelectedIndex == 0)
+            if (typeComboBox.SelectedIndex == (int)AutoAddingDishTypes.ForDish && sorceTriggerComboBox.SelectedIndex <= 0)
             {
                 MessageBox.Show(Resources.DishNotSpecified);
                 return;
             }
 
-            if (typeComboBox.SelectedIndex == (int)AutoAddingDishTypes.ForScale && sorceTriggerComboBox.SelectedIndex == 0)
+            if (typeComboBox.SelectedIndex == (int)AutoAddingDishTypes.ForScale && sorceTriggerComboBox.SelectedIndex <= 0)
             {
                 MessageBox.Show(Resources.ScaleNotSpecified);
                 return;
@@ -426,11 +426,15 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             }
 
             autoAddingDish.Amount = decimal.Parse(amountTextBox.Text);
-            // The trigger size is written only while the size controls are shown; otherwise the
-            // stored value stays as it was.
+            // The trigger size is written only while the size controls are shown; otherwise it
+            // is cleared.
             if (forAllSizesCheckBox.Visible)
             {
                 autoAddingDish.DishSizeId = forAllSizesCheckBox.Checked? null: System.Guid.Parse(toDishSizeComboBox.SelectedValue.ToString());
+            }
+            else
+            {
+                autoAddingDish.DishSizeId = null;
             }
 
             // Ties the rule to the order type currently edited in the general settings.
@@ -554,9 +558,11 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
                     Dictionary<string, System.Guid> dict = new Dictionary<string, System.Guid>();
                     foreach (var row in dish.ProductSizes)
                     {
-                        // Add throws on a repeated size name; the catch then hides the size
-                        // selection.
-                        dict.Add(row.NameLocal, row.Id);
+                        // A repeated size name is skipped because the name is the dictionary key.
+                        if (!dict.ContainsKey(row.NameLocal))
+                        {
+                            dict.Add(row.NameLocal, row.Id);
+                        }
                     }
 
                     sizeComboBox.DataSource = new BindingSource(dict, null);
@@ -631,7 +637,7 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             {
                 var product = allProducts.FirstOrDefault(x => x.Id == products[sorceTriggerComboBox.SelectedIndex]);
                 // Size controls are shown only for a trigger dish with more than one size;
-                // otherwise they keep their current state.
+                // otherwise they are hidden.
                 if (product?.ProductSizes != null && product.ProductSizes.Count() > 1)
                 {
                     toDishSizeLabel.Show();
@@ -655,6 +661,12 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
                         toDishSizeComboBox.Hide();
                         forAllSizesCheckBox.Hide();
                     }
+                }
+                else
+                {
+                    toDishSizeLabel.Hide();
+                    toDishSizeComboBox.Hide();
+                    forAllSizesCheckBox.Hide();
                 }
             }
         }

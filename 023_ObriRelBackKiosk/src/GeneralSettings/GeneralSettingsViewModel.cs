@@ -38,9 +38,10 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
         }
         public void AddData(string newData)
         {
+            DateTime.ParseExact(newData, "HH:mm", CultureInfo.InvariantCulture);
             _data.Add(newData);
             // Each entry must parse as "HH:mm" under the invariant culture, or ParseExact throws
-            // FormatException after the item was already added. Sorting is by time of day, so
+            // FormatException before the item is added. Sorting is by time of day, so
             // "09:05" precedes "10:00" and duplicates are kept.
             List<string> sortedList = _data.OrderBy(x => DateTime.ParseExact(x, "HH:mm", CultureInfo.InvariantCulture)).ToList();
             // A new collection replaces the old one, so the event below tells the view to rebind

@@ -198,9 +198,9 @@ namespace ObriRel.Back.Kiosk
 
 			try
 			{
-				var response = (HttpWebResponse)ApiRequest(new Uri(uri), method, parameters).GetResponse();
-				if (response.StatusCode == HttpStatusCode.Created)
-					return true;
+				using (var response = (HttpWebResponse)ApiRequest(new Uri(uri), method, parameters).GetResponse())
+					if (response.StatusCode == HttpStatusCode.Created)
+						return true;
 			}
 			catch (WebException webex)
 			{
@@ -408,13 +408,13 @@ namespace ObriRel.Back.Kiosk
 					FullName = group.Name.ToString()
 				};
 
-			int order = GetOrderedItemsOfCurrentGroup(externalHierarchyTreeItemGroup).Count;
-			externalHierarchyTreeItemGroup.Order = order;
-
 			// A group follows the same rule as products: root when the catalogue parent is empty,
 			// else the parent stored in the menu.
 			if (group.ParentId != default(Guid))
 				externalHierarchyTreeItemGroup.ParentId = menuGroup.PID;
+
+			int order = GetOrderedItemsOfCurrentGroup(externalHierarchyTreeItemGroup).Count;
+			externalHierarchyTreeItemGroup.Order = order;
 
 			externalHierarchyTreeItemGroup.Group = group;
 
@@ -456,15 +456,15 @@ namespace ObriRel.Back.Kiosk
 					Group = group
 				};
 
-			// Order is the count of same-type siblings under the same parent, so a third group
-			// added at root gets Order 2.
-			int order = GetOrderedItemsOfCurrentGroup(externalHierarchyTreeItemGroup).Count;
-			externalHierarchyTreeItemGroup.Order = order;
-
 			// A group keeps its catalogue parent only when that parent is already in the tree;
 			// otherwise it sits at root level.
 			if (Model.TreeItems.Any(i => i.Id == group.ParentId))
 				externalHierarchyTreeItemGroup.ParentId = group.ParentId;
+
+			// Order is the count of same-type siblings under the same parent, so a third group
+			// added at root gets Order 2.
+			int order = GetOrderedItemsOfCurrentGroup(externalHierarchyTreeItemGroup).Count;
+			externalHierarchyTreeItemGroup.Order = order;
 
 			Model.TreeItems.Add(externalHierarchyTreeItemGroup);
 		}
@@ -522,6 +522,8 @@ namespace ObriRel.Back.Kiosk
 				// The node trades Order values with its next sibling. The list is sorted by Order,
 				// so with orders 0,1,2 moving the first down gives 1,0,2. IsChanged is set even
 				// when the node is already last.
+				for (var i = 0; i < itemsInCurrentParent.Count; i++)
+					itemsInCurrentParent[i].Order = i;
 				itemsInCurrentParent[currentIndex].Order++;
 				itemsInCurrentParent[currentIndex + 1].Order--;
 			}
@@ -542,6 +544,8 @@ namespace ObriRel.Back.Kiosk
 			{
 				// The node trades Order values with its previous sibling. IsChanged is set even
 				// when the node is already first.
+				for (var i = 0; i < itemsInCurrentParent.Count; i++)
+					itemsInCurrentParent[i].Order = i;
 				itemsInCurrentParent[currentIndex].Order--;
 				itemsInCurrentParent[currentIndex - 1].Order++;
 			}

@@ -40,9 +40,9 @@ namespace ObriRel.Front.IIkoCard5.DTOs
              _templatedModifierParams.FreeOfChargeAmount : _groupModifier.FreeOfChargeAmount;
 
         /// <summary>
-        /// This returns the group's MinimumAmount, not a template value.
+        /// This returns the group's MenuIndex, not a template value.
         /// </summary>
-        public int MenuIndex => _groupModifier.MinimumAmount;
+        public int MenuIndex => _groupModifier.MenuIndex;
 
         public IGroupModifier GetGropModifier()
         {

@@ -71,7 +71,7 @@ namespace Resto.Front.Api.Data.Assortment
     public partial interface IBarcodeContainer { string Barcode { get; } }
     public partial interface IChildModifier { IProduct Product { get; } int DefaultAmount { get; } int MinimumAmount { get; } int MaximumAmount { get; } int FreeOfChargeAmount { get; } }
     public partial interface ISimpleModifier { IProduct Product { get; } int DefaultAmount { get; } int MinimumAmount { get; } int MaximumAmount { get; } int FreeOfChargeAmount { get; } int MenuIndex { get; } }
-    public partial interface IGroupModifier { IProductGroup ProductGroup { get; } IReadOnlyList<IChildModifier> Items { get; } int MinimumAmount { get; } int MaximumAmount { get; } int FreeOfChargeAmount { get; } }
+    public partial interface IGroupModifier { IProductGroup ProductGroup { get; } IReadOnlyList<IChildModifier> Items { get; } int MinimumAmount { get; } int MaximumAmount { get; } int FreeOfChargeAmount { get; } int MenuIndex { get; } }
     public partial interface ITemplatedModifierParams { IProduct Product { get; } IProductGroup ProductGroup { get; } int DefaultAmount { get; } int? MinimumAmount { get; } int? MaximumAmount { get; } int FreeOfChargeAmount { get; } }
     public partial interface IProductCategory { string Name { get; } }
     public partial interface ICompoundItemTemplate

@@ -35,6 +35,7 @@ namespace Resto.Front.Api.Host
         public int MinimumAmount { get; set; }
         public int MaximumAmount { get; set; } = 1;
         public int FreeOfChargeAmount { get; set; }
+        public int MenuIndex { get; set; }
     }
 
     public partial class Product

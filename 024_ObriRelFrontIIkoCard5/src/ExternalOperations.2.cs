@@ -123,6 +123,10 @@ namespace ObriRel.Front.IIkoCard5
                 sdkClient = PluginContext.Operations.SearchClients(identifier, _credentials,
                             Resto.Front.Api.Data.Search.SearchType.Like,
                             Resto.Front.Api.Data.Search.ClientFields.Phone);
+
+                customerInfo = IIkoCard5Plugin.TransportApiClient.GetCustomerInfo(
+                    "phone",
+                    identifier);
             }
 
             if (sdkClient == null || sdkClient.Count == 0)

@@ -48,9 +48,6 @@ namespace ObriRel.Front.IIkoCard5
                 if (!string.IsNullOrWhiteSpace(reservedCouponGifts))
                 {
                     removedGifts = JsonConvert.DeserializeObject<List<KioskGift>>(reservedCouponGifts);
-                    order = os.GetOrderById(order.Id);
-                    os.DeleteOrderExternalData(CouponExternalOrderDataKey, order, _credentials);
-                    order = os.GetOrderById(order.Id);
                 }
 
                 Guid series_id = Guid.Empty;
@@ -85,6 +82,12 @@ namespace ObriRel.Front.IIkoCard5
                 
                 order = os.GetOrderById(order.Id);
                 os.ChangeOrderIikoCard5Coupon(coupon, order, _credentials);
+                if (!string.IsNullOrWhiteSpace(reservedCouponGifts))
+                {
+                    order = os.GetOrderById(order.Id);
+                    os.DeleteOrderExternalData(CouponExternalOrderDataKey, order, _credentials);
+                    order = os.GetOrderById(order.Id);
+                }
                 
                 var removalType = os.GetActiveRemovalTypes().First(x => x.WriteoffType == WriteoffType.WithoutWriteoff);
                 foreach (var item in removedGifts)
@@ -254,7 +257,7 @@ namespace ObriRel.Front.IIkoCard5
                     if (intersection.Any(g => g.Sizes.Any()))
                     {
                         intersection = intersection.Where(giftItem =>
-                                          orderProductItems.Any(i =>
+                                          orderProductItems.Any(i => i.Size != null &&
                                               giftItem.Sizes.Any(id => Guid.Parse(id)
                                                               .Equals(i.Size.Id))))
                                                   .ToList();
@@ -290,7 +293,7 @@ namespace ObriRel.Front.IIkoCard5
 
             if (!string.IsNullOrWhiteSpace(sizeName) && productScaleSizes != null)
             {
-                size = productScaleSizes.FirstOrDefault(x => x.Name == sizeName);
+                size = productScaleSizes.FirstOrDefault(x => Guid.TryParse(sizeName, out var sizeId) ? x.Id == sizeId : x.Name == sizeName);
             }
             if (productScaleSizes != null && size == null)
             {

@@ -192,7 +192,21 @@ namespace ObriRel.Front.IIkoCard5
                 {
                     transactionId = hold.TransactionId.Value;
                 }
-                AddPayment(order, orderResultSum, customerId, hold.TransactionId);
+                if (order != null)
+                {
+                    try
+                    {
+                        AddPayment(order, orderResultSum, customerId, hold.TransactionId);
+                    }
+                    catch
+                    {
+                        if (hold.TransactionId != null)
+                        {
+                            IIkoCard5Plugin.TransportApiClient.CancelHoldMoney(hold.TransactionId.Value);
+                        }
+                        throw;
+                    }
+                }
             }
             else
             {
@@ -205,7 +219,7 @@ namespace ObriRel.Front.IIkoCard5
             result.Receipt = null;
             result.AdditionalInfo = new Get.Component.KioskExternalOperations.Models.Common.DTOs.AdditionalInfo
             {
-                OrderId = order.Id,
+                OrderId = order?.Id ?? orderId,
                 TransactionId = transactionId.ToString()
             };
             result.TransactionData = new TransactionData();

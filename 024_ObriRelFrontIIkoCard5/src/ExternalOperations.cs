@@ -279,6 +279,14 @@ namespace ObriRel.Front.IIkoCard5
                 if (Properties.Settings.Default.CreateDuplicateUsers)
                 {
                     phone = UpdatePhoneIfDuplicate(orderId, phone);
+                    mainPhones = new List<PhoneDto>
+                    {
+                        new PhoneDto
+                        {
+                            IsMain = true,
+                            PhoneValue = phone
+                        }
+                    };
                 }
                 var updateCustomerResult = IIkoCard5Plugin.TransportApiClient.CreateOrUpdateCustomer(guestName, phone, cardNumber);
                 if (clientFromSdk == null)

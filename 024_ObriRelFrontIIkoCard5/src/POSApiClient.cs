@@ -90,8 +90,8 @@ namespace ObriRel.Front.IIkoCard5
                 }
 
                 // A 401 whose body names a wrong user name or password is fatal and is rethrown.
-                // Any other 401 fetches a fresh token and repeats the same request. There is no
-                // retry limit, so a server that keeps answering 401 keeps this recursing.
+                // Any other 401 fetches a fresh token and repeats the same request once. A 401 from
+                // the token endpoint itself is returned as it is.
                 if (response.StatusCode == HttpStatusCode.Unauthorized)
                 {
                     if (response2.Contains($"Wrong user name [{Properties.Settings.Default.PosUserName}] or password"))
@@ -100,10 +100,17 @@ namespace ObriRel.Front.IIkoCard5
                         // turns it into a BadRequest result carrying this message.
                         throw new Exception($"Wrong user name [{Properties.Settings.Default.PosUserName}] or password.");
                     }
-                    else
+                    else if (!url.Contains("getAccessToken"))
                     {
                         GetToken();
-                        return await this.Request(url, requestObject);
+                        _webClient.DefaultRequestHeaders.Remove("AccessToken");
+                        _webClient.DefaultRequestHeaders.Add("AccessToken", _token);
+                        response = await _webClient.PostAsync(url, new StringContent(json, Encoding.UTF8, "application/json")).ConfigureAwait(false);
+                        response2 = await response.Content.ReadAsStringAsync();
+                        if (_logging)
+                        {
+                            PluginContext.Log.Info($" -> -> Resp from POS [{response.StatusCode}]:\n" + response2);
+                        }
                     }
                 }
 

@@ -207,16 +207,18 @@ namespace ObriRel.Front.IIkoCard5
                     });
                 }
 
-                // For a compound, only the primary component's product id is sent. Amount and
-                // price are not set on either the compound or its primary component.
+                // For a compound, the primary component's product id and price are sent, and the
+                // amount is set on the compound itself.
                 var primary = new Item
                 {
                     ProductId = compound.PrimaryComponent.Product.Id,
+                    Price = compound.PrimaryComponent.Price,
                 };
                 items.Add(new Item
                 {
                     PrimaryComponent = primary,
                     Type = "Compound",
+                    Amount = compound.Amount,
                     ProductSizeId = compound.Size?.Id,
                     CommonModifiers = modifiers
                 });

@@ -47,8 +47,8 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.ApiClient
 
                 var requestContent = JsonConvert.SerializeObject(data);
                 _logger.Info($"POST Request to URL: {_httpClient.BaseAddress}{uri}");
-                // The request body is logged as serialized, including any token field.
-                _logger.Info("Request Body: " + requestContent);
+                // Only the size of the serialized request body is logged, not its contents.
+                _logger.Info($"Request Body length: {requestContent.Length}");
                 // The body is sent form-urlencoded, not as JSON. The JSON string above is used
                 // only for logging.
                 var content = new FormUrlEncodedContent(RequestHelper.GetProperties(data));

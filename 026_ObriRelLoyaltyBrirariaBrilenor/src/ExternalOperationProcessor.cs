@@ -300,6 +300,7 @@ namespace ObriRel.Loyalty.Briraria.Brilenor
             if (paymentItem == null)
             {
                 _logger.Info($"Order {order.Id} does not contain external payment item to delete.");
+                PluginContext.Operations.DeleteOrderExternalData("SuccessfulTransactionExternalData", order, _credentials);
                 throw new ExternalOperationException(2041,
                     $"Order {order.Id} does not contain external payment item to delete.");
             }

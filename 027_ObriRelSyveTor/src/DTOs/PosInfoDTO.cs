@@ -28,7 +28,7 @@ namespace ObriRel.SyveTor.DTOs
 		/// Время на кассе в секундах (UTC).
 		/// </summary>
 		[JsonProperty("terminalCurrentTimestamp")]
-		public long TerminalCurrentTimestamp => System.DateTime.UtcNow.Ticks / 10000000;
+		public long TerminalCurrentTimestamp => (System.DateTime.UtcNow - new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc)).Ticks / 10000000;
 
 		/// <summary>
 		/// Captured once at construction; the timestamp above is recomputed on every read.

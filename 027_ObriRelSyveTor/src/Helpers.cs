@@ -23,7 +23,7 @@ namespace ObriRel.SyveTor
         {
             // This uses the base offset, so daylight saving time is not included. For example, an
             // offset of three hours yields "GMT+03:00".
-            string timeZone = System.TimeZoneInfo.Local.BaseUtcOffset.ToString(@"hh\:mm");
+            string timeZone = (System.TimeZoneInfo.Local.BaseUtcOffset < TimeSpan.Zero ? "-" : "") + System.TimeZoneInfo.Local.BaseUtcOffset.ToString(@"hh\:mm");
             return "GMT" + ( timeZone.StartsWith("-") ? "" : "+" ) + timeZone;
         }
 
@@ -99,9 +99,9 @@ namespace ObriRel.SyveTor
 
         private void FillOrderItemModifiers(MenuItemDTO item, IEditSession session, IOrderStub orderStub, IOrderProductItemStub productStub, IProduct product)
         {
-            // Only modifiers with a positive minimum are considered, so a requested optional
-            // modifier is added only if it is also required.
-            var requiredSimpleModifiers = product.GetSimpleModifiers(PriceCategory)?.Where(x => x.MinimumAmount > 0).ToList();
+            // Every modifier allowed at all (maximum above zero) is a candidate. It is added when
+            // required or when requested.
+            var requiredSimpleModifiers = product.GetSimpleModifiers(PriceCategory)?.Where(x => x.MaximumAmount > 0).ToList();
 
             // Each modifier is matched to the first requested entry with the same item number, if
             // any, to take its quantity and price.
@@ -112,7 +112,7 @@ namespace ObriRel.SyveTor
                         requiredSimpleModifier, item.Modifiers?.FirstOrDefault(y => y.ItemNumber == requiredSimpleModifier.Product.Number),
                         session, orderStub, productStub));
 
-            var requiredGroupModifiers = product.GetGroupModifiers(PriceCategory)?.Where(x => x.MinimumAmount > 0).ToList();
+            var requiredGroupModifiers = product.GetGroupModifiers(PriceCategory)?.Where(x => x.MaximumAmount > 0).ToList();
 
             requiredGroupModifiers?.Where(x => x.MinimumAmount > 0 || ( item.Modifiers != null && x.Items.Any(z => item.Modifiers
                                                                                   .Any(y => y.ItemNumber == z.Product.Number)) ))

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -85,24 +86,30 @@ internal static class DbHelper
                             var id = queryResult["Id"].ToString();
                             var productId = queryResult["ProductId"]?.ToString();
                             var commodityMark = queryResult["CommodityMark"]?.ToString();
-                            // Dots become commas before decimal.Parse, which uses the current
-                            // culture, so "1.5" parses as 1.5 only where the comma is the decimal
-                            // separator.
-                            var volume = queryResult["Volume"]?.ToString().Replace('.', ',') ?? "0";
+                            // Commas become dots before decimal.Parse, which uses the invariant
+                            // culture, so "1,5" and "1.5" both parse as 1.5.
+                            var volume = queryResult["Volume"]?.ToString().Replace(',', '.') ?? "0";
                             var volumeUnitName = string.Empty;
 
                             if (!string.IsNullOrEmpty(productId) && !string.IsNullOrEmpty(commodityMark))
                             {
-                                var tapKegEntityItem = new TapKegEntityItem()
+                                try
                                 {
-                                    Id = Guid.Parse(id),
-                                    ProductId = Guid.Parse(productId),
-                                    CommodityMark = MarkHelper.EscapeSpecialCharacters(commodityMark),
-                                    Gtin = MarkHelper.GetGtinFromMark(commodityMark),
-                                    Volume = decimal.Parse(volume)
-                                };
+                                    var tapKegEntityItem = new TapKegEntityItem()
+                                    {
+                                        Id = Guid.Parse(id),
+                                        ProductId = Guid.Parse(productId),
+                                        CommodityMark = MarkHelper.EscapeSpecialCharacters(commodityMark),
+                                        Gtin = MarkHelper.GetGtinFromMark(commodityMark),
+                                        Volume = decimal.Parse(volume, CultureInfo.InvariantCulture)
+                                    };
 
-                                items.Add(tapKegEntityItem);
+                                    items.Add(tapKegEntityItem);
+                                }
+                                catch (Exception ex)
+                                {
+                                    PluginContext.Log.Error($"{ex}");
+                                }
                             }
                         }
                     }

@@ -84,7 +84,7 @@ namespace ObriRel.MarkingExternalOperation.Models.DTOs.ExternalOperations
             {
                 data.AddRange(
                     draftBeerResponse
-                        .Where(d => !string.IsNullOrEmpty(d.Taps.FirstOrDefault().Keg.Gtin))
+                        .Where(d => !string.IsNullOrEmpty(d.Taps.FirstOrDefault()?.Keg.Gtin))
                         .Select(d =>
                             new Data(d.Dish.Id.ToString(),
                                 TagsInfo.GenerateTagsForProduct(d.Taps.FirstOrDefault().Keg.Gtin, MarkingProductType.DraftBeer),

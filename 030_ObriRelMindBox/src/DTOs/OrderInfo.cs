@@ -318,9 +318,9 @@ namespace ObriRel.MindBox.DTOs
                         // subtracted from the price rather than sent as a promotion.
                         if (disc.DiscountSum < 0)
                         {
-                            if (disc.DiscountSumByOrderItemId.TryGetValue(mod.Id, out var discAmount))
+                            if (disc.DiscountSumByOrderItemId.TryGetValue(mod.Id, out var discAmount) && modAmount != 0)
                             {
-                                modPrice -= discAmount;
+                                modPrice -= discAmount / modAmount;
                             }
                         }
                         else if (!IsRoundingDiscount(disc))
@@ -351,7 +351,7 @@ namespace ObriRel.MindBox.DTOs
                     {
                         if (disc.DiscountSum < 0)
                         {
-                            basePrice -= itemAmount;
+                            basePrice -= itemAmount / p.Amount;
                         }
                         else if (!IsRoundingDiscount(disc))
                         {
@@ -380,9 +380,9 @@ namespace ObriRel.MindBox.DTOs
                     {
                         if (disc.DiscountSum < 0)
                         {
-                            if (disc.DiscountSumByOrderItemId.TryGetValue(mod.Id, out var discAmount))
+                            if (disc.DiscountSumByOrderItemId.TryGetValue(mod.Id, out var discAmount) && modAmount != 0)
                             {
-                                modPrice -= discAmount;
+                                modPrice -= discAmount / modAmount;
                             }
                         }
                         else if (!IsRoundingDiscount(disc))

@@ -619,6 +619,11 @@ namespace ObriRel.MindBox
                 // get a share.
                 AddedDiscount(orderId, authorizedOrderResponse);
             }
+            else if (currentDiscount != null)
+            {
+                orderFront = PluginContext.Operations.GetOrderById(orderId);
+                PluginContext.Operations.DeleteDiscount(currentDiscount, orderFront, _credentials);
+            }
 
             // Only a positive difference is reported back to the kiosk, split by item as the front
             // applied it.

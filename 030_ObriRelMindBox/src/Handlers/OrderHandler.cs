@@ -121,7 +121,7 @@ namespace ObriRel.MindBox.Handlers
                         order,
                         customerInfo.Customer.MobilePhone,
                         balance.BalanceType,
-                        customerInfo.Order.BonusPoints.FirstOrDefault().Amount,
+                        customerInfo.Order.BonusPoints?.FirstOrDefault()?.Amount ?? 0,
                         customerInfo.Order.TotalPrice,
                         true,
                         coupon);

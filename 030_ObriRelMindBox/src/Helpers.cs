@@ -157,10 +157,11 @@ namespace ObriRel.MindBox
 
             var secondDrinkFreeQuantity = secondDrinkFreeLines.Sum(i => i.Quantity);
 
-            // Both lists filter on product.Product.Number, so a null product with only a compound
-            // throws here.
-            var productListFirst = order.Items.OfType<IOrderCompoundItem>().Where(i => i.PrimaryComponent.Product.Number == product.Product.Number).ToList();
-            var productListSecond = order.Items.OfType<IOrderProductItem>().Where(i => i.Product.Number == product.Product.Number).ToList();
+            // Both lists filter on the number of the item given: the plain product's, or else the
+            // compound's primary component's.
+            var productNumber = product?.Product?.Number ?? productCompound?.PrimaryComponent?.Product?.Number;
+            var productListFirst = order.Items.OfType<IOrderCompoundItem>().Where(i => i.PrimaryComponent.Product.Number == productNumber).ToList();
+            var productListSecond = order.Items.OfType<IOrderProductItem>().Where(i => i.Product.Number == productNumber).ToList();
 
             var secondDrinkFreeQuantityFromOrder = (productListSecond
                                                           ?.Where(i => secondDrinkFreeLines

@@ -45,7 +45,7 @@ namespace ObriRel.MindBox
 
                 // The first balance type is sent with 0 bonus points and no coupon, so this
                 // preorder only identifies the customer on the order.
-                var authorizedOrderRequest = new CustomerOrderRequest(order, "79000000000", customerInfo?.Balances?.FirstOrDefault().BalanceType, 0, 0, false, couponNumber);
+                var authorizedOrderRequest = new CustomerOrderRequest(order, "79000000000", customerInfo?.Balances?.FirstOrDefault()?.BalanceType, 0, 0, false, couponNumber);
                 var authorizedOrderResponse = MindBoxPlugin.MindBoxApiClient.GetAuthorizedPreorder(authorizedOrderRequest);
 
                 response.Customer = authorizedOrderRequest.Customer;
@@ -117,10 +117,14 @@ namespace ObriRel.MindBox
 
             var couponNumber = updatedCustomerInfo.Order.Coupons?.FirstOrDefault()?.Ids[Settings.Default.CodePropName] ?? string.Empty;
             bonusPoints = updatedCustomerInfo.Order.BonusPoints?.FirstOrDefault().Amount ?? 0;
-            var balanceType = Helpers.GetBalance(updatedCustomerInfo);
+            var balanceType = updatedCustomerInfo.Customer == null ? null : Helpers.GetBalance(updatedCustomerInfo);
 
-            var authorizedOrderRequest = new CustomerOrderRequest(order, updatedCustomerInfo.Customer.MobilePhone, balanceType.BalanceType, bonusPoints, 0, false, couponNumber);
-            var authorizedOrderResponse = MindBoxPlugin.MindBoxApiClient.GetAuthorizedPreorder(authorizedOrderRequest);
+            var authorizedOrderRequest = updatedCustomerInfo.Customer == null
+                ? new CustomerOrderRequest(order, 0, false, couponNumber)
+                : new CustomerOrderRequest(order, updatedCustomerInfo.Customer.MobilePhone, balanceType.BalanceType, bonusPoints, 0, false, couponNumber);
+            var authorizedOrderResponse = updatedCustomerInfo.Customer == null
+                ? MindBoxPlugin.MindBoxApiClient.GetAnonymousPreorder(authorizedOrderRequest)
+                : MindBoxPlugin.MindBoxApiClient.GetAuthorizedPreorder(authorizedOrderRequest);
 
             // The main balance's spent amount from the service replaces the stored bonus amount,
             // so the difference uses what the service will really debit. If no balance matches,
@@ -156,6 +160,11 @@ namespace ObriRel.MindBox
                 discountDifference = CalculateDiscountDifference(order, authorizedOrderResponse, 0, guestRoundDiscount, bonusPoints);
 
                 PluginContext.Log.Info($"Updated discount amount: {discountDifference}");
+            }
+            else if (discountItem != null)
+            {
+                order = PluginContext.Operations.GetOrderById(orderId);
+                PluginContext.Operations.DeleteDiscount(discountItem, order, TestButton._credentials);
             }
 
             if (discountDifference > 0)

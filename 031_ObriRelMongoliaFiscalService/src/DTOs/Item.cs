@@ -28,22 +28,23 @@ namespace ObriRel.MongoliaFiscalService.DTOs
 
                 TotalCityTax = 0;
 
-                // VAT is computed from Cost, while TotalAmount uses ResultSum.
-                TotalVAT = GetTaxAmount(productItem.Cost, productItem.TaxPercent.GetValueOrDefault());
+                // VAT is computed from ResultSum, as is TotalAmount.
+                TotalVAT = GetTaxAmount(productItem.ResultSum, productItem.TaxPercent.GetValueOrDefault());
 
                 TotalAmount = (int)productItem.ResultSum;
             }
             else if (orderRootItem is IOrderCompoundItem compoundItem)
             {
 
-                // A compound takes its name, price and VAT from its primary component only.
+                // A compound takes its name, unit price and VAT rate from its primary component;
+                // its VAT and sum are those of the whole item, both halves and modifiers included.
                 GetProductInfo(compoundItem.PrimaryComponent.Product);
 
-                TotalVAT = GetTaxAmount(compoundItem.PrimaryComponent.Cost, compoundItem.PrimaryComponent.TaxPercent.GetValueOrDefault());
+                TotalVAT = GetTaxAmount(compoundItem.ResultSum, compoundItem.PrimaryComponent.TaxPercent.GetValueOrDefault());
 
                 Qty = (int)compoundItem.Amount;
 
-                TotalAmount = (int)compoundItem.PrimaryComponent.ResultSum;
+                TotalAmount = (int)compoundItem.ResultSum;
             }
 
             BarCodeType = "UNDEFINED";

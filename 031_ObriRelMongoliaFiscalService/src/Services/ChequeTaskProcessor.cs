@@ -75,18 +75,20 @@ namespace ObriRel.MongoliaFiscalService.Services
             var order = PluginContext.Operations.GetOrderById(chequeTask.OrderId);
 
             // A refund cancels the receipt only when an earlier sale stored the service's receipt
-            // Id. Otherwise the refund falls through to the sale branch below and is sent as a new
-            // receipt.
+            // Id. Otherwise nothing is sent to the service for the refund.
             if (chequeTask.IsRefund && !string.IsNullOrEmpty(receiptCache.Id))
             {
                 // Blocks the cheque until the service answers, and any failure throws out of this
                 // method.
-                _apiClient.RefundReceiptAsync(receiptCache).ConfigureAwait(false).GetAwaiter().GetResult();
+                if (!_apiClient.RefundReceiptAsync(receiptCache).ConfigureAwait(false).GetAwaiter().GetResult())
+                {
+                    throw new System.Exception("Failed to refund receipt in fiscal service.");
+                }
                 // Storing null drops the cached receipt, so a second refund for the same order is
                 // not sent to the service.
                 _receiptCache.AddOrUpdate(order.Id, null);
             }
-            else
+            else if (!chequeTask.IsRefund)
             {
                 // Products that are not VAT_ABLE need a tax product code. Without one, the sale is
                 // stopped before anything is sent.

@@ -111,6 +111,16 @@ namespace ObriRel.MongoliaFiscalService.Services
 
             _logger.Info("User entered number: " + fiscalNumber);
 
+            // Enforce exactly 8 characters for Consumer No
+            if (orderTypeIndex == 0 && fiscalNumber.Length != 8)
+            {
+                _logger.Error($"Invalid Consumer No length: {fiscalNumber.Length}");
+                PluginContext.Operations.AddErrorMessage(
+                    "Invalid Consumer No. It should be 8 characters long.",
+                    "MongoliaFiscalService");
+                return;
+            }
+
             // Reset previously cached input
             receiptCache.Type = null;
             receiptCache.ConsumerNo = null;
@@ -119,16 +129,6 @@ namespace ObriRel.MongoliaFiscalService.Services
             switch (orderTypeIndex)
             {
                 case 0: // B2C
-                    // Enforce exactly 8 characters for Consumer No
-                    if (fiscalNumber.Length != 8)
-                    {
-                        _logger.Error($"Invalid Consumer No length: {fiscalNumber.Length}");
-                        PluginContext.Operations.AddErrorMessage(
-                            "Invalid Consumer No. It should be 8 characters long.",
-                            "MongoliaFiscalService");
-                        return;
-                    }
-
                     receiptCache.ConsumerNo = fiscalNumber;
                     receiptCache.Type = "B2C_RECEIPT";
                     break;

@@ -14,7 +14,7 @@ namespace ObriRel.BraroTor.DTOs
         [JsonProperty("recipientBank")]
         public string RecipientBank { get; set; }
 
-        [JsonProperty("recipientBankBiс")]
+        [JsonProperty("recipientBankBic")]
         public string RecipientBankBi { get; set; }
 
         [JsonProperty("recipientName")]
@@ -32,7 +32,7 @@ namespace ObriRel.BraroTor.DTOs
         [JsonProperty("senderBank")]
         public string SenderBank { get; set; }
 
-        [JsonProperty("senderBankBiс")]
+        [JsonProperty("senderBankBic")]
         public string SenderBankBi { get; set; }
 
         [JsonProperty("senderName")]

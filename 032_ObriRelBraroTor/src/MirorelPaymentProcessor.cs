@@ -117,6 +117,12 @@ namespace ObriRel.BraroTor
         public void ReturnPaymentWithoutOrder(decimal sum, Guid? orderId, Guid paymentTypeId, IPointOfSale pointOfSale,
             IUser cashier, IReceiptPrinter printer, IViewManager viewManager)
         {
+            if (orderId == null)
+            {
+                PluginContext.Log.Warn($"[ReturnPaymentWithoutOrder] OrderId is null. Throw PaymentActionFailedException.");
+                throw new PaymentActionFailedException("Cannot refund payment without order.", false);
+            }
+
             Refund(orderId, "ReturnPaymentWithoutOrder");
         }
 

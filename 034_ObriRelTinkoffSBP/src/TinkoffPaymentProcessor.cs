@@ -214,8 +214,8 @@ namespace ObriRel.TinkoffSBP
                 throw new PaymentActionFailedException("Не удалось получить права для совершения возврата. Проверьте пин-код в конфигурационном файле плагина.");
             }
 
-            // Bank errors are only logged and not rethrown, so the front completes the return even
-            // if the refund failed.
+            // Bank errors are logged and rethrown as PaymentActionFailedException, so the front does
+            // not complete the return if the refund failed.
             try
             {
                 PaymentHandler.CancelPayment(order, paymentType, credentials, source);
@@ -224,6 +224,7 @@ namespace ObriRel.TinkoffSBP
             catch (Exception ex)
             {
                 PluginContext.Log.Error($"{ex}");
+                throw new PaymentActionFailedException("Не удалось выполнить возврат оплаты через банк. " + ex.Message);
             }
         }
 

@@ -18,16 +18,16 @@ public static class JsonLogHelper
             return "null";
         }
 
-        JObject jObject;
+        JToken jObject;
         // A string that already holds a JSON object is parsed as it is, so it is not serialized a
         // second time as one quoted string.
         if (obj is string readyJson && readyJson.TrimStart().StartsWith("{"))
         {
-            jObject = JObject.Parse(readyJson);
+            jObject = JToken.Parse(readyJson);
         }
         else
         {
-            jObject = JObject.Parse(JsonConvert.SerializeObject(obj));
+            jObject = JToken.Parse(JsonConvert.SerializeObject(obj));
         }
 
         foreach (var path in propertyPathsOrNames.Where(p => !string.IsNullOrWhiteSpace(p)))
@@ -40,8 +40,7 @@ public static class JsonLogHelper
                 // If no path matches, the entry is treated as a property name, matched
                 // case-insensitively at any depth. ToList takes a snapshot before the values are
                 // changed.
-                foreach (var targetToken in jObject
-                             .Descendants()
+                foreach (var targetToken in ((jObject as JContainer)?.Descendants() ?? Enumerable.Empty<JToken>())
                              .OfType<JProperty>()
                              .Where(p => string.Equals(p.Name, path, StringComparison.OrdinalIgnoreCase))
                              .Select(p => p.Value)

@@ -64,9 +64,9 @@ namespace ObriRel.WebArrivals.Services
         
         public void Clear()
         {
-            // Removes the seed row as well, so later Add calls do nothing until a new instance
-            // seeds the row again.
+            // Removes the seed row as well, then seeds it again so later Add calls still persist.
             _kioskOrdersCollection.RemoveAll();
+            EnsureCollectionInitialized();
         }
     }
 }

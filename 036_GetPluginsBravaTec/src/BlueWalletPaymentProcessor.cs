@@ -11,6 +11,7 @@ using Resto.Front.Api.Data.View;
 using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.UI;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace Get.Plugins.BravaTec
@@ -18,11 +19,12 @@ namespace Get.Plugins.BravaTec
     public sealed class BlueWalletPaymentProcessor : MarshalByRefObject, IPaymentProcessor
     {
         /// <summary>
-        /// Static, so one pending charge request is shared by every instance and every order;
-        /// CollectData fills it, Pay consumes it, and every failure path resets it to null so a
-        /// later Pay cannot reuse a stale PIN.
+        /// Pending charge request of the order being handled; requests are kept per order in
+        /// _transactionRequestsByOrder. CollectData fills it, Pay consumes it, and every failure
+        /// path resets it to null so a later Pay cannot reuse a stale PIN.
         /// </summary>
         private static BlueWalletTransactionRequestDTO _transactionReqeust;
+        private static readonly Dictionary<Guid, BlueWalletTransactionRequestDTO> _transactionRequestsByOrder = new Dictionary<Guid, BlueWalletTransactionRequestDTO>();
         public string PaymentSystemKey => "Blue Wallet";
 
         public string PaymentSystemName => "Blue Wallet API";
@@ -41,7 +43,7 @@ namespace Get.Plugins.BravaTec
 
             PluginContext.Log.Info($"CollectData for order #{order.Number}({orderId})");
 
-            // Prompts for the PIN and stores the static request that Pay later uses; cancelling
+            // Prompts for the PIN and stores this order's request that Pay later uses; cancelling
             // the dialog throws out of CollectData.
             GetTransactionRequest(orderId, viewManager, out Wallet walletBalance);
 
@@ -126,6 +128,7 @@ namespace Get.Plugins.BravaTec
                     }
 
                     //BlueWallet pay
+                    _transactionRequestsByOrder.TryGetValue(order.Id, out _transactionReqeust);
                     if (_transactionReqeust == null)
                     {
                         throw new Exception("Unable to find the entity for the request to charge off the order, try re-adding the payment type to the order");
@@ -148,6 +151,7 @@ namespace Get.Plugins.BravaTec
                 catch (PaymentActionFailedException)
                 {
                     _transactionReqeust = null;
+                    _transactionRequestsByOrder.Remove(order.Id);
                     throw;
                 }
                 catch (Exception ex)
@@ -190,6 +194,7 @@ namespace Get.Plugins.BravaTec
                         // data again before another attempt.
                         viewManager.ShowErrorPopup(errorMessage);
                         _transactionReqeust = null;
+                        _transactionRequestsByOrder.Remove(order.Id);
                         throw new PaymentActionCancelledException();
                     }
                 }
@@ -376,20 +381,24 @@ namespace Get.Plugins.BravaTec
                 while (retry);
 
                 _transactionReqeust = new BlueWalletTransactionRequestDTO(pin, order.Number);
+                _transactionRequestsByOrder[orderId] = _transactionReqeust;
             }
             catch (PaymentActionCancelledException)
             {
                 _transactionReqeust = null;
+                _transactionRequestsByOrder.Remove(orderId);
                 throw;
             }
             catch (PaymentActionFailedException)
             {
                 _transactionReqeust = null;
+                _transactionRequestsByOrder.Remove(orderId);
                 throw;
             }
             catch (Exception ex)
             {
                 _transactionReqeust = null;
+                _transactionRequestsByOrder.Remove(orderId);
                 throw new PaymentActionFailedException(ex.InnerException != null ? ex.InnerException.Message : ex.Message, false);
             }
         }

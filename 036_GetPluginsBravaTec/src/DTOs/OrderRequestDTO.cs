@@ -146,7 +146,7 @@ namespace Get.Plugins.BravaTec.DTOs
 
         /// <summary>
         /// Builds a line for a product, service or compound item. Any exception is logged and
-        /// swallowed, which leaves a partly filled line that is still added to the request.
+        /// swallowed, which leaves a partly filled line without extended fields.
         /// </summary>
         public LineItem(int number, IOrderRootItem rootItem, Dictionary<Guid, decimal> discountsItems)
         {
@@ -371,7 +371,11 @@ namespace Get.Plugins.BravaTec.DTOs
                         if (!(orderItems[i] is IOrderCompoundItem compoundItem) ||
                             !string.IsNullOrEmpty(compoundItem.PrimaryComponent.Product.Description))
                         {
-                            LineItem.Add(new LineItem(i + 1, orderItems[i], discountsItems));
+                            var lineItem = new LineItem(i + 1, orderItems[i], discountsItems);
+                            if (lineItem.ExtendedFields != null)
+                            {
+                                LineItem.Add(lineItem);
+                            }
                         }
                     }
                 }

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Get.Plugins.BravaTec.Helpers
@@ -34,6 +35,7 @@ namespace Get.Plugins.BravaTec.Helpers
         /// the plugin.
         /// </summary>
         private static readonly LiteDatabaseCollection<BadRequestModel> BadRequestQueue = BravaTecPlugin.DatabaseCache.CreateNewCollection<BadRequestModel>("BadRequestQueue");
+        private static int _drainingQueue;
 
         public static async Task<bool> SendOrder(OrderRequestDTO orderInfo, int orderNumber)
         {
@@ -52,13 +54,13 @@ namespace Get.Plugins.BravaTec.Helpers
                     "jalrilix-group/reward/v1/loyalty-transactions", orderNumber, addCapillaryToken: true);
                 return true;
             }
-            catch (AggregateException e)
+            catch (Exception e) when (e is AggregateException || e.Message.Contains("Connection error"))
             {
-                // Only an AggregateException whose inner message contains "Connection error"
-                // queues the order. That text matches the Status that GetRequest writes into its
-                // error body when it catches an AggregateException. Other failures just return
-                // false, and exceptions of any other type propagate to the caller.
-                if (e.InnerException != null && e.InnerException.Message.Contains("Connection error"))
+                // Only a failure whose message, or inner message, contains "Connection error"
+                // queues the order. That text matches the Status that GetRequest and PostRequest
+                // write into their error body when the connection fails or times out. Other
+                // failures just return false, and other exceptions propagate to the caller.
+                if ((e.InnerException ?? e).Message.Contains("Connection error"))
                 {
                     // The arguments are stored as one serialized (orderInfo, orderNumber) tuple.
                     // SendRequestsFromQueue deserializes them with the same element order.
@@ -136,6 +138,8 @@ namespace Get.Plugins.BravaTec.Helpers
         /// </summary>
         private static void SendRequestsFromQueue()
         {
+            if (Interlocked.CompareExchange(ref _drainingQueue, 1, 0) != 0)
+                return;
             try
             {
                 if (BadRequestQueue.Count == 0)
@@ -158,7 +162,7 @@ namespace Get.Plugins.BravaTec.Helpers
                             // this same queue again once it succeeds and must not meet this entry
                             // a second time.
                             BadRequestQueue.Remove(request.Key);
-                            SendOrder(orderInfo.orderInfo, orderInfo.orderNumber);
+                            SendOrder(orderInfo.orderInfo, orderInfo.orderNumber).Wait();
                             break;
                         case "BlueWalletWriteOff":
                             var blueWalletWriteOffBody = JsonConvert.DeserializeObject
@@ -212,6 +216,10 @@ namespace Get.Plugins.BravaTec.Helpers
             {
                 PluginContext.Log.Error($"Error while sending request from queue:\n{ex}");
             }
+            finally
+            {
+                Interlocked.Exchange(ref _drainingQueue, 0);
+            }
         }
 
         private static async Task<T> GetRequest<T>(string source, string urn, int uniqueCode, bool addWalletsToken = false, bool addCapillaryToken = false)
@@ -257,7 +265,7 @@ namespace Get.Plugins.BravaTec.Helpers
                     }
                 }
             }
-            catch (AggregateException ex)
+            catch (Exception ex) when (ex is AggregateException || ex is HttpRequestException || ex is TaskCanceledException)
             {
                 PluginContext.Log.Error($"Error in GET request", ex);
                 // The "Connection error" status set here is the text SendOrder looks for when it
@@ -326,6 +334,12 @@ namespace Get.Plugins.BravaTec.Helpers
                         PluginContext.Log.Error($"'{source}'Status[{statusCode}]: {responseContent}");
                     }
                 }
+            }
+            catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
+            {
+                PluginContext.Log.Error("Error in POST request", ex);
+                responseContent = JsonConvert.SerializeObject(new ResponseDTO() { Messages = new List<MessageInfo>() { new MessageInfo() { Status = "Connection error", Code = (int?)statusCode, Message = GetErrorMessage(ex) } } });
+                PluginContext.Log.Error($"'{source}: {responseContent}");
             }
             catch (Exception ex)
             {

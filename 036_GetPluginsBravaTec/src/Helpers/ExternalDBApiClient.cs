@@ -77,13 +77,17 @@ namespace Get.Plugins.BravaTec.Helpers
         private static async Task TryToSendOrdersFromCache()
         {
             PluginContext.Log.Info("Connection was restored, and sap orders cache is not empty, trying to sent items!");
-            // Each entry is deleted only after its post returns without throwing. An exception
-            // stops the flush and leaves the rest of the entries cached.
+            // Each entry is deleted only after its post returns a success status. An exception
+            // or any other result stops the flush and leaves the rest of the entries cached.
             foreach (var orderRequest in NotSendSapOrdersCache.GetSapOrders())
             {
                 PluginContext.Log.Info($"Order items count {NotSendSapOrdersCache.Count} in cache!");
 
-                await PostRequest<SapOrderResponse, SapOrders>(orderRequest.Value, "SendOrder");
+                var resendResult = await PostRequest<SapOrderResponse, SapOrders>(orderRequest.Value, "SendOrder");
+                if (resendResult == null || !resendResult.Status.Equals("Success", StringComparison.InvariantCultureIgnoreCase))
+                {
+                    break;
+                }
                 NotSendSapOrdersCache.Delete(orderRequest.Key);
 
                 PluginContext.Log.Info("Sap order " + orderRequest.Value.Sales.First().TransactionNumber + " was successfully sent to the server and removed from the cache! ");

@@ -41,11 +41,11 @@ namespace Get.Plugins.BravaTec.Helpers
                 var document = new XElement("doc");
                 document.Add(new XElement("line"));
                 document.Add(new XElement("f1", new XElement("pair",
-                    new XAttribute("left", "Customer firstname"), new XAttribute("right", customer.CustomerFirstName))));
+                    new XAttribute("left", "Customer firstname"), new XAttribute("right", (object)customer.CustomerFirstName ?? string.Empty))));
                 document.Add(new XElement("f1", new XElement("pair",
-                    new XAttribute("left", "Customer lastname"), new XAttribute("right", customer.CustomerLastName))));
+                    new XAttribute("left", "Customer lastname"), new XAttribute("right", (object)customer.CustomerLastName ?? string.Empty))));
                 document.Add(new XElement("f1", new XElement("pair",
-                    new XAttribute("left", "Customer ID"), new XAttribute("right", customer.CustomerId))));
+                    new XAttribute("left", "Customer ID"), new XAttribute("right", (object)customer.CustomerId ?? string.Empty))));
 
                 // The employee line is optional and only printed when the order carries a
                 // non-empty id.

@@ -49,6 +49,7 @@ namespace Get.Plugins.BravaTec.PaymentProcessors
         {
             try
             {
+                _currentInfoForReport = null;
                 var order = PluginContext.Operations.GetOrderById(orderId);
                 ValidatePaymentHelper.ThrowExceptionIsPaymentItemIsNotUniq(order, paymentTypeId);
                 // If a donation of this type is already on the order, no card data is asked for

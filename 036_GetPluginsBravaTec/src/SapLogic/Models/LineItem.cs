@@ -273,14 +273,14 @@ namespace Get.Plugins.BravaTec.SapLogic.Models
                             var tips = Tips.TipsProduct;
 
                             // A tips product is credited to the current terminal user instead of
-                            // the waiter, except on API orders. GetCurrentUser is dereferenced
-                            // without a null check here.
+                            // the waiter, except on API orders. Without a current user the
+                            // salesperson chosen above is kept.
                             if (!string.Equals(orderItem.Waiter?.Name, "API user", StringComparison.OrdinalIgnoreCase)
                                 && tips != null
                                 && tips.Id == orderProductItem.Product.Id)
                             {
-                                SalesPersonEmployeeId = PluginContext.Operations.GetCurrentUser().Code;
-                                SalesPersonEmployeeName = PluginContext.Operations.GetCurrentUser().Name;
+                                SalesPersonEmployeeId = PluginContext.Operations.GetCurrentUser()?.Code ?? SalesPersonEmployeeId;
+                                SalesPersonEmployeeName = PluginContext.Operations.GetCurrentUser()?.Name ?? SalesPersonEmployeeName;
                             }
 
                             ArticleBarCode = orderProductItem.Product.Number;
@@ -315,7 +315,7 @@ namespace Get.Plugins.BravaTec.SapLogic.Models
                                     if (SettingsProps.Default.RemovableModifierFolderId == parentProductGroupId)
                                     {
                                         parentProductList.Add(new LineItem(sequenceNumber, orderModifier,
-                                                    orderItemDiscounts, parsedOrderItems, isReturn,
+                                                    orderItemDiscounts, appliedDiscountItems, isReturn,
                                                     (SalesPersonEmployeeId, SalesPersonEmployeeName),
                                                     orderProductItem.Product.Number
                                                     )
@@ -324,7 +324,7 @@ namespace Get.Plugins.BravaTec.SapLogic.Models
                                     else
                                     {
                                         parentProductList.Add(new LineItem(sequenceNumber, orderModifier,
-                                                    orderItemDiscounts, parsedOrderItems, isReturn,
+                                                    orderItemDiscounts, appliedDiscountItems, isReturn,
                                                     (SalesPersonEmployeeId, SalesPersonEmployeeName), ""
                                                     )
                                                 );

@@ -20,7 +20,7 @@ namespace Get.Plugins.BravaTec.SapLogic.Models
         public List<SapOrder> Sales { get; set; }
 
         /// <summary>
-        /// Two batches count as equal when they share at least one transaction number, compared
+        /// Two batches count as equal when they hold the same set of transaction numbers, compared
         /// without case.
         /// </summary>
         public override bool Equals(object obj)
@@ -31,22 +31,22 @@ namespace Get.Plugins.BravaTec.SapLogic.Models
                 return false;
             }
 
-            return this.Sales.Any(
-                sale => s.Sales.Any(o => string.Equals(o.TransactionNumber, sale.TransactionNumber, StringComparison.InvariantCultureIgnoreCase)));
+            var numbers = new HashSet<string>(this.Sales.Select(o => o.TransactionNumber), StringComparer.InvariantCultureIgnoreCase);
+            return numbers.SetEquals(s.Sales.Select(o => o.TransactionNumber));
         }
 
         /// <summary>
-        /// Built from every transaction number in order, so batches that are equal by shared number
-        /// can still have different hashes.
+        /// Built from the distinct transaction numbers without regard to order or case, so equal
+        /// batches have equal hashes.
         /// </summary>
         public override int GetHashCode()
         {
             unchecked
             {
                 var hash = 17;
-                foreach (var sapOrder in Sales)
+                foreach (var number in new HashSet<string>(Sales.Select(o => o.TransactionNumber), StringComparer.InvariantCultureIgnoreCase))
                 {
-                    hash = (hash * 31) + (sapOrder.TransactionNumber?.ToLowerInvariant().GetHashCode() ?? 0);
+                    hash += number == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(number);
                 }
 
                 return hash;

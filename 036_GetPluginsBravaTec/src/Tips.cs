@@ -109,20 +109,33 @@ namespace Get.Plugins.BravaTec
                     {
                         var order = PluginContext.Operations.GetOrderById(orderId);
                         bool isAdded;
+                        bool billCancelled = false, tipAdded = false, itemsPrinted = false;
                         do
                         {
                             try
                             {
                                 // Waits 5 seconds before each attempt and retries forever until
-                                // every step succeeds. Steps that already succeeded, such as
-                                // adding the tip, can run again on a retry.
+                                // every step succeeds. Steps that already succeeded are not
+                                // run again on a retry.
                                 await Task.Delay(TimeSpan.FromSeconds(5));
-                                PluginContext.Operations.CancelBill(order, BravaTecHandler.Credentials);
+                                if (!billCancelled)
+                                {
+                                    PluginContext.Operations.CancelBill(order, BravaTecHandler.Credentials);
+                                    billCancelled = true;
+                                }
                                 order = PluginContext.Operations.GetOrderById(order.Id);
-                                AddTipsDish(order, PluginContext.Operations, tipsSum, true);
+                                if (!tipAdded)
+                                {
+                                    AddTipsDish(order, PluginContext.Operations, tipsSum, true);
+                                    tipAdded = true;
+                                }
                                 order = PluginContext.Operations.GetOrderById(order.Id);
-                                PluginContext.Operations.PrintOrderItems(order,
-                                    order.Items.Select(i => i as IOrderCookingItem).ToList(), BravaTecHandler.Credentials);
+                                if (!itemsPrinted)
+                                {
+                                    PluginContext.Operations.PrintOrderItems(order,
+                                        order.Items.Select(i => i as IOrderCookingItem).ToList(), BravaTecHandler.Credentials);
+                                    itemsPrinted = true;
+                                }
                                 order = PluginContext.Operations.GetOrderById(order.Id);
                                 // Bills the order again after the tip is added. The meaning of 48
                                 // is not shown.

@@ -77,9 +77,12 @@ namespace Get.Plugins.StoreCheck.Model
             }
             catch(Exception ex)
             {
-                // Exceptions, including from mapping or the API client, are only logged; the
-                // operator gets no message in this case.
+                // Exceptions, including from mapping or the API client, are logged and reported
+                // to the operator as a failure.
                 PluginContext.Log.Error("Got exception in SendInventoryHandler", ex);
+
+                PluginContext.Operations.AddErrorMessage("Can't send inventory, for more details look plugin log!",
+                    "StoreCheckPlugin");
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using SymeVo.WelsaRix.Structures;
 using Resto.Front.Api.Data.Orders;
 
@@ -25,9 +26,9 @@ namespace SymeVo.WelsaRix.Dtos
             Size = orderProductItem.Size == null
                 ? null 
                 : new Size() { Id = orderProductItem.Size.Id};
-            // Uses the current culture's decimal format, so the separator depends on the machine
-            // locale.
-            Amount = orderProductItem.Amount.ToString();
+            // Uses the invariant culture's decimal format, so the separator does not depend on the
+            // machine locale.
+            Amount = orderProductItem.Amount.ToString(CultureInfo.InvariantCulture);
         }
     }
 

@@ -112,14 +112,16 @@ namespace SymeVo.Sydafen.Models.Api
 					return null;
 				}
 
-				// On 401 the cashier sees a token warning, but the body is still returned to the
-				// caller rather than thrown.
+				// On 401 the cashier sees a token warning, and null is returned to the
+				// caller rather than the body.
 				if (response.StatusCode == HttpStatusCode.Unauthorized)
 				{
 					PluginContext.Operations.AddErrorMessage(
 						"Проверьте корректность токена в конфигурационном файле",
 						"Sydafen Plugin",
 						TimeSpan.FromSeconds(15));
+
+					return null;
 
 				}
 				else if (!response.IsSuccessStatusCode)

@@ -154,9 +154,10 @@ namespace SymeVo.Sydafen.Models.DB
         {
             if (_fxOrders?.GetAllEntities() != null)
             {
-                // If nothing matches, null is passed to DeserializeObject.
-                return JsonConvert.DeserializeObject<SydafenOrder>(_fxOrders?.
-                    GetAllEntities().FirstOrDefault(i => !string.IsNullOrEmpty(i) && i.Contains(fxOrder.Id)));
+                // If nothing matches, null is returned.
+                var json = _fxOrders?.
+                    GetAllEntities().FirstOrDefault(i => !string.IsNullOrEmpty(i) && i.Contains(fxOrder.Id));
+                return json is null ? null : JsonConvert.DeserializeObject<SydafenOrder>(json);
             }
             return null;
         }

@@ -87,7 +87,7 @@ namespace SymeVo.Sydafen.Models.DTOs.Modifiers
         {
             // Example: Cost 200 with discount 20 gives 180; at 10% tax, TaxSum is 18.00. With Sum
             // 180, SumWithoutTax is 162.
-            decimal sum = (decimal)Cost - (decimal)DiscountSum;
+            decimal sum = (Cost ?? 0) - (decimal)DiscountSum;
             if ((TaxPercent != null) && (TaxPercent != 0))
                 TaxSum = Math.Round(((sum / 100) * (decimal)TaxPercent), 2);
             else

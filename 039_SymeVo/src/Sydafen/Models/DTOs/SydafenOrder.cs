@@ -62,14 +62,14 @@ namespace SymeVo.Sydafen.Models.DTOs
         }
 
         /// <summary>
-        /// Builds a first snapshot from the point-of-sale order alone; Tables.First() throws when
-        /// the order has no table.
+        /// Builds a first snapshot from the point-of-sale order alone; TableId is null when the
+        /// order has no table.
         /// </summary>
         public SydafenOrder(IOrder order)
         {
             Id = order.Id.ToString();
             Items = GetItems(order);
-            TableId = order.Tables.First().Number.ToString();
+            TableId = order.Tables.FirstOrDefault()?.Number.ToString();
             IdServer = GetIdServer(order);
             FxAddress = order is IDeliveryOrder deliveryOrder ? new FxAddress(deliveryOrder) : null;
             Customer = new FxCustomer(order);
@@ -91,14 +91,14 @@ namespace SymeVo.Sydafen.Models.DTOs
         {
             Id = order.Id.ToString();
             Items = GetItems(order, fxOrder);
-            TableId = order.Tables.First().Number.ToString();
+            TableId = order.Tables.FirstOrDefault()?.Number.ToString();
             IdServer = fxOrder?.IdServer;
             // A dine-in order keeps the address carried by the previous snapshot, because only a
             // delivery order can supply one.
             FxAddress = order is IDeliveryOrder deliveryOrder ? new FxAddress(deliveryOrder) : fxOrder?.FxAddress;
-            // Once a customer is known it is kept; the card lookup only runs while the previous
-            // snapshot has none.
-            Customer = fxOrder?.Customer ?? new FxCustomer(order, fxOrder);
+            // The card lookup runs on every snapshot and keeps the previous customer's values when
+            // the lookup fails.
+            Customer = new FxCustomer(order, fxOrder);
             PaymentType = GetPaymentType(order.Payments, fxOrder);
             PayStatus = GetPayStatus(order, fxOrder);
             Payments = GetPayments(order.Payments);
@@ -107,12 +107,11 @@ namespace SymeVo.Sydafen.Models.DTOs
                 ? new List<ExternalData>()
                 : new List<ExternalData>(fxOrder.ExternalData);
             
-            // Sums already held by the previous snapshot win over fresh values; only zero or
-            // negative prior sums are recomputed. fxOrder is dereferenced here without a null
-            // check, so this constructor needs a non-null fxOrder.
-            DiscountSum = fxOrder.DiscountSum > 0 ? fxOrder.DiscountSum : GetDiscounts(order);
-            BonusSum = fxOrder.BonusSum > 0 ? fxOrder.BonusSum : GetBonuses(order);
-            ResultSum = fxOrder.ResultSum > 0 ? fxOrder.ResultSum : GetResultSum(order);
+            // The sums are always read again from the order, so changes in items, payments or
+            // discounts reach the snapshot.
+            DiscountSum = GetDiscounts(order);
+            BonusSum = GetBonuses(order);
+            ResultSum = GetResultSum(order);
         }
 
         /// <summary>
@@ -209,7 +208,7 @@ namespace SymeVo.Sydafen.Models.DTOs
                 // The order is fetched again so that the item sums are current, while the payments
                 // still come from the order that was passed in.
                 order = PluginContext.Operations.TryGetOrderById(order.Id);
-                var orderSum = order.Items.OfType<IOrderProductItem>().Select(c => c.ResultSum).Sum();
+                var orderSum = order.Items.OfType<IOrderProductItem>().Where(c => !c.Deleted).Select(c => c.ResultSum).Sum();
 
                 var paymentSum = payments.Select(c => c.Sum).Sum();
                 

@@ -241,7 +241,9 @@ namespace SymeVo.Sydafen.Models.Handlers
 
                 // Sydafen's DiscountSum is taken as an absolute value, so a negative discount sum
                 // is applied as a positive one.
-                editSession.AddFlexibleSumDiscount(Math.Abs(paymentResponse.DiscountSum), discountType, order);
+                editSession.AddFlexibleSumDiscount(
+                    isRouding ? Math.Round(Math.Abs(paymentResponse.DiscountSum)) : Math.Abs(paymentResponse.DiscountSum),
+                    discountType, order);
 
                 os.SubmitChanges(SydafenPlugin.Credentials, editSession);
 
@@ -553,7 +555,7 @@ namespace SymeVo.Sydafen.Models.Handlers
                 // first entry with a null IdServer also matches.
                 var orderFromApi = FxOrdersFromApi.FirstOrDefault(o => o?.Id == fxOrder?.Id || o.IdServer == fxOrder?.IdServer);
 
-                if (orderFromApi != null && orderFromApi.Equals(fxOrder))
+                if (orderFromApi != null && orderFromApi.Equals(new SydafenOrder(order, fxOrder)))
                 {
                     OrderProcessing = false;
                     return;
@@ -606,10 +608,14 @@ namespace SymeVo.Sydafen.Models.Handlers
                 if (Settings.Default.FullLog)
                     PluginContext.Log.Info("Start CreateNewOrders");
 
+                var waitingLinkOrders = new List<SydafenOrder>(SydafenDbOrders.GetWaitingUpdateOrders());
+
                 // This is a new API request, so it can differ from the FxOrdersFromApi snapshot.
+                // Orders already created in iiko and queued for sending are not created again.
                 var fxOrders = new List<SydafenOrder>(
                     SydafenPlugin.ApiClient.GetFxOrders()
-                    .Where(i => i.Id == null || !Guid.TryParse(i.Id, out _))
+                    .Where(i => (i.Id == null || !Guid.TryParse(i.Id, out _))
+                        && waitingLinkOrders.All(w => w.IdServer != i.IdServer))
                     .ToList());
 
                 // guestsOrders is only counted for the log.
@@ -708,8 +714,14 @@ namespace SymeVo.Sydafen.Models.Handlers
 
                 PluginContext.Log.Info($"{(isNotDeliveryOrder ? "Common" : "Delivery")} order {order.Number} (id: {order.Id}) created.");
 
-                var sentFxOrder = SydafenPlugin.ApiClient.SendUpdateByOrder(newFxOrder)
-                    ?? throw new Exception("Error sending order to Sydafen.");
+                var sentFxOrder = SydafenPlugin.ApiClient.SendUpdateByOrder(newFxOrder);
+
+                if (sentFxOrder == null)
+                {
+                    // The link is queued so that a later check sends it again.
+                    SydafenDbOrders.AddOrUpdateWaitingUpdateOrder(newFxOrder);
+                    throw new Exception("Error sending order to Sydafen.");
+                }
 
                 // Matching by IdServer replaces the entry the server had before the order was
                 // linked, which had no iiko Id.
@@ -1059,10 +1071,9 @@ namespace SymeVo.Sydafen.Models.Handlers
                     var product = products.FirstOrDefault(p => p.Id == fxItemId)
                         ?? throw new Exception(string.Format("Product with id {0} not found to list active products. Order not created", fxItemId));
 
-                    // Takes the first disabled size, and passes none when the product has no
-                    // disabled sizes.
-                    var size = product?.TryGetDisabledSizes()
-                        ?.FirstOrDefault();
+                    // Takes the default size of the product's scale, and passes none when the
+                    // product has no scale.
+                    var size = product?.Scale?.DefaultSize;
 
                     var productTemplate = product?.Template;
 
@@ -1096,7 +1107,7 @@ namespace SymeVo.Sydafen.Models.Handlers
                         FillOrderItemModifiers(
                             new ProductItem(
                                 productId: product.Id,
-                                sizeId: product?.TryGetDisabledSizes()?.FirstOrDefault()?.Id,
+                                sizeId: size?.Id,
                                 amount: fxItem.Amount,
                                 simpleModifiers: null,
                                 groupModifiers: null,
@@ -1216,8 +1227,11 @@ namespace SymeVo.Sydafen.Models.Handlers
                     AddPaymentToOrder(ref newFxOrder);
 
                     // Unlike the not-found branch above, a null reply here is not replaced with a
-                    // fallback. A null would then reach the removal and the Add below.
+                    // fallback. The order then stays queued for the next check.
                     newFxOrder = SydafenPlugin.ApiClient.SendUpdateByOrder(newFxOrder);
+
+                    if (newFxOrder == null)
+                        continue;
 
                     FxOrdersFromApi.RemoveAll(i => i.Id == newFxOrder.Id);
                     FxOrdersFromApi.Add(newFxOrder);
@@ -1391,15 +1405,14 @@ namespace SymeVo.Sydafen.Models.Handlers
                 if (orderProductItem is IOrderCompoundItem compoundItem)
                 {
                     editSession.DeleteOrderItem(PluginContext.Operations.GetOrderById(orderEntity.Id), orderProductItem);
-                    // This assignment replaces the flag, so a false result here can hide an
-                    // earlier change and skip the submit.
-                    isNeedSubmitChanges = UpdateCompoundItem(orderEntity, priceCategory, guest, compoundItem, editSession);
+                    // The result is combined with the flag, so an earlier change is still
+                    // submitted.
+                    isNeedSubmitChanges |= UpdateCompoundItem(orderEntity, priceCategory, guest, compoundItem, editSession);
                     continue;
                 }
 
-                // The Sydafen price is compared with the item's ResultSum, which is the line sum
-                // after discounts.
-                if (fxItem.Amount != orderProductItem.Amount || fxItem.Price != orderProductItem.ResultSum)
+                // The Sydafen price is compared with the item's unit Price.
+                if (fxItem.Amount != orderProductItem.Amount || fxItem.Price != orderProductItem.Price)
                 {
                     editSession.DeleteOrderItem(PluginContext.Operations.GetOrderById(orderEntity.Id), orderProductItem);
 
@@ -1466,8 +1479,7 @@ namespace SymeVo.Sydafen.Models.Handlers
 
                     var product = currentProducts.FirstOrDefault(i => i.Id == Guid.Parse(item.ProductId));
 
-                    var size = product?.TryGetDisabledSizes()
-                        ?.FirstOrDefault();
+                    var size = product?.Scale?.DefaultSize;
 
 
                     var productTemplate = product.Template;
@@ -1486,7 +1498,7 @@ namespace SymeVo.Sydafen.Models.Handlers
                         FillOrderItemModifiers(
                             new ProductItem(
                                 productId: product.Id,
-                                sizeId: product?.TryGetDisabledSizes()?.FirstOrDefault()?.Id,
+                                sizeId: size?.Id,
                                 amount: item.Amount,
                                 simpleModifiers: null,
                                 groupModifiers: null,
@@ -1901,8 +1913,8 @@ namespace SymeVo.Sydafen.Models.Handlers
         }
 
         /// <summary>
-        /// Returns every item of each required group that has at least one item with a default
-        /// amount. Groups that have no defaults are left out.
+        /// Returns the items with a default amount from each required group. Groups that have no
+        /// defaults are left out.
         /// </summary>
         private static List<IChildModifier> GetProductGroupModifiers(IProduct product, IPriceCategory priceCategory)
         {
@@ -1914,7 +1926,7 @@ namespace SymeVo.Sydafen.Models.Handlers
 
             foreach (var groupModifier in groupModifiersWithDefaultValue)
             {
-                foreach (var item in groupModifier.Items)
+                foreach (var item in groupModifier.Items.Where(t => t.DefaultAmount > 0))
                 {
                     modifiers.Add(item);
                 }
@@ -2023,7 +2035,7 @@ namespace SymeVo.Sydafen.Models.Handlers
                 splittableGroupModifiers.AddRange(productTemplateSplittableModifiers);
             }
 
-            amount = amount != 0 ? amount : modifier.MinimumAmount;
+            amount = amount != 0 ? amount : (modifier.DefaultAmount > 0 ? modifier.DefaultAmount : modifier.MinimumAmount);
             price = price != 0 ? price : modifier.Product.Price;
 
             var parentGroup = modifierProduct.TryGetParent();

@@ -27,6 +27,11 @@ namespace SymeVo.Sydafen.Models.Observers
         private static Guid _processedClosedOrderId = Guid.Empty;
 
         /// <summary>
+        /// All closed orders already handled, so a later Closed event for any of them is ignored.
+        /// </summary>
+        private static readonly HashSet<Guid> _processedClosedOrderIds = new HashSet<Guid>();
+
+        /// <summary>
         /// Time of the last update sent per order; used to send at most one update per order every
         /// 5 seconds.
         /// </summary>
@@ -59,6 +64,12 @@ namespace SymeVo.Sydafen.Models.Observers
 
                 if (order.Status != OrderStatus.Closed || _processedClosedOrderId == order.Id)
                     return;
+
+                lock (_processedClosedOrderIds)
+                {
+                    if (!_processedClosedOrderIds.Add(order.Id))
+                        return;
+                }
 
                 // Подавление повторной обработки заказа
                 _processedClosedOrderId = order.Id;

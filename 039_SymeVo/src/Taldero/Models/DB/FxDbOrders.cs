@@ -170,7 +170,8 @@ namespace SymeVo.Taldero.Models.DB
         {
             // Returns null when the collection is missing; when no stored JSON contains the id,
             // FirstOrDefault yields null and the result is null as well.
-            return _fxOrders?.GetAllEntities() != null ? JsonConvert.DeserializeObject<FxOrder>(_fxOrders.GetAllEntities().FirstOrDefault(i => !string.IsNullOrEmpty(i) && i.Contains(fxOrder.Id))) : null;
+            var json = _fxOrders?.GetAllEntities()?.FirstOrDefault(i => !string.IsNullOrEmpty(i) && i.Contains(fxOrder.Id));
+            return json != null ? JsonConvert.DeserializeObject<FxOrder>(json) : null;
         }
         
         /// <summary>

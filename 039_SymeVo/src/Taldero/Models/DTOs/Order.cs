@@ -60,7 +60,7 @@ namespace SymeVo.Taldero.Models.DTOs
         {
             Id = order.Id.ToString();
             Items = GetItems(order);
-            TableId = order.Tables.First().Number.ToString();
+            TableId = order.Tables.FirstOrDefault()?.Number.ToString();
             IdServer = GetIdServer(order);
             FxAddress = order is IDeliveryOrder deliveryOrder ? new FxAddress(deliveryOrder) : null;
 
@@ -80,14 +80,14 @@ namespace SymeVo.Taldero.Models.DTOs
         {
             Id = order.Id.ToString();
             Items = GetItems(order, fxOrder);
-            TableId = order.Tables.First().Number.ToString();
+            TableId = order.Tables.FirstOrDefault()?.Number.ToString();
             // The server id is always carried over from the earlier record and never read again
             // from the order's external data, unlike the first-load constructor.
             IdServer = fxOrder?.IdServer;
             FxAddress = order is IDeliveryOrder deliveryOrder ? new FxAddress(deliveryOrder) : fxOrder?.FxAddress;
-            // An existing customer always wins, so the card-lookup constructor only runs when the
-            // earlier record had no customer.
-            Customer = fxOrder?.Customer ?? new FxCustomer(order, fxOrder);
+            // The card-lookup constructor runs on every update and keeps the earlier customer's
+            // values when the lookup fails.
+            Customer = new FxCustomer(order, fxOrder);
             PaymentType = GetPaymentType(order.Payments, fxOrder);
             PayStatus = GetPayStatus(order, fxOrder);
             Payments = GetPayments(order.Payments);
@@ -97,12 +97,11 @@ namespace SymeVo.Taldero.Models.DTOs
             ExternalData = fxOrder?.ExternalData == null ?
                 new List<ExternalData>() : new List<ExternalData>(fxOrder.ExternalData);
 
-            // When the earlier record already holds a positive sum, that sum is kept and the order
-            // is not read again; only a zero or negative earlier sum is recomputed. A null fxOrder
-            // here throws, although the lines above accept null.
-            DiscountSum = fxOrder.DiscountSum > 0 ? fxOrder.DiscountSum : GetDiscounts(order);
-            BonusSum = fxOrder.BonusSum > 0 ? fxOrder.BonusSum : GetBonuses(order);
-            ResultSum = fxOrder.ResultSum > 0 ? fxOrder.ResultSum : GetResultSum(order);
+            // The sums are always read again from the order, so changes in items, payments or
+            // discounts reach the record.
+            DiscountSum = GetDiscounts(order);
+            BonusSum = GetBonuses(order);
+            ResultSum = GetResultSum(order);
         }
 
         public FxOrder(FxOrder fxOrder)
@@ -189,7 +188,7 @@ namespace SymeVo.Taldero.Models.DTOs
                 // The order is fetched again by id before summing, while the payments come from
                 // the instance passed in. If the lookup finds nothing, the next line throws.
                 order = PluginContext.Operations.TryGetOrderById(order.Id);
-                var orderSum = order.Items.OfType<IOrderProductItem>().Select(c => c.ResultSum).Sum();
+                var orderSum = order.Items.OfType<IOrderProductItem>().Where(c => c.Deleted == false).Select(c => c.ResultSum).Sum();
                 var paymentsSum = payments.Select(c => c.Sum).Sum();
                 // Unpaid becomes paid by client only when the payments are non-zero and match the
                 // item total exactly. For example, items of 300 and 200 and payments of 500 give

@@ -165,6 +165,7 @@ namespace SymeVo.Taldero.Models.Handlers
             if (order.Guests.FirstOrDefault(x => x.Name == client.Name) != null)
             {
                 operationService.RemoveOrderClient(credentials, order, client);
+                order = operationService.GetOrderById(order.Id);
             }
 
             operationService.AddClientToOrder(credentials, order, client);
@@ -203,6 +204,7 @@ namespace SymeVo.Taldero.Models.Handlers
             if (order.Guests.FirstOrDefault(x => x.Name == client.Name) != null)
             {
                 operationService.RemoveOrderClient(credentials, order, client);
+                order = operationService.GetOrderById(order.Id);
             }
 
             operationService.AddClientToOrder(credentials, order, client);

@@ -237,7 +237,7 @@ namespace SymeVo.Taldero.Models.Handlers
                 OrderObserver.LastChanges.Remove(order.Id);
                 OrderObserver.LastChanges.Add(order.Id, DateTime.Now);
 
-                editSession.AddFlexibleSumDiscount(Math.Abs(paymentResponce.DiscountSum), discount, order);
+                editSession.AddFlexibleSumDiscount(isRouding ? Math.Round(Math.Abs(paymentResponce.DiscountSum)) : Math.Round(Math.Abs(paymentResponce.DiscountSum), 2), discount, order);
                 os.SubmitChanges(TalderoPlugin.Credentials, editSession);
 
                 order = os.GetOrderById(order.Id);
@@ -274,11 +274,13 @@ namespace SymeVo.Taldero.Models.Handlers
                 if (Settings.Default.FullLog)
                     PluginContext.Log.Error("Error added discount.", e);
 
+                OrderProcessing = false;
                 AddDiscountBeforeBillOrder(order, os, cardInfo, cardNumber, true);
             }
             catch (EntityAlreadyInUseException)
             {
                 PluginContext.Log.Error($"{nameof(EntityAlreadyInUseException)}. Error added discount to order {order.Number} ({order.Id}).. Try again...");
+                OrderProcessing = false;
 
                 Thread.Sleep(1000);
 
@@ -287,6 +289,7 @@ namespace SymeVo.Taldero.Models.Handlers
             catch (EntityModifiedException)
             {
                 PluginContext.Log.Error($"{nameof(EntityModifiedException)}. Error added discount to order {order.Number} ({order.Id}).. Try again...");
+                OrderProcessing = false;
 
                 Thread.Sleep(1000);
 
@@ -530,8 +533,9 @@ namespace SymeVo.Taldero.Models.Handlers
                 if (Settings.Default.FullLog)
                     PluginContext.Log.Info("Start CreateNewOrders");
 
-                //get new orders from Fx Api
-                var newTalderoOrders = new List<FxOrder>(TalderoPlugin.ApiClient.GetFxOrders().Where(i => i.Id == null || !Guid.TryParse(i.Id, out var id)).ToList());
+                //get new orders from Fx Api; orders already created in iiko and queued for sending are not created again
+                var waitingLinkOrders = new List<FxOrder>(FxDbOrders.GetWaitingUpdateOrders());
+                var newTalderoOrders = new List<FxOrder>(TalderoPlugin.ApiClient.GetFxOrders().Where(i => (i.Id == null || !Guid.TryParse(i.Id, out var id)) && waitingLinkOrders.All(w => w.IdServer != i.IdServer)).ToList());
 
                 //get actual new orders from iiko
                 var iikoOrders = new List<IOrder>(PluginContext.Operations.GetOrders(false, false).Where(o => !string.IsNullOrEmpty(o.TryGetOrderExternalDataByKey("Food-x card_number")) && (o.Status == OrderStatus.Bill || o.Status == OrderStatus.New) && FxOrdersFromApi.FirstOrDefault(fxO => Guid.TryParse(fxO?.Id, out var guidFx) && guidFx == o.Id) == null).ToList());
@@ -630,7 +634,13 @@ namespace SymeVo.Taldero.Models.Handlers
 
                 PluginContext.Log.Info($"{(isCommonOrder ? "Common" : "Delivery")} order {createdOrder.Number} (id: {createdOrder.Id}) created.");
 
-                var newFxOrder = TalderoPlugin.ApiClient.SendUpdateByOrder(responce) ?? throw new Exception("Error sending order to Food-x.");
+                var newFxOrder = TalderoPlugin.ApiClient.SendUpdateByOrder(responce);
+                if (newFxOrder == null)
+                {
+                    // The link is queued so that a later check sends it again.
+                    FxDbOrders.AddOrUpdateWaitingUpdateOrder(responce);
+                    throw new Exception("Error sending order to Food-x.");
+                }
 
                 // Every entry with the same IdServer is replaced, so the list keeps one copy of
                 // the order.
@@ -918,7 +928,7 @@ namespace SymeVo.Taldero.Models.Handlers
 
                     var product = products.FirstOrDefault(p => p.Id == fxItemId) ?? throw new Exception($"Product with id {fxItemId} not found to list active products. Order not created");
 
-                    var disableChange = product?.TryGetDisabledSizes()?.FirstOrDefault();
+                    var disableChange = product?.Scale?.DefaultSize;
                     var templateCompoundItem = product?.Template;
 
                     if (restaurantSection.FirstOrDefault(i => product.TryGetIncludedInMenuSections()?.FirstOrDefault(s => s.Id == i.Id) != null) == null)
@@ -941,7 +951,7 @@ namespace SymeVo.Taldero.Models.Handlers
                             course: OrderItemCourse.Unknown,
                             price: price);
 
-                        FillOrderItemModifiers(new ProductItem(product.Id, product.TryGetDisabledSizes()?.FirstOrDefault()?.Id, item.Amount, null, null, null, item?.Price), editSession, newOrderStub, productStub, priceCategory);
+                        FillOrderItemModifiers(new ProductItem(product.Id, disableChange?.Id, item.Amount, null, null, null, item?.Price), editSession, newOrderStub, productStub, priceCategory);
                     }
                     else
                         AddedCompoundItem(product, templateCompoundItem, orderGuestItemStub, newOrderStub, priceCategory, editSession, item, isRouding);
@@ -1653,9 +1663,11 @@ namespace SymeVo.Taldero.Models.Handlers
                     AddPaymentToOrder(ref newFxOrder);
 
                     newFxOrder = TalderoPlugin.ApiClient.SendUpdateByOrder(newFxOrder);
-                    // If the update request returns null, newFxOrder.Id throws here. The catch
-                    // below then ends the whole pass, so the remaining queued orders wait for the
-                    // next call.
+                    // If the update request returns null, the order stays queued for the next
+                    // call and the remaining queued orders go on.
+                    if (newFxOrder == null)
+                        continue;
+
                     FxOrdersFromApi.RemoveAll(i => i.Id == newFxOrder.Id);
                     FxOrdersFromApi.Add(newFxOrder);
 
@@ -1815,14 +1827,14 @@ namespace SymeVo.Taldero.Models.Handlers
                 if (lastFxItem != null)
                 {
                     // A compound line is always deleted and rebuilt with the same product, size,
-                    // amount and modifiers. updateOrder then holds only the result for the last
-                    // compound line rebuilt, and it can overwrite a true set by an earlier line.
+                    // amount and modifiers. updateOrder is set when a rebuilt compound line
+                    // re-added a modifier, and a true set by an earlier line is kept.
                     if (orderProductItem is IOrderCompoundItem compoundItem)
                     {
                         session.DeleteOrderItem(PluginContext.Operations.GetOrderById(order.Id), orderProductItem);
-                        updateOrder = UpdateCompoundItem(order, priceCategory, guest, compoundItem, session);
+                        updateOrder = UpdateCompoundItem(order, priceCategory, guest, compoundItem, session) || updateOrder;
                     }
-                    else if (lastFxItem.Amount != orderProductItem.Amount || lastFxItem.Price != orderProductItem.ResultSum)
+                    else if (lastFxItem.Amount != orderProductItem.Amount || lastFxItem.Price != orderProductItem.Price)
                     {
                         // Editing a line is done by deleting it and adding a new one. The new line
                         // therefore gets a new id, which the service learns only through a later
@@ -1885,7 +1897,7 @@ namespace SymeVo.Taldero.Models.Handlers
                     // the product is not in the active menu, the failure comes later, at
                     // product.Id below.
                     var product = currentProducts.FirstOrDefault(i => i.Id == Guid.Parse(item.ProductId));
-                    var disableChange = product?.TryGetDisabledSizes()?.FirstOrDefault();
+                    var disableChange = product?.Scale?.DefaultSize;
                     var templateCompoundItem = product?.Template;
                     // New items always go to the first guest of the order.
                     var order_guest = order.Guests.First();
@@ -1900,7 +1912,7 @@ namespace SymeVo.Taldero.Models.Handlers
                                                                       course: OrderItemCourse.Unknown,
                                                                       price: item?.Price);
                         
-                        FillOrderItemModifiers(new ProductItem(product.Id, product.TryGetDisabledSizes()?.FirstOrDefault()?.Id, item.Amount, null, null, null, item?.Price), session, order, productStub, priceCategory);
+                        FillOrderItemModifiers(new ProductItem(product.Id, disableChange?.Id, item.Amount, null, null, null, item?.Price), session, order, productStub, priceCategory);
                     }
                     else
                     {
@@ -1924,10 +1936,10 @@ namespace SymeVo.Taldero.Models.Handlers
                 {
                     // After submit, each service item is given the id of a local line. An item
                     // that already has an Id matches by that id. A new item matches the first line
-                    // with the same product, and for compound lines the same primary component.
-                    // With two lines of one product, a new item can get the id of the older line.
-                    var orderItem = order.Items.OfType<IOrderProductItem>().FirstOrDefault(i => i.Id.ToString() == item.Id || string.IsNullOrEmpty(item.Id) && i.Product.Id.ToString() == item.ProductId);
-                    var orderItemCompound = order.Items.OfType<IOrderCompoundItem>().FirstOrDefault(i => i.Id.ToString() == item.Id || string.IsNullOrEmpty(item.Id) && i.PrimaryComponent.Product.Id.ToString() == item.ProductId);
+                    // with the same product, and for compound lines the same primary component,
+                    // whose id no service item holds yet.
+                    var orderItem = order.Items.OfType<IOrderProductItem>().FirstOrDefault(i => i.Id.ToString() == item.Id || string.IsNullOrEmpty(item.Id) && i.Product.Id.ToString() == item.ProductId && !currentItems.Any(c => c.Id == i.Id.ToString()));
+                    var orderItemCompound = order.Items.OfType<IOrderCompoundItem>().FirstOrDefault(i => i.Id.ToString() == item.Id || string.IsNullOrEmpty(item.Id) && i.PrimaryComponent.Product.Id.ToString() == item.ProductId && !currentItems.Any(c => c.Id == i.Id.ToString()));
 
                     // An item that matches no local line aborts the mapping. Lines are already
                     // submitted, but fxOrder.Items keeps its old ids.

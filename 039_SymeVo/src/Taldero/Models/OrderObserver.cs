@@ -5,6 +5,7 @@ using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Payments;
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
 
@@ -17,10 +18,10 @@ namespace SymeVo.Taldero.Models
     public class OrderObserver : IObserver<EntityChangedEventArgs<IOrder>>
     {
         /// <summary>
-        /// Static and holding one id, so only repeats of the last closed order are suppressed; an
-        /// order closed again after another order would be reported again.
+        /// Static and holding every reported closed order id, so repeats of any closed order are
+        /// suppressed.
         /// </summary>
-        private static Guid _processedClosedOrderId = Guid.Empty;
+        private static readonly ConcurrentDictionary<Guid, byte> _processedClosedOrderIds = new ConcurrentDictionary<Guid, byte>();
         public void OnNext(EntityChangedEventArgs<IOrder> value)
         {
             try
@@ -28,12 +29,12 @@ namespace SymeVo.Taldero.Models
                 var currentOrder = PluginContext.Operations.TryGetOrderById(value.Entity.Id);
                 if (currentOrder?.Status == OrderStatus.Closed)
                 {
-                    if (TalderoPlugin.isMainCashDesk && _processedClosedOrderId != currentOrder.Id)
+                    if (TalderoPlugin.isMainCashDesk && _processedClosedOrderIds.TryAdd(currentOrder.Id, 0))
                     {
                         // The id is recorded before the delay and the send, so change events
                         // arriving for the same order during the wait are skipped, and a failed
                         // send is not retried.
-                        _processedClosedOrderId = currentOrder.Id;
+
                         // Blocks the notification thread for five seconds before reading payments;
                         // the order passed in is the snapshot fetched before the wait.
                         Thread.Sleep(5000);

@@ -63,7 +63,12 @@ namespace SymeVo.Taldero.Models
                 PluginContext.Log.Info(paymentResponse == null ? "Guest not found or incorect card number. Response from Food-x is null." : $"Get bonuses info about current client. Max bonuses to spent: {paymentResponse.BonusesToSpent}");
 
                 // Message for user about bonuses for spent
-                if (paymentResponse == null) return;
+                if (paymentResponse == null)
+                {
+                    viewManager.ShowErrorPopup("Гость в заказе не найден");
+                    operationService.DeletePaymentItem(paymentItem, order, cashierCredintel);
+                    return;
+                }
                 operationService.AddNotificationMessage($"Бонусы доступные к списанию для текущего заказа: {paymentResponse.BonusesToSpent}", "Food-x Plugin");
                 // The sum is capped at BonusesToSpent. Example: if the item is 1500 and the
                 // service allows 800, the item becomes 800; if the item is 500, it stays 500. The

@@ -80,8 +80,7 @@ namespace SymeVo.Taldero.Models
         }
 
         /// <summary>
-        /// Returns null on a plain 404; on any caught error it falls through and deserializes
-        /// whatever body was read, which may be empty or an error payload.
+        /// Returns null on a plain 404 and on any caught error.
         /// </summary>
         public PaymentResponse GetPaymentByCard(PaymentDiscount paymentDiscount, string uri)
         {
@@ -134,10 +133,10 @@ namespace SymeVo.Taldero.Models
             {
                 ErrorHanlder(e);
                 PluginContext.Log.Error($"{e}");
+                return null;
             }
 
-            // Reached after a caught exception as well, so the result depends on the body read
-            // before the failure, not only on success.
+            // Reached only on success, so the body read is a successful response.
             return JsonConvert.DeserializeObject<PaymentResponse>(response);
         }
 
@@ -243,6 +242,7 @@ namespace SymeVo.Taldero.Models
             {
                 ErrorHanlder(e);
                 PluginContext.Log.Error($"[ApiClient] Got error while getting user's cards request\n {e}");
+                return null;
             }
 
             return JsonConvert.DeserializeObject<List<CardInfo>>(response);

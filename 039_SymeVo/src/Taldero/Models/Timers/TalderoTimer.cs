@@ -25,6 +25,7 @@ namespace SymeVo.Taldero.Models.Timers
         private static Timer _updateFxOrdersTimer;
         private static TimeSpan _timeOutSendProduct;
         private static TimeSpan _timeOutupdateFxOrders;
+        private static readonly object _updateOrdersLock = new object();
 
         public TalderoTimer()
         {
@@ -99,6 +100,7 @@ namespace SymeVo.Taldero.Models.Timers
 
         private static void UpdateOrders()
         {
+            if (!Monitor.TryEnter(_updateOrdersLock)) return;
             try
             {
                 // If the order handler is busy, this run is skipped and the next tick tries again.
@@ -133,6 +135,10 @@ namespace SymeVo.Taldero.Models.Timers
                 UpdateFxOrdersProcessing = false;
                 PluginContext.Log.Error("Error update orders by timer.", e);
                 PluginContext.Operations.AddErrorMessage($"Не обновить заказы Food-x по таймеру!\n" + e.Message, "Food-x Plugin");
+            }
+            finally
+            {
+                Monitor.Exit(_updateOrdersLock);
             }
         }
 

@@ -300,10 +300,13 @@ namespace SymeVo.Taldero
         /// </summary>
         private void SendStopListAndProducts()
         {
-            // Removal only drops the old timer and observer from the list without disposing them,
-            // so Dispose will no longer reach the previous instances.
+            // The old timer is disposed before a new one replaces it; the stop list observer is a
+            // single instance that Initialize hands back, so it is only dropped from the list.
             if (_disposableList.Contains(_talderoTimer))
+            {
+                _talderoTimer.Dispose();
                 _disposableList.Remove(_talderoTimer);
+            }
 
             if (_disposableList.Contains(_stopList))
                 _disposableList.Remove(_stopList);

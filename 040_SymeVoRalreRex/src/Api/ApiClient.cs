@@ -71,7 +71,7 @@ namespace SymeVo.RalreRex.Api
             {
                 var authorizeResponse = await _httpClient
                     .GetAsync(
-                        $"resto/api/auth?login={Settings.Default.Login}&pass={Settings.Default.Password}")
+                        $"resto/api/auth?login={Uri.EscapeDataString(Settings.Default.Login ?? "")}&pass={Uri.EscapeDataString(Settings.Default.Password ?? "")}")
                     .ConfigureAwait(configureAwait);
 
                 if (Settings.Default.FullLog)
@@ -634,7 +634,7 @@ namespace SymeVo.RalreRex.Api
 
                     var authorizeResponse = await client
                         .GetAsync(
-                            $"resto/api/auth?login={Settings.Default.Login}&pass={Settings.Default.Password}")
+                            $"resto/api/auth?login={Uri.EscapeDataString(Settings.Default.Login ?? "")}&pass={Uri.EscapeDataString(Settings.Default.Password ?? "")}")
                         .ConfigureAwait(false);
 
                     if (Settings.Default.FullLog)

@@ -66,6 +66,18 @@ namespace SymeVo.RalreRex.Handlers
 
 			return result;
 		}
+		private static void UpdateAssemblyChart(CreateProductResponse productResponse, List<BouquetItem> bouquetItems)
+		{
+			var request = new CreateAssemblyChartRequest(productResponse.Response.Id, GetAssemblyChartItems(bouquetItems));
+			var response = ApiClient.Instance.CreateAssemblyChart(request).ConfigureAwait(false).GetAwaiter().GetResult();
+			var enumValue = response == null ? Enums.ResponseType.ERROR : EnumsHelper.GetEnumValue<Enums.ResponseType>(response.Result);
+
+			if (enumValue == Enums.ResponseType.UNKNOWN || enumValue == Enums.ResponseType.ERROR || !response.Response.Items.Any())
+			{
+				PluginContext.Log.Error("Errors creating assemblyChart: " + JsonConvert.SerializeObject(response?.Errors));
+				throw new AssemblyChartCreateException($"Error creating assemblyChart for product '{productResponse.Response.Name}' ({productResponse.Response.Id}).");
+			}
+		}
 		private static string GetUniqueBouquetName(string name)
 		{
 			// Only active products directly under the configured folder count as clashes, so the
@@ -182,16 +194,16 @@ namespace SymeVo.RalreRex.Handlers
 
 				var updateProductsResponse = ApiClient.Instance.UpdateProduct(updateProductRequest).ConfigureAwait(false).GetAwaiter().GetResult();
 
-				// A null response gets past this check, so a failed call is not rejected here.
-				if (updateProductsResponse != null && updateProductsResponse.Errors != null && updateProductsResponse.Errors.Count > 0)
-					throw new Exception($"Errors: {JsonConvert.SerializeObject(updateProductsResponse.Errors)}");
+				// A null response means the call failed and is rejected here.
+				if (updateProductsResponse == null || (updateProductsResponse.Errors != null && updateProductsResponse.Errors.Count > 0))
+					throw new Exception($"Errors: {JsonConvert.SerializeObject(updateProductsResponse?.Errors)}");
 
 				BouquetInfo newBouquetInfo = null;
 
-				// CreateAssemblyChart deletes the product on the server when the chart fails, and
-				// then throws, so a failed chart ends the update with no local record change.
+				// A failed chart throws without deleting the product, so the update ends with no
+				// local record change.
 				if (updateAssemblyChart)
-					newBouquetInfo = CreateAssemblyChart(updateProductsResponse, bouquetItems);
+					UpdateAssemblyChart(updateProductsResponse, bouquetItems);
 				if (newBouquetInfo == null)
 					newBouquetInfo = new BouquetInfo
 					{

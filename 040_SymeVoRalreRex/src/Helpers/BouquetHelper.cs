@@ -143,7 +143,7 @@ namespace SymeVo.RalreRex.Helpers
             ICookingPlaceType placeType = PluginContext.Operations.GetCookingPlaceTypes()
                 .FirstOrDefault(x => x.Name.Equals(Settings.Default.PlaceType));
 
-            return product.CookingPlaceType.Id.Equals(placeType.Id);
+            return product.CookingPlaceType != null && placeType != null && product.CookingPlaceType.Id.Equals(placeType.Id);
         }
 
         private static bool DefaultIncludedInMenu(IProduct product)

@@ -116,16 +116,15 @@ namespace SymeVo.RalreRex.Helpers
                     // available.
                     if (currentProductGroupDto.VisibilityFilter != null)
                     {
-                        // When the host department is listed in the filter, the folder passes
-                        // whatever the Excluding flag says.
+                        // When the host department is listed in an including filter, the folder
+                        // passes.
                         bool isDepartmentExist = currentProductGroupDto.VisibilityFilter.Departments.Any(depId =>
                             PluginContext.Operations.GetHostRestaurant().DepartmentId.Equals(depId));
-                        if (!isDepartmentExist)
+                        if (!isDepartmentExist || currentProductGroupDto.VisibilityFilter.Excluding)
                         {
-                            // This repeats the same test as above, so inside this branch it is
-                            // always false. The condition below then reduces to "the filter is not
-                            // excluding": an including filter that does not list the department
-                            // rejects the folder.
+                            // This repeats the same test as above. The folder is rejected when an
+                            // including filter does not list the department, or when an excluding
+                            // filter lists it.
                             bool isOrganizationExcluding = currentProductGroupDto.VisibilityFilter.Departments.Any(
                                 depId => PluginContext.Operations.GetHostRestaurant().DepartmentId.Equals(depId));
                             if (!currentProductGroupDto.VisibilityFilter.Excluding && !isOrganizationExcluding ||

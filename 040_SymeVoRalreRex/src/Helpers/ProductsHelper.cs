@@ -18,6 +18,7 @@ namespace SymeVo.RalreRex.Helpers
         private static List<IProduct> _products = new();
         private static List<ProductAndGroupItem>? _menuItems;
         private static List<ProductAndGroupItem>? _activeItems;
+        private static List<IProduct>? _activeItemsSource;
         private static Resto.Front.Api.Data.DataTransferObjects.HierarchicalMenu? _hierarchicalMenu;
 
         /// <summary>
@@ -27,11 +28,12 @@ namespace SymeVo.RalreRex.Helpers
         {
             get
             {
-                // The list is rebuilt when it is empty or while a timer update is running, so
-                // callers never get a list left over from before an update.
-                if (_activeItems == null || _activeItems.Count == 0 || UpdateProductsTimer.UpdateAlreadyStarted)
+                // The list is rebuilt when it is empty, when the product list has changed, or while
+                // a timer update is running, so callers never get a list left over from before an update.
+                if (_activeItems == null || _activeItems.Count == 0 || !ReferenceEquals(_activeItemsSource, _products) || UpdateProductsTimer.UpdateAlreadyStarted)
                 {
                     CheckProductsList();
+                    _activeItemsSource = _products;
                     // Each product is flattened with its direct parent group id, or null when it
                     // has no parent.
                     _activeItems = _products

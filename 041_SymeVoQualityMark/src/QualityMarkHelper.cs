@@ -64,6 +64,8 @@ namespace SymeVo.QualityMark
         public static void Checkin(IOperationService os, Guid orderId, QmCardInfo qmCardInfo, IClient client)
         {
             IsCheckining = true;
+            try
+            {
             var order = os.GetOrderById(orderId);
             var orderQmData = PluginContext.Operations.TryGetOrderExternalDataByKey(order, "Quality Mark");
 
@@ -120,8 +122,11 @@ namespace SymeVo.QualityMark
             );
             PluginContext.Log.Info($"QM guest {qmCardInfo.ClientFullName} successfully bound to order {order.Number}");
 
-
-            IsCheckining = false;
+            }
+            finally
+            {
+                IsCheckining = false;
+            }
         }
 
         public static bool TryCheckOut(Guid orderId, out string errorMessage, IOperationService os = null, bool removeGuest = true, bool returnEntityAlreadyInUseException = false)
@@ -131,6 +136,7 @@ namespace SymeVo.QualityMark
             if (os == null)
                 os = PluginContext.Operations;
             IOrder currentOrder = null;
+            string removedJson = null;
 
             do
             {
@@ -142,8 +148,15 @@ namespace SymeVo.QualityMark
                 try
                 {
                     string json = os.TryGetOrderExternalDataByKey(currentOrder, "Quality Mark");
+                    bool hasExternalData = !string.IsNullOrEmpty(json);
+                    if (hasExternalData)
+                        removedJson = json;
+                    else
+                        json = removedJson;
                     if (!string.IsNullOrEmpty(json))
                     {
+                        if (hasExternalData)
+                        {
                         // Deleting Quality Mark plugin data from order external data
                         os.DeleteOrderExternalDataWithRetries(
                             "Quality Mark",
@@ -156,6 +169,7 @@ namespace SymeVo.QualityMark
                             currentOrder,
                             os.GetCredentials()
                         );
+                        }
 
                         qmCardInfo = JsonConvert.DeserializeObject<QmCardInfo>(json);
 

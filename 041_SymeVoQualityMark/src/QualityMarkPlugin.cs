@@ -112,6 +112,7 @@ namespace SymeVo.QualityMark
                 {
                     string url = $"http://*:{Settings.Default.ControllerPort}/";
                     _server = WebApp.Start<IikoWaiterWebServer>(url);
+                    _subscriptions.Add(_server);
                     PluginContext.Log.InfoFormat("Port listener started successfully on {0}", url);
                 }
                 catch (Exception e)

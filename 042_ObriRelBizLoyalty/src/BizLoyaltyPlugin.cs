@@ -91,7 +91,7 @@ namespace ObriRel.BizLoyalty
                 if (!ApiClientService.GetOrganizations().Result.Any(x => x.Id == ApiClientService.OrganizationId.ToString()))
                 {
                     PluginContext.Operations.AddErrorMessage("Неверный id организации. Проверьте конфигурационный файл.", PluginName);
-                    throw new Exception($"Cannot find organisation {ApiClientService.OrganizationId} for apiKey {Properties.Settings.Default.ApiKey}");
+                    throw new Exception($"Cannot find organisation {ApiClientService.OrganizationId} for the configured apiKey");
                 }
 
                 PluginContext.Operations.AddNotificationMessage("BizLoyaltyPlugin плагин запущен", "BizLoyaltyPlugin", timeOut);

@@ -371,7 +371,7 @@ namespace ObriRel.BizLoyalty
                         var deltaBonus = balanceAfterTransactions - balanceBeforeTop;
                         // TopUpAmount is saved before the refill call, so OnReturnOrder can
                         // withdraw this exact amount later. If the refill fails, the saved amount
-                        // stays and a later storno still withdraws it.
+                        // is cleared so a later storno withdraws nothing.
                         customerData.TopUpAmount = deltaBonus;
                         PluginContext.Operations.AddOrUpdateCustomData(order.Id.ToString(), JsonConvert.SerializeObject(customerData));
 
@@ -382,6 +382,8 @@ namespace ObriRel.BizLoyalty
                         }
                         else
                         {
+                            customerData.TopUpAmount = decimal.Zero;
+                            PluginContext.Operations.AddOrUpdateCustomData(order.Id.ToString(), JsonConvert.SerializeObject(customerData));
                             PluginContext.Operations.AddErrorMessage($"Не удалось начислить двойной кешбэк. Номер заказа: {order.Number}", "BizLoyalty", BizLoyaltyPlugin.timeOut);
                             PluginContext.Log.Info($"Failed to credit double cashback. Order number: {order.Number}");
                         }

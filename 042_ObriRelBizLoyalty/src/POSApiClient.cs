@@ -174,9 +174,9 @@ namespace ObriRel.BizLoyalty
                 // It is not thrown to the caller.
                 if (responseResult.Contains("Wrong user name")) throw new Exception(responseResult);
                 // On 401 a new token is fetched, but the current request is not retried. The
-                // caller still receives the 401 result. GetToken calls back into this method, so a
-                // 401 from the token endpoint repeats the cycle.
-                if (response.StatusCode == HttpStatusCode.Unauthorized) //refresh token
+                // caller still receives the 401 result. A 401 from the token endpoint itself is
+                // returned without fetching a new token.
+                if (response.StatusCode == HttpStatusCode.Unauthorized && !url.Contains("getAccessToken")) //refresh token
                 {
                     GetToken();
                 }

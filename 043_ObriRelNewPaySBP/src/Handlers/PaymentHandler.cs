@@ -125,10 +125,14 @@ namespace ObriRel.NewPaySBP.Handlers
                     order = PluginContext.Operations.GetOrderById(order.Id);
                     PluginContext.Operations.DeleteExternalPaymentItem(paymentItem, order, NewPaySBPPlugin.Credentials);
                 }
-                catch (EntityAlreadyInUseException)
-                { }
-                catch (EntityUsingException)
-                { }
+                catch (EntityAlreadyInUseException e)
+                {
+                    PluginContext.Log.Error($"Payment item {paymentItem.Id} was not deleted from order #{order.Number}({order.Id}): {e}");
+                }
+                catch (EntityUsingException e)
+                {
+                    PluginContext.Log.Error($"Payment item {paymentItem.Id} was not deleted from order #{order.Number}({order.Id}): {e}");
+                }
                 catch (Exception)
                 {
                     throw;

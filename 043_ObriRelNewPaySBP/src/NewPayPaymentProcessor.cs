@@ -114,9 +114,9 @@ namespace ObriRel.NewPaySBP
         }
 
         /// <summary>
-        /// The refund never throws. A missing id, order or QR data, or an order already refunded,
-        /// is only logged and the method returns. API errors are caught and logged, so the POS
-        /// always treats the return as done.
+        /// A missing id, order or QR data, or an order already refunded,
+        /// is only logged and the method returns. API errors are logged and raised as
+        /// PaymentActionFailedException, so the POS does not treat the return as done.
         /// </summary>
         private void Refund(Guid? orderId, string source)
         {
@@ -158,6 +158,7 @@ namespace ObriRel.NewPaySBP
             catch (Exception ex)
             {
                 PluginContext.Log.Error($"{ex}");
+                throw new PaymentActionFailedException("Refund failed: " + ex.Message);
             }
             finally
             {

@@ -76,8 +76,19 @@ namespace ObriRel.PremiumBonus
             catch (WebException ex)
             {
                 PluginContext.Log.Info($@"[WebException]: {ex}");
-                // The value here is an exception message, not JSON, so callers that parse it as an
-                // ErrorResponse may fail to deserialize.
+                var errorResponse = ex.Response as HttpWebResponse;
+                if (errorResponse != null)
+                {
+                    using (errorResponse)
+                    using (var streamReader = new StreamReader(errorResponse.GetResponseStream(), Encoding.UTF8))
+                    {
+                        var errorContent = streamReader.ReadToEnd();
+                        PluginContext.Log.Info($"========== RESPONSE [{apiMethodUrl}][STATUS:{errorResponse.StatusCode}] ==========\n{errorContent}");
+                        return new KeyValuePair<HttpStatusCode, string>(errorResponse.StatusCode, errorContent);
+                    }
+                }
+                // Without a server response the value here is an exception message, not JSON, so
+                // callers that parse it as an ErrorResponse may fail to deserialize.
                 return new KeyValuePair<HttpStatusCode, string>(
                     HttpStatusCode.BadRequest, GetInnerExeption(ex));
             }

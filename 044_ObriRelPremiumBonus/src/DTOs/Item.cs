@@ -94,8 +94,8 @@ namespace ObriRel.PremiumBonus.DTOs
             Name = productItem.Product.Name;
             // Deleted modifiers stay on the item but must not count toward the line sum.
             Amount = productItem.ResultSum + productItem.AssignedModifiers.Where(m => !m.Deleted).Sum(m => m.ResultSum);
-            // Fractional amounts such as weighed goods are truncated, so 0.5 becomes 0.
-            Quantity = (int)productItem.Amount;
+            // Fractional amounts such as weighed goods are kept as they are, so 0.5 stays 0.5.
+            Quantity = productItem.Amount;
             // Sums this item's share from every applied discount; the ContainsKey filter skips
             // discounts that do not touch this item.
             Discount = appliedDiscounts.Where(x => x.DiscountSumByOrderItemId.ContainsKey(productItem.Id))
@@ -117,7 +117,7 @@ namespace ObriRel.PremiumBonus.DTOs
                 + compoundItem.PrimaryComponent.Modifiers.Where(m => !m.Deleted).Sum(m => m.ResultSum)
                 + (compoundItem.SecondaryComponent?.ResultSum ?? 0)
                 + compoundItem.CommonModifiers.Where(m => !m.Deleted).Sum(m => m.ResultSum);
-            Quantity = (int)compoundItem.Amount;
+            Quantity = compoundItem.Amount;
             Discount = appliedDiscounts.Where(x => x.DiscountSumByOrderItemId.ContainsKey(compoundItem.Id))
                 .SelectMany(y => y.DiscountSumByOrderItemId).Where(z => z.Key == compoundItem.Id).Sum(x => x.Value);
             Tags = new List<string>();

@@ -47,10 +47,10 @@ namespace ObriRel.Front.Kiosk.DTO
                 _groupModifier.FreeOfChargeAmount :
                 _templatedModifierParams.FreeOfChargeAmount;
         /// <summary>
-        /// Returns the modifier's minimum amount, not a separate index.
+        /// Returns the modifier's own menu index, not a template value.
         /// </summary>
         public int MenuIndex => 
-            _groupModifier.MinimumAmount;
+            _groupModifier.MenuIndex;
 
         public IGroupModifier GetGropModifier() 
         {

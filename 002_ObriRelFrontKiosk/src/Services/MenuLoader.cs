@@ -76,7 +76,7 @@ namespace ObriRel.Front.Kiosk.Services
 
         /// <summary>
         /// A group is shown unless an active schedule of today lists it and the time is outside every
-        /// such schedule.
+        /// such schedule and outside yesterday's schedules that run past midnight.
         /// </summary>
         public static bool IsGroupEnabledBySchedules(string externalId, List<Schedule> schedules)
         {
@@ -86,8 +86,11 @@ namespace ObriRel.Front.Kiosk.Services
                 return true;
 
             var now = DateTime.Now.TimeOfDay;
+            var yesterday = DateTime.Now.AddDays(-1).DayOfWeek;
             return listing.Any(s => TimeSpan.TryParse(s.StartTime, out var start) && TimeSpan.TryParse(s.EndTime, out var end)
-                                    && (start <= end ? now >= start && now <= end : now >= start || now <= end));
+                                    && (start <= end ? now >= start && now <= end : now >= start || now <= end))
+                   || schedules.Any(s => s.IsActive && !s.AllMenu && s.GroupsIds != null && s.GroupsIds.Contains(externalId) && s.DayOfWeek == yesterday
+                                         && TimeSpan.TryParse(s.StartTime, out var start) && TimeSpan.TryParse(s.EndTime, out var end) && start > end && now <= end);
         }
 
         public static void DisposeStaticResources()

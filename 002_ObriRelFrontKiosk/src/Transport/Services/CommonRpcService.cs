@@ -22,7 +22,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
 				var contextConnectionId = (Guid) JsonRpcContext.Current().Value;
 				var terminalId = FenvoDexPlugin.WebSocketConnectionManager.GetAuthorizedTerminalId(contextConnectionId);
 				Transport.Models.ConnectedWsClientModel connectedWsClientModel = null;
-			    if (message.Contains("Kiosk was disabled") && WsHandler.ConnectedClientsCache.TryGetValue(contextConnectionId, out connectedWsClientModel))
+			    if (WsHandler.ConnectedClientsCache.TryGetValue(contextConnectionId, out connectedWsClientModel) && message.Contains("Kiosk was disabled"))
 			    {
 			        connectedWsClientModel.SetIsDisable(true);
 			    }

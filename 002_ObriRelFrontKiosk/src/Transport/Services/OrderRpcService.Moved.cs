@@ -954,7 +954,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
              var modifierProduct = PluginContext.Operations.TryGetProductById(modifier.ProductId);
             var commonModifiers = product.GetGroupModifiers(FenvoDexPlugin.PriceCategory).ToList();
             var splitModifiers = new List<IGroupModifier>();
-            var price = GetModifierPrice(modifierProduct, sizeId);
+            var price = modifierProduct != null ? GetModifierPrice(modifierProduct, sizeId) : null;
 
             if (product.Template != null)
             {

@@ -184,9 +184,9 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                                     Convert.ToInt32(modifier.Amount / item.Amount),
                                     modifier.ResultSum / item.Amount)).ToList();
 
-            // The price adds all assigned modifier sums, deleted ones included.
+            // The price adds the assigned modifier sums, deleted ones skipped.
             decimal modifiersPrice = default;
-            foreach (var sum in item.AssignedModifiers.Select(s => s.ResultSum))
+            foreach (var sum in item.AssignedModifiers.Where(s => !s.Deleted).Select(s => s.ResultSum))
             {
                 modifiersPrice += sum;
             }

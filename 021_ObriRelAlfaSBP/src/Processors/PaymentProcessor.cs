@@ -125,6 +125,12 @@ namespace ObriRel.AlfaSBP.Processors
         public void ReturnPaymentWithoutOrder(decimal sum, Guid? orderId, Guid paymentTypeId, IPointOfSale pointOfSale, IUser cashier,
             IReceiptPrinter printer, IViewManager viewManager)
         {
+            if (orderId == null)
+            {
+                PluginContext.Log.Warn($"[{nameof(ReturnPaymentWithoutOrder)}] OrderId is null. Throw PaymentActionFailedException.");
+                throw new PaymentActionFailedException("Cannot refund payment without order.");
+            }
+
             Refund(orderId, nameof(ReturnPaymentWithoutOrder));
         }
 

@@ -372,7 +372,7 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
 
             try
             {
-                var response = (HttpWebResponse)ApiRequest(new Uri(Properties.Settings.Default.PluginStorageUrl), "POST", parameters).GetResponse();
+                using var response = (HttpWebResponse)ApiRequest(new Uri(Properties.Settings.Default.PluginStorageUrl), "POST", parameters).GetResponse();
                 // The storage service is expected to answer 201 Created. Any other status,
                 // including 200, counts as a failure here.
                 if (response.StatusCode != HttpStatusCode.Created)
@@ -405,7 +405,7 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             };
             try
             {
-                var response = (HttpWebResponse)ApiRequest(new Uri(urlSettings), methodSettings, parametersSettings).GetResponse();
+                using var response = (HttpWebResponse)ApiRequest(new Uri(urlSettings), methodSettings, parametersSettings).GetResponse();
                 // Auto-adding dishes are posted separately under the department id, as well as
                 // inside the serialized general settings. It runs before the status check, so it
                 // is attempted even when the first post did not return Created.

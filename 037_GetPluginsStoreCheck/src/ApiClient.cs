@@ -99,7 +99,7 @@ namespace Get.Plugins.StoreCheck
 
         private async Task AuthorizeAsync(bool configureAwait)
         {
-            var response = await _httpClient.GetAsync($"resto/api/auth?login={Settings.Default.Login}&pass={Settings.Default.Password}").ConfigureAwait(configureAwait);
+            var response = await _httpClient.GetAsync($"resto/api/auth?login={Uri.EscapeDataString(Settings.Default.Login ?? "")}&pass={Uri.EscapeDataString(Settings.Default.Password ?? "")}").ConfigureAwait(configureAwait);
             var content = await response.Content.ReadAsStringAsync().ConfigureAwait(configureAwait);
             if (!response.IsSuccessStatusCode)
                 throw new ApiClientException($"Unable to authorize. ResponseCode: '{response.StatusCode}'; Content: {content}.");

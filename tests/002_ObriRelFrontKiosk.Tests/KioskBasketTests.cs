@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Threading;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Resto.Front.Api.Data.Orders;
 using Xunit;
@@ -25,6 +28,16 @@ namespace ObriRel.Front.Kiosk.Tests
                 new { id = 2, type = 2, dishId = Id(201), addingDishId = Id(213), amount = 1, forEveryDish = true, inside = true },
                 new { id = 3, type = 3, scaleId = Id(301), addingDishId = Id(212), amount = 1, forEveryDish = false, inside = true });
             ChangeKioskSettings(settings => settings["GenerateRandomOrderNumber"] = true);
+            using (var web = new WebClient { Encoding = Encoding.UTF8 }) // the hub's Burger lists a simple-modifier group (Sauces) before its extras
+            {
+                web.Headers["X-Api-Key"] = "key";
+                var menu = JObject.Parse(web.DownloadString(Menu.BaseUrl + $"api/v1/menu?organizationId={Org}&name=main"));
+                menu["modifierGroups"] = JArray.FromObject(new object[] { new { id = Id(106), name = "Sauces", metaInfo = "{\"isSimple\":true}" }, new { id = Id(104), name = "Burger extras" } });
+                menu["products"].First(p => (string)p["id"] == Id(201))["productStructure"]["modifierGroups"] = JArray.FromObject(new[] { new { modifierGroupId = Id(106), max = 1 }, new { modifierGroupId = Id(104), max = 2 } });
+                web.Headers["X-Api-Key"] = "key";
+                web.Headers["Content-Type"] = "application/json";
+                web.UploadString(Menu.BaseUrl + "api/v1/menu", JsonConvert.SerializeObject(new { organizationId = Org, name = "main", menu }));
+            }
         }
     }
 
@@ -92,6 +105,42 @@ namespace ObriRel.Front.Kiosk.Tests
             Assert.Equal(number, (string)_f.Kiosk.Result("finalize", "L9", session, true)["orderNumber"]);
             Assert.True(SpinWait.SpinUntil(() => OrderOf(_f, basket).Status == OrderStatus.Closed, 20000));
             Assert.StartsWith(number + " | ", OrderOf(_f, basket).ExternalNumber);
+        }
+
+        /// <summary>A simple-modifier group before the Burger's group of extras in the hub menu: the Burger stays in the directory with its extras.</summary>
+        [Fact]
+        public void Directory_SimpleModifierGroupListedFirst_KeepsTheDishAndItsGroupModifiers()
+        {
+            var burger = _f.Kiosk.Result("GetDirectory")["dishes"].Single(d => (string)d["id"] == Id(201));
+            Assert.Contains(Id(104), burger["groupModifiers"].Select(g => (string)g["groupId"]));
+        }
+
+        private static IDisposable _markedProcessor; // in the plugin's domain
+        private static void RegisterMarkedProcessor() => _markedProcessor = Resto.Front.Api.PluginContext.Operations.RegisterChequeTaskProcessor(new Handlers.MarkedProductChequeTaskProcessor());
+        private static void UnregisterMarkedProcessor() => _markedProcessor.Dispose();
+
+        /// <summary>Two kegs of Water on tap (two marking entries of one product): each of the cheque's two Water lines carries its own keg's mark.</summary>
+        [Fact]
+        public void Cheque_TwoLinesOfOneMarkedProduct_TakeTheirOwnMarkingEntries()
+        {
+            object Keg(string cis) => new { productId = Id(204), cis, volume = 1, fiscalTags = new { Gtin = new { Key = 1162, Value = "04600000000011" }, Unit = new { Key = 2108, Value = "41" } } };
+            byte[] Marks(params object[] data) => Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { Params = new { type = "gtins", data }, CorrelationId = Guid.NewGuid() }));
+            var module = _f.State.GetExternalOperations().First(o => o.serviceName == "kioskPlugin").licenseModuleId;
+            _f.State.CallExternalOperation(module, "kioskPlugin", "getExternalData", Marks(Keg("KEG1"), Keg("KEG2")), "marking");
+            _f.Plugin.Domain.DoCallBack(RegisterMarkedProcessor);
+            try
+            {
+                var session = Guid.NewGuid().ToString();
+                Submit(_f.Kiosk, session, Basket(Dish(204, 1), Dish(204, 1)));
+                _f.Kiosk.Result("addPayment", new { key = "card", amount = 16000, transactionData = new { CardScheme = "VISA", PrimaryAccountNumber = "4111" } }, session);
+                _f.Kiosk.Result("finalize", "L7", session, true);
+                Assert.True(SpinWait.SpinUntil(() => new[] { "KEG1", "KEG2" }.All(keg => _f.State.Messages.ToArray().Any(m => m.Contains("Water 0.5") && m.Contains($"mark {keg}###1162:04600000000011"))), 20000));
+            }
+            finally
+            {
+                _f.Plugin.Domain.DoCallBack(UnregisterMarkedProcessor);
+                _f.State.CallExternalOperation(module, "kioskPlugin", "getExternalData", Marks(), "marking");
+            }
         }
     }
 }

@@ -51,6 +51,7 @@ namespace ObriRel.Front.Kiosk.Tests
                 Assert.Contains("36031418", (string)answer["error"]["additionalInfo"][0]["Footer"]);
                 foreach (var method in new[] { "GetConfig", "GetTheme", "GetDirectory", "GetActiveProducts", "GetProductGroups", "GetPaymentTypes" })
                     Assert.Equal("Authorize first!", (string)kiosk.Call(method)["error"]["data"]);
+                Assert.Equal("Authorize first!", (string)kiosk.Call("getDish", "2000002012341")["error"]["data"]);
                 Assert.Equal(-32601, ErrorCode(kiosk.Call("NoSuchMethod")));
             }
         }
@@ -121,7 +122,7 @@ namespace ObriRel.Front.Kiosk.Tests
                 Assert.Equal(200, (int)notifier.Result("AuthNotify", "t1", "Till")["status"]);
                 Assert.Equal(JTokenType.Null, _f.Kiosk.Result("AddMessage", "Printer is out of paper", 3).Type);
                 var notify = notifier.Notification("notify");
-                Assert.Equal((3, "Printer is out of paper"), ((int)notify["code"], (string)notify["message"]));
+                Assert.Equal((3, "Printer is out of paper", "Error: Kiosk 1"), ((int)notify["code"], (string)notify["message"], (string)notify["caption"]));
             }
         }
 

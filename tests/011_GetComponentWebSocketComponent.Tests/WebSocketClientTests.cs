@@ -76,6 +76,12 @@ public class WebSocketClientTests
             var sum = request.GetProperty("params").GetProperty("a").GetInt32() + request.GetProperty("params").GetProperty("b").GetInt32();
             await Send(socket, $"{{\"jsonrpc\":\"2.0\",\"result\":{{\"total\":{sum}}},\"id\":\"{request.GetProperty("id").GetString()}\"}}");
             Assert.Equal(5, (await call).total);
+
+            // A reply is told from a call by its top-level "method", not by the word anywhere in it.
+            call = client.SendAndGetCallbackDataAsync<object, Total>("sum", new { a = 1, b = 1 });
+            request = JsonDocument.Parse(await Receive(socket)).RootElement;
+            await Send(socket, $"{{\"jsonrpc\":\"2.0\",\"result\":{{\"total\":2,\"method\":\"cash\"}},\"id\":\"{request.GetProperty("id").GetString()}\"}}");
+            Assert.Equal(2, (await call)?.total);
             client.Dispose();
         }
         finally

@@ -146,6 +146,24 @@ namespace SymeVo.Sydafen.Tests
         }
 
         [Fact]
+        public void OnlineOrderChange_KeepsAnUnchangedLineOfTwo_AndAddsTheNewLine()
+        {
+            _run.Start();
+            var web = WebOrder();
+            _run.Press(Pull);
+            PluginRun.Until(() => Guid.TryParse((string)web["id"], out _));
+            var id = Guid.Parse((string)web["id"]);
+            var burger = _run.Order(id).ItemList.Single().Id;
+            PluginRun.Until(() => (string)web["items"]?[0]?["id"] == burger.ToString());
+            var items = (JArray)web["items"].DeepClone();
+            items.Add(new JObject { ["productId"] = Cola.ToString(), ["amount"] = 1, ["price"] = 120.5 });
+            Service.QueueChange(new JObject { ["idServer"] = web["idServer"], ["items"] = items });
+            _run.Press(Pull);
+            PluginRun.Until(() => _run.Order(id).ItemList.Count(i => !i.Deleted) == 2);
+            Assert.Contains(_run.Order(id).ItemList, i => i.Id == burger && !i.Deleted && i.Amount == 2);
+        }
+
+        [Fact]
         public void OnlineDelivery_IsMadeOnTheDefaultStreetWithTheGuestsAddress_OneWithoutAName_IsRefused()
         {
             _run.Start();

@@ -201,6 +201,20 @@ namespace SymeVo.Plugin.Talbetia.Tests
         }
 
         [Fact]
+        public void Hook_AnUnknownOrderIsShownAndTheOthersClosed_APrepayProcessesTheItemItAdded()
+        {
+            Start(main: true);
+            var id = NewOrder(Burger);
+            Assert.Equal(HttpStatusCode.OK, Hook("order/close", CloseBody("Cash", Guid.NewGuid(), id)));
+            Assert.Equal(OrderStatus.Closed, Order(id).Status);
+            Assert.Contains(_state.Messages, m => m.Contains("Требуется закрыть вручную"));
+            var prepaid = NewOrder(Burger);
+            _state.AddPayment(_state.Data.Users[0].Id, prepaid, Cash, 100);
+            Hook("order/close", CloseBody("Prerpay", prepaid));
+            Assert.True(Order(prepaid).Payments.Single(p => p.Type.Id == Prepay).IsPrepay);
+        }
+
+        [Fact]
         public void Main_ClosedOrderIsReportedTo1CForTheBarItCameFrom()
         {
             Start(main: true);

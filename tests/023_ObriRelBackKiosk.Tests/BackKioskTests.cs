@@ -148,5 +148,6 @@ public class BackKioskTests : IDisposable
         model.RemoveData(5);
         Assert.Equal(new[] { "09:05", "10:00" }, model.Data);
         Assert.Throws<FormatException>(() => model.AddData("7:5"));
+        Assert.Equal(new[] { "09:05", "10:00" }, model.Data);
     }
 }

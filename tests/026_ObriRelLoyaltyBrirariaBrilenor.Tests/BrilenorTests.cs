@@ -37,8 +37,8 @@ namespace KioskLoyalty.Tests
             => _kiosk.Call<LoyaltyIdentifyGuestRequest, LoyaltyIdentifyGuestResponse>("loyaltyIdentify", new LoyaltyIdentifyGuestRequest(Card, IdentifierType.CARD, order ?? _order));
         private LoyaltyHoldAuthResponse HoldAuth(Guid? order = null)
             => _kiosk.Call<LoyaltyHoldAuthRequest, LoyaltyHoldAuthResponse>("holdAuth", new LoyaltyHoldAuthRequest("", "", "Tseh85 Briraria", order ?? _order));
-        private LoyaltyHoldPaymentResponse Hold(int sum)
-            => _kiosk.Call<LoyaltyHoldPaymentRequest, LoyaltyHoldPaymentResponse>("holdPayment", new LoyaltyHoldPaymentRequest("", _order, sum, "", Guid.NewGuid(), "Tseh85 Briraria"));
+        private LoyaltyHoldPaymentResponse Hold(int sum, Guid? order = null)
+            => _kiosk.Call<LoyaltyHoldPaymentRequest, LoyaltyHoldPaymentResponse>("holdPayment", new LoyaltyHoldPaymentRequest("", order ?? _order, sum, "", Guid.NewGuid(), "Tseh85 Briraria"));
         private LoyaltyCancelPaymentResponse Cancel()
             => _kiosk.Call<LoyaltyCancelPaymentRequest, LoyaltyCancelPaymentResponse>("cancelPayment", new LoyaltyCancelPaymentRequest(_order, "hold"));
         private void Initialize() => _kiosk.Call<InitializeExternalPluginRequest, InitializeExternalPluginResponse>("initializeExternalPlugin",
@@ -111,6 +111,20 @@ namespace KioskLoyalty.Tests
             Assert.Equal(300, Points);
             Assert.Empty(Order.PaymentList);
             Assert.Contains("successful transaction", Assert.Throws<ExternalOperationException>(() => Cancel()).Message);
+        }
+
+        [Fact]
+        public void CancelPayment_WithTheBonusPaymentGone_RefundsOnce_NotTheClientsOtherPurchase()
+        {
+            var other = _kiosk.NewOrder(Cola);
+            Identify(other);
+            Hold(5000, other);
+            Identify();
+            Hold(10000);
+            _kiosk.State.DeletePayment(_kiosk.User, _order, Order.PaymentList.Single().Id);
+            Assert.Contains("payment item", Assert.Throws<ExternalOperationException>(() => Cancel()).Message);
+            Assert.Contains("successful transaction", Assert.Throws<ExternalOperationException>(() => Cancel()).Message);
+            Assert.Equal(250, Points);
         }
 
         [Fact]

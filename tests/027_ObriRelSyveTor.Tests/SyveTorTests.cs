@@ -66,6 +66,8 @@ namespace ObriRel.SyveTor.Tests
             Assert.Equal(Water.ToString(), response.AdditionalInfo.Single().Data);
             Assert.Contains("Anna", _state.TryGetOrder(order).TryGetExternalData("LP_EXT_DATA_CHECKIN"));
             Assert.Contains("\"percent\"", _state.TryGetOrder(order).TryGetExternalData("LP_EXT_DATA_OrderDiscounts"));
+            var sentAt = (long)_cloud.Received.Select(r => r.Json["posInfo"]).First(p => p != null && p.HasValues)["terminalCurrentTimestamp"];
+            Assert.InRange(DateTimeOffset.UtcNow.ToUnixTimeSeconds() - sentAt, 0, 600); // seconds since 1970
         }
 
         [Fact]

@@ -138,13 +138,14 @@ namespace ObriRel.MarkingExternalOperation.Tests
             {
                 db.Open();
                 var command = db.CreateCommand();
-                command.CommandText = $"CREATE TABLE Tap (Id TEXT, ProductId TEXT, CommodityMark TEXT, Volume TEXT); INSERT INTO Tap VALUES ('{Guid.NewGuid()}', '{Cola}', '0104601234000888215x:y', '1'), ('{Guid.NewGuid()}', NULL, '0104601234000999215zz', '1')";
+                command.CommandText = $"CREATE TABLE Tap (Id TEXT, ProductId TEXT, CommodityMark TEXT, Volume TEXT); INSERT INTO Tap VALUES ('{Guid.NewGuid()}', '{Cola}', '0104601234000888215x:y', '1'), ('{Guid.NewGuid()}', NULL, '0104601234000999215zz', '1'), ('{Guid.NewGuid()}', '{Water}', '0104601234000777215w', '1.5'), ('{Guid.NewGuid()}', '{Water}', '0104', '1')";
                 command.ExecuteNonQuery();
             }
             Start(kegsFromService: false);
             var data = Next();
             Assert.Equal(new[] { Cola, Water }.OrderBy(g => g), data.Keys.OrderBy(g => g)); // no draught dishes asked for
             Assert.Equal(("04601234000888", "41", @"0104601234000888215x\:y", 1m), (data[Cola].FicscalTags.Gtin.Value, data[Cola].FicscalTags.Unit.Value, data[Cola].Cis, data[Cola].Volume));
+            Assert.Equal(1.5m, data[Water].Volume); // a fractional volume, beside a row with a short mark
         }
 
         private static bool SpinWaitFor(Func<bool> condition)

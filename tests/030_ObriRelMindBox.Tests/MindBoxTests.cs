@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Get.Component.ExternalOperations.Exeptions;
 using Get.Component.KioskExternalOperations.Enums;
@@ -135,6 +136,28 @@ namespace ObriRel.MindBox.Tests
             Assert.Equal(94.1m, applied.Discounts.Single().DiscountSum);
             Assert.Equal(846.9m, Order.ResultSum);
             Assert.Equal(94.1m, applied.Discounts.Single().DiscountSumByOrderItemId.Values.Sum());
+        }
+
+        [Fact]
+        public void DiscountTheServiceNoLongerGives_IsRemoved()
+        {
+            _api.PromoCodes["FADE10"] = 0.10m;
+            Identify();
+            AddCoupon("FADE10");
+            Assert.Equal(630m, Order.ResultSum);
+            _api.PromoCodes["FADE10"] = 0m;
+            Assert.Null(Call<LoyaltyApplyDiscountsAndGiftedProductsResponse>().Discounts);
+            Assert.Equal(700m, Order.ResultSum);
+        }
+
+        [Fact]
+        public void SurchargeOnTwoUnits_IsSpreadOverTheUnitPrice()
+        {
+            var item = Order.ItemList.Single().Id;
+            Submit(new EditCommand { Kind = "SelectiveDiscount", OrderId = _orderId, RefId = Guid.Parse("5e2d0000-0000-4000-8000-000000000801"), Sums = new Dictionary<Guid, decimal> { [item] = -70 } });
+            Identify();
+            var line = _api.Received.Last(r => r.Body.Contains("\"lines\"")).Json["order"]["lines"].Single();
+            Assert.Equal((385m, 2m), ((decimal)line["basePricePerItem"], (decimal)line["quantity"]));
         }
 
         [Fact]

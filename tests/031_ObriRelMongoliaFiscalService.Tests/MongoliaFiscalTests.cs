@@ -27,6 +27,7 @@ namespace ObriRel.MongoliaFiscalService.Tests
         // HostData.Mongolia.json: the products with their tax categories
         private static readonly Guid Burger = Guid.Parse("5e2d0000-0000-4000-8000-000000000201"); // VAT 10%
         private static readonly Guid Fries = Guid.Parse("5e2d0000-0000-4000-8000-000000000202");  // VAT 0%
+        private static readonly Guid Cola = Guid.Parse("5e2d0000-0000-4000-8000-000000000203");   // VAT 10%
         private static readonly Guid Water = Guid.Parse("5e2d0000-0000-4000-8000-000000000204");  // VAT free
         private static readonly Guid Cash = Guid.Parse("5e2d0000-0000-4000-8000-000000000601");
 
@@ -171,6 +172,34 @@ namespace ObriRel.MongoliaFiscalService.Tests
             Assert.Equal(stored.Id, (string)deleted["id"]);
             Assert.Equal(stored.Date, (string)deleted["date"]);
             Assert.NotNull(stored.DeletedAt);
+        }
+
+        [Fact]
+        public void Storno_WithNoReceiptIdKept_SendsNoSale()
+        {
+            var (order, _) = NewOrder(Burger);
+            PayCash(order);
+            // an entry without the receipt Id, as kept for an order sold before the plugin was set up
+            new ReceiptCache(new SqliteDatabase(Path.Combine(_dir, "data", "ObriRel.MongoliaFiscalService", "MongoliaFiscalService.db"))).AddOrUpdate(order, new ReceiptProductsCache());
+            _state.StornoOrder(_user, order);
+            Assert.Single(Posted);
+            Assert.DoesNotContain(_ebarimt.Received, r => r.Method == "DELETE");
+        }
+
+        [Fact]
+        public void CompoundItem_GoesOnTheReceiptWithItsModifiers()
+        {
+            var (order, _) = NewOrder();
+            var pizza = Guid.NewGuid();
+            _state.Submit(_user, new List<EditCommand>
+            {
+                new EditCommand { Kind = "AddCompound", OrderId = order, ItemId = pizza, ProductId = Burger },
+                new EditCommand { Kind = "AddPrimaryComponent", OrderId = order, ItemId = Guid.NewGuid(), ParentId = pizza, ProductId = Burger },
+                new EditCommand { Kind = "AddModifier", OrderId = order, ItemId = Guid.NewGuid(), ParentId = pizza, ProductId = Cola, Amount = 1 }, // 120.50, VAT 10 %
+            });
+            Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
+            PayCash(order);
+            Assert.Equal(470, (int)Posted.Single()["receipts"].Single()["totalAmount"]);
         }
 
         [Fact]

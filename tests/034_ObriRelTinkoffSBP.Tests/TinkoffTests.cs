@@ -105,6 +105,20 @@ namespace ObriRel.TinkoffSBP.Tests
         }
 
         [Fact]
+        public void StornoWhileTheBankIsDown_IsRefused_AndRefundsOnceItIsBack()
+        {
+            Start();
+            var order = PaidOrder();
+            State.PayOrder(User, order, false);
+            ServiceDown();
+            Assert.ThrowsAny<Exception>(() => State.StornoOrder(User, order));
+            Assert.Equal(Resto.Front.Api.Data.Orders.OrderStatus.Closed, State.TryGetOrder(order).Status);
+            ServiceUp();
+            State.StornoOrder(User, order);
+            Assert.Equal("REFUNDED", Payment(order).Status);
+        }
+
+        [Fact]
         public void DeletingAPaidOrder_RefundsIt()
         {
             Start();

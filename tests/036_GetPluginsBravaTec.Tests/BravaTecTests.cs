@@ -234,6 +234,21 @@ namespace Get.Plugins.BravaTec.Tests
         }
 
         [Fact]
+        public void BlueWallet_TwoOrdersCollected_EachIsChargedWithItsOwnPin()
+        {
+            var first = GuestOrder();
+            S.ShowPaymentScreen(first);
+            Pay(first, BlueWallet, null, "1234");
+            var second = GuestOrder();
+            S.ShowPaymentScreen(second);
+            Pay(second, BlueWallet, null, "9999");
+            var balance = Gateway.Wallets[0].Balance;
+            Close(first);
+            Assert.Equal(balance - 12.35m, Gateway.Wallets[0].Balance);
+            S.DeletePayment(User, second, O(second).PaymentList[0].Id);
+        }
+
+        [Fact]
         public void BlueWallet_WrongPin_CancelsThePayment()
         {
             var id = GuestOrder();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -101,6 +102,19 @@ namespace SymeVo.WelsaRix.Tests
             var sent = Postback(4);
             Assert.Equal(new[] { Burger, Cola }, sent["Items"].Select(i => (Guid)i["Product"]["Id"]));
             Assert.Equal(Large, (Guid)sent["Items"][0]["Size"]["Id"]);
+        }
+
+        [Fact]
+        public void ClosedOrder_AFractionalAmountIsSentWithAPoint_OnACommaLocale()
+        {
+            Start();
+            _host.Plugins[0].Domain.DoCallBack(() => Thread.CurrentThread.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("ru-RU"));
+            NewOrder();
+            _state.Submit(_user, new[] { new EditCommand { Kind = "AddProduct", OrderId = _orderId, ItemId = Guid.NewGuid(), ProductId = Cola, Amount = 1.5m } }.ToList());
+            Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
+            _state.AddPayment(_user, _orderId, Card, Order.ResultSum);
+            _state.PayOrder(_user, _orderId, false);
+            Assert.Equal("1.5", (string)Postback(4)["Items"][0]["Amount"]);
         }
 
         [Fact]

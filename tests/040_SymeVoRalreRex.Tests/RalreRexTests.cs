@@ -27,9 +27,18 @@ namespace SymeVo.RalreRex.Tests
         private readonly HostState _state;
         private readonly StringWriter _log = new StringWriter();
         private readonly PluginHost _host;
-        private readonly RemoteServiceHost _service = new RemoteServiceHost(new BackOfficeRestService());
-        private BackOfficeRestService Server => (BackOfficeRestService)_service.Service;
+        private readonly RemoteServiceHost _service = new RemoteServiceHost(new BackOffice());
+        private BackOffice Server => (BackOffice)_service.Service;
         private LoadedPlugin _plugin;
+
+        /// <summary>The back-office replacement, refusing assembly charts while FailCharts is set.</summary>
+        private sealed class BackOffice : BackOfficeRestService
+        {
+            public bool FailCharts;
+            public override Response Handle(Request r) => FailCharts && r.Path.Contains("assemblyCharts/save")
+                ? Response.Json(new { result = "ERROR", errors = new[] { new { value = "items", code = "Server error" } }, response = (object)null })
+                : base.Handle(r);
+        }
 
         public RalreRexTests()
         {
@@ -189,6 +198,21 @@ namespace SymeVo.RalreRex.Tests
             Assert.True((bool)product["deleted"]);
             InPlugin(ListCommand, "command", "list");
             Assert.Equal("", _plugin.Domain.GetData("listed"));
+        }
+
+        [Fact]
+        public void EditBouquet_ARefusedChart_KeepsTheProductAndItsStoredRecord()
+        {
+            Start();
+            _state.QueueAnswer("decimal:3");
+            InPlugin(CreateBouquet, "name", "Весна", "flowers", "Роза");
+            var product = Server.Products.Values.Single();
+            Server.FailCharts = true;
+            _state.QueueAnswer("decimal:5");
+            InPlugin(EditBouquet, "id", Guid.Parse((string)product["id"]));
+            Assert.False((bool)product["deleted"]);
+            InPlugin(ListCommand, "command", "list");
+            Assert.Equal("Весна", _plugin.Domain.GetData("listed"));
         }
 
         [Fact]

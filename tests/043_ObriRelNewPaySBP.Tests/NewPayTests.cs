@@ -90,6 +90,20 @@ namespace ObriRel.NewPaySBP.Tests
         }
 
         [Fact]
+        public void StornoWhileNewPayIsDown_IsRefused_AndReturnsOnceItIsBack()
+        {
+            Start();
+            var order = PaidOrder();
+            State.PayOrder(User, order, false);
+            ServiceDown();
+            Assert.ThrowsAny<Exception>(() => State.StornoOrder(User, order));
+            Assert.Equal(Resto.Front.Api.Data.Orders.OrderStatus.Closed, State.TryGetOrder(order).Status);
+            ServiceUp();
+            State.StornoOrder(User, order);
+            Assert.True(_bank.Operations.Values.Single().Returned);
+        }
+
+        [Fact]
         public void DeletingAPaidOrder_ReturnsThePayment()
         {
             Start();

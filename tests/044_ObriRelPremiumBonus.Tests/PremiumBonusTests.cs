@@ -147,6 +147,15 @@ namespace ObriRel.PremiumBonus.Tests
         }
 
         [Fact]
+        public void WeighedLineIsSentWithItsFractionalQuantity()
+        {
+            var order = _session.NewOrder(Burger, 0.5m);
+            Call<LoyaltyIdentifyGuestRequest, LoyaltyIdentifyGuestResponse>("loyaltyIdentify", new LoyaltyIdentifyGuestRequest(Ivan, IdentifierType.PHONE, order));
+            Call<LoyaltyHoldPaymentRequest, LoyaltyHoldPaymentResponse>("holdPayment", new LoyaltyHoldPaymentRequest(null, order, 5000, null, Guid.NewGuid(), "Premium Bonus Kiosk"));
+            Assert.Equal(0.5m, (decimal)_api.Received.Last(r => r.Path.EndsWith("purchase")).Json["items"][0]["quantity"]);
+        }
+
+        [Fact]
         public void Refusals()
         {
             // A blocked guest is not found; an order without a guest has nothing to hold.

@@ -151,7 +151,7 @@ namespace SymeVo.Taldero.Models {
                         operationService.AddClientToOrder(credentials, order, client);
                     } else {
                         operationService.RemoveOrderClient(credentials, order, client);
-                        operationService.AddClientToOrder(credentials, order, client);
+                        operationService.AddClientToOrder(credentials, operationService.GetOrderById(order.Id), client);
                     }
                     operationService.AddNotificationMessage($"Гость привязан {client.Name}",
                           "Food-x Plugin",
@@ -179,7 +179,7 @@ namespace SymeVo.Taldero.Models {
                                 operationService.AddClientToOrder(credentials, order, client);
                             } else {
                                 operationService.RemoveOrderClient(credentials, order, client);
-                                operationService.AddClientToOrder(credentials, order, client);
+                                operationService.AddClientToOrder(credentials, operationService.GetOrderById(order.Id), client);
                             }
                             operationService.AddNotificationMessage($"Гость привязан {client.Name}",
                                   "Food-x Plugin",

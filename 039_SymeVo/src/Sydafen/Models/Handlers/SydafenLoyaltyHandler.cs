@@ -158,7 +158,7 @@ namespace SymeVo.Sydafen.Models.Handlers
                 tuple.Item2.RemoveOrderClient(credentials, tuple.Item1, orderClient);
             }
 
-            tuple.Item2.AddClientToOrder(credentials, tuple.Item1, orderClient);
+            tuple.Item2.AddClientToOrder(credentials, tuple.Item2.GetOrderById(tuple.Item1.Id), orderClient);
             tuple.Item2.AddNotificationMessage("Гость привязан " + orderClient.Name, "Sydafen Plugin", TimeSpan.FromSeconds(8));
 
             return cardInfo;
@@ -197,7 +197,7 @@ namespace SymeVo.Sydafen.Models.Handlers
                 tuple.Item2.RemoveOrderClient(credentials, tuple.Item1, orderClient);
             }
 
-            tuple.Item2.AddClientToOrder(credentials, tuple.Item1, orderClient);
+            tuple.Item2.AddClientToOrder(credentials, tuple.Item2.GetOrderById(tuple.Item1.Id), orderClient);
             tuple.Item2.AddNotificationMessage("Гость привязан " + orderClient.Name, "Sydafen Plugin", TimeSpan.FromSeconds(8));
 
             return cardInfo;

@@ -107,14 +107,15 @@ namespace SymeVo.Taldero.Models.Api
                     return null;
                 }
 
-                // A 401 only shows a message to the user; it does not throw, so the response body
-                // is still returned to the caller.
+                // A 401 only shows a message to the user; it does not throw, and null is returned
+                // to the caller rather than the body.
                 if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                 {
                     PluginContext.Operations.AddErrorMessage(
                         "Проверьте корректность токена в конфигурационном файле",
                         "Food-x Plugin",
                         TimeSpan.FromSeconds(15));
+                    return null;
                 }
                 else
                 {

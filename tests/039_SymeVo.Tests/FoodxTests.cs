@@ -107,6 +107,27 @@ namespace SymeVo.Taldero.Tests
         }
 
         [Fact]
+        public void OnlineOrderEdit_KeepsTheSyncedLine_AndAddsASecondLineOfTheSameProduct()
+        {
+            _run.Start();
+            var web = Service.AddNewOrder(JObject.FromObject(new
+            {
+                tableId = "1", customer = new { id = 11, name = "Ivan", phone = "79990000001" },
+                items = new[] { new { productId = Burger.ToString(), amount = 2, price = 350 } },
+                paymentType = "AFTER_PAY", payStatus = "NOT_PAID", status = "CREATED", discountSum = 0, bonusSum = 0, resultSum = 700
+            }));
+            _run.Press(Pull);
+            PluginRun.Until(() => Guid.TryParse((string)web["id"], out _) && Guid.TryParse((string)web["items"][0]["id"], out _));
+            var order = Guid.Parse((string)web["id"]);
+            var line = Guid.Parse((string)web["items"][0]["id"]);
+            Service.QueueChange(new JObject { ["idServer"] = web["idServer"], ["items"] = new JArray(web["items"][0].DeepClone(),
+                JObject.FromObject(new { productId = Burger.ToString(), amount = 1, price = 350 })) });
+            _run.Press(Pull);
+            PluginRun.Until(() => _run.Order(order).Items.OfType<Resto.Front.Api.Data.Orders.IOrderProductItem>().Count(i => !i.Deleted) == 2);
+            Assert.Contains(_run.Order(order).Items, i => i.Id == line && !i.Deleted);
+        }
+
+        [Fact]
         public void OnlineDelivery_IsMadeOnTheDefaultStreetWithTheGuestsAddress()
         {
             _run.Start();

@@ -9,7 +9,7 @@ namespace ObriRel.Front.IIkoCard5.Helpers
     /// </summary>
     internal class WalletHelper
     {
-        public static WalletToReturn ConvertFronTransportDtoToLoyaltyDto(WalletBalance walletBalance)
+        public static WalletToReturn ConvertFromTransportDtoToLoyaltyDto(WalletBalance walletBalance)
         {
             if (walletBalance != null)
             {

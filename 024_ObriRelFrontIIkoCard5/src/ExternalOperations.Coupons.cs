@@ -134,14 +134,14 @@ namespace ObriRel.Front.IIkoCard5
                                         }
                                         else
                                         {
-                                            var (orderItemId, productIid, productName) = AddGiftOrderItem(item, order, os);
+                                            var (orderItemId, addedProductId, productName) = AddGiftOrderItem(item, order, os);
                                             gifts.Add(new KioskGift
                                             {
                                                 ItemId = orderItemId,
-                                                ProductId = productIid,
+                                                ProductId = addedProductId,
                                                 IsSendedToKiosk = false
                                             });
-                                            productId = productIid.ToString();
+                                            productId = addedProductId.ToString();
                                             footer = string.Format(Properties.Resources.GiftFooter, productName);
                                         }
 

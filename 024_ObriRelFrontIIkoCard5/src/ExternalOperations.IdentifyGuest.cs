@@ -101,7 +101,7 @@ namespace ObriRel.Front.IIkoCard5
                         CustomerName = sdkClient.First().Name,
                         CustomerPhone = sdkClient.First().Phones.First(p => p.IsMain).Value,
                         CustomerEmail = sdkClient.First().Emails?.FirstOrDefault(p => p.IsMain)?.Value ?? string.Empty,
-                        WalletToReturn = WalletHelper.ConvertFronTransportDtoToLoyaltyDto(new WalletBalance()),
+                        WalletToReturn = WalletHelper.ConvertFromTransportDtoToLoyaltyDto(new WalletBalance()),
                         PointsEnabled = false,
                         LockCode = string.Empty,
                         Verified = verified
@@ -221,7 +221,7 @@ namespace ObriRel.Front.IIkoCard5
                 CustomerName = string.IsNullOrEmpty(customerInfo.Name) ? string.Empty : customerInfo.Name,
                 CustomerPhone = customerInfo.Phone,
                 CustomerEmail = customerInfo.Email,
-                WalletToReturn = WalletHelper.ConvertFronTransportDtoToLoyaltyDto(wallet),
+                WalletToReturn = WalletHelper.ConvertFromTransportDtoToLoyaltyDto(wallet),
                 PointsEnabled = wallet != null && wallet.Balance > 0,
                 LockCode = string.Empty,
                 Verified = verified

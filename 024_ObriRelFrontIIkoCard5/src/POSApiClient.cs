@@ -83,10 +83,10 @@ namespace ObriRel.Front.IIkoCard5
                     response = await _webClient.GetAsync(url).ConfigureAwait(false);
                 }
 
-                var response2 = await response.Content.ReadAsStringAsync();
+                var responseText = await response.Content.ReadAsStringAsync();
                 if (_logging)
                 {
-                    PluginContext.Log.Info($" -> -> Resp from POS [{response.StatusCode}]:\n" + response2);
+                    PluginContext.Log.Info($" -> -> Resp from POS [{response.StatusCode}]:\n" + responseText);
                 }
 
                 // A 401 whose body names a wrong user name or password is fatal and is rethrown.
@@ -94,7 +94,7 @@ namespace ObriRel.Front.IIkoCard5
                 // the token endpoint itself is returned as it is.
                 if (response.StatusCode == HttpStatusCode.Unauthorized)
                 {
-                    if (response2.Contains($"Wrong user name [{Properties.Settings.Default.PosUserName}] or password"))
+                    if (responseText.Contains($"Wrong user name [{Properties.Settings.Default.PosUserName}] or password"))
                     {
                         // This throw is inside the try, so the general catch below catches it and
                         // turns it into a BadRequest result carrying this message.
@@ -106,30 +106,30 @@ namespace ObriRel.Front.IIkoCard5
                         _webClient.DefaultRequestHeaders.Remove("AccessToken");
                         _webClient.DefaultRequestHeaders.Add("AccessToken", _token);
                         response = await _webClient.PostAsync(url, new StringContent(json, Encoding.UTF8, "application/json")).ConfigureAwait(false);
-                        response2 = await response.Content.ReadAsStringAsync();
+                        responseText = await response.Content.ReadAsStringAsync();
                         if (_logging)
                         {
-                            PluginContext.Log.Info($" -> -> Resp from POS [{response.StatusCode}]:\n" + response2);
+                            PluginContext.Log.Info($" -> -> Resp from POS [{response.StatusCode}]:\n" + responseText);
                         }
                     }
                 }
 
-                return new KeyValuePair<HttpStatusCode, string>(response.StatusCode, response2);
+                return new KeyValuePair<HttpStatusCode, string>(response.StatusCode, responseText);
             }
             catch (HttpRequestException httpEx)
             {
                 PluginContext.Log.Info($"[HttpRequestException]: {httpEx}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(httpEx));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(httpEx));
             }
             catch (WebException webEx)
             {
                 PluginContext.Log.Info($"[WebException]: {webEx}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(webEx));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(webEx));
             }
             catch (Exception ex)
             {
                 PluginContext.Log.Info($"[Exception]: {ex}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(ex));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(ex));
             }
         }
 
@@ -137,9 +137,9 @@ namespace ObriRel.Front.IIkoCard5
         /// Walks down to the deepest InnerException and returns its message, so the root cause is
         /// reported rather than the wrapper.
         /// </summary>
-        private static string GetInnerExeption(Exception ex)
+        private static string GetInnerException(Exception ex)
         {
-            return ex.InnerException != null ? GetInnerExeption(ex.InnerException) : ex.Message;
+            return ex.InnerException != null ? GetInnerException(ex.InnerException) : ex.Message;
         }
 
         /// <summary>

@@ -97,7 +97,7 @@ namespace ObriRel.Front.IIkoCard5
             var host = PluginContext.Operations.GetClientById(customerId);
             var items = BuildOrderItems(order);
 
-            var orderToCalulate = new Order
+            var orderToCalculate = new Order
             {
                 OrderTypeId = order.OrderType.Id,
                 Phone = host.Phones.FirstOrDefault(p => p.IsMain)?.Value,
@@ -126,7 +126,7 @@ namespace ObriRel.Front.IIkoCard5
             {
                 var cardNumber = CardProcessor.ParseCardNumber(host.CardNumber, true);
 
-                orderToCalulate.DiscountsInfo = new DiscountsInfo
+                orderToCalculate.DiscountsInfo = new DiscountsInfo
                 {
                     Card = new Get.IikoTransportApiClient.DTOs.Response.Generals.Card { Track = cardNumber },
                     FixedLoyaltyDiscounts = true,
@@ -136,7 +136,7 @@ namespace ObriRel.Front.IIkoCard5
 
             if (order.Combos.Any())
             {
-                orderToCalulate.Combos = order.Combos.Select(combo => new Get.IikoTransportApiClient.DTOs.Request.Generals.Combo
+                orderToCalculate.Combos = order.Combos.Select(combo => new Get.IikoTransportApiClient.DTOs.Request.Generals.Combo
                 {
                     Id = Guid.NewGuid(),
                     Name = combo.Name,
@@ -151,7 +151,7 @@ namespace ObriRel.Front.IIkoCard5
             var dynamicDiscounts = new List<Get.IikoTransportApiClient.DTOs.Request.Generals.DynamicDiscount>();
             // The coupon number is passed only when the order carries iikoCard 5.1 coupon info.
             // The dynamic discount list is always empty.
-            var request = new CalculateOrderRequest(OrganizationId, IIkoCard5Plugin.TerminalGroupId, orderToCalulate, null, null, dynamicDiscounts, order.IikoCard51Info?.Coupon?.Number, _logging);
+            var request = new CalculateOrderRequest(OrganizationId, IIkoCard5Plugin.TerminalGroupId, orderToCalculate, null, null, dynamicDiscounts, order.IikoCard51Info?.Coupon?.Number, _logging);
             return _transportApiClient.CalculateOrder(request).Result;
         }
 

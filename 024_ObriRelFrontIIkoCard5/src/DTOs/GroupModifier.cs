@@ -44,7 +44,7 @@ namespace ObriRel.Front.IIkoCard5.DTOs
         /// </summary>
         public int MenuIndex => _groupModifier.MenuIndex;
 
-        public IGroupModifier GetGropModifier()
+        public IGroupModifier GetGroupModifier()
         {
             return _groupModifier;
         }

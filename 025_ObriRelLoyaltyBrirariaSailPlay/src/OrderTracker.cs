@@ -55,7 +55,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay
                 if (tokenResult == null)
                     throw new NullReferenceException($"Failed to obtain authorization token to write off bonuses in order №{currentOrder.Number}.");
 
-                if (!externalHelper.IsSuccessfullResponse(tokenResult, out var errorMessage))
+                if (!externalHelper.IsSuccessfulResponse(tokenResult, out var errorMessage))
                     throw new Exception(errorMessage);
 
                 // The guest external data holds the serialized GuestResponse; its phone identifies
@@ -78,7 +78,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay
                         throw new NullReferenceException("Failed create purchase to SailPlay.");
 
                     // Во время обработки запроса произошла ошибка
-                    if (!externalHelper.IsSuccessfullResponse(createPurchaseResult, out errorMessage))
+                    if (!externalHelper.IsSuccessfulResponse(createPurchaseResult, out errorMessage))
                         throw new Exception(errorMessage);
                 }
 

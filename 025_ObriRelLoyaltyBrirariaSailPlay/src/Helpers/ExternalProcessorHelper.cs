@@ -11,7 +11,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Helpers
         /// A response counts as successful only when it is non-null and its status equals "ok",
         /// ignoring case.
         /// </summary>
-        public bool IsSuccessfullResponse(Response response, out string errorMessage)
+        public bool IsSuccessfulResponse(Response response, out string errorMessage)
         {
             if (response is not null && response.Status.ToLower().Equals(SuccessfulOperationCode)) 
             {

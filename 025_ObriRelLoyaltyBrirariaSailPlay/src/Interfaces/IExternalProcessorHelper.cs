@@ -10,6 +10,6 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Interfaces
         /// <summary>
         /// Возвращает успешный ли ответ
         /// </summary>
-        bool IsSuccessfullResponse(Response response, out string errorMessage);
+        bool IsSuccessfulResponse(Response response, out string errorMessage);
     }
 }

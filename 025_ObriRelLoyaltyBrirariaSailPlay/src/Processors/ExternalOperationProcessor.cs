@@ -88,7 +88,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
             var tokenResponse = _apiClient
                 .GetTokenAsync()
                 .Result ?? throw new ExternalOperationException(2041, "Failed to obtain authorization token.");
-            if (!_externalProcessorHelper.IsSuccessfullResponse(tokenResponse, out var msg))
+            if (!_externalProcessorHelper.IsSuccessfulResponse(tokenResponse, out var msg))
             {
                 throw new ExternalOperationException(2041, msg);
             }
@@ -99,7 +99,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
                 .GetAsync<GuestResponse>($"users/info/?token={tokenResponse.Token}&user_phone={loyaltyCheckGuestRequest.Identifier}&store_department_id={Settings.Default.StoreDepartmentId}")
                 .Result ?? throw new ExternalOperationException(2201, $"No guests found by {loyaltyCheckGuestRequest.Identifier}.");
 
-            if (!_externalProcessorHelper.IsSuccessfullResponse(guest, out msg))
+            if (!_externalProcessorHelper.IsSuccessfulResponse(guest, out msg))
             {
                 throw new ExternalOperationException(2041, msg);
             }
@@ -123,7 +123,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
                 .GetTokenAsync()
                 .Result ?? throw new ExternalOperationException(2041, "Failed to obtain authorization token.");
 
-            if (!_externalProcessorHelper.IsSuccessfullResponse(tokenResponse, out var msg))
+            if (!_externalProcessorHelper.IsSuccessfulResponse(tokenResponse, out var msg))
             {
                 throw new ExternalOperationException(2041, msg);
             }
@@ -132,7 +132,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
                 .GetAsync<GuestResponse>($"users/info/?token={tokenResponse.Token}&user_phone={loyaltyIdentifyGuestRequest.Identifier}&store_department_id={Settings.Default.StoreDepartmentId}")
                 .Result ?? throw new ExternalOperationException(2201, $"No guests found by {identifier}.");
 
-            if (!_externalProcessorHelper.IsSuccessfullResponse(guest, out msg))
+            if (!_externalProcessorHelper.IsSuccessfulResponse(guest, out msg))
             {
                 throw new ExternalOperationException(2041, msg);
             }
@@ -190,7 +190,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
                         .GetTokenAsync()
                         .Result ?? throw new ExternalOperationException(2041, "Failed to obtain authorization token.");
 
-                    if (!_externalProcessorHelper.IsSuccessfullResponse(tokenResponse, out string msg))
+                    if (!_externalProcessorHelper.IsSuccessfulResponse(tokenResponse, out string msg))
                     {
                         throw new ExternalOperationException(2041, msg);
                     }
@@ -202,7 +202,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
                         OrderNum = loyaltyCheckOutRequest.OrderId.ToString(),
                     };
                     var purchaseDeleteResponse = _apiClient.PostAsync<PurchaseDeleteRequest, PurchaseDeleteResponse>("purchases/delete/", purchaseDeleteRequest).Result ?? throw new ExternalOperationException(2041, "Failed to delete last created purchase in SailPlay.");
-                    if (!_externalProcessorHelper.IsSuccessfullResponse(purchaseDeleteResponse, out msg))
+                    if (!_externalProcessorHelper.IsSuccessfulResponse(purchaseDeleteResponse, out msg))
                     {
                         throw new ExternalOperationException(2041, msg);
                     }
@@ -248,7 +248,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
                         .GetTokenAsync()
                         .Result ?? throw new ExternalOperationException(2041, "Failed to obtain authorization token.");
 
-                if (!_externalProcessorHelper.IsSuccessfullResponse(tokenResponse, out string msg))
+                if (!_externalProcessorHelper.IsSuccessfulResponse(tokenResponse, out string msg))
                 {
                     throw new ExternalOperationException(2041, msg);
                 }
@@ -307,7 +307,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
                         .GetTokenAsync()
                         .Result ?? throw new ExternalOperationException(2041, "Failed to obtain authorization token.");
 
-                if (!_externalProcessorHelper.IsSuccessfullResponse(tokenResponse, out string msg))
+                if (!_externalProcessorHelper.IsSuccessfulResponse(tokenResponse, out string msg))
                 {
                     throw new ExternalOperationException(2041, msg);
                 }
@@ -330,7 +330,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
                 CalculateLightRequest calculateLightRequest = new CalculateLightRequest(tokenResponse.Token, order, guest.Phone);
                
                 var calculateLightResponse = _apiClient.PostAsync<CalculateLightRequest, CalculateLightResponse>("marketing-actions/calc/light/", calculateLightRequest).Result;
-                if (!_externalProcessorHelper.IsSuccessfullResponse(calculateLightResponse, out msg))
+                if (!_externalProcessorHelper.IsSuccessfulResponse(calculateLightResponse, out msg))
                 {
                     throw new ExternalOperationException(2041, msg);
                 }
@@ -436,7 +436,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
             }
             var tokenResponse = _apiClient.GetTokenAsync().Result ?? throw new ExternalOperationException(2041, "Error reciving token.");
 
-            if (!_externalProcessorHelper.IsSuccessfullResponse(tokenResponse, out string msg))
+            if (!_externalProcessorHelper.IsSuccessfulResponse(tokenResponse, out string msg))
             {
                 throw new ExternalOperationException(2041, msg);
             }
@@ -453,7 +453,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
                     OrderNum = order.Id.ToString(),
                 };
                 var purchaseDeleteResponse = _apiClient.PostAsync<PurchaseDeleteRequest, PurchaseDeleteResponse>("purchases/delete/", purchaseDeleteRequest).Result;
-                if (!_externalProcessorHelper.IsSuccessfullResponse(purchaseDeleteResponse, out msg))
+                if (!_externalProcessorHelper.IsSuccessfulResponse(purchaseDeleteResponse, out msg))
                 {
                     throw new ExternalOperationException(2041, "Error delete purchase from SailPlay: " + msg);
                 }
@@ -474,7 +474,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
                         sum);
             purchaseNewResponse = _apiClient.PostAsync<PurchaseNewRequest, PurchaseNewResponse>("purchases/new/", purchaseNewRequest).Result ?? throw new ExternalOperationException(2041, "Failed create purchase to SailPlay.");
 
-            if (!_externalProcessorHelper.IsSuccessfullResponse(purchaseNewResponse, out msg))
+            if (!_externalProcessorHelper.IsSuccessfulResponse(purchaseNewResponse, out msg))
             {
                 PluginContext.Operations.AddErrorMessage(Resources.PurchaseCreateError, "SailPlayLoyaltyPlugin");
                 throw new ExternalOperationException(2041, msg);
@@ -527,7 +527,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
 
             var tokenResponse = _apiClient.GetTokenAsync().Result ?? throw new ExternalOperationException(2041, "Error reciving token.");
 
-            if (!_externalProcessorHelper.IsSuccessfullResponse(tokenResponse, out string msg))
+            if (!_externalProcessorHelper.IsSuccessfulResponse(tokenResponse, out string msg))
             {
                 throw new ExternalOperationException(2041, msg);
             }
@@ -544,7 +544,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
                     OrderNum = order.Id.ToString(),
                 };
                 var purchaseDeleteResponse = _apiClient.PostAsync<PurchaseDeleteRequest, PurchaseDeleteResponse>("purchases/delete/", purchaseDeleteRequest).Result;
-                if (!_externalProcessorHelper.IsSuccessfullResponse(purchaseDeleteResponse, out msg))
+                if (!_externalProcessorHelper.IsSuccessfulResponse(purchaseDeleteResponse, out msg))
                 {
                     throw new ExternalOperationException(2041, "Error delete purchase from SailPlay: " + msg);
                 }

@@ -71,7 +71,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
                 var tokenResponse = apiClient.GetTokenAsync().Result
                     ?? throw new PaymentActionFailedException($"Failed to obtain authorization token to write off bonuses in order №{order.Number}.", false);
 
-                if (!processorHelper.IsSuccessfullResponse(tokenResponse, out var errorMessage))
+                if (!processorHelper.IsSuccessfulResponse(tokenResponse, out var errorMessage))
                 {
                     throw new PaymentActionFailedException(errorMessage, false);
                 }
@@ -101,7 +101,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.Processors
                 var confirmResponse = apiClient.PostAsync<PurchaseConfirmRequest, PurchaseConfirmResponse>("purchases/confirm/", confirmRequest, false).Result
                     ?? throw new PaymentActionFailedException($"Failed confirm purchase and write off bonuses to SailPlay for order №{order.Number}.", false);
 
-                if (!processorHelper.IsSuccessfullResponse(confirmResponse, out errorMessage))
+                if (!processorHelper.IsSuccessfulResponse(confirmResponse, out errorMessage))
                 {
                     throw new PaymentActionFailedException(errorMessage, false);
                 }

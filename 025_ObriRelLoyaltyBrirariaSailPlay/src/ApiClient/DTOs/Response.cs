@@ -4,7 +4,7 @@ namespace ObriRel.Loyalty.Briraria.SailPlay.ApiClient.DTOs
 {
     /// <summary>
     /// Common status envelope; every response type inherits it and is checked through
-    /// IsSuccessfullResponse.
+    /// IsSuccessfulResponse.
     /// </summary>
     public class Response
     {

@@ -171,7 +171,7 @@ namespace ObriRel.Loyalty.Briraria.Brilenor
             string errorMessage;
             // A failed check still passes when the error text yields an available-points figure,
             // and that figure replaces the stored balance as the limit.
-            if (!_externalProcessorHelper.IsSuccessfullResponse(response, out errorMessage) &&
+            if (!_externalProcessorHelper.IsSuccessfulResponse(response, out errorMessage) &&
                 !_externalProcessorHelper.ParseAvailableBonusesFromErrorMessage(errorMessage, out points))
             {
                 PluginContext.Operations.AddErrorMessage(response?.ErrorMessage, nameof(Tseh85LoyaltyPlugin), null);
@@ -212,7 +212,7 @@ namespace ObriRel.Loyalty.Briraria.Brilenor
             string errorMessage;
             // The purchase is booked remotely before the order is edited, so a later failure in
             // the edit leaves a booked purchase with no payment item on the order.
-            if (!_externalProcessorHelper.IsSuccessfullResponse(response, out errorMessage))
+            if (!_externalProcessorHelper.IsSuccessfulResponse(response, out errorMessage))
             {
                 PluginContext.Operations.AddErrorMessage(response?.ErrorMessage, nameof(Tseh85LoyaltyPlugin), null);
                 throw new ExternalOperationException(2041, errorMessage);
@@ -258,7 +258,7 @@ namespace ObriRel.Loyalty.Briraria.Brilenor
                 .Result ?? throw new ExternalOperationException(2201, $"No guests found by {loyaltyCheckGuestRequest.Identifier}.");
 
             string errorMessage;
-            if (!_externalProcessorHelper.IsSuccessfullResponse(response, out errorMessage))
+            if (!_externalProcessorHelper.IsSuccessfulResponse(response, out errorMessage))
             {
                 throw new ExternalOperationException(2041, errorMessage);
             }
@@ -287,7 +287,7 @@ namespace ObriRel.Loyalty.Briraria.Brilenor
             // The refund is sent using only the client id from the stored transaction.
             var response = _externalProcessorHelper.RefundOrder(transaction.ClientId);
 
-            if (!_externalProcessorHelper.IsSuccessfullResponse(response, out string errorMessage))
+            if (!_externalProcessorHelper.IsSuccessfulResponse(response, out string errorMessage))
             {
                 throw new ExternalOperationException(2041, errorMessage);
             }

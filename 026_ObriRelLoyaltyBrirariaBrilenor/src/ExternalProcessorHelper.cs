@@ -22,7 +22,7 @@ namespace ObriRel.Loyalty.Briraria.Brilenor
         /// A response is successful when it came and its Result is 0; otherwise its ErrorMessage is the
         /// error (null when no response came).
         /// </summary>
-        public bool IsSuccessfullResponse(BasePurchaseResponse response, out string errorMessage)
+        public bool IsSuccessfulResponse(BasePurchaseResponse response, out string errorMessage)
         {
             if (response != null && response.Result == SuccessfulResult)
             {

@@ -10,7 +10,7 @@ namespace ObriRel.Loyalty.Briraria.Brilenor
 {
     public interface IExternalProcessorHelper
     {
-        bool IsSuccessfullResponse(BasePurchaseResponse response, out string errorMessage);
+        bool IsSuccessfulResponse(BasePurchaseResponse response, out string errorMessage);
         /// <summary>
         /// Returns true when a number of available bonuses can be read from the service's error
         /// text, placing it in availableBonuses.
@@ -18,7 +18,7 @@ namespace ObriRel.Loyalty.Briraria.Brilenor
         bool ParseAvailableBonusesFromErrorMessage(string errorMessage, out int availableBonuses);
         /// <summary>
         /// Sends a refund for the given client and returns the service result, checked with
-        /// IsSuccessfullResponse.
+        /// IsSuccessfulResponse.
         /// </summary>
         BasePurchaseResponse RefundOrder(string clientId);
         bool IsBonusPaymentAvailable();

@@ -574,13 +574,13 @@ namespace ObriRel.MindBox
 
             // The discount already applied by our discount type, or 0 if none. It is added back so
             // the difference is measured against the order total without it.
-            var AppliedDiscounts = orderFront.AppliedDiscounts.FirstOrDefault(i => i.Discount.DiscountType.Id == MindBoxPlugin.DiscountType?.Id)?.DiscountSum ?? 0;
+            var appliedDiscountSum = orderFront.AppliedDiscounts.FirstOrDefault(i => i.Discount.DiscountType.Id == MindBoxPlugin.DiscountType?.Id)?.DiscountSum ?? 0;
 
             // Used only for logging. The calculation itself does not depend on it.
             var appliedDiscountSumToRound = orderFront.AppliedDiscounts.Where(i => i.Discount.DiscountType.Id != MindBoxPlugin.DiscountType?.Id && !i.IsRounding).Sum(i => i.DiscountSum);
 
             /// Вычисляем сумму бонусов без учета округлений
-            discountDifferenceMindBox = CalculateDiscountDifference(orderFront, authorizedOrderResponse, AppliedDiscounts, roundGuestDiscount, bonusPoints);
+            discountDifferenceMindBox = CalculateDiscountDifference(orderFront, authorizedOrderResponse, appliedDiscountSum, roundGuestDiscount, bonusPoints);
 
             if (_logging)
             {
@@ -588,7 +588,7 @@ namespace ObriRel.MindBox
             }
 
             /// Если расхождения нет и полученный ответ о бонусах такой же, что в базе (API) - вносить изменений в заказ не нужно
-            if (currentDiscount != null && AppliedDiscounts != 0 && AppliedDiscounts == discountDifferenceMindBox && sExtData == JsonConvert.SerializeObject(updatedCustomerInfo, Formatting.None, serializerSettings))
+            if (currentDiscount != null && appliedDiscountSum != 0 && appliedDiscountSum == discountDifferenceMindBox && sExtData == JsonConvert.SerializeObject(updatedCustomerInfo, Formatting.None, serializerSettings))
             {
                 return response;
             }
@@ -705,27 +705,27 @@ namespace ObriRel.MindBox
             var additionalInfo = new List<Get.Component.KioskExternalOperations.Models.Common.DTOs.AdditionalInfoViewModel>();
 
             var orderId = loyaltyAddCouponRequest.OrderId;
-            var orderName = PluginContext.Operations.GetOrderById(orderId);
+            var orderFront = PluginContext.Operations.GetOrderById(orderId);
             var coupon = loyaltyAddCouponRequest.Coupon;
 
 
-            var roundGuestDiscount = Helpers.GetGuestRoundDiscount(orderName);
-            PluginContext.Log.Info($"Order {orderName.Number} [{orderId}] - Initial result sum: {orderName.ResultSum}, Guest rounding discount sum: {roundGuestDiscount}");
+            var roundGuestDiscount = Helpers.GetGuestRoundDiscount(orderFront);
+            PluginContext.Log.Info($"Order {orderFront.Number} [{orderId}] - Initial result sum: {orderFront.ResultSum}, Guest rounding discount sum: {roundGuestDiscount}");
 
-            var sExtData = PluginContext.Operations.TryGetOrderExternalDataByKey(orderName, "MindBoxCustomerInfo");
+            var sExtData = PluginContext.Operations.TryGetOrderExternalDataByKey(orderFront, "MindBoxCustomerInfo");
 
             decimal discountDifferenceMindBox = 0;
 
             var updatedCustomerInfo = new CustomerInfoResponse();
 
             /// Скидка, которая уже была ранее
-            var currentDiscount = orderName.Discounts.FirstOrDefault(i => i.DiscountType.Id == MindBoxPlugin.DiscountType?.Id);
+            var currentDiscount = orderFront.Discounts.FirstOrDefault(i => i.DiscountType.Id == MindBoxPlugin.DiscountType?.Id);
 
-            var AppliedDiscounts = orderName.AppliedDiscounts.FirstOrDefault(i => i.Discount.DiscountType.Id == MindBoxPlugin.DiscountType?.Id)?.DiscountSum ?? 0;
+            var appliedDiscountSum = orderFront.AppliedDiscounts.FirstOrDefault(i => i.Discount.DiscountType.Id == MindBoxPlugin.DiscountType?.Id)?.DiscountSum ?? 0;
             
             if (String.IsNullOrEmpty(sExtData))
             {
-                CreateAndAddAnonymousPreorder(orderName, ref updatedCustomerInfo);
+                CreateAndAddAnonymousPreorder(orderFront, ref updatedCustomerInfo);
                 AddOrderExternalData(orderId, updatedCustomerInfo);
 
                 return response;
@@ -742,7 +742,7 @@ namespace ObriRel.MindBox
                 var balance = Helpers.GetBalance(orderExtData);
 
                 // The coupon is sent as the promo code in place of any code stored earlier.
-                var authorizedOrderRequest = new CustomerOrderRequest(orderName, orderExtData.Customer.MobilePhone, balance.BalanceType, bonusPoints, decimal.Zero, false, coupon);
+                var authorizedOrderRequest = new CustomerOrderRequest(orderFront, orderExtData.Customer.MobilePhone, balance.BalanceType, bonusPoints, decimal.Zero, false, coupon);
 
                 var authorizedOrderResponse = MindBoxPlugin.MindBoxApiClient.GetAuthorizedPreorder(authorizedOrderRequest);
 
@@ -760,28 +760,28 @@ namespace ObriRel.MindBox
                 /// Если существует акция "Один напиток бесплатно", добавляем его
                 AddItemsWithPromocode(orderId, authorizedOrderRequest, authorizedOrderResponse);
 
-                var appliedDiscountSumToRound = orderName.AppliedDiscounts.Where(i => i.Discount.DiscountType.Id != MindBoxPlugin.DiscountType?.Id && !i.IsRounding).Sum(i => i.DiscountSum);
+                var appliedDiscountSumToRound = orderFront.AppliedDiscounts.Where(i => i.Discount.DiscountType.Id != MindBoxPlugin.DiscountType?.Id && !i.IsRounding).Sum(i => i.DiscountSum);
 
                 // The same difference as in ApplyDiscountsAndGiftedProductsOperation. See
                 // CalculateDiscountDifference for an example.
-                discountDifferenceMindBox = CalculateDiscountDifference(orderName, authorizedOrderResponse, AppliedDiscounts, roundGuestDiscount, bonusPoints);
+                discountDifferenceMindBox = CalculateDiscountDifference(orderFront, authorizedOrderResponse, appliedDiscountSum, roundGuestDiscount, bonusPoints);
 
                 if (_logging)
                 {
-                    PluginContext.Log.Info($"[CalculateDiscountDifference] OrderId={orderName.Id}, AppliedDiscountSum={appliedDiscountSumToRound}, GuestRoundDiscountSum={roundGuestDiscount}, BonusPoints={bonusPoints}, Discount MindBox Without Rounding={discountDifferenceMindBox}");
+                    PluginContext.Log.Info($"[CalculateDiscountDifference] OrderId={orderFront.Id}, AppliedDiscountSum={appliedDiscountSumToRound}, GuestRoundDiscountSum={roundGuestDiscount}, BonusPoints={bonusPoints}, Discount MindBox Without Rounding={discountDifferenceMindBox}");
                 }
 
                 if (discountDifferenceMindBox != decimal.Zero)
                 {
                     if (currentDiscount != null)
                     {
-                        orderName = PluginContext.Operations.GetOrderById(orderId);
-                        PluginContext.Operations.DeleteDiscount(currentDiscount, orderName, _credentials);
+                        orderFront = PluginContext.Operations.GetOrderById(orderId);
+                        PluginContext.Operations.DeleteDiscount(currentDiscount, orderFront, _credentials);
 
                         // После удаления необходимо заново обратиться к методу, дабы свойства отразили актуальные данные
-                        orderName = PluginContext.Operations.GetOrderById(orderId);
-                        roundGuestDiscount = Helpers.GetGuestRoundDiscount(orderName);
-                        discountDifferenceMindBox = CalculateDiscountDifference(orderName, authorizedOrderResponse, decimal.Zero, roundGuestDiscount, bonusPoints);
+                        orderFront = PluginContext.Operations.GetOrderById(orderId);
+                        roundGuestDiscount = Helpers.GetGuestRoundDiscount(orderFront);
+                        discountDifferenceMindBox = CalculateDiscountDifference(orderFront, authorizedOrderResponse, decimal.Zero, roundGuestDiscount, bonusPoints);
 
                         PluginContext.Log.Info($"Updated discount amount: {discountDifferenceMindBox}");
                     }
@@ -807,17 +807,17 @@ namespace ObriRel.MindBox
                 {
                     // A zero difference means the coupon gave nothing, so the free-item data and
                     // any earlier loyalty discount are removed.
-                    orderName = PluginContext.Operations.GetOrderById(orderId);
-                    PluginContext.Operations.DeleteOrderExternalData("MindBoxSecondDrinkFree", orderName, _credentials);
+                    orderFront = PluginContext.Operations.GetOrderById(orderId);
+                    PluginContext.Operations.DeleteOrderExternalData("MindBoxSecondDrinkFree", orderFront, _credentials);
 
                     // после удаления остается второй продукт, поэтому я реализовал 2 удаления
-                    orderName = PluginContext.Operations.GetOrderById(orderId);
-                    PluginContext.Operations.DeleteOrderExternalData("MindBoxSecondDrinkFree", orderName, _credentials);
+                    orderFront = PluginContext.Operations.GetOrderById(orderId);
+                    PluginContext.Operations.DeleteOrderExternalData("MindBoxSecondDrinkFree", orderFront, _credentials);
 
                     if (currentDiscount != null)
                     {
-                        orderName = PluginContext.Operations.GetOrderById(orderId);
-                        PluginContext.Operations.DeleteDiscount(currentDiscount, orderName, _credentials);
+                        orderFront = PluginContext.Operations.GetOrderById(orderId);
+                        PluginContext.Operations.DeleteDiscount(currentDiscount, orderFront, _credentials);
                     }
                 }
 

@@ -441,11 +441,11 @@ namespace ObriRel.MindBox.DTOs
                    || discount.Discount.DiscountType.Name == "Округление цены за единицу в пользу гостя";
         }
 
-        private Line CreateLine(decimal totalPrice, decimal totalAmount, int lineNumber, decimal totalDiscount, string discountId, string productNumber)
+        private Line CreateLine(decimal basePricePerItem, decimal totalAmount, int lineNumber, decimal totalDiscount, string discountId, string productNumber)
         {
             return new Line
             {
-                BasePricePerItem = totalPrice,
+                BasePricePerItem = basePricePerItem,
                 Quantity = totalAmount,
                 LineNumber = lineNumber,
                 Product = new EntityIdContainer().SetId(Settings.Default.ProductIdPropName, productNumber),

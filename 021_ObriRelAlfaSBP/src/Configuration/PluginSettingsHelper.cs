@@ -243,10 +243,10 @@ namespace ObriRel.AlfaSBP.Configuration
                 {
                     // Joins the parameter identifiers, for example "BaseAddressName, KeyName",
                     // into both the cashier message and the log line.
-                    var invalidParamss = string.Join(", ", errors);
-                    var message = string.Format(Resources.InvalidConfigParams, invalidParamss);
+                    var invalidParams = string.Join(", ", errors);
+                    var message = string.Format(Resources.InvalidConfigParams, invalidParams);
                     var logMessage = "Configuration validation failed: " +
-                                     invalidParamss +
+                                     invalidParams +
                                      $"Please correct the settings in Add-ons -> {PluginConfigHelper.PluginName}";
                     PluginContext.Operations.AddErrorMessage(message, PluginConfigHelper.PluginName);
                     PluginContext.Log.Error(logMessage);

@@ -72,7 +72,7 @@ public class PluginServicesInitializer : IPluginServicesInitializer, IDisposable
             
             // May be null when no active payment type exists; the error is reported to the
             // terminal but startup carries on.
-            AlfaSBPPlugin.PaymentType = GetLoyaltyPaymentType();
+            AlfaSBPPlugin.PaymentType = GetSbpPaymentType();
             
             if (!string.IsNullOrEmpty(PluginSettingsHelper.ExternalOperationsServiceName))
             {
@@ -80,9 +80,8 @@ public class PluginServicesInitializer : IPluginServicesInitializer, IDisposable
                 // their handlers from the plugin's container.
                 ExternalOperationInstanceFactory.CreateInstance = DependencyInjectionContainer.GetService;
 
-                // Building the client is enough to register it with the named service; the local
-                // variable is never read.
-                var client = new ExternalOperationsClient(PluginSettingsHelper.ExternalOperationsServiceName, ExternalServicePluginType.Sbp);
+                // Building the client is enough to register it with the named service.
+                new ExternalOperationsClient(PluginSettingsHelper.ExternalOperationsServiceName, ExternalServicePluginType.Sbp);
             }
             else
             {
@@ -98,8 +97,6 @@ public class PluginServicesInitializer : IPluginServicesInitializer, IDisposable
         }
         catch (ReflectionTypeLoadException ex)
         {
-            var loadableTypes = ex.Types.Where(t => t != null).ToArray();
-
             // Each loader exception is logged on its own, because the outer exception message does
             // not name the assembly types that failed.
             foreach (var exception in ex.LoaderExceptions)
@@ -117,7 +114,7 @@ public class PluginServicesInitializer : IPluginServicesInitializer, IDisposable
     /// Получение списка активных методов оплаты и выбор одного из них
     /// </summary>
     /// <returns>Выбранный метод оплаты</returns>
-    private IPaymentType GetLoyaltyPaymentType()
+    private IPaymentType GetSbpPaymentType()
     {
         var paymentTypes = PluginContext.Operations
             .GetActivePaymentTypes(_paymentProcessor.PaymentSystemKey)

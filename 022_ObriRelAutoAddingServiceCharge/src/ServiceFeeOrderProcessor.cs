@@ -587,22 +587,22 @@ namespace ObriRel.AutoAddingServiceCharge
                     if (tuple.Item1.Id != order.Id)
                     {
                         PluginContext.Log.Info($"Current order {tuple.Item1.Id}. Editable order {order.Id}.");
-                        AddedItemToOrder(order, totalItemCost, serviceFeeProduct, guestItem, PluginContext.Operations, serviceFeeAmount, itemData);
+                        AddItemToOrder(order, totalItemCost, serviceFeeProduct, guestItem, PluginContext.Operations, serviceFeeAmount, itemData);
                     }
                     else
                     {
-                        AddedItemToOrder(order, totalItemCost, serviceFeeProduct, guestItem, tuple.Item2, serviceFeeAmount, itemData);
+                        AddItemToOrder(order, totalItemCost, serviceFeeProduct, guestItem, tuple.Item2, serviceFeeAmount, itemData);
                     }
                 });
             }
             else
             {
                 PluginContext.Log.Info($"Editable order {order.Id}.");
-                AddedItemToOrder(order, totalItemCost, serviceFeeProduct, guestItem, PluginContext.Operations, serviceFeeAmount, itemData);
+                AddItemToOrder(order, totalItemCost, serviceFeeProduct, guestItem, PluginContext.Operations, serviceFeeAmount, itemData);
             }
         }
 
-        private void AddedItemToOrder(IOrder order, decimal totalItemCost, IProduct serviceFeeProduct, IOrderGuestItem guestItem, IOperationService os, decimal serviceFeeAmount, OrderItemData itemData, int attempt = 1)
+        private void AddItemToOrder(IOrder order, decimal totalItemCost, IProduct serviceFeeProduct, IOrderGuestItem guestItem, IOperationService os, decimal serviceFeeAmount, OrderItemData itemData, int attempt = 1)
         {
             try
             {
@@ -628,7 +628,7 @@ namespace ObriRel.AutoAddingServiceCharge
                 if (attempt < 5)
                 {
                     Thread.Sleep(4000);
-                    AddedItemToOrder(order, totalItemCost, serviceFeeProduct, guestItem, os, serviceFeeAmount, itemData, attempt + 1);
+                    AddItemToOrder(order, totalItemCost, serviceFeeProduct, guestItem, os, serviceFeeAmount, itemData, attempt + 1);
                     return;
                 }
                 else

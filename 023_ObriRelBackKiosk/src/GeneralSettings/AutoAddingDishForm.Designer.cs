@@ -10,13 +10,13 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
         private System.Windows.Forms.Button saveButton;
         private System.Windows.Forms.ComboBox dishToAddComboBox;
         private System.Windows.Forms.ComboBox typeComboBox;
-        private System.Windows.Forms.ComboBox sorceTriggerComboBox;
+        private System.Windows.Forms.ComboBox sourceTriggerComboBox;
         private System.Windows.Forms.Label dishToAddLabel;
         private System.Windows.Forms.Label typeLabel;
         private System.Windows.Forms.Label amountLabel;
-        private System.Windows.Forms.Label sorceTriggerLabel;
+        private System.Windows.Forms.Label sourceTriggerLabel;
         private System.Windows.Forms.TextBox amountTextBox;
-        private System.Windows.Forms.CheckBox ForEveryDishcheckBox;
+        private System.Windows.Forms.CheckBox forEveryDishCheckBox;
         private System.Windows.Forms.ComboBox sizeComboBox;
         private System.Windows.Forms.Label sizeLabel;
         private System.Windows.Forms.ComboBox toDishSizeComboBox;
@@ -47,13 +47,13 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             this.saveButton = new System.Windows.Forms.Button();
             this.dishToAddComboBox = new System.Windows.Forms.ComboBox();
             this.typeComboBox = new System.Windows.Forms.ComboBox();
-            this.sorceTriggerComboBox = new System.Windows.Forms.ComboBox();
+            this.sourceTriggerComboBox = new System.Windows.Forms.ComboBox();
             this.dishToAddLabel = new System.Windows.Forms.Label();
             this.typeLabel = new System.Windows.Forms.Label();
             this.amountLabel = new System.Windows.Forms.Label();
-            this.sorceTriggerLabel = new System.Windows.Forms.Label();
+            this.sourceTriggerLabel = new System.Windows.Forms.Label();
             this.amountTextBox = new System.Windows.Forms.TextBox();
-            this.ForEveryDishcheckBox = new System.Windows.Forms.CheckBox();
+            this.forEveryDishCheckBox = new System.Windows.Forms.CheckBox();
             this.sizeComboBox = new System.Windows.Forms.ComboBox();
             this.sizeLabel = new System.Windows.Forms.Label();
             this.toDishSizeComboBox = new System.Windows.Forms.ComboBox();
@@ -89,14 +89,14 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             this.typeComboBox.TabIndex = 3;
             this.typeComboBox.SelectedIndexChanged += new System.EventHandler(this.typeComboBox_SelectedIndexChanged);
             // 
-            // sorceTriggerComboBox
+            // sourceTriggerComboBox
             // 
-            this.sorceTriggerComboBox.FormattingEnabled = true;
-            this.sorceTriggerComboBox.Location = new System.Drawing.Point(143, 125);
-            this.sorceTriggerComboBox.Name = "dishComboBox";
-            this.sorceTriggerComboBox.Size = new System.Drawing.Size(311, 21);
-            this.sorceTriggerComboBox.TabIndex = 4;
-            this.sorceTriggerComboBox.SelectedIndexChanged += new System.EventHandler(this.sourceTriggerComboBox_SelectedIndexChanged);
+            this.sourceTriggerComboBox.FormattingEnabled = true;
+            this.sourceTriggerComboBox.Location = new System.Drawing.Point(143, 125);
+            this.sourceTriggerComboBox.Name = "dishComboBox";
+            this.sourceTriggerComboBox.Size = new System.Drawing.Size(311, 21);
+            this.sourceTriggerComboBox.TabIndex = 4;
+            this.sourceTriggerComboBox.SelectedIndexChanged += new System.EventHandler(this.sourceTriggerComboBox_SelectedIndexChanged);
             // 
             // dishToAddLabel
             // 
@@ -125,14 +125,14 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             this.amountLabel.TabIndex = 7;
             this.amountLabel.Text = "Amount";
             // 
-            // sorceTriggerLabel
+            // sourceTriggerLabel
             // 
-            this.sorceTriggerLabel.AutoSize = true;
-            this.sorceTriggerLabel.Location = new System.Drawing.Point(12, 133);
-            this.sorceTriggerLabel.Name = "dishLabel";
-            this.sorceTriggerLabel.Size = new System.Drawing.Size(28, 13);
-            this.sorceTriggerLabel.TabIndex = 8;
-            this.sorceTriggerLabel.Text = "Dish";
+            this.sourceTriggerLabel.AutoSize = true;
+            this.sourceTriggerLabel.Location = new System.Drawing.Point(12, 133);
+            this.sourceTriggerLabel.Name = "dishLabel";
+            this.sourceTriggerLabel.Size = new System.Drawing.Size(28, 13);
+            this.sourceTriggerLabel.TabIndex = 8;
+            this.sourceTriggerLabel.Text = "Dish";
             // 
             // amountTextBox
             // 
@@ -144,15 +144,15 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             this.amountTextBox.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.amountTextBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.amountTextBox_KeyPress);
             // 
-            // ForEveryDishcheckBox
+            // forEveryDishCheckBox
             // 
-            this.ForEveryDishcheckBox.AutoSize = true;
-            this.ForEveryDishcheckBox.Location = new System.Drawing.Point(15, 203);
-            this.ForEveryDishcheckBox.Name = "ForEveryDishcheckBox";
-            this.ForEveryDishcheckBox.Size = new System.Drawing.Size(92, 17);
-            this.ForEveryDishcheckBox.TabIndex = 10;
-            this.ForEveryDishcheckBox.Text = "For every dish";
-            this.ForEveryDishcheckBox.UseVisualStyleBackColor = true;
+            this.forEveryDishCheckBox.AutoSize = true;
+            this.forEveryDishCheckBox.Location = new System.Drawing.Point(15, 203);
+            this.forEveryDishCheckBox.Name = "ForEveryDishcheckBox";
+            this.forEveryDishCheckBox.Size = new System.Drawing.Size(92, 17);
+            this.forEveryDishCheckBox.TabIndex = 10;
+            this.forEveryDishCheckBox.Text = "For every dish";
+            this.forEveryDishCheckBox.UseVisualStyleBackColor = true;
             // 
             // sizeComboBox
             // 
@@ -209,13 +209,13 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             this.Controls.Add(this.toDishSizeComboBox);
             this.Controls.Add(this.sizeLabel);
             this.Controls.Add(this.sizeComboBox);
-            this.Controls.Add(this.ForEveryDishcheckBox);
+            this.Controls.Add(this.forEveryDishCheckBox);
             this.Controls.Add(this.amountTextBox);
-            this.Controls.Add(this.sorceTriggerLabel);
+            this.Controls.Add(this.sourceTriggerLabel);
             this.Controls.Add(this.amountLabel);
             this.Controls.Add(this.typeLabel);
             this.Controls.Add(this.dishToAddLabel);
-            this.Controls.Add(this.sorceTriggerComboBox);
+            this.Controls.Add(this.sourceTriggerComboBox);
             this.Controls.Add(this.typeComboBox);
             this.Controls.Add(this.dishToAddComboBox);
             this.Controls.Add(this.saveButton);

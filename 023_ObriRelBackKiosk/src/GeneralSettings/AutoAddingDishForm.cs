@@ -51,7 +51,7 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
         /// <summary>
         /// Required to run form setting.
         /// </summary>
-        private bool isNotChangeSize;
+        private bool skipNextSizeRebuild;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="AutoAddingDishForm"/> class.
@@ -74,14 +74,14 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
         {
             Text = Resources.AutoAddingDishes;
             amountLabel.Text = Resources.Amount;
-            sorceTriggerLabel.Text = Resources.ToDishLabel;
+            sourceTriggerLabel.Text = Resources.ToDishLabel;
             // The trigger controls stay hidden until a type that needs a trigger is chosen.
-            sorceTriggerLabel.Hide();
+            sourceTriggerLabel.Hide();
             dishToAddLabel.Text = Resources.DishToAdd;
             typeLabel.Text = Resources.Type;
             saveButton.Text = Resources.Save;
-            ForEveryDishcheckBox.Text = Resources.ForEveryDish;
-            ForEveryDishcheckBox.Hide();
+            forEveryDishCheckBox.Text = Resources.ForEveryDish;
+            forEveryDishCheckBox.Hide();
             forAllSizesCheckBox.Text = Resources.ForEverySizesCheckBox;
             sizeLabel.Text = Resources.Size;
             toDishSizeLabel.Text = Resources.Size;
@@ -99,7 +99,7 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             var x = 1;
             var selectedIndexDish = 0;
             Product searchingProduct = null;
-            int searchingProductDishSizeIndex = 0;
+            int selectedTriggerDishIndex = 0;
 
             foreach (var product in from p in allProducts where !p.Deleted select p)
             {
@@ -119,7 +119,7 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
                     // selected once the trigger list is bound.
                     if (_autoAddingDish.DishId.HasValue && _autoAddingDish.DishId == product.Id)
                     {
-                        searchingProductDishSizeIndex = x;
+                        selectedTriggerDishIndex = x;
                     }
 
                     // Remembers the index of the dish to add, and the product itself, for
@@ -176,13 +176,13 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             dishToAddComboBox.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
             dishToAddComboBox.AutoCompleteSource = AutoCompleteSource.ListItems;
 
-            sorceTriggerComboBox.DataSource = new BindingSource(productsForSourceTriggerComboBox, null);
-            sorceTriggerComboBox.DisplayMember = "Key";
-            sorceTriggerComboBox.ValueMember = "Value";
-            sorceTriggerComboBox.DropDownStyle = ComboBoxStyle.DropDown;
-            sorceTriggerComboBox.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
-            sorceTriggerComboBox.AutoCompleteSource = AutoCompleteSource.ListItems;
-            sorceTriggerComboBox.Hide();
+            sourceTriggerComboBox.DataSource = new BindingSource(productsForSourceTriggerComboBox, null);
+            sourceTriggerComboBox.DisplayMember = "Key";
+            sourceTriggerComboBox.ValueMember = "Value";
+            sourceTriggerComboBox.DropDownStyle = ComboBoxStyle.DropDown;
+            sourceTriggerComboBox.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
+            sourceTriggerComboBox.AutoCompleteSource = AutoCompleteSource.ListItems;
+            sourceTriggerComboBox.Hide();
 
             // The order of these entries must match the numeric values of AutoAddingDishTypes,
             // because SelectedIndex is cast to and from that enum when loading and saving. For
@@ -203,7 +203,7 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             {
                 // Skips the SelectedIndexChanged raised by this assignment, so that the handler
                 // does not rebuild the size list set up below from the stored rule.
-                isNotChangeSize = selectedIndexDish != dishToAddComboBox.SelectedIndex;
+                skipNextSizeRebuild = selectedIndexDish != dishToAddComboBox.SelectedIndex;
                 dishToAddComboBox.SelectedIndex = selectedIndexDish;
                 amountTextBox.Text = _autoAddingDish.Amount.ToString();
                 // Relies on the enum value equalling the list position, as set up in
@@ -244,35 +244,35 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
 
                 if (_autoAddingDish.Type == AutoAddingDishTypes.ForDish)
                 {
-                    sorceTriggerComboBox.DataSource = new BindingSource(productsForSourceTriggerComboBox, null);
-                    sorceTriggerComboBox.DisplayMember = "Key";
-                    sorceTriggerComboBox.ValueMember = "Value";
-                    sorceTriggerComboBox.DropDownStyle = ComboBoxStyle.DropDown;
-                    sorceTriggerComboBox.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
-                    sorceTriggerComboBox.AutoCompleteSource = AutoCompleteSource.ListItems;
-                    sorceTriggerComboBox.SelectedIndex = searchingProductDishSizeIndex;
+                    sourceTriggerComboBox.DataSource = new BindingSource(productsForSourceTriggerComboBox, null);
+                    sourceTriggerComboBox.DisplayMember = "Key";
+                    sourceTriggerComboBox.ValueMember = "Value";
+                    sourceTriggerComboBox.DropDownStyle = ComboBoxStyle.DropDown;
+                    sourceTriggerComboBox.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
+                    sourceTriggerComboBox.AutoCompleteSource = AutoCompleteSource.ListItems;
+                    sourceTriggerComboBox.SelectedIndex = selectedTriggerDishIndex;
                     // The cast assumes a ForDish rule always has ForEveryDish set; ForScale below
                     // falls back to false instead.
-                    ForEveryDishcheckBox.Checked = (bool)_autoAddingDish.ForEveryDish;
-                    sorceTriggerLabel.Show();
-                    sorceTriggerComboBox.Show();
-                    ForEveryDishcheckBox.Show();
+                    forEveryDishCheckBox.Checked = (bool)_autoAddingDish.ForEveryDish;
+                    sourceTriggerLabel.Show();
+                    sourceTriggerComboBox.Show();
+                    forEveryDishCheckBox.Show();
                 }
                 else if (_autoAddingDish.Type == AutoAddingDishTypes.ForScale)
                 {
-                    sorceTriggerLabel.Text = Resources.Scale;
+                    sourceTriggerLabel.Text = Resources.Scale;
 
-                    sorceTriggerComboBox.DataSource = new BindingSource(scales.ToDictionary(x => x.Value.Name, x => x.Key), null);
-                    sorceTriggerComboBox.DisplayMember = "Key";
-                    sorceTriggerComboBox.ValueMember = "Value";
-                    sorceTriggerComboBox.DropDownStyle = ComboBoxStyle.DropDown;
-                    sorceTriggerComboBox.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
-                    sorceTriggerComboBox.AutoCompleteSource = AutoCompleteSource.ListItems;
-                    sorceTriggerComboBox.SelectedIndex = selectedScaleIndex;
-                    ForEveryDishcheckBox.Checked = _autoAddingDish.ForEveryDish != null ? (bool)_autoAddingDish.ForEveryDish : false;
-                    sorceTriggerLabel.Show();
-                    sorceTriggerComboBox.Show();
-                    ForEveryDishcheckBox.Show();
+                    sourceTriggerComboBox.DataSource = new BindingSource(scales.ToDictionary(x => x.Value.Name, x => x.Key), null);
+                    sourceTriggerComboBox.DisplayMember = "Key";
+                    sourceTriggerComboBox.ValueMember = "Value";
+                    sourceTriggerComboBox.DropDownStyle = ComboBoxStyle.DropDown;
+                    sourceTriggerComboBox.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
+                    sourceTriggerComboBox.AutoCompleteSource = AutoCompleteSource.ListItems;
+                    sourceTriggerComboBox.SelectedIndex = selectedScaleIndex;
+                    forEveryDishCheckBox.Checked = _autoAddingDish.ForEveryDish != null ? (bool)_autoAddingDish.ForEveryDish : false;
+                    sourceTriggerLabel.Show();
+                    sourceTriggerComboBox.Show();
+                    forEveryDishCheckBox.Show();
                 }
 
                 // DishSizeId selecting
@@ -353,13 +353,13 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
 
             // Comparing the index with the enum value relies on the type list order matching
             // AutoAddingDishTypes.
-            if (typeComboBox.SelectedIndex == (int)AutoAddingDishTypes.ForDish && sorceTriggerComboBox.SelectedIndex <= 0)
+            if (typeComboBox.SelectedIndex == (int)AutoAddingDishTypes.ForDish && sourceTriggerComboBox.SelectedIndex <= 0)
             {
                 MessageBox.Show(Resources.DishNotSpecified);
                 return;
             }
 
-            if (typeComboBox.SelectedIndex == (int)AutoAddingDishTypes.ForScale && sorceTriggerComboBox.SelectedIndex <= 0)
+            if (typeComboBox.SelectedIndex == (int)AutoAddingDishTypes.ForScale && sourceTriggerComboBox.SelectedIndex <= 0)
             {
                 MessageBox.Show(Resources.ScaleNotSpecified);
                 return;
@@ -401,21 +401,21 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             // The type list position is the enum value.
             autoAddingDish.Type = (AutoAddingDishTypes)typeComboBox.SelectedIndex;
 
-            if (sorceTriggerComboBox.SelectedIndex != 0)
+            if (sourceTriggerComboBox.SelectedIndex != 0)
             {
                 if (autoAddingDish.Type == AutoAddingDishTypes.ForScale)
                 {
                     // For a scale trigger the dish trigger is cleared, so a rule holds either a
                     // scale or a dish.
-                    autoAddingDish.ScaleId = scales[sorceTriggerComboBox.SelectedIndex].Id;
+                    autoAddingDish.ScaleId = scales[sourceTriggerComboBox.SelectedIndex].Id;
                     autoAddingDish.DishId = null;
                 }
                 else
                 {
-                    autoAddingDish.DishId = products[sorceTriggerComboBox.SelectedIndex];
+                    autoAddingDish.DishId = products[sourceTriggerComboBox.SelectedIndex];
                 }
 
-                autoAddingDish.ForEveryDish = ForEveryDishcheckBox.Checked;
+                autoAddingDish.ForEveryDish = forEveryDishCheckBox.Checked;
             }
             else
             {
@@ -475,51 +475,51 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
         private void typeComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             // The label is reset first because the scale branch replaces it.
-            sorceTriggerLabel.Text = Resources.ToDishLabel;
+            sourceTriggerLabel.Text = Resources.ToDishLabel;
             if (typeComboBox.SelectedIndex == (int)AutoAddingDishTypes.ForDish)
             {
-                sorceTriggerLabel.Show();
-                sorceTriggerComboBox.Show();
-                ForEveryDishcheckBox.Show();
+                sourceTriggerLabel.Show();
+                sourceTriggerComboBox.Show();
+                forEveryDishCheckBox.Show();
 
                 // The data source is rebound on each switch because the scale branch binds the
                 // same combo box to the scale list.
-                sorceTriggerComboBox.DataSource = new BindingSource(productsForSourceTriggerComboBox, null);
-                sorceTriggerComboBox.DisplayMember = "Key";
-                sorceTriggerComboBox.ValueMember = "Value";
-                sorceTriggerComboBox.DropDownStyle = ComboBoxStyle.DropDown;
-                sorceTriggerComboBox.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
-                sorceTriggerComboBox.AutoCompleteSource = AutoCompleteSource.ListItems;
+                sourceTriggerComboBox.DataSource = new BindingSource(productsForSourceTriggerComboBox, null);
+                sourceTriggerComboBox.DisplayMember = "Key";
+                sourceTriggerComboBox.ValueMember = "Value";
+                sourceTriggerComboBox.DropDownStyle = ComboBoxStyle.DropDown;
+                sourceTriggerComboBox.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
+                sourceTriggerComboBox.AutoCompleteSource = AutoCompleteSource.ListItems;
             }
             else if (typeComboBox.SelectedIndex == (int)AutoAddingDishTypes.ForScale)
             {
-                sorceTriggerLabel.Text = Resources.ToScale;
+                sourceTriggerLabel.Text = Resources.ToScale;
 
                 var scalesForComboBox = scales.ToDictionary(x => x.Value.Name, x => x.Key);
-                sorceTriggerComboBox.DataSource = new BindingSource(scalesForComboBox, null);
-                sorceTriggerComboBox.DisplayMember = "Key";
-                sorceTriggerComboBox.ValueMember = "Value";
-                sorceTriggerComboBox.DropDownStyle = ComboBoxStyle.DropDown;
-                sorceTriggerComboBox.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
-                sorceTriggerComboBox.AutoCompleteSource = AutoCompleteSource.ListItems;
+                sourceTriggerComboBox.DataSource = new BindingSource(scalesForComboBox, null);
+                sourceTriggerComboBox.DisplayMember = "Key";
+                sourceTriggerComboBox.ValueMember = "Value";
+                sourceTriggerComboBox.DropDownStyle = ComboBoxStyle.DropDown;
+                sourceTriggerComboBox.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
+                sourceTriggerComboBox.AutoCompleteSource = AutoCompleteSource.ListItems;
 
-                sorceTriggerLabel.Show();
-                sorceTriggerComboBox.Show();
+                sourceTriggerLabel.Show();
+                sourceTriggerComboBox.Show();
 
                 // Scale rules default to applying for every dish.
-                ForEveryDishcheckBox.Checked = true;
-                ForEveryDishcheckBox.Show();
+                forEveryDishCheckBox.Checked = true;
+                forEveryDishCheckBox.Show();
             }
             else
             {
                 // Clearing the trigger before hiding it makes the save treat the rule as a
                 // whole-order rule.
-                sorceTriggerComboBox.SelectedIndex = 0;
-                sorceTriggerLabel.Hide();
-                sorceTriggerComboBox.Hide();
+                sourceTriggerComboBox.SelectedIndex = 0;
+                sourceTriggerLabel.Hide();
+                sourceTriggerComboBox.Hide();
 
-                ForEveryDishcheckBox.Checked = false;
-                ForEveryDishcheckBox.Hide();
+                forEveryDishCheckBox.Checked = false;
+                forEveryDishCheckBox.Hide();
             }
         }
 
@@ -531,9 +531,9 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
         private void dishToAddComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             // One-shot skip set while loading an existing rule.
-            if (isNotChangeSize)
+            if (skipNextSizeRebuild)
             {
-                isNotChangeSize = false;
+                skipNextSizeRebuild = false;
                 return;
             }
             // Index 0 is the empty entry, so there is no dish and no size to show.
@@ -594,7 +594,7 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
         private void sourceTriggerComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             // Index 0 means no trigger, so the trigger size controls are hidden.
-            if (sorceTriggerComboBox.SelectedIndex == 0)
+            if (sourceTriggerComboBox.SelectedIndex == 0)
             {
                 toDishSizeLabel.Hide();
                 toDishSizeComboBox.Hide();
@@ -606,7 +606,7 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             // scales rather than products.
             if (typeComboBox.SelectedIndex == 3)
             {
-                var scale = allScales.FirstOrDefault(x => x.Id == scales[sorceTriggerComboBox.SelectedIndex].Id);
+                var scale = allScales.FirstOrDefault(x => x.Id == scales[sourceTriggerComboBox.SelectedIndex].Id);
                 
                 toDishSizeLabel.Show();
                 toDishSizeComboBox.Show();
@@ -635,7 +635,7 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             }
             else
             {
-                var product = allProducts.FirstOrDefault(x => x.Id == products[sorceTriggerComboBox.SelectedIndex]);
+                var product = allProducts.FirstOrDefault(x => x.Id == products[sourceTriggerComboBox.SelectedIndex]);
                 // Size controls are shown only for a trigger dish with more than one size;
                 // otherwise they are hidden.
                 if (product?.ProductSizes != null && product.ProductSizes.Count() > 1)

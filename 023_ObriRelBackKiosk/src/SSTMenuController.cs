@@ -185,7 +185,7 @@ namespace ObriRel.Back.Kiosk
 			// The revision is stamped with local time at save, and SortByOrders rewrites the
 			// passed hierarchy's own list in place.
 			var menuData = new SettingsMenu(SortByOrders(sstMenu)) { LastRevision = DateTime.Now };
-			var raw_data = JsonConvert.SerializeObject(menuData);
+			var rawData = JsonConvert.SerializeObject(menuData);
 
 			var uri = Properties.Settings.Default.PluginStorageUrl;
 			var method = "POST";
@@ -193,7 +193,7 @@ namespace ObriRel.Back.Kiosk
 			{
 				{ "org", SettingsFromPlugin.CompanyId },
 				{ "data_type", "SKMenu" },
-				{ "raw_data", raw_data },
+				{ "raw_data", rawData },
 			};
 
 			try
@@ -227,11 +227,11 @@ namespace ObriRel.Back.Kiosk
 
 					if (settingSSTMenu != null)
 					{
-						var currenrLastRevision = serializer.Deserialize<SettingsMenu>(((Resto.Common.Plugins.TextBox)settingSSTMenu).Value).LastRevision;
+						var currentLastRevision = serializer.Deserialize<SettingsMenu>(((Resto.Common.Plugins.TextBox)settingSSTMenu).Value).LastRevision;
 
 						// True only when the stored revision is strictly later than the given one.
 						// Any failure, a missing entry or a null revision gives false.
-						return currenrLastRevision.Value >
+						return currentLastRevision.Value >
 							   lastRevision.Value;
 					}
 				}
@@ -554,10 +554,10 @@ namespace ObriRel.Back.Kiosk
 		}
 
 		private static HttpWebRequest ApiRequest(
-			Uri uriWithQuerry, string method,
+			Uri uriWithQuery, string method,
 			object parameters = null)
 		{
-			var request = (HttpWebRequest)WebRequest.Create(uriWithQuerry);
+			var request = (HttpWebRequest)WebRequest.Create(uriWithQuery);
 			request.Method = method;
 			request.ContentType = "application/json";
 			var jsonDataBytes = JsonConvert.SerializeObject(parameters);

@@ -451,9 +451,9 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             }
         }
 
-        private static HttpWebRequest ApiRequest(Uri uriWithQuerry, string method, object parameters = null)
+        private static HttpWebRequest ApiRequest(Uri uriWithQuery, string method, object parameters = null)
         {
-            var req = (HttpWebRequest)WebRequest.Create(uriWithQuerry);
+            var req = (HttpWebRequest)WebRequest.Create(uriWithQuery);
             req.Method = method;
             req.ContentType = "application/json";
             // With no parameters, SerializeObject returns the literal "null". In that case no body

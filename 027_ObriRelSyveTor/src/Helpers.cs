@@ -101,20 +101,20 @@ namespace ObriRel.SyveTor
         {
             // Every modifier allowed at all (maximum above zero) is a candidate. It is added when
             // required or when requested.
-            var requiredSimpleModifiers = product.GetSimpleModifiers(PriceCategory)?.Where(x => x.MaximumAmount > 0).ToList();
+            var allowedSimpleModifiers = product.GetSimpleModifiers(PriceCategory)?.Where(x => x.MaximumAmount > 0).ToList();
 
             // Each modifier is matched to the first requested entry with the same item number, if
             // any, to take its quantity and price.
-            requiredSimpleModifiers?.Where(x => x.MinimumAmount > 0 ||
+            allowedSimpleModifiers?.Where(x => x.MinimumAmount > 0 ||
                                                 ( item.Modifiers != null && item.Modifiers.Any(y => y.ItemNumber == x.Product.Number) ))
                 .ToList().ForEach(requiredSimpleModifier =>
                     FillOrderItemsSimpleModifier(
                         requiredSimpleModifier, item.Modifiers?.FirstOrDefault(y => y.ItemNumber == requiredSimpleModifier.Product.Number),
                         session, orderStub, productStub));
 
-            var requiredGroupModifiers = product.GetGroupModifiers(PriceCategory)?.Where(x => x.MaximumAmount > 0).ToList();
+            var allowedGroupModifiers = product.GetGroupModifiers(PriceCategory)?.Where(x => x.MaximumAmount > 0).ToList();
 
-            requiredGroupModifiers?.Where(x => x.MinimumAmount > 0 || ( item.Modifiers != null && x.Items.Any(z => item.Modifiers
+            allowedGroupModifiers?.Where(x => x.MinimumAmount > 0 || ( item.Modifiers != null && x.Items.Any(z => item.Modifiers
                                                                                   .Any(y => y.ItemNumber == z.Product.Number)) ))
                 .ToList().ForEach(requiredGroupModifier =>
                     FillOrderItemsGroupModifier(requiredGroupModifier,
@@ -177,9 +177,9 @@ namespace ObriRel.SyveTor
         {
             // Here every modifier allowed at all (maximum above zero) is a candidate. It is added
             // when required or when requested.
-            var requiredSimpleModifiers = product.GetSimpleModifiers(PriceCategory)?.Where(x => x.MaximumAmount > 0).ToList();
+            var allowedSimpleModifiers = product.GetSimpleModifiers(PriceCategory)?.Where(x => x.MaximumAmount > 0).ToList();
 
-            requiredSimpleModifiers?.Where(x => x.MinimumAmount > 0 ||
+            allowedSimpleModifiers?.Where(x => x.MinimumAmount > 0 ||
                                                 ( item.Modifiers != null && item.Modifiers.Any(y => y.ItemNumber == x.Product.Number) ))
                 .ToList().ForEach(requiredSimpleModifier =>
                     FillOrderItemsSimpleModifier(requiredSimpleModifier,
@@ -187,9 +187,9 @@ namespace ObriRel.SyveTor
                     product,
                     session, primaryComponent, orderStub, cookingItemCompound));
 
-            var requiredGroupModifiers = product.GetGroupModifiers(PriceCategory)?.Where(x => x.MaximumAmount > 0).ToList();
+            var allowedGroupModifiers = product.GetGroupModifiers(PriceCategory)?.Where(x => x.MaximumAmount > 0).ToList();
 
-            requiredGroupModifiers?.Where(x => x.MinimumAmount > 0 || ( item.Modifiers != null && x.Items.Any(z => item.Modifiers
+            allowedGroupModifiers?.Where(x => x.MinimumAmount > 0 || ( item.Modifiers != null && x.Items.Any(z => item.Modifiers
                                                                                   .Any(y => y.ItemNumber == z.Product.Number)) ))
                 .ToList().ForEach(requiredGroupModifier =>
                     FillOrderItemsGroupModifier(requiredGroupModifier,

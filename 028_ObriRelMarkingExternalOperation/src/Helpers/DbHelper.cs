@@ -45,15 +45,15 @@ internal static class DbHelper
             }
 
             var dbAlcoholMarkingStorageName = "AlcoholMarkingPluginStorage.sdf";
-            var dbAlcoholMarkingStorageDir = Path.Combine(alcoholMarkingFolderDir, dbAlcoholMarkingStorageName);
+            var dbAlcoholMarkingStoragePath = Path.Combine(alcoholMarkingFolderDir, dbAlcoholMarkingStorageName);
 
-            var fileInfo = new FileInfo(dbAlcoholMarkingStorageDir);
+            var fileInfo = new FileInfo(dbAlcoholMarkingStoragePath);
             if (!fileInfo.Exists)
             {
-                throw new IOException($"File \"{dbAlcoholMarkingStorageDir}\" not found!");
+                throw new IOException($"File \"{dbAlcoholMarkingStoragePath}\" not found!");
             }
 
-            tapKegEntityItems = GetTapKegItemsFromDb(dbAlcoholMarkingStorageDir);
+            tapKegEntityItems = GetTapKegItemsFromDb(dbAlcoholMarkingStoragePath);
             return true;
         }
         catch (Exception ex)
@@ -89,7 +89,6 @@ internal static class DbHelper
                             // Commas become dots before decimal.Parse, which uses the invariant
                             // culture, so "1,5" and "1.5" both parse as 1.5.
                             var volume = queryResult["Volume"]?.ToString().Replace(',', '.') ?? "0";
-                            var volumeUnitName = string.Empty;
 
                             if (!string.IsNullOrEmpty(productId) && !string.IsNullOrEmpty(commodityMark))
                             {

@@ -100,8 +100,8 @@ namespace ObriRel.MongoliaFiscalService.Services
 
                 // Blocks printing until the service replies. Any exception from here stops the
                 // cheque.
-                var rr = _apiClient.SendReceiptAsync(order, receiptCache).ConfigureAwait(false).GetAwaiter().GetResult();
-                HandleReceiptResult(chequeTask.OrderId, beforeDoCheckActionResult, rr);
+                var receiptResponse = _apiClient.SendReceiptAsync(order, receiptCache).ConfigureAwait(false).GetAwaiter().GetResult();
+                HandleReceiptResult(chequeTask.OrderId, beforeDoCheckActionResult, receiptResponse);
             }
 
             return beforeDoCheckActionResult;

@@ -15,7 +15,7 @@ namespace ObriRel.BraroTor.DTOs
         public string RecipientBank { get; set; }
 
         [JsonProperty("recipientBankBic")]
-        public string RecipientBankBi { get; set; }
+        public string RecipientBankBic { get; set; }
 
         [JsonProperty("recipientName")]
         public string RecipientName { get; set; }
@@ -33,7 +33,7 @@ namespace ObriRel.BraroTor.DTOs
         public string SenderBank { get; set; }
 
         [JsonProperty("senderBankBic")]
-        public string SenderBankBi { get; set; }
+        public string SenderBankBic { get; set; }
 
         [JsonProperty("senderName")]
         public string SenderName { get; set; }

@@ -118,6 +118,19 @@ namespace SymeVo.Sydafen.Tests
             Assert.Equal("79876543210", (string)_run.Stored(plain)["customer"]["phone"]);
         }
 
+        [Fact]
+        public void OrderState_ALaterPushCarriesTheNewSum()
+        {
+            _run.Start();
+            var order = _run.CheckedIn("barcode:1001", 2);
+            foreach (var sum in new[] { 820.5m, 941m })
+            {
+                System.Threading.Thread.Sleep(5100); // one push per order in 5 s
+                _run.Submit(new EditCommand { Kind = "AddProduct", OrderId = order, ItemId = Guid.NewGuid(), ProductId = Cola, Amount = 1 });
+                PluginRun.Until(() => (decimal?)_run.Stored(order)?["resultSum"] == sum);
+            }
+        }
+
         private JObject WebOrder(string table = "1") => Service.AddNewOrder(JObject.FromObject(new
         {
             tableId = table, customer = new { id = 11, name = "Ivan", phone = "79990000001" },

@@ -64,8 +64,7 @@ namespace SymeVo.Sydafen.DTOs
         {
             Id = order.Id.ToString();
             Items = GetItems(order);
-            // The order must have at least one table, because First() throws on an empty list.
-            TableId = order.Tables.First().Number.ToString();
+            TableId = order.Tables.FirstOrDefault()?.Number.ToString();
             IdServer = GetIdServer(order);
             SydafenAddress = order is IDeliveryOrder deliveryOrder ? new SydafenAddress(deliveryOrder) : null;
             Customer = new SydafenCustomer(order);
@@ -83,16 +82,15 @@ namespace SymeVo.Sydafen.DTOs
         {
             Id = order.Id.ToString();
             Items = GetItems(order, sydafenOrder);
-            TableId = order.Tables.First().Number.ToString();
+            TableId = order.Tables.FirstOrDefault()?.Number.ToString();
             // The server id comes only from the stored order, never from the order's external
             // data.
             IdServer = sydafenOrder?.IdServer ?? null;
             SydafenAddress = order is IDeliveryOrder deliveryOrder
                 ? new SydafenAddress(deliveryOrder)
                 : sydafenOrder?.SydafenAddress ?? null;
-            // A stored customer is reused without calling ApiClient; the lookup runs only when
-            // none is stored.
-            Customer = sydafenOrder?.Customer ?? new SydafenCustomer(order, sydafenOrder);
+            // The card lookup runs on every update and keeps the stored customer when it fails.
+            Customer = new SydafenCustomer(order, sydafenOrder);
             PaymentType = GetPaymentType(order.Payments, sydafenOrder);
             PayStatus = GetPayStatus(order, sydafenOrder);
             // Payments are always rebuilt from the live order, even when a stored order exists.
@@ -102,11 +100,10 @@ namespace SymeVo.Sydafen.DTOs
             ExternalData = sydafenOrder?.ExternalData != null
                 ? new List<ExternalData>(sydafenOrder.ExternalData)
                 : new List<ExternalData>();
-            // sydafenOrder is dereferenced here, so this constructor needs it non-null. A positive
-            // stored sum wins; zero or negative is recomputed from the order.
-            DiscountSum = sydafenOrder.DiscountSum > 0 ? sydafenOrder.DiscountSum : GetDiscounts(order);
-            BonusSum = sydafenOrder.BonusSum > 0 ? sydafenOrder.BonusSum : GetBonuses(order);
-            ResultSum = sydafenOrder.ResultSum > 0 ? sydafenOrder.ResultSum : GetResultSum(order);
+            // The sums are always read again from the order, so later changes reach the service.
+            DiscountSum = GetDiscounts(order);
+            BonusSum = GetBonuses(order);
+            ResultSum = GetResultSum(order);
         }
 
         public SydafenOrder(SydafenOrder sydafenOrder)
@@ -211,7 +208,7 @@ namespace SymeVo.Sydafen.DTOs
             if (sydafenOrder != null && !string.IsNullOrEmpty(sydafenOrder.Id))
             {
                 order = PluginContext.Operations.TryGetOrderById(order.Id);
-                var resultSum = order.Items.OfType<IOrderProductItem>().Select(c => c.ResultSum).Sum();
+                var resultSum = order.Items.OfType<IOrderProductItem>().Where(c => !c.Deleted).Select(c => c.ResultSum).Sum();
                 // payments was read from the order passed in, before the re-fetch above, so the
                 // totals come from two reads of the order.
                 var summ = payments.Select(c => c.Sum).Sum();

@@ -26,11 +26,6 @@ namespace SymeVo.Sydafen.Observers
     public class OrderObserver : IObserver<EntityChangedEventArgs<IOrder>>
     {
         /// <summary>
-        /// Remembers the last closed order handled.
-        /// </summary>
-        private static Guid _processedClosedOrderId = Guid.Empty;
-
-        /// <summary>
         /// Closed orders already handled, so each closed order is handled only once.
         /// </summary>
         private static readonly HashSet<Guid> _processedClosedOrderIds = new HashSet<Guid>();
@@ -64,13 +59,13 @@ namespace SymeVo.Sydafen.Observers
 				}
 				
 
-				bool boolN = order.Status == OrderStatus.Deleted || order.Status == OrderStatus.Closed;
+				bool isClosedOrDeleted = order.Status == OrderStatus.Deleted || order.Status == OrderStatus.Closed;
 
                 // Updates are throttled to one per order every 5 seconds, e.g. changes at 10:00:00
                 // and 10:00:03 send only the first. Closed or deleted orders always go through.
                 if ((!LastChanges.Keys.Contains(value.Entity.Id) ||
 				    !LastChanges.TryGetValue(value.Entity.Id, out var dt) ||
-				    dt.AddSeconds(5) <= DateTime.Now) || boolN)
+				    dt.AddSeconds(5) <= DateTime.Now) || isClosedOrDeleted)
 				{
 					TrySendUpdateByOrder(value.Entity);
 					
@@ -80,7 +75,6 @@ namespace SymeVo.Sydafen.Observers
 
 				if (order.Status == OrderStatus.Closed && _processedClosedOrderIds.Add(order.Id))
                 {
-                    _processedClosedOrderId = order.Id;
                     // Blocks the observer thread for 5 seconds before reading payments.
                     Thread.Sleep(5000);
                     PluginContext.Log.Info("Try get order info for Sydafen system");

@@ -103,7 +103,7 @@ namespace SymeVo.Sydafen.Handlers
         /// Sydafen take the DiscountHelper path instead. Every path that sets OrderProcessing must
         /// clear it, or ProcessIsFree reports busy until it times out.
         /// </summary>
-        public static void AddDiscountBeforeBillOrder(IOrder order, IOperationService os, SydafenCardInfo cardInfo, string cardNumber, bool isRouding = false)
+        public static void AddDiscountBeforeBillOrder(IOrder order, IOperationService os, SydafenCardInfo cardInfo, string cardNumber, bool isRounding = false)
         {
             try
             {

@@ -27,7 +27,7 @@ namespace SymeVo.Sydafen.Timers
         private static Timer _updateSydafenOrdersTimer;
 
         private static TimeSpan _timeOutSendProduct;
-        private static TimeSpan _timeOutupdateSydafenOrders;
+        private static TimeSpan _timeOutUpdateSydafenOrders;
 
         private static bool _isFirstSending = true;
 
@@ -43,7 +43,7 @@ namespace SymeVo.Sydafen.Timers
 
             // Any value up to 5 seconds, including 0 or negatives, becomes 10 seconds, so polling
             // never runs faster than every 6 seconds.
-            _timeOutupdateSydafenOrders = Settings.Default.UpdateOrdersTimeoutFromSec <= 5
+            _timeOutUpdateSydafenOrders = Settings.Default.UpdateOrdersTimeoutFromSec <= 5
                 ? TimeSpan.FromSeconds(10)
                 : TimeSpan.FromSeconds(Settings.Default.UpdateOrdersTimeoutFromSec);
 
@@ -53,7 +53,7 @@ namespace SymeVo.Sydafen.Timers
                 TimeSpan.FromMinutes(0), _timeOutSendProduct);
 
             _updateSydafenOrdersTimer = new Timer(UpdateOrders, null,
-                TimeSpan.FromSeconds(0), _timeOutupdateSydafenOrders);
+                TimeSpan.FromSeconds(0), _timeOutUpdateSydafenOrders);
         }
 
         /// <summary>

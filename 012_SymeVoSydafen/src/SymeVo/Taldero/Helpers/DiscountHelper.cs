@@ -51,7 +51,7 @@ namespace SymeVo.Taldero.Helpers
             }
         }
 
-        internal static bool TryAddDiscount(ref SydafenOrder sydafenOrder, IOrder order, bool isRouding)
+        internal static bool TryAddDiscount(ref SydafenOrder sydafenOrder, IOrder order, bool isRounding)
         {
             try
             {
@@ -71,8 +71,8 @@ namespace SymeVo.Taldero.Helpers
                     order.AppliedDiscounts.FirstOrDefault(d => d.Discount.DiscountType.Id == flexibleDiscountType.Id);
 
                 // Rounding mode decides the sum sent to the currency check: 12.345 becomes 12.34
-                // or 12.35 by banker's rounding with two places, and 12 when isRouding is true.
-                var sumDiscount = isRouding ? decimal.Round(sydafenOrder.DiscountSum) : decimal.Round(sydafenOrder.DiscountSum, 2);
+                // or 12.35 by banker's rounding with two places, and 12 when isRounding is true.
+                var sumDiscount = isRounding ? decimal.Round(sydafenOrder.DiscountSum) : decimal.Round(sydafenOrder.DiscountSum, 2);
                 if (appliedFlexibleDiscount != null)
                 {
                     // An already applied discount with the same rounded sum needs no edit session,
@@ -104,7 +104,7 @@ namespace SymeVo.Taldero.Helpers
 
                 return true;
             }
-            catch (ArgumentOutOfRangeException e) when (!isRouding && e.Message.Contains("doesn't fit for the currency settings"))
+            catch (ArgumentOutOfRangeException e) when (!isRounding && e.Message.Contains("doesn't fit for the currency settings"))
             {
                 if (Settings.Default.FullLog)
                 {
@@ -113,7 +113,7 @@ namespace SymeVo.Taldero.Helpers
 
                 // Retries once with whole-number rounding on a freshly read order; if the rounded
                 // sum is also rejected, the exception escapes the recursive call rather than
-                // looping, because that call already has isRouding set and its own catch does
+                // looping, because that call already has isRounding set and its own catch does
                 // not apply then.
                 return TryAddDiscount(ref sydafenOrder, PluginContext.Operations.GetOrderById(order.Id), true);
             }
@@ -128,7 +128,7 @@ namespace SymeVo.Taldero.Helpers
             IOrder order,
             IOperationService os,
             out SydafenOrder sydafenOrder,
-            bool isRouding = false)
+            bool isRounding = false)
         {
             try
             {
@@ -180,7 +180,7 @@ namespace SymeVo.Taldero.Helpers
                 // for 10 percent of 253.70 the new sum is 25.37, or 25 with rounding.
                 order = os.GetOrderById(order.Id);
 
-                var sumDiscount = isRouding
+                var sumDiscount = isRounding
                                   ? decimal.Round(orderExternalData.DiscountPercent / 100 * order.FullSum)
                                   : decimal.Round(orderExternalData.DiscountPercent / 100 * order.FullSum, 2);
                 session.AddFlexibleSumDiscount(sumDiscount, appliedRkeeperDiscount.Discount.DiscountType, os.GetOrderById(order.Id));
@@ -197,7 +197,7 @@ namespace SymeVo.Taldero.Helpers
 
                 return true;
             }
-            catch (ArgumentOutOfRangeException e) when (!isRouding && e.Message.Contains("doesn't fit for the currency settings"))
+            catch (ArgumentOutOfRangeException e) when (!isRounding && e.Message.Contains("doesn't fit for the currency settings"))
             {
                 if (Settings.Default.FullLog)
                 {

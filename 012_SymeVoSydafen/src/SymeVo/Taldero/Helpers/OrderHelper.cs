@@ -31,7 +31,7 @@ namespace SymeVo.Taldero.Helpers
         /// products and sydafenOrder are passed by ref so helpers can change them, and the same
         /// references are reused by the rounding retry.
         /// </summary>
-        internal static IOrder CreateCommonOrder(IEditSession editSession, ref List<IProduct> products, ref SydafenOrder sydafenOrder, bool isRouding = false)
+        internal static IOrder CreateCommonOrder(IEditSession editSession, ref List<IProduct> products, ref SydafenOrder sydafenOrder, bool isRounding = false)
         {
             IOrder order = null;
 
@@ -150,7 +150,7 @@ namespace SymeVo.Taldero.Helpers
 
                 // Products are added after the guest exists because each item is attached to that
                 // guest.
-                if (!ProductHelper.AddProducts(ref sydafenOrder, ref products, editSession, orderStub, newOrderGuest, isRouding))
+                if (!ProductHelper.AddProducts(ref sydafenOrder, ref products, editSession, orderStub, newOrderGuest, isRounding))
                     throw new Exception("Error added products to new common order from Sydafen.");
 
                 order = PluginContext.Operations.SubmitChanges(SydafenPlugin.Credentials, editSession).Get(orderStub);
@@ -164,9 +164,9 @@ namespace SymeVo.Taldero.Helpers
                 // Discount and payment run after the order is submitted, each on a freshly fetched
                 // order, because they work on a saved order rather than the stub; their results
                 // are discarded, so a failed discount or payment still leaves the order created.
-                _ = DiscountHelper.TryAddDiscount(ref sydafenOrder, PluginContext.Operations.GetOrderById(order.Id), isRouding);
+                _ = DiscountHelper.TryAddDiscount(ref sydafenOrder, PluginContext.Operations.GetOrderById(order.Id), isRounding);
 
-                _ = PaymentHelper.TryAddPayment(ref sydafenOrder, PluginContext.Operations.GetOrderById(order.Id), isRouding);
+                _ = PaymentHelper.TryAddPayment(ref sydafenOrder, PluginContext.Operations.GetOrderById(order.Id), isRounding);
 
                 // The client is attached only after the order exists; a failure here falls to the
                 // general catch, which returns the already submitted order.
@@ -177,13 +177,13 @@ namespace SymeVo.Taldero.Helpers
                 // added after submit.
                 return PluginContext.Operations.GetOrderById(order.Id);
             }
-            catch (ArgumentOutOfRangeException ex) when (ex.Message.Contains("doesn't fit for the currency settings") && !isRouding && order == null)
+            catch (ArgumentOutOfRangeException ex) when (ex.Message.Contains("doesn't fit for the currency settings") && !isRounding && order == null)
             {
                 if (Settings.Default.FullLog)
                     PluginContext.Log.Error("Error when try add discount. Change sum for add and trying again.", ex);
 
                 // Currency-rounding failures are retried once in a fresh edit session with
-                // isRouding set to true; the retry's own ArgumentOutOfRangeException falls to the
+                // isRounding set to true; the retry's own ArgumentOutOfRangeException falls to the
                 // general catch, so the retry path is what ProductHelper, DiscountHelper and
                 // PaymentHelper must make succeed.
                 return CreateCommonOrder(PluginContext.Operations.CreateEditSession(), ref products, ref sydafenOrder, true);
@@ -204,7 +204,7 @@ namespace SymeVo.Taldero.Helpers
         /// Same flow as the hall order, but a loyalty card is mandatory and the address is built
         /// from a default street.
         /// </summary>
-        internal static IOrder CreateDeliveryOrder(IEditSession editSession, ref List<IProduct> products, ref SydafenOrder sydafenOrder, bool isRouding = false)
+        internal static IOrder CreateDeliveryOrder(IEditSession editSession, ref List<IProduct> products, ref SydafenOrder sydafenOrder, bool isRounding = false)
         {
             IOrder order = null;
 
@@ -292,7 +292,7 @@ namespace SymeVo.Taldero.Helpers
 
                 INewOrderGuestItemStub newOrderGuest = editSession.AddOrderGuest(sydafenOrder.Customer?.Name ?? "Гость Sydafen", orderStub);
 
-                if (!ProductHelper.AddProducts(ref sydafenOrder, ref products, editSession, orderStub, newOrderGuest, isRouding))
+                if (!ProductHelper.AddProducts(ref sydafenOrder, ref products, editSession, orderStub, newOrderGuest, isRounding))
                     throw new Exception("Error added products to new delivery order from Sydafen.");
 
                 string sydafenDataJson = JsonConvert.SerializeObject(new OrderExternalData(sydafenOrder?.IdServer, cardInfo?.Number, (decimal)cardInfo.Loyalty.DiscountPercent, true));
@@ -304,9 +304,9 @@ namespace SymeVo.Taldero.Helpers
                 OrderObserver.LastChanges.Remove(order.Id);
                 OrderObserver.LastChanges.Add(order.Id, DateTime.Now);
 
-                _ = DiscountHelper.TryAddDiscount(ref sydafenOrder, PluginContext.Operations.GetOrderById(order.Id), isRouding);
+                _ = DiscountHelper.TryAddDiscount(ref sydafenOrder, PluginContext.Operations.GetOrderById(order.Id), isRounding);
 
-                _ = PaymentHelper.TryAddPayment(ref sydafenOrder, PluginContext.Operations.GetOrderById(order.Id), isRouding);
+                _ = PaymentHelper.TryAddPayment(ref sydafenOrder, PluginContext.Operations.GetOrderById(order.Id), isRounding);
 
                 PluginContext.Operations.AddNotificationMessage($"Создан новый заказ доставки от Sydafen. Номер заказа {order.Number}", SydafenPlugin.Sender);
 
@@ -314,7 +314,7 @@ namespace SymeVo.Taldero.Helpers
                 // again after discounts and payments.
                 return order;
             }
-            catch (ArgumentOutOfRangeException ex) when (ex.Message.Contains("doesn't fit for the currency settings") && !isRouding && order == null)
+            catch (ArgumentOutOfRangeException ex) when (ex.Message.Contains("doesn't fit for the currency settings") && !isRounding && order == null)
             {
                 if (Settings.Default.FullLog)
                     PluginContext.Log.Error("Error when try add discount. Change sum for add and trying again.", ex);

@@ -16,7 +16,7 @@ namespace SymeVo.Taldero.Helpers
 {
     internal static class PaymentHelper
     {
-        internal static bool TryAddPayment(ref SydafenOrder sydafenOrder, IOrder order, bool isRouding)
+        internal static bool TryAddPayment(ref SydafenOrder sydafenOrder, IOrder order, bool isRounding)
         {
             try
             {
@@ -69,10 +69,10 @@ namespace SymeVo.Taldero.Helpers
                     PluginContext.Log.Warn(
                         $"Payment for order {order.Number} ({order.Id}) - {sydafenOrder.ResultSum}");
 
-                    // With isRouding false the sum keeps two decimals, e.g. 1234.567 becomes
+                    // With isRounding false the sum keeps two decimals, e.g. 1234.567 becomes
                     // 1234.57; with it true it becomes 1235, for currency settings that reject
                     // fractions.
-                    var notRoundSum = isRouding ? Math.Round(sydafenOrder.ResultSum) : Math.Round(sydafenOrder.ResultSum,2);
+                    var notRoundSum = isRounding ? Math.Round(sydafenOrder.ResultSum) : Math.Round(sydafenOrder.ResultSum,2);
 
                     stub = session.AddExternalPaymentItem(Guid.Parse(layoutPayment.Id), notRoundSum, true, null, null, Sydafen.SydafenPlugin.SydafenPayment, order);
 
@@ -99,7 +99,7 @@ namespace SymeVo.Taldero.Helpers
                     PluginContext.Log.Warn(
                         $"Bonus to spent for order {order.Number} ({order.Id}) - {sydafenOrder.BonusSum}");
 
-                    stub = session.AddExternalPaymentItem(Guid.Parse(layoutPayment.Id), isRouding ? Math.Round(sydafenOrder.BonusSum) : sydafenOrder.BonusSum, true, null, null, Sydafen.SydafenPlugin.SydafenExternalBonusPayment, order);
+                    stub = session.AddExternalPaymentItem(Guid.Parse(layoutPayment.Id), isRounding ? Math.Round(sydafenOrder.BonusSum) : sydafenOrder.BonusSum, true, null, null, Sydafen.SydafenPlugin.SydafenExternalBonusPayment, order);
 
                     if (stub == null) throw new Exception("Error add bonus to order.");
 
@@ -129,7 +129,7 @@ namespace SymeVo.Taldero.Helpers
                 // True when at least one payment was added in this call.
                 return stub != null;
             }
-            catch (ArgumentOutOfRangeException ex) when (!isRouding && ex.Message.Contains("doesn't fit for the currency settings"))
+            catch (ArgumentOutOfRangeException ex) when (!isRounding && ex.Message.Contains("doesn't fit for the currency settings"))
             {
                 if (Sydafen.Properties.Settings.Default.FullLog)
                 {

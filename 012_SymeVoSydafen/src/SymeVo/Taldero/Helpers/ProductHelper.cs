@@ -33,12 +33,12 @@ internal static class ProductHelper
     /// <param name="editSession">Текущая сессия редактирования заказа</param>
     /// <param name="newOrderStub">Модель нового заказа</param>
     /// <param name="orderGuestItemStub">Модель позиции гостя в заказе</param>
-    /// <param name="isRouding">Округлять ли цены</param>
+    /// <param name="isRounding">Округлять ли цены</param>
     /// <returns>Успешность выполнения</returns>
     /// <exception cref="Exception">Ошибка при добавлении продуктов в заказ</exception>
     public static bool AddProducts(ref SydafenOrder sydafenOrder, ref List<IProduct> products,
         IEditSession editSession, INewOrderStub? newOrderStub,
-        INewOrderGuestItemStub? orderGuestItemStub, bool isRouding = false)
+        INewOrderGuestItemStub? orderGuestItemStub, bool isRounding = false)
     {
         try
         {
@@ -81,7 +81,7 @@ internal static class ProductHelper
                 /*                                   Проверка исключения из меню                                    */
 
                 // Получаем цену
-                decimal? price = isRouding ? decimal.Round(item?.Price ?? decimal.Zero) : decimal.Round(item?.Price ?? decimal.Zero,2);
+                decimal? price = isRounding ? decimal.Round(item?.Price ?? decimal.Zero) : decimal.Round(item?.Price ?? decimal.Zero,2);
                 // A rounded price of zero or less becomes null, so the till uses its own
                 // price-list price instead of adding the dish for free.
                 price = price > 0 ? price : null;
@@ -106,7 +106,7 @@ internal static class ProductHelper
                 {
                     // Combo dishes get their price on the primary component, not on the compound
                     // item.
-                    AddedCompoundProduct(product, template, orderGuestItemStub, newOrderStub, priceCategory, editSession, item,isRouding);
+                    AddedCompoundProduct(product, template, orderGuestItemStub, newOrderStub, priceCategory, editSession, item,isRounding);
                 }
 
                 /*                                   Добавление продуктов в заказ                                   */
@@ -791,11 +791,11 @@ internal static class ProductHelper
     /// <param name="priceCategory">Категория цен</param>
     /// <param name="editSession">Сессия редактирования заказа</param>
     /// <param name="item">Позиция</param>
-    /// <param name="isRouding">Округлять ли цены</param>
+    /// <param name="isRounding">Округлять ли цены</param>
     private static void AddedCompoundProduct(
         IProduct? product, ICompoundItemTemplate? compoundItemTemplate,
         IOrderGuestItemStub? guest, IOrderStub? order, IPriceCategory? priceCategory, IEditSession editSession,
-        Item item, bool isRouding = false)
+        Item item, bool isRounding = false)
     {
         // Получим общие груповые модификаторы
         var allGroupModifiers =
@@ -820,7 +820,7 @@ internal static class ProductHelper
         // Добавим основной компонент
         var assignedPrimaryComponentStub =
             editSession.AddPrimaryComponent(product, order, orderCookingItemCompoundStub,
-                price: isRouding ? decimal.Round(item?.Price ?? decimal.Zero) :  decimal.Round(item?.Price ?? decimal.Zero,2));
+                price: isRounding ? decimal.Round(item?.Price ?? decimal.Zero) :  decimal.Round(item?.Price ?? decimal.Zero,2));
 
         // Устанавливает количество готовки блюда
         editSession.ChangeOrderCookingItemAmount(item.Amount, orderCookingItemCompoundStub as IOrderCookingItemStub, order);

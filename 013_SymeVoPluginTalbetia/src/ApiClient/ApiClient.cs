@@ -54,14 +54,14 @@ namespace SymeVo.Plugin.Talbetia.ApiClient
             _apiClientWithQueue.OnOnline += Online;
             _apiClientWithQueue.OnOffline += Offline;
             _apiClientWithQueue.OnQueueSent += QueueSend;
-            _apiClientWithQueue.OnApiErrorExceptionMessage += OnApiErroressage;
+            _apiClientWithQueue.OnApiErrorExceptionMessage += OnApiErrorMessage;
         }
 
         /// <summary>
         /// Matches fixed Russian error texts from the server, so a change in the server wording
         /// silently stops the targeted hints; the raw text is always logged either way.
         /// </summary>
-        public void OnApiErroressage(string str)
+        public void OnApiErrorMessage(string str)
         {
 
             if (str.Contains("Не найдены настройки по Контрагенту"))

@@ -66,9 +66,8 @@ namespace SymeVo.Plugin.Talbetia.ApiClient.Models
         /// </summary>
         public override bool Equals(object obj)
         {
-            if (obj is IikoBarCreateOrderReq)
+            if (obj is IikoBarCreateOrderReq param)
             {
-                var param = obj as IikoBarCreateOrderReq;
                 if(param.ClubId == ClubId 
                     && param.CounterpartyId == CounterpartyId 
                     && param.Source == Source 
@@ -114,9 +113,8 @@ namespace SymeVo.Plugin.Talbetia.ApiClient.Models
         }
         public override bool Equals(object obj)
         {
-            if(obj is Product)
+            if(obj is Product param)
             {
-                var param = obj as Product;
                 if (param.DishName == DishName && param.DishId == DishId && param.Count == Count && param.Sum == Sum)
                     return true;
                 return false;

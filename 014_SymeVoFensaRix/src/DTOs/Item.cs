@@ -33,7 +33,7 @@ namespace SymeVo.FensaRix.DTOs
             // discounted price of each position
             var resultSum = productItem.ResultSum; 
 
-            var resultModificatorsSum = 0m;
+            var resultModifiersSum = 0m;
             // Adds the list prices of modifiers that are not deleted and have a positive cost.
             // Like the loop below, a null AssignedModifiers counts as no modifiers.
             var price = productItem.Price +
@@ -41,11 +41,11 @@ namespace SymeVo.FensaRix.DTOs
 
             foreach (var modifier in productItem.AssignedModifiers?.Where(m => !m.Deleted && m.Cost > 0) ??
                                      new List<IOrderModifierItem>())
-                resultModificatorsSum += modifier.ResultSum;
+                resultModifiersSum += modifier.ResultSum;
 
             // Discounted unit price. For example, ResultSum 180 plus modifier sums 20 with Amount
             // 2 gives 100. An Amount of zero throws DivideByZeroException.
-            var priceWithDiscount = (resultSum + resultModificatorsSum) / productItem.Amount;
+            var priceWithDiscount = (resultSum + resultModifiersSum) / productItem.Amount;
 
             ProductId = productItem.Product.Id.ToString();
             ProductName = productItem.Product.Name;
@@ -64,18 +64,18 @@ namespace SymeVo.FensaRix.DTOs
             // discounted price of each position
             var resultSum = compoundItem.PrimaryComponent.ResultSum; 
 
-            var resultModificatorsSum = 0m;
+            var resultModifiersSum = 0m;
             // A null CommonModifiers counts as no modifiers, leaving the primary component's price.
             var price = compoundItem.PrimaryComponent.Price +
                         (compoundItem.CommonModifiers?.Where(m => !m.Deleted && m.Cost > 0).Sum(s => s.Price) ?? 0);
             
             foreach (var modifier in compoundItem.CommonModifiers?.Where(m => !m.Deleted && m.Cost > 0) ??
                                      new List<IOrderModifierItem>())
-                resultModificatorsSum += modifier.ResultSum;
+                resultModifiersSum += modifier.ResultSum;
 
             // Only the primary component and the common modifiers are counted; other components
             // are left out. An Amount of zero throws.
-            var priceWithDiscount = (resultSum + resultModificatorsSum) / compoundItem.Amount;
+            var priceWithDiscount = (resultSum + resultModifiersSum) / compoundItem.Amount;
 
             ProductId = compoundItem.PrimaryComponent.Product.Id.ToString();
             ProductName = compoundItem.PrimaryComponent.Product.Name;

@@ -99,7 +99,7 @@ namespace SymeVo.Veltetec
                 PluginContext.Operations.AddNotificationMessage("Плагин Veltetec успешно запущен!", "VeltetecPlugin");
 
                 // Runs last, so a failure in the setup above leaves the bonus list empty.
-                GetPaymentIds();
+                LoadBonusPaymentTypes();
             }
             catch (Exception e)
             {
@@ -114,7 +114,7 @@ namespace SymeVo.Veltetec
         /// not found are reported to the cashier and the log. Guid.Empty entries are skipped
         /// without a message.
         /// </summary>
-        private void GetPaymentIds()
+        private void LoadBonusPaymentTypes()
         {
             try
             {
@@ -400,7 +400,7 @@ namespace SymeVo.Veltetec
                         isCustomerUseWallet = true;
                 }
                 
-                var itemsInfo = DeliveryOrderItemsConctructorHelper(deliveryOrder);
+                var itemsInfo = DeliveryOrderItemsConstructorHelper(deliveryOrder);
                 decimal bonusSum = deliveryOrder.Payments
                                         .Where(payment => bonusPaymentTypes.Any(bonusType => payment.Type.Id == bonusType.Id))
                                         .Sum(s => s.Sum);
@@ -465,7 +465,7 @@ namespace SymeVo.Veltetec
         /// fails, the error is logged and the lists built so far are still returned, so a partial
         /// item set can be sent.
         /// </summary>
-        private (List<ServiceItem>, List<Item>, List<CompoundItem>)? DeliveryOrderItemsConctructorHelper(
+        private (List<ServiceItem>, List<Item>, List<CompoundItem>)? DeliveryOrderItemsConstructorHelper(
             IDeliveryOrder deliveryOrder)
         {
             var serviceItems = new List<ServiceItem>();
@@ -606,7 +606,7 @@ namespace SymeVo.Veltetec
             }
             catch (Exception e)
             {
-                PluginContext.Log.Error($"Error in {nameof(DeliveryOrderItemsConctructorHelper)}:\n{e}\n{e.StackTrace}");
+                PluginContext.Log.Error($"Error in {nameof(DeliveryOrderItemsConstructorHelper)}:\n{e}\n{e.StackTrace}");
             }
             return (serviceItems, items, compoundItems);
         }

@@ -24,9 +24,9 @@ namespace Get.Common.Cache
         /// <param name="setUtcDates">True to defines if all dates stored in BsonDocument will be converted to UTC dates (isDst = false).</param>
         /// <param name="checkpointSize">If WAL file size is greater than this value (in bytes), on close (or in idle time), do checkpoint. In bytes.</param>
         /// <param name="limitSizeInByte">Limit size of data file (size in bytes). In bytes.</param>
-        /// <param name="timout">Gets or sets connection open timeout.</param>
+        /// <param name="timeout">Gets or sets connection open timeout.</param>
         /// <param name="userVersion">User version for your database.</param>
-        public DataBase(string dbFullName, string password = null, bool setUtcDates = false, int checkpointSize = 1000, long limitSizeInByte = 0, TimeSpan? timout = null, int userVersion = 0)
+        public DataBase(string dbFullName, string password = null, bool setUtcDates = false, int checkpointSize = 1000, long limitSizeInByte = 0, TimeSpan? timeout = null, int userVersion = 0)
         {
             // The engine is built here from only the file name and password; the other settings
             // are applied afterwards through the database properties.
@@ -46,9 +46,9 @@ namespace Get.Common.Cache
                 _db.LimitSize = limitSizeInByte;
             }
             // A null timeout keeps the engine default timeout.
-            if (timout != null)
+            if (timeout != null)
             {
-                _db.Timeout = (TimeSpan)timout;
+                _db.Timeout = (TimeSpan)timeout;
             }
             if (userVersion > 0)
             {

@@ -43,9 +43,9 @@ namespace Get.Component.ApiClientWithQueueComponent
         /// </summary>
         public bool IsOfflineMode { get; private set; }
         private ConvertTypes ConvertTypes { get; }
-        private DataBase DateBase { get; }
+        private DataBase Database { get; }
         private LiteDatabaseCollection<QueueRequestDto> QueueCollection { get; }
-        private System.Threading.Timer ChekingTimer { get; }
+        private System.Threading.Timer CheckingTimer { get; }
         private System.Threading.Timer QueueTimer { get; }
         private HttpClient HttpClient { get; }
         private HttpClientHandler HttpClientHandler { get; }
@@ -60,42 +60,42 @@ namespace Get.Component.ApiClientWithQueueComponent
         public ApiClientWithQueue(string queueDataBaseFullName, string queueCollectionName,
             string baseApiUrl, QueueRequestDto checkOnlineRequest, HttpClientHandler httpClientHandler,
             AuthenticationHeaderValue authorization = null, Dictionary<string, string> defaultRequestHeaders = null,
-            int requestTimeout = 180, int ckeckIntervalPeriod = 30, int ckeckIntervalDueTime = 30,
+            int requestTimeout = 180, int checkIntervalPeriod = 30, int checkIntervalDueTime = 30,
             int queueIntervalPeriod = 60, int queueIntervalDueTime = 60, ConvertTypes convertTypes = ConvertTypes.JSON) :
             this(baseApiUrl, checkOnlineRequest, httpClientHandler, authorization, defaultRequestHeaders, requestTimeout,
-                ckeckIntervalPeriod, ckeckIntervalDueTime, queueIntervalPeriod, queueIntervalDueTime, convertTypes)
+                checkIntervalPeriod, checkIntervalDueTime, queueIntervalPeriod, queueIntervalDueTime, convertTypes)
         {
-            // Only this constructor creates DateBase, so Dispose closes the database only when
+            // Only this constructor creates Database, so Dispose closes the database only when
             // this class opened it; a collection passed in by the caller is not disposed here.
-            DateBase = new DataBase(queueDataBaseFullName);
-            QueueCollection = DateBase.CreateNewCollection<QueueRequestDto>(queueCollectionName);
+            Database = new DataBase(queueDataBaseFullName);
+            QueueCollection = Database.CreateNewCollection<QueueRequestDto>(queueCollectionName);
         }
 
         public ApiClientWithQueue(LiteDatabaseCollection<QueueRequestDto> queueCollection,
             string baseApiUrl, QueueRequestDto checkOnlineRequest, HttpClientHandler httpClientHandler,
             AuthenticationHeaderValue authorization = null, Dictionary<string, string> defaultRequestHeaders = null,
-            int requestTimeout = 180, int ckeckIntervalPeriod = 30, int ckeckIntervalDueTime = 30,
+            int requestTimeout = 180, int checkIntervalPeriod = 30, int checkIntervalDueTime = 30,
             int queueIntervalPeriod = 60, int queueIntervalDueTime = 60, ConvertTypes convertTypes = ConvertTypes.JSON) :
             this(baseApiUrl, checkOnlineRequest, httpClientHandler, authorization, defaultRequestHeaders, requestTimeout,
-                ckeckIntervalPeriod, ckeckIntervalDueTime, queueIntervalPeriod, queueIntervalDueTime, convertTypes)
+                checkIntervalPeriod, checkIntervalDueTime, queueIntervalPeriod, queueIntervalDueTime, convertTypes)
         {
             QueueCollection = queueCollection;
         }
-        private ApiClientWithQueue(string baseApiUrl, QueueRequestDto ckeckOnlineRequest, HttpClientHandler httpClientHandler,
+        private ApiClientWithQueue(string baseApiUrl, QueueRequestDto checkOnlineRequest, HttpClientHandler httpClientHandler,
             AuthenticationHeaderValue authorization = null, Dictionary<string, string> defaultRequestHeaders = null,
-            int requestTimeout = 180, int ckeckIntervalPeriod = 30, int ckeckIntervalDueTime = 30,
+            int requestTimeout = 180, int checkIntervalPeriod = 30, int checkIntervalDueTime = 30,
             int queueIntervalPeriod = 60, int queueIntervalDueTime = 60, ConvertTypes convertTypes = ConvertTypes.JSON)
         {
             // Intervals below 10 seconds are raised to 10, so the timers never fire more often
             // than every 10 seconds.
-            if (ckeckIntervalPeriod < 10)
+            if (checkIntervalPeriod < 10)
             {
-                ckeckIntervalPeriod = 10;
+                checkIntervalPeriod = 10;
             }
 
-            if (ckeckIntervalDueTime < 10)
+            if (checkIntervalDueTime < 10)
             {
-                ckeckIntervalDueTime = 10;
+                checkIntervalDueTime = 10;
             }
 
             if (queueIntervalPeriod < 10)
@@ -114,11 +114,11 @@ namespace Get.Component.ApiClientWithQueueComponent
                 requestTimeout = 1;
             }
 
-            CheckOnlineRequest = ckeckOnlineRequest;
+            CheckOnlineRequest = checkOnlineRequest;
             ConvertTypes = convertTypes;
             // Timers start here, before HttpClient and Semaphore are assigned; with the minimum
             // due time of 10 seconds the first tick comes after the constructor has finished.
-            ChekingTimer = new System.Threading.Timer(OnCeckTimedEvent, null, TimeSpan.FromSeconds(ckeckIntervalDueTime), TimeSpan.FromSeconds(ckeckIntervalPeriod));
+            CheckingTimer = new System.Threading.Timer(OnCheckTimedEvent, null, TimeSpan.FromSeconds(checkIntervalDueTime), TimeSpan.FromSeconds(checkIntervalPeriod));
             QueueTimer = new System.Threading.Timer(OnQueueTimedEvent, null, TimeSpan.FromSeconds(queueIntervalDueTime), TimeSpan.FromSeconds(queueIntervalPeriod));
             HttpClientHandler = httpClientHandler;
             HttpClient = new HttpClient(HttpClientHandler);
@@ -146,7 +146,7 @@ namespace Get.Component.ApiClientWithQueueComponent
         /// The check request bypasses offline mode and is never queued; a success status brings the
         /// client back online through SetOnline.
         /// </summary>
-        private async void OnCeckTimedEvent(object state)
+        private async void OnCheckTimedEvent(object state)
         {
             OnInfoMessage?.Invoke("Checking the connection...");
 
@@ -206,19 +206,19 @@ namespace Get.Component.ApiClientWithQueueComponent
         /// Sends a stored request; an empty or whitespace body is sent with no content, and a
         /// missing request body type falls back to the client default.
         /// </summary>
-        public async Task<(bool Success, V Response)> Send<V>(QueueRequestDto ckeckOnlineRequest, bool putInQueue = true, bool ignoreOfflineMode = false)
+        public async Task<(bool Success, V Response)> Send<V>(QueueRequestDto queueRequest, bool putInQueue = true, bool ignoreOfflineMode = false)
         {
             string queueBodyStr = string.Empty;
-            if (!string.IsNullOrWhiteSpace(ckeckOnlineRequest.Body))
+            if (!string.IsNullOrWhiteSpace(queueRequest.Body))
             {
                 // Writes the default back into the passed object, so the caller's instance is
                 // changed.
-                ckeckOnlineRequest.ConvertRequestBodyType = ckeckOnlineRequest.ConvertRequestBodyType ?? ConvertTypes;
-                queueBodyStr = ckeckOnlineRequest.Body;
+                queueRequest.ConvertRequestBodyType = queueRequest.ConvertRequestBodyType ?? ConvertTypes;
+                queueBodyStr = queueRequest.Body;
             }
 
-            return await Send<V>(ckeckOnlineRequest.EndPoint, ckeckOnlineRequest.Method, queueBodyStr, ckeckOnlineRequest.IsLogging, putInQueue, ckeckOnlineRequest.Authorization,
-                ckeckOnlineRequest.Headers, ckeckOnlineRequest.ConvertRequestBodyType, ckeckOnlineRequest.ConvertResponseBodyType, ignoreOfflineMode);
+            return await Send<V>(queueRequest.EndPoint, queueRequest.Method, queueBodyStr, queueRequest.IsLogging, putInQueue, queueRequest.Authorization,
+                queueRequest.Headers, queueRequest.ConvertRequestBodyType, queueRequest.ConvertResponseBodyType, ignoreOfflineMode);
         }
 
         #endregion
@@ -227,26 +227,26 @@ namespace Get.Component.ApiClientWithQueueComponent
 
         public async Task<(bool Success, V Response)> Send<T, V>(string endPoint, MethodTypes method, T body = default, bool isLogging = true, bool putInQueue = true,
             AuthenticationHeaderValue authorization = null, Dictionary<string, string> headers = null,
-            ConvertTypes? convertBodyRquestType = null, ConvertTypes? convertBodyResponseType = null, bool ignoreOfflineMode = false)
+            ConvertTypes? convertBodyRequestType = null, ConvertTypes? convertBodyResponseType = null, bool ignoreOfflineMode = false)
         {
             var queueBodyStr = string.Empty;
             // A null body sends no content; otherwise it is serialized with the given format or
             // the client default.
             if (body != null)
             {
-                convertBodyRquestType = convertBodyRquestType ?? ConvertTypes;
-                queueBodyStr = SerializeObject(body, convertBodyRquestType);
+                convertBodyRequestType = convertBodyRequestType ?? ConvertTypes;
+                queueBodyStr = SerializeObject(body, convertBodyRequestType);
             }
 
             return await Send<V>(endPoint, method, queueBodyStr, isLogging, putInQueue, authorization, headers,
-                convertBodyRquestType, convertBodyResponseType, ignoreOfflineMode); ;
+                convertBodyRequestType, convertBodyResponseType, ignoreOfflineMode); ;
         }
 
         #endregion
 
         public async Task<(bool Success, V Response)> Send<V>(string endPoint, MethodTypes method, string requestBody, bool isLogging, bool putInQueue = true,
             AuthenticationHeaderValue authorization = null, Dictionary<string, string> headers = null,
-            ConvertTypes? convertBodyRquestType = null, ConvertTypes? convertBodyResponseType = null, bool ignoreOfflineMode = false)
+            ConvertTypes? convertBodyRequestType = null, ConvertTypes? convertBodyResponseType = null, bool ignoreOfflineMode = false)
         {
             var semaphoreTaken = false;
             try
@@ -259,7 +259,7 @@ namespace Get.Component.ApiClientWithQueueComponent
 
                     if (putInQueue)
                     {
-                        QueueCollection.Add(new QueueRequestDto(endPoint, method, requestBody, authorization, headers, convertBodyRquestType, convertBodyResponseType, isLogging));
+                        QueueCollection.Add(new QueueRequestDto(endPoint, method, requestBody, authorization, headers, convertBodyRequestType, convertBodyResponseType, isLogging));
                     }
 
                     return (false, default);
@@ -270,7 +270,7 @@ namespace Get.Component.ApiClientWithQueueComponent
                 await Semaphore.WaitAsync();
                 semaphoreTaken = true;
 
-                convertBodyRquestType = convertBodyRquestType ?? ConvertTypes;
+                convertBodyRequestType = convertBodyRequestType ?? ConvertTypes;
                 convertBodyResponseType = convertBodyResponseType ?? ConvertTypes;
                 if (isLogging)
                 {
@@ -288,7 +288,7 @@ namespace Get.Component.ApiClientWithQueueComponent
                             OnInfoMessage?.Invoke("===============================");
                         }
 
-                        request.Content = new StringContent(requestBody, Encoding.UTF8, GetMediaType(convertBodyRquestType));
+                        request.Content = new StringContent(requestBody, Encoding.UTF8, GetMediaType(convertBodyRequestType));
                     }
 
                     if (headers != null && headers.Count > 0)
@@ -343,7 +343,7 @@ namespace Get.Component.ApiClientWithQueueComponent
 
                 if (putInQueue)
                 {
-                    QueueCollection.Add(new QueueRequestDto(endPoint, method, requestBody, authorization, headers, convertBodyRquestType, convertBodyResponseType, isLogging));
+                    QueueCollection.Add(new QueueRequestDto(endPoint, method, requestBody, authorization, headers, convertBodyRequestType, convertBodyResponseType, isLogging));
                 }
             }
             catch (HttpRequestException httpEx)
@@ -352,7 +352,7 @@ namespace Get.Component.ApiClientWithQueueComponent
 
                 if (putInQueue)
                 {
-                    QueueCollection.Add(new QueueRequestDto(endPoint, method, requestBody, authorization, headers, convertBodyRquestType, convertBodyResponseType, isLogging));
+                    QueueCollection.Add(new QueueRequestDto(endPoint, method, requestBody, authorization, headers, convertBodyRequestType, convertBodyResponseType, isLogging));
                 }
             }
             catch (Exception re)
@@ -526,16 +526,16 @@ namespace Get.Component.ApiClientWithQueueComponent
         }
 
         /// <summary>
-        /// DateBase is null when a collection was passed in, so that collection remains the
+        /// Database is null when a collection was passed in, so that collection remains the
         /// caller's to close.
         /// </summary>
         public void Dispose()
         {
             HttpClientHandler?.Dispose();
-            ChekingTimer?.Dispose();
+            CheckingTimer?.Dispose();
             QueueTimer?.Dispose();
             HttpClient?.Dispose();
-            DateBase?.Dispose();
+            Database?.Dispose();
         }
     }
 }

@@ -29,7 +29,7 @@ public class ApiClientWithQueueTests
         // The timers run no faster than every 10 s: the probe is due at 10 s, the replay at 11 s.
         using (var client = new ApiClientWithQueue(Path.Combine(dir, "queue.db"), "queue", $"http://127.0.0.1:{port}/",
                    new QueueRequestDto("ping", MethodTypes.GET), new HttpClientHandler(), requestTimeout: 5,
-                   ckeckIntervalDueTime: 10, ckeckIntervalPeriod: 10, queueIntervalDueTime: 11, queueIntervalPeriod: 10))
+                   checkIntervalDueTime: 10, checkIntervalPeriod: 10, queueIntervalDueTime: 11, queueIntervalPeriod: 10))
         {
             client.OnQueueSent += () => queueSent.TrySetResult(true);
 

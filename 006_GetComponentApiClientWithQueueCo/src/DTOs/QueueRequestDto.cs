@@ -17,7 +17,7 @@ namespace Get.Component.ApiClientWithQueueComponent.DTOs
         public QueueRequestDto() { }
         public QueueRequestDto(string endPoint, MethodTypes method, string requestBody = "",
             AuthenticationHeaderValue authorization = null, Dictionary<string, string> headers = null,
-            ConvertTypes? convertBodyRquestType = null, ConvertTypes? convertBodyResponseType = null,
+            ConvertTypes? convertBodyRequestType = null, ConvertTypes? convertBodyResponseType = null,
             bool isLogging = true)
         {
             Method = method;
@@ -25,7 +25,7 @@ namespace Get.Component.ApiClientWithQueueComponent.DTOs
             EndPoint = endPoint;
             Authorization = authorization;
             Headers = headers;
-            ConvertRequestBodyType = convertBodyRquestType;
+            ConvertRequestBodyType = convertBodyRequestType;
             ConvertResponseBodyType = convertBodyResponseType;
             IsLogging = isLogging;
         }

@@ -13,8 +13,7 @@ namespace Get.Component.ApiClientWithQueueComponent.Helpers
             // while parsing.
             using var xmlReader = XmlReader.Create(textReader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
             var xmlSerializer = new XmlSerializer(typeof(T));
-            var result = (T)xmlSerializer.Deserialize(xmlReader);
-            return result;
+            return (T)xmlSerializer.Deserialize(xmlReader);
         }
 
         internal static string SerializeObject<T>(this T toSerialize)

@@ -2,7 +2,7 @@ using System;
 
 namespace Get.Component.ExternalOperations.Extentions
 {
-    public static class ExeptionExtentions
+    public static class ExceptionExtensions
     {
         /// <summary>
         /// This returns the innermost exception's message. A null exception throws

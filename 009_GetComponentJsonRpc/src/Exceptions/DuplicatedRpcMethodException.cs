@@ -14,13 +14,13 @@ namespace Get.Component.JsonRpc.Exceptions
         public DuplicatedRpcMethodException(string message, string methodName, List<string> classesNames) : base(message)
         {
             MethodName = methodName;
-            СlassesNames = classesNames;
+            ClassesNames = classesNames;
         }
 
         [JsonPropertyName("methodName")]
         public string MethodName { get; set; }
 
         [JsonPropertyName("classesNames")]
-        public List<string> СlassesNames { get; set; }
+        public List<string> ClassesNames { get; set; }
     }
 }

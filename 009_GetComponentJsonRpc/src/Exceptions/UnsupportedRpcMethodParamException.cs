@@ -14,7 +14,7 @@ namespace Get.Component.JsonRpc.Exceptions
         {
             ParameterName = parameterName;
             MethodName = methodName;
-            СlassName = className;
+            ClassName = className;
         }
 
         [JsonPropertyName("parameterName")]
@@ -24,6 +24,6 @@ namespace Get.Component.JsonRpc.Exceptions
         public string MethodName { get; set; }
 
         [JsonPropertyName("className")]
-        public string СlassName { get; set; }
+        public string ClassName { get; set; }
     }
 }

@@ -125,9 +125,9 @@ namespace Get.Component.JsonRpc.Handler
         /// </summary>
         public (Guid requestId, object result, JsonRpcError error) GetResponseInfo(string jsonMessage)
         {
-            var request = JsonSerializer.Deserialize<JsonRpcResponse>(jsonMessage) ??
-                          throw new ArgumentNullException("jsonMessage");
-            return (request.Id, request.Result, request.Error);
+            var response = JsonSerializer.Deserialize<JsonRpcResponse>(jsonMessage) ??
+                           throw new ArgumentNullException("jsonMessage");
+            return (response.Id, response.Result, response.Error);
         }
 
         /// <summary>

@@ -26,9 +26,9 @@ namespace Get.Component.KioskExternalOperations.Handlers
         protected internal Dictionary<string, List<string>> ExternalServices { get; } = new Dictionary<string, List<string>>();
         internal List<string> ExternalPluginsOperations { get; } = new List<string>();
         /// <summary>
-        /// Despite the name, this maps a plugin id to its license module id.
+        /// Maps a plugin id to its license module id.
         /// </summary>
-        internal Dictionary<string, int> ExternalPluginsServiceNameByModuleId { get; } = new Dictionary<string, int>();
+        internal Dictionary<string, int> ExternalPluginsModuleIdByServiceName { get; } = new Dictionary<string, int>();
 
         private readonly Timer _checkExternalOperationChanged;
         private DateTime _timeOfLastCheckExternalOperations;
@@ -65,7 +65,7 @@ namespace Get.Component.KioskExternalOperations.Handlers
             return ExternalServices.ContainsKey(externalOperationName);
         }
 
-        public void CheckExternalOperations(short checkExternalOperationsHoursDelay = 1, string externalPluginName = "", bool immedetly = false)
+        public void CheckExternalOperations(short checkExternalOperationsHoursDelay = 1, string externalPluginName = "", bool immediately = false)
         {
             // A plugin that is already known is not scanned again.
             if (!string.IsNullOrWhiteSpace(externalPluginName) && ExternalPluginsOperations.Contains(externalPluginName))
@@ -81,9 +81,9 @@ namespace Get.Component.KioskExternalOperations.Handlers
                 // does not apply.
                 operations = operations.Where(x => x.Item2 == externalPluginName).ToList();
             }
-            else if (!immedetly)
+            else if (!immediately)
             {
-                // Without a plugin name or immedetly, a rescan is skipped until
+                // Without a plugin name or the immediately flag, a rescan is skipped until
                 // checkExternalOperationsHoursDelay hours have passed. For example, with the
                 // default of 1 and a last check at 10:00, calls before 11:00 return at once.
                 if (_timeOfLastCheckExternalOperations.AddHours(checkExternalOperationsHoursDelay) > DateTime.Now)
@@ -315,18 +315,18 @@ namespace Get.Component.KioskExternalOperations.Handlers
                     $"Adding external processor for {serviceName} from {pluginId}[{licenseModuleId}].");
 
                 // The first module id seen for a plugin is kept. Later values are ignored.
-                if (ExternalPluginsServiceNameByModuleId.ContainsKey(pluginId))
+                if (ExternalPluginsModuleIdByServiceName.ContainsKey(pluginId))
                 {
                     continue;
                 }
 
-                ExternalPluginsServiceNameByModuleId.Add(pluginId, licenseModuleId);
+                ExternalPluginsModuleIdByServiceName.Add(pluginId, licenseModuleId);
             }
         }
 
         private int GetExternalLicenseModuleId(string externalServiceName)
         {
-            return ExternalPluginsServiceNameByModuleId.TryGetValue(externalServiceName, out var operationLicenseModuleId)
+            return ExternalPluginsModuleIdByServiceName.TryGetValue(externalServiceName, out var operationLicenseModuleId)
                 ? operationLicenseModuleId
                 : 0;
         }

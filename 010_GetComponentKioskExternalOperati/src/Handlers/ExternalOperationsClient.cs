@@ -109,11 +109,11 @@ namespace Get.Component.KioskExternalOperations.Handlers
                     {
                         // Only methods belonging to the chosen interface are kept; members
                         // inherited from object are skipped.
-                        var loyaltyUserInterfaceMethods = type.GetMethods().Where(m =>
+                        var interfaceMethods = type.GetMethods().Where(m =>
                             m.DeclaringType != typeof(object) &&
                             ExternalOperationsReflectionHelper.IsMethodFromBrirariaInterface(type, m, brirariaOperationsType));
 
-                        foreach (var method in loyaltyUserInterfaceMethods)
+                        foreach (var method in interfaceMethods)
                         {
                             // Methods marked as not implemented are logged and left unregistered,
                             // so a call to that operation name gets no handler here.
@@ -126,13 +126,13 @@ namespace Get.Component.KioskExternalOperations.Handlers
                             // A factory, when set, builds the instance instead; otherwise the type
                             // needs a public parameterless constructor. A new instance is created
                             // for each method, not shared.
-                            var loyaltyInstance = ExternalOperationInstanceFactory.CreateInstance != null
+                            var operationsInstance = ExternalOperationInstanceFactory.CreateInstance != null
                                 ? ExternalOperationInstanceFactory.CreateInstance.Invoke(type)
                                 : Activator.CreateInstance(type);
 
                             var methodDelegate =
                                 ExternalOperationsReflectionHelper.CreateOperationDelegate(method,
-                                    loyaltyInstance);
+                                    operationsInstance);
                             // Relies on every interface method taking exactly one parameter, used
                             // as the request type.
                             var parameterType = method.GetParameters()[0].ParameterType;

@@ -45,13 +45,12 @@ namespace Get.Component.KioskExternalOperations.Models.Loyalty
                         .Where(m => m.DeclaringType != typeof(object));
                     foreach (var method in methods)
                     {
-                        var operationName = method.GetCustomAttribute<MethodNotImplementedAttribute>();
-                        if (operationName != null)
+                        var notImplementedAttribute = method.GetCustomAttribute<MethodNotImplementedAttribute>();
+                        if (notImplementedAttribute != null)
                         {
                             // The methodNames lookup throws KeyNotFoundException for any public
                             // method whose name has no OperationAttribute on the interface.
-                            var str = $"External operation with name: {methodNames[method.Name]} will be ignored, because it is not implemented";
-                            PluginContext.Log.Warn(str);
+                            PluginContext.Log.Warn($"External operation with name: {methodNames[method.Name]} will be ignored, because it is not implemented");
                             continue;
                         }
 

@@ -101,7 +101,7 @@ namespace Get.Component.WebSocketComponent
             Assembly assembly,
             string webSocketUrl,
             string webSocketServerSenderName,
-            TimeSpan ceckConnectionPeriod,
+            TimeSpan checkConnectionPeriod,
             TimeSpan reconnectPeriod,
             string source = "IIKO",
             int awaitCallBackSeconds = 20)
@@ -109,9 +109,9 @@ namespace Get.Component.WebSocketComponent
             Assembly = assembly;
             WebSocketUrl = webSocketUrl;
             WebSocketServerSenderName = webSocketServerSenderName;
-            CeckConnectionPeriod = ceckConnectionPeriod;
+            CeckConnectionPeriod = checkConnectionPeriod;
             // The first check waits one full period unless SetDueTime changes the delay.
-            CeckConnectionDueTime = ceckConnectionPeriod;
+            CeckConnectionDueTime = checkConnectionPeriod;
             ReconnectPeriod = reconnectPeriod;
             // Reconnect attempts likewise wait one period before the first try unless
             // SetReconnectDueTime changes it.

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Get.IikoTransportApiClient.DTOs.Response.Employees.ActiveСouriersLocations;
+using Get.IikoTransportApiClient.DTOs.Response.Employees.ActiveCouriersLocations;
 using Newtonsoft.Json;
 
 namespace Get.IikoTransportApiClient.Responses.General.Employees

@@ -1,4 +1,4 @@
-using Get.IikoTransportApiClient.DTOs.Response.Employees.ActiveСouriersLocations;
+using Get.IikoTransportApiClient.DTOs.Response.Employees.ActiveCouriersLocations;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
@@ -7,7 +7,7 @@ namespace Get.IikoTransportApiClient.Responses.General.Employees
     /// <summary>
     /// Получить координаты курьеров для терминалов
     /// </summary>
-    public class ActiveСouriersLocationsByTerminalResponse : Response
+    public class ActiveCouriersLocationsByTerminalResponse : Response
     {
         /// <summary>
         /// Данные доставки

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
-namespace Get.IikoTransportApiClient.DTOs.Response.Employees.ActiveСouriersLocations
+namespace Get.IikoTransportApiClient.DTOs.Response.Employees.ActiveCouriersLocations
 {
     /// <summary>
     /// Latest known position of each active courier in the requested organization.

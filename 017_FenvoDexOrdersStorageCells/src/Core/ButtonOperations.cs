@@ -171,29 +171,29 @@ internal class ButtonOperations : IButtonOperations
             // for the full sum, pay, then request the print text.
             SetOriginName(order, pluginSettings);
 
-            AddedPaymentToOrder(order);
+            AddPaymentToOrder(order);
 
             PayOrder(order);
 
-            var eosr =
+            var request =
                 new ExternalOperationRequest<Guid>(Guid.NewGuid(), order.Id);
 
-            var bytesRequest = ByteConvertHelper.ConvertToByteArray(eosr);
+            var bytesRequest = ByteConvertHelper.ConvertToByteArray(request);
 
-            var eors = PluginContext.Operations.CallExternalOperation(operationId, pluginId,
+            var bytesResponse = PluginContext.Operations.CallExternalOperation(operationId, pluginId,
                 additionalPrintInformation, bytesRequest);
 
-            var rr = ByteConvertHelper.ConvertByteArrayToType<
-                ExternalOperationResponse<List<AdditionalPrintInfoResponse>>>(eors);
+            var response = ByteConvertHelper.ConvertByteArrayToType<
+                ExternalOperationResponse<List<AdditionalPrintInfoResponse>>>(bytesResponse);
 
-            // rr.Error is only read on failure; when IsSuccess is true but the list is empty,
-            // rr.Error may be null and building the message can throw.
-            if (!rr.IsSuccess || rr.Value == null || rr.Value.Count == 0)
+            // response.Error is only read on failure; when IsSuccess is true but the list is empty,
+            // response.Error may be null and building the message can throw.
+            if (!response.IsSuccess || response.Value == null || response.Value.Count == 0)
             {
-                throw new Exception($"External operation error. Reason: \"{rr.Error.Message}\"");
+                throw new Exception($"External operation error. Reason: \"{response.Error.Message}\"");
             }
 
-            _log.Info($"BRIRARIA result: {JsonSerializer.Serialize(rr)}");
+            _log.Info($"BRIRARIA result: {JsonSerializer.Serialize(response)}");
 
             tuple.viewManager.ShowOkPopup(Resources.ShortPluginName,
                 "Result external operation printed to log.");
@@ -227,7 +227,7 @@ internal class ButtonOperations : IButtonOperations
     /// Adds a cash payment equal to the order's ResultSum using the first enabled cash type that
     /// prints cheques; First throws if no such type exists.
     /// </summary>
-    private IPaymentItem AddedPaymentToOrder(IOrder order)
+    private IPaymentItem AddPaymentToOrder(IOrder order)
     {
         try
         {
@@ -256,7 +256,7 @@ internal class ButtonOperations : IButtonOperations
                 throw;
             }
 
-            return AddedPaymentToOrder(order);
+            return AddPaymentToOrder(order);
         }
         finally
         {

@@ -103,8 +103,7 @@ namespace FenvoDex.OrdersStorageCells.Services
                     }
                 }
             }
-            (Cell minimalFreeIndex, DateTime cellFreeTime) = (lastCell.CellsInfo.Cells.First(), lastCell.EndCookingTime);
-            return (minimalFreeIndex, cellFreeTime);
+            return (lastCell.CellsInfo.Cells.First(), lastCell.EndCookingTime);
         }
 
         /// <summary>
@@ -170,7 +169,7 @@ namespace FenvoDex.OrdersStorageCells.Services
             // safe.
             if (_sqlLiteService.TryGet(order.Id, out orderDataEntity)) return true;
 
-            var (minimalFreeIndex, cellFreeTime) = GetFreeCellInfo();
+            var (freeCell, cellFreeTime) = GetFreeCellInfo();
             var settings = _configService.Get();
             TimeSpan pickingTime = TimeSpan.FromMinutes(settings.OrderPickingTime);
             TimeSpan orderCookingTime = TimeSpan.FromMinutes(settings.OrderCookingTime);
@@ -189,7 +188,7 @@ namespace FenvoDex.OrdersStorageCells.Services
                 EndCookingTime = endCookingTime,
                 CellsInfo = new CellsInfo
                 {
-                    Cells = new List<Cell>(1) { minimalFreeIndex }
+                    Cells = new List<Cell>(1) { freeCell }
                 },
             };
             _sqlLiteService.AddOrUpdate(orderDataEntity);

@@ -54,12 +54,12 @@ namespace FenvoDex.OrdersStorageCells.Services
         public void CheckSettings()
         {
             var settings = _pluginConfig.Get();
-            bool applyDefautToSomeParam = false;
+            bool applyDefaultToSomeParam = false;
             if (settings.CabinetNumber <= 0)
             {
                 PluginContext.Operations.AddErrorMessage(Resources.CabinetNumberBeLessThanOrEqualZero, Resources.PluginName);
                 settings.CabinetNumber = 1;
-                applyDefautToSomeParam = true;
+                applyDefaultToSomeParam = true;
             }
             // Both indexes are 1-based. A non-positive bound is raised to 1 before the order of
             // the two bounds is checked.
@@ -68,7 +68,7 @@ namespace FenvoDex.OrdersStorageCells.Services
                 PluginContext.Operations.AddErrorMessage(Resources.CellIndexesCantBeLessThanZero, Resources.PluginName);
                 if (settings.CellsStartIndex <= 0) settings.CellsStartIndex = 1;
                 if (settings.CellsEndIndex <= 0) settings.CellsEndIndex = 1;
-                applyDefautToSomeParam = true;
+                applyDefaultToSomeParam = true;
             }
             // A reversed range falls back to the single cell 1.
             if (settings.CellsStartIndex > settings.CellsEndIndex)
@@ -76,25 +76,25 @@ namespace FenvoDex.OrdersStorageCells.Services
                 PluginContext.Operations.AddErrorMessage(Resources.CellEndIndexCantBeLessStartIndex, Resources.PluginName);
                 settings.CellsStartIndex = 1;
                 settings.CellsEndIndex = 1;
-                applyDefautToSomeParam = true;
+                applyDefaultToSomeParam = true;
             }
             if (settings.OrderPickingTime <= 0)
             {
                 PluginContext.Operations.AddErrorMessage(Resources.TimePackingCantBeLessThanMinute, Resources.PluginName);
                 settings.OrderPickingTime = 5;
-                applyDefautToSomeParam = true;
+                applyDefaultToSomeParam = true;
             }
             if (settings.OrderCookingTime <= 0)
             {
                 PluginContext.Operations.AddErrorMessage(Resources.TimeOderCookingCantBeLessThanMinute, Resources.PluginName);
                 settings.OrderCookingTime = 5;
-                applyDefautToSomeParam = true;
+                applyDefaultToSomeParam = true;
             }
             if (string.IsNullOrEmpty(settings.KioskOrdersOriginName))
             {
                 PluginContext.Operations.AddErrorMessage(Resources.KioskOrdersOriginNameCantBeNullOrEmpty, Resources.PluginName);
                 settings.KioskOrdersOriginName = "FenvoDex";
-                applyDefautToSomeParam = true;
+                applyDefaultToSomeParam = true;
             }
             // Origin names longer than 20 characters are not accepted; the default is used
             // instead.
@@ -102,15 +102,15 @@ namespace FenvoDex.OrdersStorageCells.Services
             {
                 PluginContext.Operations.AddErrorMessage(string.Format(Resources.MaxStringLengthExceededForOriginNameWithValueAndCurrentLength, settings.KioskOrdersOriginName, settings.KioskOrdersOriginName.Length), Resources.PluginName);
                 settings.KioskOrdersOriginName = "FenvoDex";
-                applyDefautToSomeParam = true;
+                applyDefaultToSomeParam = true;
             }
             if (string.IsNullOrEmpty(settings.ExternalDataKey))
             {
                 PluginContext.Operations.AddErrorMessage(Resources.ExternalDataKeyCantBeNullOrEmpty, Resources.PluginName);
                 settings.ExternalDataKey = "FenvoDex.OrdersStorageCells.ExternalData";
-                applyDefautToSomeParam = true;
+                applyDefaultToSomeParam = true;
             }
-            if (applyDefautToSomeParam)
+            if (applyDefaultToSomeParam)
             {
                 // The update below raises Changed. This flag makes OnSettingsChanged skip that one
                 // event, so the check does not run again in a loop.

@@ -1,4 +1,4 @@
-// The plugin's string resources: the first commit reads these 17 names and holds no .resx or Designer file, so their texts are written here.
+// The plugin's string resources; no .resx or Designer file holds them, so their texts are written here.
 namespace FenvoDex.OrdersStorageCells.Properties
 {
     internal class Resources

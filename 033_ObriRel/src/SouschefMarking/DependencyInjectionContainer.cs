@@ -34,7 +34,7 @@ namespace ObriRel.SouschefMarking
             services.AddSingleton<IWindowsShower, WindowsShower>();
             services.AddSingleton<IWebSocketClient, WebSocketClient>();
 
-            services.AddSingleton<IMarkedKitchenOrdersItemCache, MarkedKitchenOrdersItemItemCache>();
+            services.AddSingleton<IMarkedKitchenOrdersItemCache, MarkedKitchenOrdersItemCache>();
             services.AddSingleton<IConfirmedProcessedKitchenOrdersCache, ConfirmedProcessedKitchenOrdersCache>();
             services.AddSingleton<IMarkingProductHelper, MarkingProductHelper>();
             services.AddSingleton<IOrderPaymentHandler, OrderPaymentHandler>();

@@ -168,9 +168,9 @@ namespace ObriRel.SouschefMarking
 
                     if (IsKitchenItemHasValidProcessingStatus(kitchenOrder, kitchenOrderItem.ProcessingStatus, orderItem.Id))
                     {
-                        if ((orderItem is IOrderProductItem orderItem1) && _markingProductHelper.CheckIfProductIsMarked(orderItem1.Product, orderItem.Id, kitchenOrder))
+                        if ((orderItem is IOrderProductItem productItem) && _markingProductHelper.CheckIfProductIsMarked(productItem.Product, orderItem.Id, kitchenOrder))
                         {
-                            var productOrderItemAdapter = new ProductOrderItemAdapter(orderItem1);
+                            var productOrderItemAdapter = new ProductOrderItemAdapter(productItem);
                             _markingProductHelper.ProcessMarkingOrderItem(kitchenOrder, order, kitchenOrderItem, productOrderItemAdapter);
                         }
                         else

@@ -30,7 +30,7 @@ namespace ObriRel.SouschefMarking
     /// <summary>
     /// Marking state per (kitchen order id, base order item id), kept in memory.
     /// </summary>
-    internal sealed class MarkedKitchenOrdersItemItemCache : IMarkedKitchenOrdersItemCache
+    internal sealed class MarkedKitchenOrdersItemCache : IMarkedKitchenOrdersItemCache
     {
         private readonly ConcurrentDictionary<(Guid, Guid), MarkedKitchenOrderItem> _items =
             new ConcurrentDictionary<(Guid, Guid), MarkedKitchenOrderItem>();

@@ -87,10 +87,8 @@ namespace ObriRel.SouschefMarking.WebSocket
             {
                 // The cast drops the fractional part: 149.99 is sent as 149.
                 var request = new CheckMarkRequest(productId, commodityMark, (int) itemPrice);
-                var response = await _webSocketClient
+                return await _webSocketClient
                     .SendAndGetCallbackDataAsync<CheckMarkRequest, BaseStatusResponse>("CheckMark", request);
-
-                return response;
             }
             catch (Exception e)
             {
@@ -127,11 +125,9 @@ namespace ObriRel.SouschefMarking.WebSocket
                 PluginContext.Log.Info("Sending pay marked order...");
                 var request = new PayOrderRequest(orderId);
 
-                var response = await _webSocketClient
+                return await _webSocketClient
                     .SendAndGetCallbackDataAsync<PayOrderRequest, BaseStatusResponse>(
                         "PayOrder", request).ConfigureAwait(false);
-
-                return response;
             }
             catch (Exception e)
             {

@@ -17,7 +17,7 @@ namespace ObriRel.WebArrivals.Services
             // An order with no items counts as New.
             if (items == null || !items.Any()) return KitchenOrderStatus.New;
 
-            var fromItemsList = items.Select(i => MapToKitchenOrderItemProcessingStatus(i.ProcessingStatus)).ToList();
+            var fromItemsList = items.Select(i => MapFromItemProcessingStatus(i.ProcessingStatus)).ToList();
 
             // Checks run from most to least complete, so the first match wins; for example, items
             // Served and Processed give CookingCompleted.
@@ -34,7 +34,7 @@ namespace ObriRel.WebArrivals.Services
             return KitchenOrderStatus.New;
         }
 
-        private KitchenOrderStatus MapToKitchenOrderItemProcessingStatus(
+        private KitchenOrderStatus MapFromItemProcessingStatus(
             KitchenOrderItemProcessingStatus itemStatus)
         {
             switch (itemStatus)

@@ -45,8 +45,7 @@ namespace ObriRel.BizLoyalty
             // "not found" apart from "service error".
             try
             {
-                var result = await transportApiClient.GetCustomerInfo(OrganizationId, type, identifier);
-                return result;
+                return await transportApiClient.GetCustomerInfo(OrganizationId, type, identifier);
             }
             catch (Exception)
             {
@@ -66,8 +65,7 @@ namespace ObriRel.BizLoyalty
             // Returns false on any exception, so a failed top-up is not logged here.
             try
             {
-                var result = await transportApiClient.RefillBalance(OrganizationId, customerInfoId, customerWalletId, sum, comment);
-                return result;
+                return await transportApiClient.RefillBalance(OrganizationId, customerInfoId, customerWalletId, sum, comment);
             }
             catch (Exception)
             {
@@ -87,8 +85,7 @@ namespace ObriRel.BizLoyalty
             // Same as RefillBalance: any exception becomes false.
             try
             {
-                var result = await transportApiClient.WithdrawBalance(OrganizationId, customerInfoId, customerWalletId, sum, comment);
-                return result;
+                return await transportApiClient.WithdrawBalance(OrganizationId, customerInfoId, customerWalletId, sum, comment);
             }
             catch (Exception)
             {
@@ -96,9 +93,9 @@ namespace ObriRel.BizLoyalty
             }
         }
 
-        private static string GetInnerExeption(Exception ex)
+        private static string GetInnerException(Exception ex)
         {
-            return ex.InnerException != null ? GetInnerExeption(ex.InnerException) : ex.Message;
+            return ex.InnerException != null ? GetInnerException(ex.InnerException) : ex.Message;
         }
     }
 }

@@ -186,17 +186,17 @@ namespace ObriRel.BizLoyalty
             {
                 // Only this branch shows a message on screen. The other branches only log.
                 PluginContext.Operations.AddErrorMessage("POS сервер недоступен. Возможно, проблема с сетью или сервером.", BizLoyaltyPlugin.PluginName, BizLoyaltyPlugin.timeOut);
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(hre));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(hre));
             }
             catch (WebException we)
             {
                 PluginContext.Log.Error($"[WebException]: {we}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(we));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(we));
             }
             catch (Exception ex)
             {
                 PluginContext.Log.Error($"[Exception]: {ex}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(ex));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(ex));
             }
         }
 
@@ -204,10 +204,10 @@ namespace ObriRel.BizLoyalty
         /// Walks down to the innermost exception, because HttpClient wraps the real socket or DNS
         /// error.
         /// </summary>
-        private static string GetInnerExeption(Exception ex)
+        private static string GetInnerException(Exception ex)
         {
             return ex.InnerException != null
-                ? GetInnerExeption(ex.InnerException)
+                ? GetInnerException(ex.InnerException)
                 : ex.Message;
         }
 

@@ -41,7 +41,7 @@ namespace ObriRel.BizLoyalty
         {
             // The value is already an int, so TryParse always succeeds here. Only the floor of 5
             // minutes has an effect.
-            if (!int.TryParse(_doubleBonusInterval.ToString(), out int intervar) || intervar < 5)
+            if (!int.TryParse(_doubleBonusInterval.ToString(), out int interval) || interval < 5)
             {
                 _doubleBonusInterval = 5;
                 PluginContext.Log.Error("The DoubleBonusInterval parameter cannot be less than 5 minutes. The default value will be set.");
@@ -57,16 +57,16 @@ namespace ObriRel.BizLoyalty
                
             // Restores the order-to-guest map saved in custom data, so a guest change after a
             // restart is still detected.
-            var bizLoyaltyPluginCustomKey = PluginContext.Operations.TryGetCustomData(BizLoyaltyPluginCustomKey);
-            if (bizLoyaltyPluginCustomKey != null)
+            var savedCustomerIdsJson = PluginContext.Operations.TryGetCustomData(BizLoyaltyPluginCustomKey);
+            if (savedCustomerIdsJson != null)
             {
-                _customerIds = JsonConvert.DeserializeObject<Dictionary<Guid, Guid>>(bizLoyaltyPluginCustomKey);
+                _customerIds = JsonConvert.DeserializeObject<Dictionary<Guid, Guid>>(savedCustomerIdsJson);
             }
 
             // The first two filters skip orders whose lookup already failed for the same guest.
             // They retry only once the guest changes. Only changes made on this terminal are
             // handled, so several terminals do not act on one order.
-            var subscribers = new CompositeDisposable
+            _subscribers = new CompositeDisposable
             {
                 PluginContext.Notifications
                     .OrderChanged
@@ -98,8 +98,6 @@ namespace ObriRel.BizLoyalty
 
                 PluginContext.Notifications.OrderStorned.Subscribe(OnReturnOrder)
             };
-
-            _subscribers = subscribers;
         }
 
         private void ButtonBiz((IOrder order, IOperationService operationService, IViewManager viewManager) tuple)
@@ -163,7 +161,7 @@ namespace ObriRel.BizLoyalty
             catch (Exception ex)
             {
                 if (_logging)
-                    PluginContext.Log.Error(GetInnerExeption(ex), ex);
+                    PluginContext.Log.Error(GetInnerException(ex), ex);
                 LogDoubleCashbackError(order);
                 TryRemoveClientCustomData(order);
                 AddIfCustomerIdNotFound(order);
@@ -182,11 +180,11 @@ namespace ObriRel.BizLoyalty
                 // close as possible to the moment of payment.
                 var customData = GetCustomerInfo(order);
                 var customer = PluginContext.Operations.TryGetClientById(GetCustomerId(order));
-                var IsGuestWithoudBiz = customer.IikoBizId == Guid.Empty;
+                var isGuestWithoutBiz = customer.IikoBizId == Guid.Empty;
 
                 // The biz id is read before the null check on customData. If GetCustomerInfo
                 // returns null, this line throws, and the catch handles it like any other failure.
-                if (customData.Id == Guid.Empty && !IsGuestWithoudBiz)
+                if (customData.Id == Guid.Empty && !isGuestWithoutBiz)
                 {
                     throw new Exception("There may be no internet connection. Double cashback could not be credited.");
                 }
@@ -199,20 +197,20 @@ namespace ObriRel.BizLoyalty
                     var isSynchronized = customData.Id != Guid.Empty;
 
                     var confirmationMessage = $"Гостю {phone} доступно двойное начисление кешбэка при закрытии заказа №{orderNumber} с типом оплаты '{paymentTypeName}'";
-                    var previousBalanceMessage = $"[FetchCustomerInfoForPayment] The guest {phone} is eligible for double cashback upon closing order №{orderNumber} with the payment type '{paymentTypeName}'";
+                    var logMessage = $"[FetchCustomerInfoForPayment] The guest {phone} is eligible for double cashback upon closing order №{orderNumber} with the payment type '{paymentTypeName}'";
                     
                     if (!isSynchronized)
                     {
                         confirmationMessage = $"Гость {phone} был успешно добавлен в заказ №{orderNumber}, однако его данные еще не синхронизированы с iiko.biz.";
-                        previousBalanceMessage = $"[FetchCustomerInfoForPayment] The guest {phone} has been successfully added to order №{orderNumber}, however, their data has not yet been synchronized with iiko.biz.";
+                        logMessage = $"[FetchCustomerInfoForPayment] The guest {phone} has been successfully added to order №{orderNumber}, however, their data has not yet been synchronized with iiko.biz.";
                     }
 
                     tuple.viewManager.ShowOkPopup("BizLoyalty", confirmationMessage);
 
                     if (isSynchronized)
-                        PluginContext.Log.Info(previousBalanceMessage);
+                        PluginContext.Log.Info(logMessage);
                     else
-                        PluginContext.Log.Warn(previousBalanceMessage);
+                        PluginContext.Log.Warn(logMessage);
 
                     RemoveFromNotFoundGuestIds(order);
                     PluginContext.Operations.AddOrUpdateCustomData(order.Id.ToString(), JsonConvert.SerializeObject(customData));
@@ -228,7 +226,7 @@ namespace ObriRel.BizLoyalty
             catch (Exception ex)
             {
                 if (_logging)
-                    PluginContext.Log.Error(GetInnerExeption(ex), ex);
+                    PluginContext.Log.Error(GetInnerException(ex), ex);
                 LogDoubleCashbackError(tuple.order);
                 TryRemoveClientCustomData(tuple.order);
                 AddIfCustomerIdNotFound(tuple.order);
@@ -244,7 +242,7 @@ namespace ObriRel.BizLoyalty
             var customer = PluginContext.Operations.TryGetClientById(customerId);
             var mainPhone = GetPhone(customer) ?? throw new Exception("Не удалось найти номер телефона у гостя");
             // Blocks on .Result. Errors come out wrapped in AggregateException, which is why
-            // GetInnerExeption unwraps to the innermost message.
+            // GetInnerException unwraps to the innermost message.
             var userInfoWallets = BizLoyaltyPlugin.POSApiClient.GetUserInfo(mainPhone).Result;
             if (userInfoWallets == default)
             {
@@ -398,13 +396,11 @@ namespace ObriRel.BizLoyalty
                     }
 
                     RemoveFromCustomerIds(order);
-                    customerData = null;
-                    phone = null;
                 }
                 catch (Exception ex)
                 {
                     PluginContext.Operations.AddErrorMessage($"Не удалось начислить двойной кешбэк. Номер заказа: {order.Number}", "BizLoyalty", BizLoyaltyPlugin.timeOut);
-                    PluginContext.Log.Error(GetInnerExeption(ex), ex);
+                    PluginContext.Log.Error(GetInnerException(ex), ex);
                     TryRemoveClientCustomData(order);
                     RemoveFromCustomerIds(order);
                 }
@@ -468,7 +464,7 @@ namespace ObriRel.BizLoyalty
             catch (Exception ex)
             {
                 PluginContext.Operations.AddErrorMessage($"Не удалось выполнить возврат двойного кешбэка. Номер заказа: {tuple.order.Number}", "BizLoyalty", BizLoyaltyPlugin.timeOut);
-                PluginContext.Log.Error(GetInnerExeption(ex), ex);
+                PluginContext.Log.Error(GetInnerException(ex), ex);
                 TryRemoveClientCustomData(tuple.order);
                 RemoveFromCustomerIds(tuple.order);
             }
@@ -576,10 +572,10 @@ namespace ObriRel.BizLoyalty
         /// Returns the message of the innermost exception. For example, an AggregateException from
         /// .Result yields the HTTP error text.
         /// </summary>
-        private static string GetInnerExeption(Exception ex)
+        private static string GetInnerException(Exception ex)
         {
             if (ex.InnerException != null)
-                return GetInnerExeption(ex.InnerException);
+                return GetInnerException(ex.InnerException);
             return ex.Message;
         }
 

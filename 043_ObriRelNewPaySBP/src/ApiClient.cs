@@ -60,22 +60,22 @@ namespace ObriRel.NewPaySBP
 			{
 				PluginContext.Operations.AddErrorMessage($"Некорректный URL для запроса {apiMethodName} в конфигурационном файле плагина NewPay. Исправьте URL и попробуйте еще раз.", "NewPay SBP");
 				PluginContext.Log.Info($"[HttpRequestException]: {ex}");
-				return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, ExceptionHelper.GetInnerExeption(ex));
+				return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, ExceptionHelper.GetInnerException(ex));
 			}
 			catch (HttpRequestException ex)
 			{
 				PluginContext.Log.Info($"[HttpRequestException]: {ex}");
-				return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, ExceptionHelper.GetInnerExeption(ex));
+				return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, ExceptionHelper.GetInnerException(ex));
 			}
 			catch (WebException ex)
 			{
 				PluginContext.Log.Info($"[WebException]: {ex}");
-				return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, ExceptionHelper.GetInnerExeption(ex));
+				return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, ExceptionHelper.GetInnerException(ex));
 			}
 			catch (Exception ex)
 			{
 				PluginContext.Log.Info($"[Exception]: {ex}");
-				return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, ExceptionHelper.GetInnerExeption(ex));
+				return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, ExceptionHelper.GetInnerException(ex));
 			}
 		}
 		/// <summary>
@@ -114,22 +114,22 @@ namespace ObriRel.NewPaySBP
 			{
 				PluginContext.Operations.AddErrorMessage($"Некорректный URL для запроса {apiMethodName}. Исправьте URL в конфигурационном файле плагина NewPay.", "NewPay SBP");
 				PluginContext.Log.Info($"[HttpRequestException]: {ex}");
-				return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, ExceptionHelper.GetInnerExeption(ex));
+				return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, ExceptionHelper.GetInnerException(ex));
 			}
 			catch (HttpRequestException ex)
 			{
 				PluginContext.Log.Info($"[HttpRequestException]: {ex}");
-				return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, ExceptionHelper.GetInnerExeption(ex));
+				return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, ExceptionHelper.GetInnerException(ex));
 			}
 			catch (WebException ex)
 			{
 				PluginContext.Log.Info($"[WebException]: {ex}");
-				return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, ExceptionHelper.GetInnerExeption(ex));
+				return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, ExceptionHelper.GetInnerException(ex));
 			}
 			catch (Exception ex)
 			{
 				PluginContext.Log.Info($"[Exception]: {ex}");
-				return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, ExceptionHelper.GetInnerExeption(ex));
+				return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, ExceptionHelper.GetInnerException(ex));
 			}
 		}
 		#endregion
@@ -145,24 +145,24 @@ namespace ObriRel.NewPaySBP
 			if (response.Key == HttpStatusCode.OK)
 			{
 				var result = JsonConvert.DeserializeObject<QrResponse>(response.Value);
-				// A null result skips this branch and then fails on ErrorMassage below with a
+				// A null result skips this branch and then fails on ErrorMessage below with a
 				// NullReferenceException rather than a TokenException.
 				if (result?.Code == ResponseStatusTypes.Success)
 				{
 					return result;
 				}
-				else if (result.ErrorMassage.Contains("Неверный ключ"))
+				else if (result.ErrorMessage.Contains("Неверный ключ"))
 				{
 					PluginContext.Operations.AddErrorMessage("Некорректный API-Ключ. Исправьте конфигурационный файл плагина NewPay", "NewPay SBP");
 					throw new TokenException("Incorrect API Key");
 				}
-				else if (result.ErrorMassage.Contains("Не найден филиал"))
+				else if (result.ErrorMessage.Contains("Не найден филиал"))
 				{
 					PluginContext.Operations.AddErrorMessage("Некорректный POS-Токен. Исправьте конфигурационный файл плагина NewPay.", "NewPay SBP");
 					throw new TokenException("Incorrect POS Token");
 				}
 				else
-					throw new Exception($"An error occurred while trying to refund.\n[{result.ErrorCode}] - {result.ErrorMassage}.{result.ErrorCodeDescription}");
+					throw new Exception($"An error occurred while trying to refund.\n[{result.ErrorCode}] - {result.ErrorMessage}.{result.ErrorCodeDescription}");
 			}
 			else if (response.Value.Contains("Невозможно разрешить удаленное имя"))
 			{
@@ -183,18 +183,18 @@ namespace ObriRel.NewPaySBP
 				{
 					return result;
 				}
-				else if (result.ErrorMassage.Contains("Неверный ключ"))
+				else if (result.ErrorMessage.Contains("Неверный ключ"))
 				{
 					PluginContext.Operations.AddErrorMessage("Некорректный API-Ключ. Исправьте конфигурационный файл плагина NewPay", "NewPay SBP");
 					throw new TokenException("Incorrect API Key");
 				}
-				else if (result.ErrorMassage.Contains("Не найден филиал"))
+				else if (result.ErrorMessage.Contains("Не найден филиал"))
 				{
 					PluginContext.Operations.AddErrorMessage("Некорректный POS-Токен. Исправьте конфигурационный файл плагина NewPay", "NewPay SBP");
 					throw new TokenException("Incorrect POS Token");
 				}
 				else
-					throw new Exception($"An error occurred while trying to refund.\n[{result.ErrorCode}] - {result.ErrorMassage}.{result.ErrorCodeDescription}");
+					throw new Exception($"An error occurred while trying to refund.\n[{result.ErrorCode}] - {result.ErrorMessage}.{result.ErrorCodeDescription}");
 			}
 			else if (response.Value.Contains("Невозможно разрешить удаленное имя"))
 			{
@@ -219,18 +219,18 @@ namespace ObriRel.NewPaySBP
 				{
 					return null;
 				}
-				else if (result.ErrorMassage.Contains("Неверный ключ"))
+				else if (result.ErrorMessage.Contains("Неверный ключ"))
 				{
 					PluginContext.Operations.AddErrorMessage("Некорректный API-Ключ. Исправьте конфигурационный файл плагина NewPay", "NewPay SBP");
 					throw new TokenException("Incorrect API Key");
 				}
-				else if (result.ErrorMassage.Contains("Не найден филиал"))
+				else if (result.ErrorMessage.Contains("Не найден филиал"))
 				{
 					PluginContext.Operations.AddErrorMessage("Некорректный POS-Токен. Исправьте конфигурационный файл плагина NewPay", "NewPay SBP");
 					throw new TokenException("Incorrect POS Token");
 				}
 				else
-					throw new Exception($"An error occurred while trying to refund.\n[{result.ErrorCode}] - {result.ErrorMassage}.{result.ErrorCodeDescription}");
+					throw new Exception($"An error occurred while trying to refund.\n[{result.ErrorCode}] - {result.ErrorMessage}.{result.ErrorCodeDescription}");
 			}
 			throw new Exception($"An error occurred while trying to refund.\n{response.Value}");
 		}
@@ -245,18 +245,18 @@ namespace ObriRel.NewPaySBP
 				{
 					return result;
 				}
-				else if (result.ErrorMassage.Contains("Неверный ключ"))
+				else if (result.ErrorMessage.Contains("Неверный ключ"))
 				{
 					PluginContext.Operations.AddErrorMessage("Некорректный API-Ключ. Исправьте конфигурационный файл плагина NewPay", "NewPay SBP");
 					throw new TokenException("Incorrect API Key");
 				}
-				else if (result.ErrorMassage.Contains("Не найден филиал"))
+				else if (result.ErrorMessage.Contains("Не найден филиал"))
 				{
 					PluginContext.Operations.AddErrorMessage("Некорректный POS-Токен. Исправьте конфигурационный файл плагина NewPay", "NewPay SBP");
 					throw new TokenException("Incorrect POS Token");
 				}
 				else
-					throw new Exception($"An error occurred while trying to refund.\n[{result.ErrorCode}] - {result.ErrorMassage}.{result.ErrorCodeDescription}");
+					throw new Exception($"An error occurred while trying to refund.\n[{result.ErrorCode}] - {result.ErrorMessage}.{result.ErrorCodeDescription}");
 			}
 			throw new Exception($"An error occurred while trying to refund.\n{response.Value}");
 		}

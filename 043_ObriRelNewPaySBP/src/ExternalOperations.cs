@@ -36,7 +36,7 @@ namespace ObriRel.NewPaySBP
         {
             // The client is only disposed on the success path, so an exception from the order
             // lookup or QR generation skips the Dispose call at the end.
-            var checkPayApiClient = new ApiClient(Settings.Default.BaseUrl);
+            var newPayApiClient = new ApiClient(Settings.Default.BaseUrl);
             var orderId = sbpHoldAuthRequest.OrderId;
             var order = PluginContext.Operations.TryGetOrderById(orderId) ?? throw new ExternalOperationException(2041, "Incorrect param \"orderId\".");
             var sbpHoldAuthResponse = new SbpHoldAuthResponse()
@@ -52,13 +52,13 @@ namespace ObriRel.NewPaySBP
                     Operation = "Display",
                     Type = AdditionalInfoType.Popup,
                     DataType = AdditionalInfoDataType.Image,
-                    Data = QrHelper.GetQr(order, checkPayApiClient),
+                    Data = QrHelper.GetQr(order, newPayApiClient),
                     Footer = Settings.Default.QrFooter,
                     Header = Settings.Default.QrHeader,
                     Timer = $"{Settings.Default.QrExpiryTime}m"
                 }
             };
-            checkPayApiClient?.Dispose();
+            newPayApiClient?.Dispose();
             PluginContext.Log.Info($" <- <- Response to ext plugin:\n{JsonConvert.SerializeObject(sbpHoldAuthResponse)}");
             return (sbpHoldAuthResponse);
         }
@@ -75,7 +75,7 @@ namespace ObriRel.NewPaySBP
             try
             {
                 var checkPayUrlApiClient = new ApiClient(Settings.Default.CheckPayUrl);
-                var checkPayApiClient = new ApiClient(Settings.Default.BaseUrl);
+                var newPayApiClient = new ApiClient(Settings.Default.BaseUrl);
                 var order = PluginContext.Operations.TryGetOrderById(orderId) ?? throw new ExternalOperationException(2041, "Incorrect param \"orderId\".");
                 // Without saved QR data there is no sale token to check, so the payment cannot be
                 // confirmed.
@@ -103,26 +103,26 @@ namespace ObriRel.NewPaySBP
                 checkPayUrlApiClient?.Dispose();
                 return (response);
             }
-            catch (Exception ex) when (ex is TokenException || ex is UrlException || ex is TimeoutExceededExeption)
+            catch (Exception ex) when (ex is TokenException || ex is UrlException || ex is TimeoutExceededException)
             {
                 // The order may already be gone at this point, so it is looked up with TryGet and
                 // logged with null-safe access.
                 var order = PluginContext.Operations.TryGetOrderById(sbpHoldPaymentRequest.OrderId);
-                var checkPayApiClient = new ApiClient(Settings.Default.BaseUrl);
+                var newPayApiClient = new ApiClient(Settings.Default.BaseUrl);
                 if (CustomDataDb.TryGet(sbpHoldPaymentRequest.OrderId, out CustomDataOrder orderData) && !string.IsNullOrEmpty(orderData.QrInfo))
                 {
                     var token = JsonConvert.DeserializeObject<QrResponse>(orderData.QrInfo).SaleToken;
                     // If the state is anything other than Init, money may already have moved, so a
                     // refund is issued before the cancel. While the state is still Init, only the
                     // cancel below runs.
-                    if (checkPayApiClient.GetState(token).Status != PaymentStatusTypes.NotPaid)
+                    if (newPayApiClient.GetState(token).Status != PaymentStatusTypes.NotPaid)
                     {
                         PluginContext.Log.Info($"Refund payment for Order #{order?.Number}[{order?.Id}] after handling exception.");
-                        PaymentHandler.ReturnPayment(order, "HoldPaymentOperation", checkPayApiClient);
+                        PaymentHandler.ReturnPayment(order, "HoldPaymentOperation", newPayApiClient);
                     }
                 }
                 PluginContext.Log.Info($"Canceling payment for Order #{order?.Number}[{order?.Id}] after handling exception.");
-                PaymentHandler.CancelPayment(order, "HoldPaymentOperation", checkPayApiClient);
+                PaymentHandler.CancelPayment(order, "HoldPaymentOperation", newPayApiClient);
                 // The original exception is rethrown after cleanup, so the kiosk still sees the
                 // failure.
                 throw;
@@ -195,16 +195,16 @@ namespace ObriRel.NewPaySBP
         public SbpCancelPaymentResponse CancelPaymentOperation(SbpCancelPaymentRequest sbpCancelPaymentRequest)
         {
             // If the order lookup throws, the client created here is never disposed.
-            var checkPayApiClient = new ApiClient(Settings.Default.BaseUrl);
+            var newPayApiClient = new ApiClient(Settings.Default.BaseUrl);
             var orderId = sbpCancelPaymentRequest.OrderId;
 
-            PaymentHandler.CancelPayment(PluginContext.Operations.TryGetOrderById(orderId) ?? throw new ExternalOperationException(2041, "Incorrect param \"orderId\"."), "CancelPaymentOperation", checkPayApiClient);
+            PaymentHandler.CancelPayment(PluginContext.Operations.TryGetOrderById(orderId) ?? throw new ExternalOperationException(2041, "Incorrect param \"orderId\"."), "CancelPaymentOperation", newPayApiClient);
 
             var response = new SbpCancelPaymentResponse()
             {
                 Status = "OK"
             };
-            checkPayApiClient?.Dispose();
+            newPayApiClient?.Dispose();
             PluginContext.Log.Info($" <- <- Response to ext plugin:\n{JsonConvert.SerializeObject(response)}");
             return (response);
         }

@@ -34,7 +34,7 @@ namespace ObriRel.NewPaySBP.DTOs
         public int? ErrorCode { get; set; }
 
         [JsonProperty("error")]
-        public string ErrorMassage { get; set; }
+        public string ErrorMessage { get; set; }
 
         public string ErrorCodeDescription
         {

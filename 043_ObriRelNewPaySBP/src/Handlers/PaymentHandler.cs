@@ -33,8 +33,7 @@ namespace ObriRel.NewPaySBP.Handlers
         {
             // This is the amount still due. For example, ResultSum 1000 with 300 already paid
             // gives 700. It can be zero or negative.
-            var sys = order.ResultSum - order.Payments.Sum(x => x.Sum);
-            return sys;
+            return order.ResultSum - order.Payments.Sum(x => x.Sum);
         }
 
         /// <summary>
@@ -78,7 +77,7 @@ namespace ObriRel.NewPaySBP.Handlers
 
             // The expiry is checked only after a poll, so the real wait can run past QrExpiryTime
             // by up to one 10-second sleep.
-            throw new TimeoutExceededExeption(@"Response timeout exceeded.");
+            throw new TimeoutExceededException(@"Response timeout exceeded.");
         }
 
         /// <summary>

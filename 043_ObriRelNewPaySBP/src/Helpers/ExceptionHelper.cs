@@ -8,11 +8,11 @@ namespace ObriRel.NewPaySBP.Helpers
         /// Follows InnerException down to the deepest one and returns its message, e.g.
         /// HttpRequestException -&gt; WebException gives the WebException text.
         /// </summary>
-        internal static string GetInnerExeption(Exception ex)
+        internal static string GetInnerException(Exception ex)
         {
             if (ex.InnerException == null)
                 return ex.Message;
-            return GetInnerExeption(ex.InnerException);
+            return GetInnerException(ex.InnerException);
         }
     }
 }

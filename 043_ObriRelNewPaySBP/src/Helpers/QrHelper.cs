@@ -135,7 +135,7 @@ namespace ObriRel.NewPaySBP.Helpers
                 // paidSum is the Cost that the status service reports, not the order total.
                 tuple.vm.ShowOkPopup("QR Pay", $@"Оплата {paidSum}. Спасибо.");
             }
-            catch (Exception e) when (e is UrlException || e is TokenException || e is TimeoutExceededExeption)
+            catch (Exception e) when (e is UrlException || e is TokenException || e is TimeoutExceededException)
             {
                 tuple.vm.ShowErrorPopup(e.Message);
 

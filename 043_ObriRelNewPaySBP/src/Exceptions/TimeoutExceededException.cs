@@ -5,13 +5,13 @@ namespace ObriRel.NewPaySBP.Exceptions
     /// <summary>
     /// Raised when no payment arrives before the QR expires.
     /// </summary>
-    internal class TimeoutExceededExeption : Exception
+    internal class TimeoutExceededException : Exception
     {
-        public TimeoutExceededExeption()
+        public TimeoutExceededException()
         {
         }
 
-        public TimeoutExceededExeption(string message)
+        public TimeoutExceededException(string message)
             : base(message)
         {
         }

@@ -40,7 +40,7 @@ namespace ObriRel.NewPaySBP
                 return false;
             }
 
-            var order = PluginContext.Operations.TryGetOrderById((Guid)orderId);
+            var order = PluginContext.Operations.TryGetOrderById(orderId.Value);
 
             if (order == null)
             {
@@ -48,7 +48,7 @@ namespace ObriRel.NewPaySBP
                 return false;
             }
 
-            if (!CustomDataDb.TryGet((Guid)orderId, out CustomDataOrder orderData) || string.IsNullOrEmpty(orderData.QrInfo))
+            if (!CustomDataDb.TryGet(orderId.Value, out CustomDataOrder orderData) || string.IsNullOrEmpty(orderData.QrInfo))
             {
                 PluginContext.Log.Warn($"[CanPaySilently] Cannot find SBP external data in order #{order.Number}({order.Id}). Returned false.");
                 return false;
@@ -126,7 +126,7 @@ namespace ObriRel.NewPaySBP
                 return;
             }
 
-            var order = PluginContext.Operations.TryGetOrderById((Guid)orderId);
+            var order = PluginContext.Operations.TryGetOrderById(orderId.Value);
 
             if (order == null)
             {
@@ -134,7 +134,7 @@ namespace ObriRel.NewPaySBP
                 return;
             }
 
-            if (!CustomDataDb.TryGet((Guid)orderId, out CustomDataOrder orderData) || string.IsNullOrEmpty(orderData.QrInfo))
+            if (!CustomDataDb.TryGet(orderId.Value, out CustomDataOrder orderData) || string.IsNullOrEmpty(orderData.QrInfo))
             {
                 PluginContext.Log.Warn($"[{source}] Cannot find SBP external data in order #{order.Number}({order.Id}).");
                 return;
@@ -148,11 +148,11 @@ namespace ObriRel.NewPaySBP
                 return;
             }
 
-            ApiClient checkPayApiClient = null;
+            ApiClient newPayApiClient = null;
             try
             {
-                checkPayApiClient = new ApiClient(Settings.Default.BaseUrl);
-                PaymentHandler.ReturnPayment(order, source, checkPayApiClient);
+                newPayApiClient = new ApiClient(Settings.Default.BaseUrl);
+                PaymentHandler.ReturnPayment(order, source, newPayApiClient);
                 PluginContext.Log.Info($"[{source}] Successfully refunded order #{order.Number}({order.Id}) payment.");
             }
             catch (Exception ex)
@@ -164,7 +164,7 @@ namespace ObriRel.NewPaySBP
             {
                 // The client is disposed in finally, so it is released even when the refund
                 // throws.
-                checkPayApiClient?.Dispose();
+                newPayApiClient?.Dispose();
             }
         }
 

@@ -28,7 +28,7 @@ namespace ObriRel.NewPaySBP.CustomData
             }
 
             // The key must match the one used by TryGet and Remove, or the data will not be found.
-            var customName = "NEWPAY_SBP" + $"_{customDataOrder.OrderId}";
+            var customName = NewPaySBPPlugin.CustomDataKey + $"_{customDataOrder.OrderId}";
             var customDataOrderString = PluginContext.Operations.TryGetCustomData(customName);
             customDataOrderString = customDataOrderString ?? string.Empty;
 
@@ -53,7 +53,7 @@ namespace ObriRel.NewPaySBP.CustomData
         /// <returns>True - в случае найденных кастомных данных, иначе False</returns>
         public static bool TryGet(Guid orderId, out CustomDataOrder? customDataOrder)
         {
-            var customName = "NEWPAY_SBP" + $"_{orderId}";
+            var customName = NewPaySBPPlugin.CustomDataKey + $"_{orderId}";
             var customDataString = PluginContext.Operations.TryGetCustomData(customName);
             // A missing or empty value gives null, so the method returns false.
             customDataOrder = string.IsNullOrEmpty(customDataString) ? null : JsonConvert.DeserializeObject<CustomDataOrder>(customDataString);
@@ -67,7 +67,7 @@ namespace ObriRel.NewPaySBP.CustomData
         public static void Save(CustomDataOrder? customDataOrder)
         {
             // A null argument throws here, unlike AddOrUpdate.
-            var customDataName = "NEWPAY_SBP" + $"_{customDataOrder.OrderId}";
+            var customDataName = NewPaySBPPlugin.CustomDataKey + $"_{customDataOrder.OrderId}";
             PluginContext.Operations.AddOrUpdateCustomData(customDataName, JsonConvert.SerializeObject(customDataOrder));
         }
 
@@ -77,7 +77,7 @@ namespace ObriRel.NewPaySBP.CustomData
         /// <param name="orderId">Ид заказа</param>
         public static void Remove(Guid orderId)
         {
-            var customName = "NEWPAY_SBP" + $"_{orderId}";
+            var customName = NewPaySBPPlugin.CustomDataKey + $"_{orderId}";
             PluginContext.Operations.TryRemoveCustomData(customName);
 
             if (Settings.Default.FullLogging)
@@ -91,7 +91,7 @@ namespace ObriRel.NewPaySBP.CustomData
         /// <returns>True - если найдены кастомные данные в заказе, иначе False</returns>
         public static bool ContainsById(Guid orderId)
         {
-            var customName = "NEWPAY_SBP" + $"_{orderId}";
+            var customName = NewPaySBPPlugin.CustomDataKey + $"_{orderId}";
             var customDataString = PluginContext.Operations.TryGetCustomData(customName);
             // True only when a non-empty value is stored.
             return string.IsNullOrEmpty(customDataString) ? false : true;
@@ -105,7 +105,7 @@ namespace ObriRel.NewPaySBP.CustomData
             var orders = PluginContext.Operations.GetOrders(false, true);
             foreach (var order in orders)
             {
-                var customName = "NEWPAY_SBP" + $"_{order.Id}";
+                var customName = NewPaySBPPlugin.CustomDataKey + $"_{order.Id}";
                 PluginContext.Operations.TryRemoveCustomData(customName);
             }
         }
@@ -120,7 +120,7 @@ namespace ObriRel.NewPaySBP.CustomData
             var orders = PluginContext.Operations.GetOrders(false, true);
             foreach (var order in orders)
             {
-                var customName = "NEWPAY_SBP" + $"_{order.Id}";
+                var customName = NewPaySBPPlugin.CustomDataKey + $"_{order.Id}";
                 var customDataOrderString = PluginContext.Operations.TryGetCustomData(customName);
                 if (!string.IsNullOrEmpty(customDataOrderString))
                     qrInfos.Add(JsonConvert.DeserializeObject<CustomDataOrder>(customDataOrderString));

@@ -38,7 +38,7 @@ namespace ObriRel.PremiumBonus
                 request.ContentType = "application/json";
                 // 10,000,000 ticks make one second, so a 10 second setting becomes 10000
                 // milliseconds here.
-                request.Timeout = (int)new TimeSpan(_timeout * 10000000L).TotalMilliseconds;
+                request.Timeout = (int)new TimeSpan(_timeout * TimeSpan.TicksPerSecond).TotalMilliseconds;
                 // The length is counted in UTF-8 bytes rather than characters, so non-ASCII names
                 // still match the body written below.
                 request.ContentLength = Encoding.UTF8.GetByteCount(content);
@@ -71,7 +71,7 @@ namespace ObriRel.PremiumBonus
             {
                 PluginContext.Log.Info($@"[HttpRequestException]: {ex}");
                 return new KeyValuePair<HttpStatusCode, string>(
-                    HttpStatusCode.BadRequest, GetInnerExeption(ex));
+                    HttpStatusCode.BadRequest, GetInnerException(ex));
             }
             catch (WebException ex)
             {
@@ -90,13 +90,13 @@ namespace ObriRel.PremiumBonus
                 // Without a server response the value here is an exception message, not JSON, so
                 // callers that parse it as an ErrorResponse may fail to deserialize.
                 return new KeyValuePair<HttpStatusCode, string>(
-                    HttpStatusCode.BadRequest, GetInnerExeption(ex));
+                    HttpStatusCode.BadRequest, GetInnerException(ex));
             }
             catch (Exception ex)
             {
                 PluginContext.Log.Info($@"[Exception]: {ex}");
                 return new KeyValuePair<HttpStatusCode, string>(
-                    HttpStatusCode.BadRequest, GetInnerExeption(ex));
+                    HttpStatusCode.BadRequest, GetInnerException(ex));
             }
         }
 
@@ -104,6 +104,6 @@ namespace ObriRel.PremiumBonus
         /// Recurses to the innermost exception, whose message usually names the real network or
         /// socket cause.
         /// </summary>
-        private string GetInnerExeption(Exception ex) => ex.InnerException != null ? GetInnerExeption(ex.InnerException) : ex.Message;
+        private string GetInnerException(Exception ex) => ex.InnerException != null ? GetInnerException(ex.InnerException) : ex.Message;
     }
 }

@@ -51,11 +51,8 @@ namespace ObriRel.PremiumBonus
         /// <exception cref="ExternalOperationException"></exception>
         public LoyaltyIdentifyGuestResponse IdentifyGuestOperation(LoyaltyIdentifyGuestRequest loyaltyIdentifyGuestRequest)
         {
-            var loyaltyIdentifyGuestResponse = new LoyaltyIdentifyGuestResponse();
-
             var orderId = loyaltyIdentifyGuestRequest.OrderId;
             var identifier = loyaltyIdentifyGuestRequest.Identifier;
-            var identifierType = loyaltyIdentifyGuestRequest.IdentifierType;
 
             // Identify returning null is reported as error 2201, the same code GetCustomerInfo
             // uses. Nothing is searched or created in iiko in that case.
@@ -145,7 +142,7 @@ namespace ObriRel.PremiumBonus
             order = PluginContext.Operations.GetOrderById(orderId);
             // The whole Identify answer is stored on the order under this key. HoldAuthOperation
             // and HoldPaymentOperation read it back and throw 2041 when it is missing.
-            PluginContext.Operations.AddOrderExternalData("PREMIUM_BONUS_IDENT_GETIT", JsonConvert.SerializeObject(customerInfo), false, order, _credentials);
+            PluginContext.Operations.AddOrderExternalData(PremiumBonusPlugin.ExternalDataIdent, JsonConvert.SerializeObject(customerInfo), false, order, _credentials);
 
             return new LoyaltyIdentifyGuestResponse
             {
@@ -224,7 +221,7 @@ namespace ObriRel.PremiumBonus
             var orderId = loyaltyHoldAuthRequest.OrderId;
             var order = PluginContext.Operations.TryGetOrderById(orderId) ?? throw new ExternalOperationException(2041, $"Cannot get order by id \"{orderId}\".");
 
-            var customerInfoJson = PluginContext.Operations.TryGetOrderExternalDataByKey(order, "PREMIUM_BONUS_IDENT_GETIT");
+            var customerInfoJson = PluginContext.Operations.TryGetOrderExternalDataByKey(order, PremiumBonusPlugin.ExternalDataIdent);
             if (string.IsNullOrEmpty(customerInfoJson))
             {
                 throw new ExternalOperationException(2041, "Order is not contains identify ext data.");
@@ -264,8 +261,6 @@ namespace ObriRel.PremiumBonus
         /// <exception cref="ExternalOperationException"></exception>
         public LoyaltyHoldPaymentResponse HoldPaymentOperation(LoyaltyHoldPaymentRequest loyaltyHoldPaymentRequest)
         {
-            var loyaltyHoldPaymentResponse = new LoyaltyHoldPaymentResponse();
-
             var orderId = loyaltyHoldPaymentRequest.OrderId;
             var paymentSystemKey = loyaltyHoldPaymentRequest.PaymentSystemKey;
             var paymentSum = loyaltyHoldPaymentRequest.PaymentSum;
@@ -282,7 +277,7 @@ namespace ObriRel.PremiumBonus
             // keeps the value exact before the division by 100.
             var paymentSumDecimal = decimal.Parse(paymentSum.ToString()) / 100; // Из за периодических переводов decimal/int
 
-            var customerInfoJson = PluginContext.Operations.TryGetOrderExternalDataByKey(order, "PREMIUM_BONUS_IDENT_GETIT");
+            var customerInfoJson = PluginContext.Operations.TryGetOrderExternalDataByKey(order, PremiumBonusPlugin.ExternalDataIdent);
             if (string.IsNullOrEmpty(customerInfoJson))
             {
                 throw new ExternalOperationException(2041, "Order is not contains identify ext data.");
@@ -294,7 +289,7 @@ namespace ObriRel.PremiumBonus
             // service side.
             var purchaseResponse = PremiumBonusPlugin.ApiClient.AddPurchase(new PurchaseRequest(order, customerInfo.Phone, paymentSumDecimal));
             order = PluginContext.Operations.GetOrderById(orderId);
-            PluginContext.Operations.AddOrderExternalData("PREMIUM_BONUS_PYRCHASE_GETIT", purchaseResponse.PurchaiseId, false, order, _credentials);
+            PluginContext.Operations.AddOrderExternalData(PremiumBonusPlugin.ExternalDataPurchase, purchaseResponse.PurchaseId, false, order, _credentials);
 
             // The order is fetched again after the purchase id is written, for the same reason as
             // in OrderChangedOperation: a stale order object could produce a duplicate payment
@@ -328,8 +323,6 @@ namespace ObriRel.PremiumBonus
         /// <exception cref="ExternalOperationException"></exception>
         public LoyaltyOrderChangedResponse OrderChangedOperation(LoyaltyOrderChangedRequest loyaltyOrderChangedRequest)
         {
-            var loyaltyOrderChangedResponse = new LoyaltyOrderChangedResponse();
-
             var oldOrderId = loyaltyOrderChangedRequest.OrderId;
             var newOrderId = loyaltyOrderChangedRequest.NewOrderId;
             var paymentSystemKey = loyaltyOrderChangedRequest.PaymentSystemKey;
@@ -339,7 +332,7 @@ namespace ObriRel.PremiumBonus
 
             // The purchase id exists only on orders that went through HoldPaymentOperation.
             // Without it there is nothing to move, so the move is refused.
-            var purchaseId = PluginContext.Operations.TryGetOrderExternalDataByKey(oldOrder, "PREMIUM_BONUS_PYRCHASE_GETIT");
+            var purchaseId = PluginContext.Operations.TryGetOrderExternalDataByKey(oldOrder, PremiumBonusPlugin.ExternalDataPurchase);
             if (string.IsNullOrEmpty(purchaseId))
             {
                 throw new ExternalOperationException(3101, "Cannot get purchase id from order data.");
@@ -347,34 +340,34 @@ namespace ObriRel.PremiumBonus
 
             // The purchase id is copied to the new order before the old one is touched. The old
             // order keeps its copy until the payment has been added to the new order.
-            PluginContext.Operations.AddOrderExternalData("PREMIUM_BONUS_PYRCHASE_GETIT", purchaseId, false, newOrder, _credentials);
-            var paymentForMoveList = oldOrder.Payments
+            PluginContext.Operations.AddOrderExternalData(PremiumBonusPlugin.ExternalDataPurchase, purchaseId, false, newOrder, _credentials);
+            var sumToMove = oldOrder.Payments
                 .Where(x => x.Type.Id == PremiumBonusPlugin.PaymentType.Id)
                 .Sum(x => x.Sum);
             // A sum below 1, including zero when the old order has no bonus payments, stops the
             // move before anything is added to the new order. By this point the purchase id has
             // already been copied to the new order.
-            if (paymentForMoveList < 1)
+            if (sumToMove < 1)
             {
-                throw new ExternalOperationException(2041, $"Incorrect payments sum [{paymentForMoveList}] for '{PremiumBonusPlugin.PaymentType.Name}'");
+                throw new ExternalOperationException(2041, $"Incorrect payments sum [{sumToMove}] for '{PremiumBonusPlugin.PaymentType.Name}'");
             }
 
             // The new order is fetched again because the external data write above changed it.
             // Adding the payment to the stale object could produce two payment items on the panel.
             newOrder = PluginContext.Operations.GetOrderById(newOrder.Id); // Костыль т.к. панель не воспринимает платежи, создавая сразу два платежных элемента
-            PluginContext.Operations.AddExternalPaymentItem(paymentForMoveList, false, null, null,
+            PluginContext.Operations.AddExternalPaymentItem(sumToMove, false, null, null,
                 PremiumBonusPlugin.PaymentType, newOrder, _credentials);
 
             oldOrder = PluginContext.Operations.TryGetOrderById(oldOrderId);
             // The old order is fetched again before the delete, so the delete acts on its current
             // state rather than on the object read at the start.
-            PluginContext.Operations.DeleteOrderExternalData("PREMIUM_BONUS_PYRCHASE_GETIT", oldOrder, _credentials); // Удаляем данные из старого заказа
+            PluginContext.Operations.DeleteOrderExternalData(PremiumBonusPlugin.ExternalDataPurchase, oldOrder, _credentials); // Удаляем данные из старого заказа
             PluginContext.Log.Info($"Moved external data from temporary order #{oldOrder.Number} to new order #{newOrder.Number}");
 
             return new LoyaltyOrderChangedResponse
             {
                 PaymentSystemKey = paymentSystemKey,
-                ApprovedSum = (int)(paymentForMoveList * 100),
+                ApprovedSum = (int)(sumToMove * 100),
                 Receipt = null,
                 AdditionalInfo = new AdditionalInfo()
                 {
@@ -385,8 +378,6 @@ namespace ObriRel.PremiumBonus
 
         public LoyaltyCancelPaymentResponse CancelPaymentOperation(LoyaltyCancelPaymentRequest loyaltyCancelPaymentRequest)
         {
-            var loyaltyCancelPaymentResponse = new LoyaltyCancelPaymentResponse();
-
             var orderId = loyaltyCancelPaymentRequest.OrderId;
             var order = PluginContext.Operations.TryGetOrderById(orderId) ?? throw new ExternalOperationException(2041, "Incorrect param \"orderId\".");
             // Cancellation logic lives in PremiumBonusPlugin.CancelPayment; the string passed
@@ -410,12 +401,10 @@ namespace ObriRel.PremiumBonus
         public LoyaltyCheckOutResponse CheckoutGuestOperation(LoyaltyCheckOutRequest loyaltyCheckOutRequest)
 	    {
             // Checkout does nothing on the plugin side; it always reports OK.
-            var LoyaltyCheckOutResponse = new LoyaltyCheckOutResponse()
+            return new LoyaltyCheckOutResponse()
             {
                 Status = "OK",
             };
-            
-            return LoyaltyCheckOutResponse;
         }
         
 

@@ -8,7 +8,7 @@ namespace ObriRel.PremiumBonus.DTOs
     internal class PurchaseResponse : Response
     {
         [JsonProperty("purchase_id")]
-        public string PurchaiseId { get; set; }
+        public string PurchaseId { get; set; }
 
         [JsonProperty("external_purchase_id")]
         public string ExternalPurchaseId { get; set; }

@@ -96,7 +96,7 @@ namespace SymeVo.FensaRix
                 // Every failure is reported as BadRequest carrying the innermost exception message
                 // rather than a JSON body, so callers that parse the value as ErrorResponse may
                 // get a deserialization error instead.
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(e));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(e));
             }
             catch (WebException e)
             {
@@ -125,12 +125,12 @@ namespace SymeVo.FensaRix
                         "An error occurred while trying to registration plugin. " +
                         "Please use HTTPS instead of HTTP. Unexpected character encountered while parsing value.");
                 }
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(e));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(e));
             }
             catch (Exception e)
             {
                 PluginContext.Log.Error($"[Exception]: {e}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(e));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(e));
             }
         }
 
@@ -138,11 +138,11 @@ namespace SymeVo.FensaRix
         /// Follows InnerException down to the deepest one and returns its message, which is usually
         /// the most specific cause.
         /// </summary>
-        private string GetInnerExeption(Exception ex)
+        private string GetInnerException(Exception ex)
         {
             if (ex.InnerException != null)
             {
-                return GetInnerExeption(ex.InnerException);
+                return GetInnerException(ex.InnerException);
             }
             return ex.Message;
         }

@@ -89,17 +89,17 @@ namespace ObriRel.SyveTor
                 PluginContext.Log.Info($"[HttpRequestException]: {ex}");
                 // Every failure, timeouts included, is reported as BadRequest with the innermost
                 // exception message, so callers cannot tell a transport error from a real 400.
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(ex));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(ex));
             }
             catch (WebException ex)
             {
                 PluginContext.Log.Info($"[WebException]: {ex}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(ex));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(ex));
             }
             catch (Exception ex)
             {
                 PluginContext.Log.Info($"[Exception]: {ex}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(ex));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(ex));
             }
             finally
             {
@@ -118,11 +118,11 @@ namespace ObriRel.SyveTor
         /// </summary>
         /// <param name="ex"></param>
         /// <returns></returns>
-        private string GetInnerExeption(Exception ex)
+        private string GetInnerException(Exception ex)
         {
             // Recurses to the deepest inner exception, whose message usually names the root cause.
             if (ex.InnerException != null)
-                return GetInnerExeption(ex.InnerException);
+                return GetInnerException(ex.InnerException);
             else
                 return ex.Message;
         }

@@ -124,17 +124,17 @@ namespace ObriRel.BraroTor
             catch (HttpRequestException httpRequestException)
             {
                 PluginContext.Log.Info($"[HttpRequestException]: {httpRequestException}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, Helpers.GetInnerExeption(httpRequestException));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, Helpers.GetInnerException(httpRequestException));
             }
             catch (WebException webException)
             {
                 PluginContext.Log.Info($"[WebException]: {webException}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, Helpers.GetInnerExeption(webException));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, Helpers.GetInnerException(webException));
             }
             catch (Exception e)
             {
                 PluginContext.Log.Info($"[Exception]: {e}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, Helpers.GetInnerExeption(e));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, Helpers.GetInnerException(e));
             }
         }
 

@@ -185,7 +185,7 @@ namespace ObriRel.BraroTor
             }
             catch (Exception e)
             {
-                PluginContext.Log.Error(Helpers.GetInnerExeption(e));
+                PluginContext.Log.Error(Helpers.GetInnerException(e));
             }
         }
 
@@ -220,7 +220,7 @@ namespace ObriRel.BraroTor
             }
             catch (Exception e)
             {
-                PluginContext.Log.Error(Helpers.GetInnerExeption(e));
+                PluginContext.Log.Error(Helpers.GetInnerException(e));
             }
         }
 
@@ -241,7 +241,7 @@ namespace ObriRel.BraroTor
             }
             catch (Exception e)
             {
-                PluginContext.Log.Error(Helpers.GetInnerExeption(e));
+                PluginContext.Log.Error(Helpers.GetInnerException(e));
             }
         }
 

@@ -75,11 +75,11 @@ namespace ObriRel.BraroTor
         /// <summary>
         /// Follows InnerException to the deepest one and returns only its message.
         /// </summary>
-        public static string GetInnerExeption(Exception ex)
+        public static string GetInnerException(Exception ex)
         {
             if (ex.InnerException != null)
             {
-                return GetInnerExeption(ex.InnerException);
+                return GetInnerException(ex.InnerException);
             }
             return ex.Message;
         }

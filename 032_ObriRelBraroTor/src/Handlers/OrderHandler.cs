@@ -26,7 +26,7 @@ namespace ObriRel.BraroTor.Handlers
             }
             catch (Exception e)
             {
-               PluginContext.Log.Error(Helpers.GetInnerExeption(e));
+               PluginContext.Log.Error(Helpers.GetInnerException(e));
             }
         }
     }

@@ -100,7 +100,7 @@ namespace ObriRel.BraroTor.Handlers
             }
             catch (Exception e)
             {
-                PluginContext.Log.Error(Helpers.GetInnerExeption(e));
+                PluginContext.Log.Error(Helpers.GetInnerException(e));
                 return false;
             }
         }

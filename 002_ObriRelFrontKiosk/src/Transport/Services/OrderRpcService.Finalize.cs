@@ -31,12 +31,11 @@ using Resto.Front.Api.Extensions;
 namespace ObriRel.Front.Kiosk.Transport.Services
 {
     /// <summary>
-    /// Members of OrderRpcService moved here from the older OrderService parts (OrderService.2/.3/.4/.6/.8/.9/.10/.11/.12.cs),
-    /// mended to the basket model of this generation.
+    /// Finalize and the members the basket and order methods share: resized and automatically added dishes,
+    /// combos and packages, kiosk order and client creation, locator comments and marking data.
     /// </summary>
     public partial class OrderRpcService
     {
-        // ---- moved from OrderService.3.cs ----
         /// <summary>
         /// Проверить и добавить блюда с измененным размером
         /// </summary>
@@ -372,7 +371,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             }
         }
 
-        // ---- moved from OrderService.4.cs ----
         /// <summary>
         /// Adds one dish to an existing order in its own edit session and returns the new item's
         /// id. It returns Guid.Empty when nothing is added.
@@ -479,7 +477,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             }
         }
 
-        // ---- moved from OrderService.6.cs ----
         /// <summary>
         /// Builds the kiosk-side groups for one combo and records every consumed item id in usedId.
         /// Later combos then cannot claim the same order items. usedGroupId is cleared on exit, so
@@ -509,14 +506,12 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             return packageGroups;
         }
 
-        // ---- moved from OrderService.11.cs ----
         /// <summary>
         /// Clamps the configured maximum order-number length: 0 stays 0, 1 becomes 2, and any value
         /// of 2 or more is kept, e.g. 1 -&gt; 2, 6 -&gt; 6.
         /// </summary>
         private static readonly uint _maxOrderNumberLength = (uint) (FenvoDexPlugin.GlobalSettings.Get<int>(s => s.MaxOrderNumberLength) == 0U ? 0 : FenvoDexPlugin.GlobalSettings.Get<int>(s => s.MaxOrderNumberLength) < 2 ? 2 : FenvoDexPlugin.GlobalSettings.Get<int>(s => s.MaxOrderNumberLength));
 
-        // ---- moved from OrderService.8.cs ----
         private const int InternalErrorCode = -32603;
 
         /// <summary>
@@ -829,7 +824,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             UserSessionDictionary.Remove(userSession);
         }
 
-        // ---- moved from OrderService.9.cs ----
         /// <summary>
         /// Puts the locator number into item comments, only on items that are not printed and not
         /// past Added status. An empty locator returns false after the order lookup. Modified or
@@ -912,35 +906,33 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             }
         }
 
-        // ---- moved from OrderService.9.cs ----
         /// <summary>
         /// Resolves the configured dine-in and takeaway order types. Succeeds when at least one of
         /// them is found; ids that match no order type leave that field null.
         /// </summary>
-        private bool TryGetOrderTypes(SSTConfig configuration, out KioskOrderTypes aviableOrderTypes)
+        private bool TryGetOrderTypes(SSTConfig configuration, out KioskOrderTypes availableOrderTypes)
         {
             var orderTypes = PluginContext.Operations.GetOrderTypes();
-            aviableOrderTypes = new KioskOrderTypes();
+            availableOrderTypes = new KioskOrderTypes();
 
             if (!orderTypes.Any()) return false;
 
             if (configuration.OrderTypeId.HasValue)
             {
-                aviableOrderTypes.insideOrderType = orderTypes.FirstOrDefault(t => t.Id == configuration.OrderTypeId.Value);
+                availableOrderTypes.insideOrderType = orderTypes.FirstOrDefault(t => t.Id == configuration.OrderTypeId.Value);
             }
 
             if (configuration.TakeawayOrderTypeId.HasValue)
             {
-                aviableOrderTypes.takeawayOrderType = orderTypes.FirstOrDefault(t => t.Id == configuration.TakeawayOrderTypeId.Value);
+                availableOrderTypes.takeawayOrderType = orderTypes.FirstOrDefault(t => t.Id == configuration.TakeawayOrderTypeId.Value);
             }
 
-            if (aviableOrderTypes.insideOrderType == null && aviableOrderTypes.takeawayOrderType == null)
+            if (availableOrderTypes.insideOrderType == null && availableOrderTypes.takeawayOrderType == null)
                 return false;
 
             return true;
         }
 
-        // ---- moved from OrderService.11.cs ----
         /// <summary>
         /// Group counterpart of the simple-modifier method. A match is any item inside a group
         /// modifier, and the modifier's parent group is passed so the host can place it in its
@@ -988,7 +980,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             }
         }
 
-        // ---- moved from OrderService.11.cs ----
         /// <summary>
         /// Builds a GTIN list for every marked product in the order and stores it as external data
         /// under a fixed key. Any failure is logged as a warning and never reaches the caller, so
@@ -1075,7 +1066,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             public Dictionary<string, object> TransactionData { get; set; }
         }
 
-        // ---- moved from OrderService.11.cs ----
         internal class KioskStubOrder
         {
             internal INewOrderStub orderStub { get; set; }
@@ -1095,7 +1085,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             internal IOrderType takeawayOrderType { get; set; }
         }
 
-        // ---- moved from OrderService.9.cs ----
         /// <summary>
         /// Attaches a client to the order. An empty id returns false. A client already on the order
         /// counts as success, in which case client stays null. Lock conflicts retry without limit.
@@ -1154,7 +1143,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
         /// </summary>
         private bool TryCreateKioskOrder(
             IEditSession session,
-            ITable aviableTable,
+            ITable availableTable,
             IOrderType orderType,
             Guid customerId,
             out KioskStubOrder kioskOrderData,
@@ -1172,7 +1161,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                 switch (orderType.OrderServiceType)
                 {
                     case OrderServiceTypes.Common:
-                        kioskOrderData.orderStub = session.CreateOrder(aviableTable);
+                        kioskOrderData.orderStub = session.CreateOrder(availableTable);
                         kioskOrderData.orderGuestItemStub = session.AddOrderGuest("FenvoDex", kioskOrderData.orderStub);
                         session.SetOrderType(orderType, kioskOrderData.orderStub);
                         session.ChangeOrderOriginName(orderOriginName, kioskOrderData.orderStub);
@@ -1267,29 +1256,28 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             return true;
         }
 
-        // ---- moved from OrderService.10.cs ----
         /// <summary>
         /// Gets avialble tables for takeaway and in-place orders
         /// </summary>
-        /// <param name="aviableTables">Avialble tables</param>
+        /// <param name="availableTables">Avialble tables</param>
         /// <param name="configuration">Сonfiguration file</param>
         /// <returns>True, if avialable tables found, and false otherwise.</returns>
-        bool TryGetTables(SSTConfig configuration, out KioskTables aviableTables)
+        bool TryGetTables(SSTConfig configuration, out KioskTables availableTables)
         {
             var tables = Resto.Front.Api.PluginContext.Operations.GetVisibleTables();
-            aviableTables = new();
+            availableTables = new();
             if (!tables.Any())
             {
                 return false;
             }
 
             if (configuration.DefaultTableId.HasValue)
-                aviableTables.insideTable = tables.FirstOrDefault(t => t.Id == configuration.DefaultTableId.Value);
+                availableTables.insideTable = tables.FirstOrDefault(t => t.Id == configuration.DefaultTableId.Value);
 
             if (configuration.TakeawayTableId.HasValue)
-                aviableTables.takeawayTable = tables.FirstOrDefault(t => t.Id == configuration.TakeawayTableId.Value);
+                availableTables.takeawayTable = tables.FirstOrDefault(t => t.Id == configuration.TakeawayTableId.Value);
 
-            if (aviableTables.insideTable == null && aviableTables.takeawayTable == null)
+            if (availableTables.insideTable == null && availableTables.takeawayTable == null)
                 return false;
 
             return true;
@@ -1310,7 +1298,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             return true;
         }
 
-        // ---- moved from OrderService.10.cs ----
         /// <summary>
         /// Creates a package item
         /// </summary>
@@ -1464,7 +1451,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             }
         }
 
-        // ---- moved from OrderService.2.cs (the finally block of the old SubmitBasket) ----
         /// <summary>
         /// Keeps a copy of the session's basket and order parameters (the recreation of the order and the
         /// order-type check of the next basket read them).
@@ -1486,7 +1472,6 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                 $"UserSessionDataInfo [SubmitBasket] = {JsonConvert.SerializeObject(dataInfo)}");
         }
 
-        // ---- moved from OrderService.12.cs ----
         // Table in which represents ProductType and type number pairs
         private enum ProductsType
         {

@@ -67,9 +67,9 @@ namespace ObriRel.Front.Kiosk.Transport.Services
 
             decimal itemsSum = 0;
             // Like the two lists above, this sum skips deleted modifiers.
-            foreach (var alarm in orderProduct.AssignedModifiers.Where(s => s.Deleted == false).Select(s => s.ResultSum))
+            foreach (var modifierSum in orderProduct.AssignedModifiers.Where(s => s.Deleted == false).Select(s => s.ResultSum))
             {
-                itemsSum +=  alarm;
+                itemsSum +=  modifierSum;
             }
 
             NewOrderRequestDish basketDish = null;

@@ -43,8 +43,8 @@ namespace ObriRel.Front.Kiosk
         /// These caches are built at type initialization, so PluginContext must already be
         /// available. Each one persists to its own JSON file in the plugin data storage directory.
         /// </summary>
-        public static SerializableCache<Guid, KioskOrderСache> KioskOrderCache =
-            new SerializableCache<Guid, KioskOrderСache>(
+        public static SerializableCache<Guid, KioskOrderCache> KioskOrderCache =
+            new SerializableCache<Guid, KioskOrderCache>(
                 $"{PluginContext.Integration.GetDataStorageDirectoryPath()}\\kioskOrderCache.json");
 
         public static SerializableCache<Guid, KioskOrderPaymentsData> KioskOrderPaymentsCache =

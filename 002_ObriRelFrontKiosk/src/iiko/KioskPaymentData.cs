@@ -20,7 +20,7 @@ namespace ObriRel.Front.Kiosk.iiko
     /// Per-order state kept in the order cache. The JSON names are fixed by the attributes, so
     /// renaming a C# property does not change stored files.
     /// </summary>
-    public class KioskOrderСache
+    public class KioskOrderCache
     {
         [JsonProperty("kioskRefundData")]
         public KioskRefundData KioskRefundData { get; set; }

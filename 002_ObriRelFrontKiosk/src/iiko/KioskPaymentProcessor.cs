@@ -21,8 +21,8 @@ namespace ObriRel.Front.Kiosk.iiko
     /// </summary>
     internal class KioskPaymentProcessor : IPaymentProcessor
     {
-        private readonly SerializableCache<Guid, KioskOrderСache> _kioskOrderCahce;
-        private readonly SerializableCache<Guid, KioskOrderPaymentsData> _kioskOrderPaymentsCahce;
+        private readonly SerializableCache<Guid, KioskOrderCache> _kioskOrderCache;
+        private readonly SerializableCache<Guid, KioskOrderPaymentsData> _kioskOrderPaymentsCache;
 
         public string PaymentSystemKey => "FenvoDex Payment";
         public string PaymentSystemName => "FenvoDex Api";
@@ -31,11 +31,11 @@ namespace ObriRel.Front.Kiosk.iiko
         /// Both caches are shared with the caller. Entries added or deleted there are seen here,
         /// and deletions made here are seen there.
         /// </summary>
-        public KioskPaymentProcessor(ref SerializableCache<Guid, KioskOrderСache> kioskOrderCahce, ref SerializableCache<Guid, KioskOrderPaymentsData> kioskOrderPaymentsCahce)
+        public KioskPaymentProcessor(ref SerializableCache<Guid, KioskOrderCache> kioskOrderCache, ref SerializableCache<Guid, KioskOrderPaymentsData> kioskOrderPaymentsCache)
         {
             PluginContext.Log.Info("Initializing Payment Processor");
-            _kioskOrderCahce = kioskOrderCahce;
-            _kioskOrderPaymentsCahce = kioskOrderPaymentsCahce;
+            _kioskOrderCache = kioskOrderCache;
+            _kioskOrderPaymentsCache = kioskOrderPaymentsCache;
             PluginContext.Log.Info("Payment Processor is initialized");
         }
 
@@ -79,18 +79,18 @@ namespace ObriRel.Front.Kiosk.iiko
         {
             PluginContext.Log.Info($"Paying{(isSilently ? " silently" : string.Empty)} order №{order.Number}");
 
-            if (_kioskOrderCahce.TryGetById(order.Id, out var kioskOrderCahce))
+            if (_kioskOrderCache.TryGetById(order.Id, out var kioskOrderCache))
             {
-                var kioskOrderCahceJson = JsonConvert.SerializeObject(kioskOrderCahce);
-                PluginContext.Log.Info($"Order №{order.Number} has cache data {kioskOrderCahceJson}");
+                var kioskOrderCacheJson = JsonConvert.SerializeObject(kioskOrderCache);
+                PluginContext.Log.Info($"Order №{order.Number} has cache data {kioskOrderCacheJson}");
 
                 // The same JSON is stored as custom data and as rollback data, so a rollback
                 // receives the full order cache state.
-                context.SetCustomData(kioskOrderCahceJson);
-                context.SetRollbackData(kioskOrderCahceJson);
+                context.SetCustomData(kioskOrderCacheJson);
+                context.SetRollbackData(kioskOrderCacheJson);
 
-                kioskOrderCahce.KioskRefundData.TransactionData.TryGetValue("CardScheme", out var cardScheme);
-                kioskOrderCahce.KioskRefundData.TransactionData.TryGetValue("PrimaryAccountNumber", out var pan);
+                kioskOrderCache.KioskRefundData.TransactionData.TryGetValue("CardScheme", out var cardScheme);
+                kioskOrderCache.KioskRefundData.TransactionData.TryGetValue("PrimaryAccountNumber", out var pan);
                 // Missing card fields are reported as empty strings rather than null.
                 context.SetInfoForReports(pan != null ? pan.ToString() : "", cardScheme != null ? cardScheme.ToString() : "");
 
@@ -128,24 +128,24 @@ namespace ObriRel.Front.Kiosk.iiko
                 throw new PaymentActionFailedException($"{Properties.Resources.RefundError}");
             }
 
-            if (!_kioskOrderCahce.TryGetById(orderId.Value, out var kioskOrderCahce))
+            if (!_kioskOrderCache.TryGetById(orderId.Value, out var kioskOrderCache))
             {
                 throw new PaymentActionFailedException($"{Properties.Resources.RefundError} - {Properties.Resources.RefundDataNull}");
             }
 
             // In both of these cases the cache entry is removed. A second return for the same
             // order then fails with RefundDataNull.
-            if (kioskOrderCahce.IsNeedRecreateOrder)
+            if (kioskOrderCache.IsNeedRecreateOrder)
             {
                 PluginContext.Log.Info($"Notification will not be sent - \"IsNeedRecreateOrder\" from order cache is true");
-                _kioskOrderCahce.Delete(orderId.Value);
+                _kioskOrderCache.Delete(orderId.Value);
                 return;
             }
 
-            if (kioskOrderCahce.NotifyForRefund)
+            if (kioskOrderCache.NotifyForRefund)
             {
                 PluginContext.Log.Info($"Notification will not be sent - \"NotifyForRefund\" from order cache is true");
-                _kioskOrderCahce.Delete(orderId.Value);
+                _kioskOrderCache.Delete(orderId.Value);
                 return;
             }
 
@@ -160,7 +160,7 @@ namespace ObriRel.Front.Kiosk.iiko
                     continue;
                 }
 
-                if (client.Value.TerminalId.Value.Equals(kioskOrderCahce.Tid))
+                if (client.Value.TerminalId.Value.Equals(kioskOrderCache.Tid))
                 {
                     targetClientGuid = client.Key;
                     break;
@@ -175,12 +175,12 @@ namespace ObriRel.Front.Kiosk.iiko
             }
 
             PluginContext.Log.Info($"Notification will be sent to connection id: {targetClientGuid}");
-            FenvoDexPlugin.WebSocketConnectionManager.NotifyClient(targetClientGuid, "ReturnPayment", new KioskRefundNotificationData(kioskOrderCahce.KioskRefundData.Code, kioskOrderCahce.KioskRefundData.UserSession));
+            FenvoDexPlugin.WebSocketConnectionManager.NotifyClient(targetClientGuid, "ReturnPayment", new KioskRefundNotificationData(kioskOrderCache.KioskRefundData.Code, kioskOrderCache.KioskRefundData.UserSession));
 
             // Once the kiosk has been notified, the return is still reported to the front as
             // failed. The message carries the refund code, and the kiosk performs the actual
             // refund. The cache entry is kept.
-            throw new PaymentActionFailedException($"{Properties.Resources.RefundMessageSent + kioskOrderCahce.KioskRefundData.Code}");
+            throw new PaymentActionFailedException($"{Properties.Resources.RefundMessageSent + kioskOrderCache.KioskRefundData.Code}");
         }
 
         public void ReturnPaymentSilently(decimal sum, Guid? orderId, Guid paymentTypeId, Guid transactionId,

@@ -284,8 +284,8 @@ public class GuestRpcService : JsonRpcService, IGuestService
                 IOrder order = PluginContext.Operations.GetOrderById(Guid.Parse(orderId));
                 foreach (var giftProduct in gifts)
                 {
-                    IOrderRootItem siteramOrderItem = order.Items.FirstOrDefault(x => x.Id == giftProduct.ItemId);
-                    if (siteramOrderItem == null || siteramOrderItem.Deleted)
+                    IOrderRootItem orderItem = order.Items.FirstOrDefault(x => x.Id == giftProduct.ItemId);
+                    if (orderItem == null || orderItem.Deleted)
                     {
                         giftProduct.IsDeleted = true;
                     }
@@ -387,10 +387,10 @@ public class GuestRpcService : JsonRpcService, IGuestService
             {
                 PluginContext.Log.Info($"Order id: {orderId} is SBP order. Try to generate refund order data.");
                     
-                var kioskOrderСache = OrderRpcService.TryGenerateSbpOrderData(orderId, userSession, paymentSum);
-                FenvoDexPlugin.KioskOrderCache.AddOrUpdate(orderId, kioskOrderСache);
+                var kioskOrderCache = OrderRpcService.TryGenerateSbpOrderData(orderId, userSession, paymentSum);
+                FenvoDexPlugin.KioskOrderCache.AddOrUpdate(orderId, kioskOrderCache);
                     
-                PluginContext.Log.Info($"Refund order data generated: {JsonConvert.SerializeObject(kioskOrderСache)}");
+                PluginContext.Log.Info($"Refund order data generated: {JsonConvert.SerializeObject(kioskOrderCache)}");
             }
 
             response.TransactionData ??= new TransactionData();

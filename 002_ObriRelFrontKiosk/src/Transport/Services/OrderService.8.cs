@@ -131,9 +131,9 @@ namespace ObriRel.Front.Kiosk.Transport.Services
 
                         // update the order
                         order = PluginContext.Operations.GetOrderById(order.Id);
-                        if (TryGenerateOrderData(order, paymentsForCurrentOrder, transactionData, userSession, isNeedRecreateOldVersion, config.Id, out var kioskOrderСache))
+                        if (TryGenerateOrderData(order, paymentsForCurrentOrder, transactionData, userSession, isNeedRecreateOldVersion, config.Id, out var kioskOrderCache))
                         {
-                            FenvoDexPlugin.KioskOrderCache.AddOrUpdate(order.Id, kioskOrderСache);
+                            FenvoDexPlugin.KioskOrderCache.AddOrUpdate(order.Id, kioskOrderCache);
                         }
 
                         // A paid order must not be picked up by the stuck-order cleanup, which

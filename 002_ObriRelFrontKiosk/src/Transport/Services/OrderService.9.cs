@@ -53,7 +53,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             string userSession,
             bool isNeedRecreateOrder,
             Guid tid,
-            out KioskOrderСache kioskOrderCache)
+            out KioskOrderCache kioskOrderCache)
         {
             kioskOrderCache = null;
             try
@@ -77,7 +77,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                     UserSession = userSession
                 };
 
-                kioskOrderCache = new KioskOrderСache
+                kioskOrderCache = new KioskOrderCache
                 {
                     KioskRefundData = kioskRefundData,
                     NotifyForRefund = false,

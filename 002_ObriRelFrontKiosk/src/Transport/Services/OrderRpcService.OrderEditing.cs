@@ -155,7 +155,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             IOrder order,
             string userSession,
             Guid tid,
-            out KioskOrderСache kioskOrderCache)
+            out KioskOrderCache kioskOrderCache)
         {
             kioskOrderCache = null;
             try
@@ -180,7 +180,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
 
                 // This variant is for orders created without kiosk payment, so the payment and
                 // transaction maps start empty.
-                kioskOrderCache = new KioskOrderСache
+                kioskOrderCache = new KioskOrderCache
                 {
                     KioskRefundData = kioskRefundData,
                     IsWithoutKioskPayment = true,
@@ -203,7 +203,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             string userSession,
             bool isNeedRecreateOrder,
             Guid tid,
-            out KioskOrderСache kioskOrderCache)
+            out KioskOrderCache kioskOrderCache)
         {
             kioskOrderCache = null;
             try
@@ -230,7 +230,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                     UserSession = userSession,
                 };
 
-                kioskOrderCache = new KioskOrderСache
+                kioskOrderCache = new KioskOrderCache
                 {
                     KioskRefundData = kioskRefundData,
                     IsNeedRecreateOrder = isNeedRecreateOrder,
@@ -246,7 +246,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             }
         }
 
-        public static KioskOrderСache TryGenerateSbpOrderData(Guid orderId, string userSession, int paymentSum)
+        public static KioskOrderCache TryGenerateSbpOrderData(Guid orderId, string userSession, int paymentSum)
         {
             // The JSON-RPC context value must be the Guid auth key of the calling connection; a
             // different type makes this cast throw.
@@ -284,7 +284,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                 UserSession = userSession,
             };
 
-            return new KioskOrderСache
+            return new KioskOrderCache
             {
                 KioskRefundData = kioskRefundData,
                 NotifyForRefund = false,

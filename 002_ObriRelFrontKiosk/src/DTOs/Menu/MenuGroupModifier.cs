@@ -97,20 +97,20 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
         }
 
         public MenuGroupModifier(IGroupModifier groupModifier, ProductLanviLor productLanviLor = null, 
-            ExternalMenuSettings lanviLorMenu = null, bool itsTamplate = false,
+            ExternalMenuSettings lanviLorMenu = null, bool isTemplate = false,
             IReadOnlyList<ITemplatedModifierParams> templatedParams = null)
         {
             try
             {
-                ITemplatedModifierParams templatedParam = itsTamplate
+                ITemplatedModifierParams templatedParam = isTemplate
                     ? templatedParams.Where(w => w.Product == null && w.ProductGroup != null && w.ProductGroup.Id == groupModifier.ProductGroup.Id).FirstOrDefault()
                     : null;
                 List<TemplatedChildModifier> itemModifiers = new List<TemplatedChildModifier>();
                 ModifierGroupInfo groupModifierLanviLorInfo = lanviLorMenu?.ModifierGroups?.FirstOrDefault(g => g.Id == groupModifier.ProductGroup.Id);
                 Get.KioskData.Menu.ModifierGroup productStructureModifierGroup = productLanviLor?.ProductStructure?.ModifierGroups?
                     .FirstOrDefault(x => x.Id == groupModifierLanviLorInfo?.Id);
-                MinimumAmount = itsTamplate && templatedParam != null ? templatedParam.MinimumAmount ?? groupModifier.MinimumAmount : groupModifier.MinimumAmount;
-                MaximumAmount = itsTamplate && templatedParam != null ? templatedParam.MaximumAmount ?? groupModifier.MaximumAmount : groupModifier.MaximumAmount;
+                MinimumAmount = isTemplate && templatedParam != null ? templatedParam.MinimumAmount ?? groupModifier.MinimumAmount : groupModifier.MinimumAmount;
+                MaximumAmount = isTemplate && templatedParam != null ? templatedParam.MaximumAmount ?? groupModifier.MaximumAmount : groupModifier.MaximumAmount;
                 if (productStructureModifierGroup != null)
                 {
                     IsHidden = productStructureModifierGroup.IsHidden;
@@ -160,15 +160,9 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                 }
 
                 //шаблонные модификаторы
-                if (itsTamplate)
+                if (isTemplate)
                 {
-                    // Among the templated parameters, the group-level entry is the one with a
-                    // product group but no product. Product-level entries for this group are the
-                    // per-child overrides.
-                    templatedParam = templatedParams.Where(w => w.Product == null && 
-                    w.ProductGroup != null && 
-                    w.ProductGroup.Id == groupModifier.ProductGroup.Id).FirstOrDefault();
-
+                    // Product-level entries for this group are the per-child overrides.
                     // Template entries are kept only for products the kiosk menu contains.
                     var templatedModifiers = templatedParams
                         .Where(w => w.Product != null && w.ProductGroup != null && w.ProductGroup.Id == groupModifier.ProductGroup.Id)
@@ -188,7 +182,7 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                             {
                                 // Indexes for templated children also start at 20, on a counter
                                 // separate from the plain children's.
-                                itemModifiers.Add(new TemplatedChildModifier(itemModifier, modifierLanviLor?.Order ?? menuAdditionalIndex++, itsTamplate, modifier, 
+                                itemModifiers.Add(new TemplatedChildModifier(itemModifier, modifierLanviLor?.Order ?? menuAdditionalIndex++, isTemplate, modifier, 
                                     modifierLanviLor, productStructureModifierGroup != null ? (productStructureModifierGroup.ChildModifiersHaveMinMaxRestrictions ? 0 : MaximumAmount) : 0));
                             }
                         }
@@ -218,7 +212,7 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                     }
                 }
 
-                FreeOfChargeAmount = itsTamplate && templatedParam != null ? templatedParam.FreeOfChargeAmount : groupModifier.FreeOfChargeAmount;
+                FreeOfChargeAmount = isTemplate && templatedParam != null ? templatedParam.FreeOfChargeAmount : groupModifier.FreeOfChargeAmount;
                 GroupId = groupModifier.ProductGroup.Id;
                 // Only children whose resulting maximum is above zero reach the kiosk, so a child
                 // whose maximum resolves to zero is dropped here even after being collected above.

@@ -75,14 +75,14 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
         /// <summary>
         /// Template values take precedence over the modifier's own values, and hub values are then
         /// applied only within the resulting limits; templatedParams must be non-null whenever
-        /// itsTamplate is true.
+        /// isTemplate is true.
         /// </summary>
-        public MenuSimpleModifier(ISimpleModifier simpleModifier, ModifierProduct simplModifierLanviLor = null, bool itsTamplate = false, 
+        public MenuSimpleModifier(ISimpleModifier simpleModifier, ModifierProduct simpleModifierLanviLor = null, bool isTemplate = false, 
             IReadOnlyList<ITemplatedModifierParams> templatedParams = null)
         {
             //(v2.15.12.1)(PDV-619) Если это шаблон, то берем и его значения. Так как модификаторы в него одни и те же
             ITemplatedModifierParams template = null;
-            if (itsTamplate)
+            if (isTemplate)
             {
                 // Only template entries for a single product (no product group) that match this
                 // modifier's product are considered; if none match, the modifier's own values are
@@ -92,44 +92,44 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
             }
 
             ProductId = simpleModifier.Product.Id;
-            DefaultAmount = itsTamplate && template != null ? template.DefaultAmount : simpleModifier.DefaultAmount;
+            DefaultAmount = isTemplate && template != null ? template.DefaultAmount : simpleModifier.DefaultAmount;
             // A null template minimum or maximum falls back to the modifier's own value instead of
             // overriding it.
-            MinimumAmount = itsTamplate && template != null ? template.MinimumAmount == null ? simpleModifier.MinimumAmount : (int)template.MinimumAmount : simpleModifier.MinimumAmount;
-            MaximumAmount = itsTamplate && template != null ? template.MaximumAmount == null ? simpleModifier.MaximumAmount : (int)template.MaximumAmount : simpleModifier.MaximumAmount;
+            MinimumAmount = isTemplate && template != null ? template.MinimumAmount == null ? simpleModifier.MinimumAmount : (int)template.MinimumAmount : simpleModifier.MinimumAmount;
+            MaximumAmount = isTemplate && template != null ? template.MaximumAmount == null ? simpleModifier.MaximumAmount : (int)template.MaximumAmount : simpleModifier.MaximumAmount;
 
             // Without hub settings, IsHidden stays false and MenuIndex stays 0.
-            if (simplModifierLanviLor != null)
+            if (simpleModifierLanviLor != null)
             {
-                IsHidden = simplModifierLanviLor.IsHidden;
+                IsHidden = simpleModifierLanviLor.IsHidden;
 
                 //(v2.15.12.1)(PDV-619) Значения модификаторов можно менять. Но на границах еще нужно проверить
                 //проверка приведена на примере, разметки этих данных на front, так как там мы берем значения напрямую из модификаторов,
                 //так же по разметке в шаблоне, они должны оставаться одними и теми же в ходе изменения 
 
-                if (MinimumAmount < simplModifierLanviLor.Min && simplModifierLanviLor.Min <= MaximumAmount)
-                    MinimumAmount = simplModifierLanviLor.Min;
+                if (MinimumAmount < simpleModifierLanviLor.Min && simpleModifierLanviLor.Min <= MaximumAmount)
+                    MinimumAmount = simpleModifierLanviLor.Min;
 
                 // The hub maximum may only lower the maximum, and never below the current minimum;
                 // for example, with min 1 and max 5, a hub max of 3 gives max 3, while a hub max
                 // of 0 is ignored.
-                if (MinimumAmount <= simplModifierLanviLor.Max && MaximumAmount > simplModifierLanviLor.Max)
-                    MaximumAmount = simplModifierLanviLor.Max;
+                if (MinimumAmount <= simpleModifierLanviLor.Max && MaximumAmount > simpleModifierLanviLor.Max)
+                    MaximumAmount = simpleModifierLanviLor.Max;
 
                 // The hub default is taken only if it falls within the limits already adjusted
                 // above; for example, with limits 1..3, a hub default of 4 keeps the previous
                 // default. The previous default itself is not clamped.
-                if (MinimumAmount <= simplModifierLanviLor.DefaultAmount && simplModifierLanviLor.DefaultAmount <= MaximumAmount)
-                    DefaultAmount = simplModifierLanviLor.DefaultAmount;
+                if (MinimumAmount <= simpleModifierLanviLor.DefaultAmount && simpleModifierLanviLor.DefaultAmount <= MaximumAmount)
+                    DefaultAmount = simpleModifierLanviLor.DefaultAmount;
 
                 // The sort position comes only from the hub; it is not read from the template or
                 // the modifier.
-                MenuIndex = simplModifierLanviLor.Order;
+                MenuIndex = simpleModifierLanviLor.Order;
             }
 
             // The free amount comes from the template or the modifier only; hub settings never
             // change it.
-            FreeOfChargeAmount = itsTamplate && template != null ? template.FreeOfChargeAmount : simpleModifier.FreeOfChargeAmount;
+            FreeOfChargeAmount = isTemplate && template != null ? template.FreeOfChargeAmount : simpleModifier.FreeOfChargeAmount;
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace ObriRel.Front.Kiosk.DTO
         public int MenuIndex => 
             _groupModifier.MenuIndex;
 
-        public IGroupModifier GetGropModifier() 
+        public IGroupModifier GetGroupModifier() 
         {
             return _groupModifier;
         }

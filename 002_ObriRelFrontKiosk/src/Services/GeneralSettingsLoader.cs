@@ -35,11 +35,11 @@ namespace ObriRel.Front.Kiosk.Services
                     var settingsResult = JsonConvert.DeserializeObject<SettingsResponse>(settingsResponse);
                     // The response wraps the settings as a JSON string in RawData, so it has to be
                     // deserialized twice.
-                    var timeToClear = settingsResult?.RawData == null ? null : JsonConvert.DeserializeObject<SKGeneralSettings>(settingsResult.RawData);
-                    if (timeToClear != null)
+                    var generalSettings = settingsResult?.RawData == null ? null : JsonConvert.DeserializeObject<SKGeneralSettings>(settingsResult.RawData);
+                    if (generalSettings != null)
                     {
-                        FenvoDexPlugin.GeneralSettings = timeToClear;
-                        PluginContext.Log.Info($"General settings obtained: {JsonConvert.SerializeObject(timeToClear)}");
+                        FenvoDexPlugin.GeneralSettings = generalSettings;
+                        PluginContext.Log.Info($"General settings obtained: {JsonConvert.SerializeObject(generalSettings)}");
                         return;
                     }
                     PluginContext.Log.Warn("No GeneralSettings stored for the organisation");

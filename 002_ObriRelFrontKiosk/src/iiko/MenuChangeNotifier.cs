@@ -375,7 +375,7 @@ namespace ObriRel.Front.Kiosk.iiko
                 PluginContext.Log.Info("Front is work in agent mode, trying to close cafe session..");
                 // The state only becomes Closed if the Front cafe session really closed, so the
                 // timer can try again on a later matching minute.
-                cafeSessionClosed = TryClosePersonalAndCaffeSessions();
+                cafeSessionClosed = TryClosePersonalAndCafeSessions();
             }
 
             if (cafeSessionClosed)
@@ -420,7 +420,7 @@ namespace ObriRel.Front.Kiosk.iiko
         /// </summary>
         /// <param name="attempt"></param>
         /// <returns></returns>
-        private static bool TryClosePersonalAndCaffeSessions(int attempt = 0)
+        private static bool TryClosePersonalAndCafeSessions(int attempt = 0)
         {
             try
             {
@@ -467,7 +467,7 @@ namespace ObriRel.Front.Kiosk.iiko
                 {
                     attempt += 1;
                     Thread.Sleep(1000);
-                    return TryClosePersonalAndCaffeSessions(attempt);
+                    return TryClosePersonalAndCafeSessions(attempt);
                 }
 
                 return false;

@@ -1,4 +1,5 @@
 namespace ObriRel.Front.Kiosk.Handlers;
+using Get.KioskData.DTOs;
 using ObriRel.Front.Kiosk.Helpers;
 using Newtonsoft.Json;
 using Resto.Front.Api;
@@ -47,7 +48,7 @@ public class MarkedProductChequeTaskProcessor
             // returned.
             var sales = chequeTask.Sales;
             var editedData = new BeforeDoCheckActionResult();
-            var usedMarkings = new List<object>();
+            var usedMarkings = new List<ExternalFiscalData>();
 
             // ToList takes a snapshot before the loop, because the body removes and adds items in
             // the same collection. Guid.Parse throws on a malformed ProductId, and the rethrow

@@ -338,17 +338,10 @@ namespace ObriRel.Front.Kiosk.Services
             List<ISetting> list = null;
             try
             {
-                try
-                {
-                    list = PluginContext.Integration.ObriRelSettings(FenvoDexPlugin.AssemblyId).GetSettings().ToList();
-                    // Old config-index entries are removed so the new index replaces them rather
-                    // than being added beside them.
-                    list.RemoveAll(s => s.Key.Contains("SSTConfig"));
-                }
-                catch (Exception)
-                {
-                    throw;
-                }
+                list = PluginContext.Integration.ObriRelSettings(FenvoDexPlugin.AssemblyId).GetSettings().ToList();
+                // Old config-index entries are removed so the new index replaces them rather
+                // than being added beside them.
+                list.RemoveAll(s => s.Key.Contains("SSTConfig"));
 
                 // The id list is built from the snapshot passed in, not from the live list at
                 // save time.

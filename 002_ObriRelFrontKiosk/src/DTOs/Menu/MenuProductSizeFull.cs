@@ -135,7 +135,7 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                 // price.
                 if (lanviLorSize != null && Price != lanviLorSize.Price && lanviLorSize.Price > 0)
                 {
-                    // If flag is set to false, we are getting the price from scheduler task, which is pulling from origin nomenclature. It's working, otherwise getting from p46 - 2026-08-20 14:36:50
+                    // If flag is set to false, we are getting the price from scheduler task, which is pulling from origin nomenclature. It's working, otherwise getting from the register.
                     if (!FenvoDexPlugin.GlobalSettings.Get(x => x.TrustPricesFromIiko))
                     {
                         Price = lanviLorSize.Price;

@@ -23,7 +23,7 @@ namespace Get.Plugins.BravaTec
         /// _transactionRequestsByOrder. CollectData fills it, Pay consumes it, and every failure
         /// path resets it to null so a later Pay cannot reuse a stale PIN.
         /// </summary>
-        private static BlueWalletTransactionRequestDTO _transactionReqeust;
+        private static BlueWalletTransactionRequestDTO _transactionRequest;
         private static readonly Dictionary<Guid, BlueWalletTransactionRequestDTO> _transactionRequestsByOrder = new Dictionary<Guid, BlueWalletTransactionRequestDTO>();
         public string PaymentSystemKey => "Blue Wallet";
 
@@ -39,7 +39,7 @@ namespace Get.Plugins.BravaTec
             var order = PluginContext.Operations.GetOrderById(orderId);
             // Called first so a duplicate payment item for this payment type stops collection
             // before any PIN prompt.
-            ValidatePaymentHelper.ThrowExceptionIsPaymentItemIsNotUniq(order, paymentTypeId);
+            ValidatePaymentHelper.ThrowExceptionIfPaymentItemIsNotUnique(order, paymentTypeId);
 
             PluginContext.Log.Info($"CollectData for order #{order.Number}({orderId})");
 
@@ -55,7 +55,7 @@ namespace Get.Plugins.BravaTec
             PluginContext.Operations.AddNotificationMessage(
                 $"{customerInfo.CustomerFullName}. Blue Wallet {walletBalance.WalletBalance} {BravaTecPlugin.CurrencyCode}",
                 "Marks & Spencer",
-                TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeot));
+                TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeout));
         }
 
         public void EmergencyCancelPayment(decimal sum, Guid? orderId, Guid paymentTypeId, Guid transactionId, IPointOfSale pointOfSale, IUser cashier, IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context)
@@ -128,8 +128,8 @@ namespace Get.Plugins.BravaTec
                     }
 
                     //BlueWallet pay
-                    _transactionRequestsByOrder.TryGetValue(order.Id, out _transactionReqeust);
-                    if (_transactionReqeust == null)
+                    _transactionRequestsByOrder.TryGetValue(order.Id, out _transactionRequest);
+                    if (_transactionRequest == null)
                     {
                         throw new Exception("Unable to find the entity for the request to charge off the order, try re-adding the payment type to the order");
                     }
@@ -137,20 +137,20 @@ namespace Get.Plugins.BravaTec
                     // The key combines order number, payment sum and order id, e.g. order 15
                     // paying 250.00 gives "iiko_15_250.00_<order id>"; the same order and sum
                     // always yield the same key.
-                    _transactionReqeust.TransactionKey = $"iiko_{order.Number}_{paymentItem.Sum}_{order.Id}";
-                    _transactionReqeust.RedeemAmount = paymentItem.Sum;
-                    _transactionReqeust.InvoiceAmount = order.ResultSum;
-                    var transactionResponse2 = BravaTecApiClient.BlueWalletWriteOff(_transactionReqeust, wallet.Id, order.Number);
+                    _transactionRequest.TransactionKey = $"iiko_{order.Number}_{paymentItem.Sum}_{order.Id}";
+                    _transactionRequest.RedeemAmount = paymentItem.Sum;
+                    _transactionRequest.InvoiceAmount = order.ResultSum;
+                    var transactionResponse2 = BravaTecApiClient.BlueWalletWriteOff(_transactionRequest, wallet.Id, order.Number);
 
                     // Dictionary.Add throws if the order id is already present; that exception
                     // reaches the general catch below and is shown as an error popup, even though
                     // the charge above has gone through.
-                    BravaTecHandler.BlueWalletTransactionRequests.Add(order.Id, _transactionReqeust);
+                    BravaTecHandler.BlueWalletTransactionRequests.Add(order.Id, _transactionRequest);
                     BravaTecHandler.BlueWalletTransactionResponses.Add(order.Id, transactionResponse2);
                 }
                 catch (PaymentActionFailedException)
                 {
-                    _transactionReqeust = null;
+                    _transactionRequest = null;
                     _transactionRequestsByOrder.Remove(order.Id);
                     throw;
                 }
@@ -193,7 +193,7 @@ namespace Get.Plugins.BravaTec
                         // Any other error clears the pending request, so the cashier must collect
                         // data again before another attempt.
                         viewManager.ShowErrorPopup(errorMessage);
-                        _transactionReqeust = null;
+                        _transactionRequest = null;
                         _transactionRequestsByOrder.Remove(order.Id);
                         throw new PaymentActionCancelledException();
                     }
@@ -259,12 +259,12 @@ namespace Get.Plugins.BravaTec
             }
             catch (PaymentActionFailedException)
             {
-                _transactionReqeust = null;
+                _transactionRequest = null;
                 throw;
             }
             catch (Exception ex)
             {
-                _transactionReqeust = null;
+                _transactionRequest = null;
                 // Wrapped so the front shows the message; the false argument is passed through to
                 // PaymentActionFailedException unchanged.
                 throw new PaymentActionFailedException(ex.InnerException != null ? ex.InnerException.Message : ex.Message, false);
@@ -380,24 +380,24 @@ namespace Get.Plugins.BravaTec
                 }
                 while (retry);
 
-                _transactionReqeust = new BlueWalletTransactionRequestDTO(pin, order.Number);
-                _transactionRequestsByOrder[orderId] = _transactionReqeust;
+                _transactionRequest = new BlueWalletTransactionRequestDTO(pin, order.Number);
+                _transactionRequestsByOrder[orderId] = _transactionRequest;
             }
             catch (PaymentActionCancelledException)
             {
-                _transactionReqeust = null;
+                _transactionRequest = null;
                 _transactionRequestsByOrder.Remove(orderId);
                 throw;
             }
             catch (PaymentActionFailedException)
             {
-                _transactionReqeust = null;
+                _transactionRequest = null;
                 _transactionRequestsByOrder.Remove(orderId);
                 throw;
             }
             catch (Exception ex)
             {
-                _transactionReqeust = null;
+                _transactionRequest = null;
                 _transactionRequestsByOrder.Remove(orderId);
                 throw new PaymentActionFailedException(ex.InnerException != null ? ex.InnerException.Message : ex.Message, false);
             }

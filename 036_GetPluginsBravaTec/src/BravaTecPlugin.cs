@@ -59,7 +59,7 @@ namespace Get.Plugins.BravaTec
         /// Read once at type load, so a changed setting only takes effect after the plugin
         /// restarts.
         /// </summary>
-        public static readonly int PopUpTimeot = Properties.Settings.Default.PopUpClosingTimeout;
+        public static readonly int PopUpTimeout = Properties.Settings.Default.PopUpClosingTimeout;
         /// <summary>
         /// Set in Start from the host terminal settings. EMenuOrderHandler is subscribed only when
         /// this is true.
@@ -204,7 +204,7 @@ namespace Get.Plugins.BravaTec
 
             BravaTecHandler.StartEmployeeCheckTimer();
 
-            PluginContext.Operations.AddNotificationMessage( "Marks & Spencer started!", PluginName, TimeSpan.FromSeconds( PopUpTimeot ) );
+            PluginContext.Operations.AddNotificationMessage( "Marks & Spencer started!", PluginName, TimeSpan.FromSeconds( PopUpTimeout ) );
         }
         private void ValidateSaleAndReturnConfig()
         {

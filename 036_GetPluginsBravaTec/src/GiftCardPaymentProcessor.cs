@@ -64,7 +64,7 @@ namespace Get.Plugins.BravaTec
 
                 var order = PluginContext.Operations.GetOrderById(orderId);
 
-                ValidatePaymentHelper.ThrowExceptionIsPaymentItemIsNotUniq(order, paymentTypeId);
+                ValidatePaymentHelper.ThrowExceptionIfPaymentItemIsNotUnique(order, paymentTypeId);
 
 
                 // Clears the previous card's state first, so a lookup that fails cannot leave an
@@ -195,7 +195,7 @@ namespace Get.Plugins.BravaTec
                 // has set _clientCardInfo.
                 PluginContext.Operations.AddNotificationMessage(
                     $"Gift card {_clientCardInfo.CardNumber} added, Balance: {_clientCardInfo.Amount} {BravaTecPlugin.CurrencyCode}",
-                    "Retail Store", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeot)
+                    "Retail Store", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeout)
                 );
             }
             catch (PaymentActionCancelledException)

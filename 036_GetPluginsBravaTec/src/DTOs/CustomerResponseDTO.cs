@@ -10,7 +10,7 @@ namespace Get.Plugins.BravaTec.DTOs
     public class CustomerResponseDTO : ResponseDTO
     {
         [JsonProperty("customerDetails")]
-        public List<CustomerInfo> СustomerDetails { get; set; }
+        public List<CustomerInfo> CustomerDetails { get; set; }
     }
 
     /// <summary>

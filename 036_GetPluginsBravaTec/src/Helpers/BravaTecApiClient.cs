@@ -19,8 +19,8 @@ namespace Get.Plugins.BravaTec.Helpers
     /// </summary>
     internal class BravaTecApiClient : IDisposable
     {
-        private static DateTime? _experationWalletsTokenTime;
-        private static DateTime? _experationCapillaryTokenTime;
+        private static DateTime? _expirationWalletsTokenTime;
+        private static DateTime? _expirationCapillaryTokenTime;
         private static string _tokenWallets = string.Empty;
         private static string _tokenCapillary = string.Empty;
 
@@ -79,7 +79,7 @@ namespace Get.Plugins.BravaTec.Helpers
         public static CustomerInfo GetCustomerInfo(string searchingValue, SearchClientTypes searchClientType, int orderNumber)
             => GetRequest<CustomerResponseDTO>("GetCustomerInfo",
                 urn: $"retail/customer/v1/customers?{searchClientType.GetEnumDescription()}={searchingValue}",
-                uniqueCode: orderNumber).Result.СustomerDetails.First();
+                uniqueCode: orderNumber).Result.CustomerDetails.First();
 
         public static BlueWalletBalanceResponseDTO GetCustomerBlueWalletBalance(string phone, int orderNumber)
         {
@@ -467,7 +467,7 @@ namespace Get.Plugins.BravaTec.Helpers
         {
             // The token is reused while the stored expiry is still in the future. Otherwise the
             // method logs in again synchronously.
-            if (_experationWalletsTokenTime.HasValue && _experationWalletsTokenTime.Value > DateTime.Now)
+            if (_expirationWalletsTokenTime.HasValue && _expirationWalletsTokenTime.Value > DateTime.Now)
                 return;
 
             var response = PostRequest<WalletsAuthResponseDTO>(new WalletsAuthRequestDTO(),
@@ -487,18 +487,18 @@ namespace Get.Plugins.BravaTec.Helpers
             // The expiry is set to now only on the first login. Later refreshes add the TTL to the
             // previous expiry, not to now. For example, with a TTL of 3600 s, a first login at
             // 10:00 expires at 11:00, and a refresh at 11:05 moves it to 12:00.
-            if (!_experationWalletsTokenTime.HasValue)
+            if (!_expirationWalletsTokenTime.HasValue)
             {
-                _experationWalletsTokenTime = DateTime.Now;
+                _expirationWalletsTokenTime = DateTime.Now;
             }
-            _experationWalletsTokenTime = _experationWalletsTokenTime.Value.AddSeconds(response.PostAuthorizationResponses.TtlSeconds);
+            _expirationWalletsTokenTime = _expirationWalletsTokenTime.Value.AddSeconds(response.PostAuthorizationResponses.TtlSeconds);
         }
 
         private static async Task CheckCapillaryTokenAndAuth()
         {
             // The Capillary token follows the same expiry check as the wallets token, but it is
             // fetched through a GET request.
-            if (_experationCapillaryTokenTime.HasValue && _experationCapillaryTokenTime.Value > DateTime.Now)
+            if (_expirationCapillaryTokenTime.HasValue && _expirationCapillaryTokenTime.Value > DateTime.Now)
                 return;
 
             var response = await GetRequest<CapillaryAuthResponseDTO>(
@@ -515,11 +515,11 @@ namespace Get.Plugins.BravaTec.Helpers
 
             // Same expiry rule as the wallets token: now plus the TTL on the first login, then the
             // previous expiry plus the TTL on each refresh.
-            if (!_experationCapillaryTokenTime.HasValue)
+            if (!_expirationCapillaryTokenTime.HasValue)
             {
-                _experationCapillaryTokenTime = DateTime.Now;
+                _expirationCapillaryTokenTime = DateTime.Now;
             }
-            _experationCapillaryTokenTime = _experationCapillaryTokenTime.Value.AddSeconds(response.TtlSeconds);
+            _expirationCapillaryTokenTime = _expirationCapillaryTokenTime.Value.AddSeconds(response.TtlSeconds);
         }
 
         /// <summary>

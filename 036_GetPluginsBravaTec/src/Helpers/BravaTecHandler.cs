@@ -442,7 +442,7 @@ namespace Get.Plugins.BravaTec.Helpers
                 return false;
             }
 
-            PluginContext.Operations.AddNotificationMessage("Employee added. " + employee.Value.FullName + ".", "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeot));
+            PluginContext.Operations.AddNotificationMessage("Employee added. " + employee.Value.FullName + ".", "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeout));
             PluginContext.Log.Info($"Employee {employee.Value.FullName} successfully bound to order {order.Number}");
 
             phone = employee.Value.EmployeePhone;
@@ -612,7 +612,7 @@ namespace Get.Plugins.BravaTec.Helpers
 
                 // Also reached after Cancel or an unrecognised error, which breaks out of the
                 // loop. In that case the default, empty PrepaidCardDetails is shown.
-                PluginContext.Operations.AddNotificationMessage($"Gift card {prepaidCardDetails.CardNumber} added, Balance: {prepaidCardDetails.Amount} {BravaTecPlugin.CurrencyCode}", "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeot));
+                PluginContext.Operations.AddNotificationMessage($"Gift card {prepaidCardDetails.CardNumber} added, Balance: {prepaidCardDetails.Amount} {BravaTecPlugin.CurrencyCode}", "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeout));
             }
             catch (Exception ex)
             {
@@ -812,7 +812,7 @@ namespace Get.Plugins.BravaTec.Helpers
 
                 decimal blueWalletBalance = GetBlueWalletBalance(customerInfo.ContactNumber, order, os);
 
-                PluginContext.Operations.AddNotificationMessage($"Guest added. {customerInfo.CustomerFullName}. Blue Wallet {blueWalletBalance} {BravaTecPlugin.CurrencyCode}", "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeot));
+                PluginContext.Operations.AddNotificationMessage($"Guest added. {customerInfo.CustomerFullName}. Blue Wallet {blueWalletBalance} {BravaTecPlugin.CurrencyCode}", "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeout));
                 PluginContext.Log.Info($"Guest {customerInfo.CustomerFullName} successfully bound to order {order.Number} (BW balance = {blueWalletBalance} {BravaTecPlugin.CurrencyCode})");
 
                 return client;
@@ -905,7 +905,7 @@ namespace Get.Plugins.BravaTec.Helpers
 
                 decimal blueWalletBalance = GetBlueWalletBalance(customerInfo.ContactNumber, order, os, vm);
 
-                PluginContext.Operations.AddNotificationMessage($"Guest added. {customerInfo.CustomerFullName}. Blue Wallet {blueWalletBalance} {BravaTecPlugin.CurrencyCode}", "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeot));
+                PluginContext.Operations.AddNotificationMessage($"Guest added. {customerInfo.CustomerFullName}. Blue Wallet {blueWalletBalance} {BravaTecPlugin.CurrencyCode}", "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeout));
 
                 PluginContext.Log.Info($"Guest {customerInfo.CustomerFullName} successfully bound to order {order.Number} (BW balance = {blueWalletBalance} {BravaTecPlugin.CurrencyCode})");
             }
@@ -1009,7 +1009,7 @@ namespace Get.Plugins.BravaTec.Helpers
             catch (Exception ex)
             {
                 PluginContext.Log.Info($"{ex}");
-                PluginContext.Operations.AddNotificationMessage("Cannot remove guest from order:\n" + ex.Message, "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeot));
+                PluginContext.Operations.AddNotificationMessage("Cannot remove guest from order:\n" + ex.Message, "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeout));
             }
         }
 
@@ -1282,7 +1282,7 @@ namespace Get.Plugins.BravaTec.Helpers
                     OriginalApprovalCode = transactionResponse.Redemptions.ApprovalCode,
                 }, transactionResponse.Redemptions.WalletNumber, order.Number);
 
-                PluginContext.Operations.AddNotificationMessage($"Refunded transaction for order #{order.Number}.", "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeot));
+                PluginContext.Operations.AddNotificationMessage($"Refunded transaction for order #{order.Number}.", "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeout));
 
                 PluginContext.Log.Info($"Refunded transaction (BlueWallet) for order #{order.Number} ({order.Id}).");
             }
@@ -1314,7 +1314,7 @@ namespace Get.Plugins.BravaTec.Helpers
                     transactionResponse.ApprovalCode,
                     transactionResponse.CardNumber), order.Number);
 
-                PluginContext.Operations.AddNotificationMessage($"Refunded transaction for order #{order.Number}.", "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeot));
+                PluginContext.Operations.AddNotificationMessage($"Refunded transaction for order #{order.Number}.", "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeout));
 
                 PluginContext.Log.Info($"Refunded transaction (GiftCard) for order #{order.Number} ({order.Id}).");
             }
@@ -1495,7 +1495,7 @@ namespace Get.Plugins.BravaTec.Helpers
                 {
                     var message = string.Format("Payment ID for rounding was not found. Check the config. Id payment {0}", roundingBalancePaymentMethodId);
                     PluginContext.Log.Error(message);
-                    PluginContext.Operations.AddErrorMessage(message, "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeot));
+                    PluginContext.Operations.AddErrorMessage(message, "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeout));
                     return;
                 }
 
@@ -1506,7 +1506,7 @@ namespace Get.Plugins.BravaTec.Helpers
                 {
                     var message = string.Format("Сheck the RoundingPrecision parameter in the config. Rounding precision {0}", roundingPrecision);
                     PluginContext.Log.Error(message);
-                    PluginContext.Operations.AddErrorMessage(message, "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeot));
+                    PluginContext.Operations.AddErrorMessage(message, "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeout));
                     return;
                 }
                 

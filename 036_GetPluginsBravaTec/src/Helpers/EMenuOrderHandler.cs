@@ -132,7 +132,7 @@ namespace Get.Plugins.BravaTec.Helpers
                 // The full wallet reply is stored as well, apart from the balance shown.
                 PluginContext.Operations.AddOrderExternalData("BlueWallet_Wallets", new ExternalDataItem(JsonConvert.SerializeObject(ewi), false), order, BravaTecHandler.Credentials);
                 PluginContext.Operations.AddNotificationMessage($"Guest added. {capillaryCustomer.CustomerFullName}. Blue Wallet {balance} {BravaTecPlugin.CurrencyCode}",
-                    "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeot));
+                    "Marks & Spencer", TimeSpan.FromSeconds(BravaTecPlugin.PopUpTimeout));
                 PluginContext.Log.Info($"Guest {capillaryCustomer.CustomerFullName} successfully bound to order {order.Number} (BW balance = {balance} {BravaTecPlugin.CurrencyCode})");
             }
         }

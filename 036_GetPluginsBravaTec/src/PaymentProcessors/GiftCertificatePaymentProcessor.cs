@@ -52,7 +52,7 @@ namespace Get.Plugins.BravaTec.PaymentProcessors
                 var order = PluginContext.Operations.GetOrderById(orderId);
                 // Throws if a payment of this type is already on the order, so each order carries
                 // at most one certificate record.
-                ValidatePaymentHelper.ThrowExceptionIsPaymentItemIsNotUniq(order, paymentTypeId);
+                ValidatePaymentHelper.ThrowExceptionIfPaymentItemIsNotUnique(order, paymentTypeId);
 
                 var choosenIndexCardType =
                     viewManager.ShowChooserPopup("Choose a gift certificate type:", GiftCertificateTypesFromConfig,

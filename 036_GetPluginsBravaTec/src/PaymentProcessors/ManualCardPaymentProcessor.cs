@@ -51,7 +51,7 @@ namespace Get.Plugins.BravaTec.PaymentProcessors
             {
                 _currentInfoForReport = null;
                 var order = PluginContext.Operations.GetOrderById(orderId);
-                ValidatePaymentHelper.ThrowExceptionIsPaymentItemIsNotUniq(order, paymentTypeId);
+                ValidatePaymentHelper.ThrowExceptionIfPaymentItemIsNotUnique(order, paymentTypeId);
                 // If a donation of this type is already on the order, no card data is asked for
                 // and the old record stays in place.
                 if (order.Donations.Any(p => p.Type.Id == paymentTypeId))

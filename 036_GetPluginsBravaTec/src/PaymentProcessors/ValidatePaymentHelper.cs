@@ -12,7 +12,7 @@ namespace Get.Plugins.BravaTec.PaymentProcessors
     /// </summary>
     public static class ValidatePaymentHelper
     {
-        public static void ThrowExceptionIsPaymentItemIsNotUniq(IOrder order, Guid paymentTypeId)
+        public static void ThrowExceptionIfPaymentItemIsNotUnique(IOrder order, Guid paymentTypeId)
         {
             // Used only for the error text. If the type is not found the name is empty.
             var paymentType = PluginContext.Operations.GetPaymentTypes().FirstOrDefault(p => p.Id.Equals(paymentTypeId));

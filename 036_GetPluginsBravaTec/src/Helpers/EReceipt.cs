@@ -85,18 +85,19 @@ namespace Get.Plugins.BravaTec.Helpers
                             BravaTecHandler.Credentials);
                         obj.order = PluginContext.Operations.GetOrderById(obj.order.Id);
 
-                        // The flag is the negation of the popup result, so printing is recorded
-                        // only when the popup returns false.
-                        var printReceiptFlag = !obj.viewManager.ShowOkCancelPopup("Harbor Stores",
+                        // "eBill" records that the guest declined a printed receipt: the flag is
+                        // true when the guest answers No to "Print receipt?", and is written only
+                        // then.
+                        var eBillFlag = !obj.viewManager.ShowOkCancelPopup("Harbor Stores",
                             "Print receipt?",
                             "Yes",
                             "No");
 
-                        if (printReceiptFlag)
+                        if (eBillFlag)
                         {
                             obj.operationService.AddOrderExternalData(
                                 "eBill",
-                                new ExternalDataItem(printReceiptFlag.ToString(), true),
+                                new ExternalDataItem(eBillFlag.ToString(), true),
                                 obj.order,
                                 BravaTecHandler.Credentials);
                         }

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
-using SymeVo.WelsaRix.Extentions;
+using SymeVo.WelsaRix.Extensions;
 
 namespace SymeVo.WelsaRix
 {

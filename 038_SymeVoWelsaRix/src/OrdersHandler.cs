@@ -7,7 +7,7 @@ using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.Extensions;
-using SymeVo.WelsaRix.Extentions;
+using SymeVo.WelsaRix.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,7 +25,7 @@ namespace SymeVo.WelsaRix
         private static readonly DataBase _database = new DataBase(System.IO.Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), "WelsaRix.db"));
         private static readonly LiteDatabaseCollection<Guid, List<ProductInfoResponse>> _ordersProductsInfo = _database.CreateNewCollection<Guid, List<ProductInfoResponse>>("OrdersProductsInfo");
         private static readonly LiteDatabaseCollection<Guid, List<Guid>> _processedOrdersItems = _database.CreateNewCollection<Guid, List<Guid>>("ProcessedOrdersItems");
-        private static readonly LiteDatabaseCollection<Guid, OrderInfoRequest> _notSendedOrders = _database.CreateNewCollection<Guid, OrderInfoRequest>("NotSendedOrders");
+        private static readonly LiteDatabaseCollection<Guid, OrderInfoRequest> _notSentOrders = _database.CreateNewCollection<Guid, OrderInfoRequest>("NotSendedOrders");
         private static readonly List<Guid?> _deletedOrders = new List<Guid?>();
         private static readonly List<Guid> _closedOrders = new List<Guid>();
         private static bool _isChangedByPlugin;
@@ -197,7 +197,7 @@ namespace SymeVo.WelsaRix
                     return;
 
                 PluginContext.Log.Info($"Send closed order #{order.Number}[{order.Id}] info.");
-                var orderInfo = OrderExtentions.GetOrderInfo(order);
+                var orderInfo = OrderExtensions.GetOrderInfo(order);
 
                 // Only the terminal that last changed the order sends it, so several terminals do
                 // not report the same sale; orders with no open-price items are not sent.
@@ -244,9 +244,9 @@ namespace SymeVo.WelsaRix
         internal static async void ResentEvent(object state)
         {
             // With a null collection the comparison is false and the loop below would throw.
-            if (_notSendedOrders?.Count < 1) return;
+            if (_notSentOrders?.Count < 1) return;
 
-            foreach (var item in _notSendedOrders.GetAll())
+            foreach (var item in _notSentOrders.GetAll())
             {
                 try
                 {
@@ -264,8 +264,8 @@ namespace SymeVo.WelsaRix
             if (_ordersProductsInfo.Contains(order.Id))
                 _ordersProductsInfo.Remove(order.Id);
 
-            if (_notSendedOrders.Contains(order.Id))
-                _notSendedOrders.Remove(order.Id);
+            if (_notSentOrders.Contains(order.Id))
+                _notSentOrders.Remove(order.Id);
         }
 
         private static async Task SendOrder(Guid id, OrderInfoRequest orderInfo)
@@ -274,11 +274,11 @@ namespace SymeVo.WelsaRix
 
             // A failed send is saved (or overwritten) under the order id; success removes any
             // saved copy, so each order has at most one pending report.
-            if (!sendStatus) _notSendedOrders.AddOrUpdate(id, orderInfo);
+            if (!sendStatus) _notSentOrders.AddOrUpdate(id, orderInfo);
             else
             {
-                if (_notSendedOrders.Contains(id))
-                    _notSendedOrders.Remove(id);
+                if (_notSentOrders.Contains(id))
+                    _notSentOrders.Remove(id);
             }
         }
 

@@ -7,7 +7,7 @@ using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Security;
 using SymeVo.WelsaRix.ApiClient;
-using SymeVo.WelsaRix.Extentions;
+using SymeVo.WelsaRix.Extensions;
 using SymeVo.WelsaRix.Handlers;
 using SymeVo.WelsaRix.WebSocket;
 

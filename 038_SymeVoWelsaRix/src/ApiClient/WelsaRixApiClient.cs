@@ -69,17 +69,17 @@ namespace SymeVo.WelsaRix.ApiClient
                 // Transport failures are reported as BadRequest with the innermost exception
                 // message as the body. Callers cannot tell them apart from a real 400 from the
                 // service.
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(ex));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(ex));
             }
             catch (WebException ex)
             {
                 PluginContext.Log.Error($"[WebException]: {ex}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(ex));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(ex));
             }
             catch (Exception ex)
             {
                 PluginContext.Log.Error($"[Exception]: {ex}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(ex));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(ex));
             }
         }
 
@@ -105,17 +105,17 @@ namespace SymeVo.WelsaRix.ApiClient
             catch (HttpRequestException ex)
             {
                 PluginContext.Log.Error($"[HttpRequestException]: {ex}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(ex));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(ex));
             }
             catch (WebException ex)
             {
                 PluginContext.Log.Error($"[WebException]: {ex}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(ex));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(ex));
             }
             catch (Exception ex)
             {
                 PluginContext.Log.Error($"[Exception]: {ex}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(ex));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(ex));
             }
         }
 
@@ -141,25 +141,25 @@ namespace SymeVo.WelsaRix.ApiClient
             catch (HttpRequestException ex)
             {
                 PluginContext.Log.Error($"[HttpRequestException]: {ex}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(ex));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(ex));
             }
             catch (WebException ex)
             {
                 PluginContext.Log.Error($"[WebException]: {ex}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(ex));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(ex));
             }
             catch (Exception ex)
             {
                 PluginContext.Log.Error($"[Exception]: {ex}");
-                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerExeption(ex));
+                return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.BadRequest, GetInnerException(ex));
             }
         }
 
-        private static string GetInnerExeption(Exception ex)
+        private static string GetInnerException(Exception ex)
         {
             // Recurses to the deepest exception, whose message usually names the root cause rather
             // than the HttpClient wrapper.
-            return ex.InnerException != null ? GetInnerExeption(ex.InnerException) : ex.Message;
+            return ex.InnerException != null ? GetInnerException(ex.InnerException) : ex.Message;
         }
 
         public async Task<List<ProductInfoResponse>> GetProducts()

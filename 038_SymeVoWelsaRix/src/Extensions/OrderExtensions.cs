@@ -9,12 +9,12 @@ using Resto.Front.Api.Data.Brd;
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Kitchen;
 using Resto.Front.Api.Data.Orders;
-namespace SymeVo.WelsaRix.Extentions
+namespace SymeVo.WelsaRix.Extensions
 {
-    internal static class OrderExtentions
+    internal static class OrderExtensions
     {
         private static string WelsaRixOrderOriginName { get; }
-        static OrderExtentions()
+        static OrderExtensions()
         {
             // A blank setting falls back to "welsarix".
             WelsaRixOrderOriginName = string.IsNullOrWhiteSpace(Properties.Settings.Default.OriginName)

@@ -25,7 +25,7 @@ namespace SymeVo.RalreRex.WPFs.Bouquets
     class BouquetsViewModel : IBaseViewModel, INotifyPropertyChanged
     {
         private readonly IViewManager _viewManager;
-        private BouquetBuilderView _bouquetBuiderView;
+        private BouquetBuilderView _bouquetBuilderView;
         private ObservableCollection<BouquetModel> _bouquets;
         private BouquetModel _selectedBouquet;
         private ICollectionView _filteredProducts;
@@ -45,7 +45,7 @@ namespace SymeVo.RalreRex.WPFs.Bouquets
             PrintCommand         = new RelayCommand(Print);
             DeleteCommand        = new RelayCommand(DeleteSelectedBouquet);
             CloseCommand         = new RelayCommand(CloseWindow);
-            EditCoomand          = new RelayCommand(EditBouquet);
+            EditCommand          = new RelayCommand(EditBouquet);
             // The filtered view wraps the current Bouquets instance, so it must be rebuilt
             // whenever Bouquets is replaced.
             FilteredProducts     = CollectionViewSource.GetDefaultView(Bouquets);
@@ -73,7 +73,7 @@ namespace SymeVo.RalreRex.WPFs.Bouquets
         public ICommand PrintCommand  { get; }
         public ICommand DeleteCommand { get; }
         public ICommand CloseCommand  { get; }
-        public ICommand EditCoomand   { get; }
+        public ICommand EditCommand   { get; }
             
 
         public ObservableCollection<BouquetModel> Bouquets
@@ -242,14 +242,14 @@ namespace SymeVo.RalreRex.WPFs.Bouquets
                 // with any saved changes.
                 UiDispatcher.DispatcherCallback(() =>
                 {
-                    _bouquetBuiderView = new BouquetBuilderView(_viewManager, BouquetBuilderViewState.UpdateBouquet, selectedBouquet)
+                    _bouquetBuilderView = new BouquetBuilderView(_viewManager, BouquetBuilderViewState.UpdateBouquet, selectedBouquet)
                     {
                         WindowStyle = WindowStyle.None,
                         AllowsTransparency = true,
                         Topmost = true
                     };
 
-                   _bouquetBuiderView.ShowDialog();
+                   _bouquetBuilderView.ShowDialog();
                 });
 
                 Refresh();

@@ -128,18 +128,18 @@ namespace SymeVo.RalreRex.Handlers
             var nums = PluginContext.Operations.GetActiveProducts().Where(p => p.Number.Length == 5).Select(p => p.Number).ToList();
             var newNum = string.Empty;
             var num = 10000;
-            var chek = false;
+            var check = false;
             // Counts up from 10000 until a number is not taken. With 10000 and 10001 taken, the
             // loop stops at 10001 and returns 10002.
-            while (!chek || num >= 100000)
+            while (!check || num >= 100000)
             {
-                chek = !nums.Contains(num.ToString());
-                newNum = chek ? num.ToString() : newNum;
-                num += !chek ? 1 : 0;
+                check = !nums.Contains(num.ToString());
+                newNum = check ? num.ToString() : newNum;
+                num += !check ? 1 : 0;
             }
             // The number is used only when a free one was found; otherwise the created number is
             // kept.
-            updateProductRequest.Num = chek ? num.ToString() : updateProductRequest.Num;
+            updateProductRequest.Num = check ? num.ToString() : updateProductRequest.Num;
 
             // A barcode is built only for numbers of up to five characters; otherwise barcodes are
             // sent as null.
@@ -157,7 +157,6 @@ namespace SymeVo.RalreRex.Handlers
                 Name = i.Key.Name,
                 Amount = i.Value
             })
-            .ToList()
             .ToList();
             PluginContext.Log.Info("Charts for add:\n" + JsonConvert.SerializeObject(bouquetItems, _serializerSettings));
 

@@ -198,23 +198,20 @@ namespace SymeVo.RalreRex.Handlers
 				if (updateProductsResponse == null || (updateProductsResponse.Errors != null && updateProductsResponse.Errors.Count > 0))
 					throw new Exception($"Errors: {JsonConvert.SerializeObject(updateProductsResponse?.Errors)}");
 
-				BouquetInfo newBouquetInfo = null;
-
 				// A failed chart throws without deleting the product, so the update ends with no
 				// local record change.
 				if (updateAssemblyChart)
 					UpdateAssemblyChart(updateProductsResponse, bouquetItems);
-				if (newBouquetInfo == null)
-					newBouquetInfo = new BouquetInfo
-					{
-						Id = updateProductRequest.Id,
-						Name = updateProductRequest.Name,
-						Price = updateProductRequest.DefaultSalePrice,
-						Items = updateAssemblyChart ? bouquetItems.ToList() : oldBouquetInfo.Items,
-						Article = updateProductRequest.Num,
-						AssemblyChartCreated = true,
-						Barcode = barcode
-					};
+				var newBouquetInfo = new BouquetInfo
+				{
+					Id = updateProductRequest.Id,
+					Name = updateProductRequest.Name,
+					Price = updateProductRequest.DefaultSalePrice,
+					Items = updateAssemblyChart ? bouquetItems.ToList() : oldBouquetInfo.Items,
+					Article = updateProductRequest.Num,
+					AssemblyChartCreated = true,
+					Barcode = barcode
+				};
 
 				PluginContext.Log.Info($"Product '{newBouquetInfo.Name}' ({newBouquetInfo.Id}) info updated in db.");
 

@@ -387,21 +387,21 @@ namespace SymeVo.RalreRex.Api
                     .ConfigureAwait(false);
                 // The body is read before the status check so it can be put into the exception
                 // message.
-                var errorJson = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                var responseBody = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 if (!response.IsSuccessStatusCode)
                 {
-                    throw new ApiClientException($"Status code: {response.StatusCode}, message: {errorJson}.");
+                    throw new ApiClientException($"Status code: {response.StatusCode}, message: {responseBody}.");
                 }
                 if (Settings.Default.FullLog)
                 {
-                    PluginContext.Log.Info($"Update product response: {errorJson}");
+                    PluginContext.Log.Info($"Update product response: {responseBody}");
                 }
 
                 UpdateProductsResponse result = null;
-                // The status check repeats line 343, so only a non-null body decides here.
-                if (errorJson != null && response.IsSuccessStatusCode)
+                // The status check repeats the one above, so only a non-null body decides here.
+                if (responseBody != null && response.IsSuccessStatusCode)
                 {
-                    result = JsonConvert.DeserializeObject<UpdateProductsResponse>(errorJson);
+                    result = JsonConvert.DeserializeObject<UpdateProductsResponse>(responseBody);
                 }
 
                 return result;
@@ -629,7 +629,7 @@ namespace SymeVo.RalreRex.Api
                     var clientHandler = new HttpClientHandler { };
 
                     // This client is separate from the shared one. It is disposed only on the
-                    // success path at line 622.
+                    // success path, after the logout.
                     var client = new HttpClient(clientHandler) { BaseAddress = new Uri("https://chain.example:443") };
 
                     var authorizeResponse = await client

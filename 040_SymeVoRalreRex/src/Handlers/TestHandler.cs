@@ -130,7 +130,7 @@ namespace SymeVo.RalreRex.Handlers
             var num = 10000;
             var check = false;
             // Counts up from 10000 until a number is not taken. With 10000 and 10001 taken, the
-            // loop stops at 10001 and returns 10002.
+            // loop stops at 10002 and uses it.
             while (!check || num >= 100000)
             {
                 check = !nums.Contains(num.ToString());

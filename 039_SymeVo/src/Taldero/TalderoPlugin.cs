@@ -111,7 +111,7 @@ namespace SymeVo.Taldero
                 _disposableList.Add(PluginContext.Operations.AddButtonToOrderEditScreen("Food-x", FxLoyaltyHandler.CheckinButtonPressed));
                 _disposableList.Add(PluginContext.Notifications.BeforeOrderBill.Subscribe(FxLoyaltyHandler.BeforeOrderBill));
                 _disposableList.Add(PluginContext.Notifications.OrderChanged.Subscribe(new OrderObserver()));
-                _disposableList.Add(PluginContext.Notifications.ServiceChequePrinted.Subscribe(FxOrderHandler.CheckStatufAfterServicePrint));
+                _disposableList.Add(PluginContext.Notifications.ServiceChequePrinted.Subscribe(FxOrderHandler.CheckStatusAfterServicePrint));
                 _disposableList.Add(PluginContext.Notifications.CafeSessionOpening.Subscribe(SendStopListAndProducts));
                 _disposableList.Add(PluginContext.Notifications.NavigatingToPaymentScreen.Subscribe(FxOrderHandler.CheckBillOrder));
                 _disposableList.Add(PluginContext.Operations.AddButtonToPluginsMenu("Food-x Plugin: Получить обновления по заказам", TalderoTimer.ManualCheckUpdates));

@@ -29,13 +29,13 @@ namespace SymeVo.Taldero.Models
                 var cardNumber = OrderExternalData.JsonDeserializer(order.TryGetOrderExternalDataByKey("Food-x card_number"))?.CardNumber;
                 // The credentials come from the configured PIN, not from the cashier who added the
                 // payment, so later edits to the item run under that configured user.
-                var cashierCredintel = PluginContext.Operations.AuthenticateByPin(Settings.Default.IikoUserPin);
+                var cashierCredentials = PluginContext.Operations.AuthenticateByPin(Settings.Default.IikoUserPin);
 
                 if (string.IsNullOrEmpty(cardNumber))
                 {
                     PluginContext.Log.Warn($"Guest Food-x not found in order {order.Number} (id: {order.Id}). It is not possible to add the Food-x payment type.");
                     viewManager.ShowErrorPopup("Гость в заказе не найден");
-                    operationService.DeletePaymentItem(paymentItem, order, cashierCredintel);
+                    operationService.DeletePaymentItem(paymentItem, order, cashierCredentials);
                     return;
                 }
 
@@ -66,7 +66,7 @@ namespace SymeVo.Taldero.Models
                 if (paymentResponse == null)
                 {
                     viewManager.ShowErrorPopup("Гость в заказе не найден");
-                    operationService.DeletePaymentItem(paymentItem, order, cashierCredintel);
+                    operationService.DeletePaymentItem(paymentItem, order, cashierCredentials);
                     return;
                 }
                 operationService.AddNotificationMessage($"Бонусы доступные к списанию для текущего заказа: {paymentResponse.BonusesToSpent}", "Food-x Plugin");
@@ -74,9 +74,9 @@ namespace SymeVo.Taldero.Models
                 // service allows 800, the item becomes 800; if the item is 500, it stays 500. The
                 // third argument always carries the full allowance.
                 if (paymentItem.Sum > paymentResponse.BonusesToSpent)
-                    operationService.ChangePaymentItemSum(paymentResponse.BonusesToSpent, 0m, paymentResponse.BonusesToSpent, paymentItem, order, cashierCredintel);
+                    operationService.ChangePaymentItemSum(paymentResponse.BonusesToSpent, 0m, paymentResponse.BonusesToSpent, paymentItem, order, cashierCredentials);
                 else
-                    operationService.ChangePaymentItemSum(paymentItem.Sum, 0m, paymentResponse.BonusesToSpent, paymentItem, order, cashierCredintel);
+                    operationService.ChangePaymentItemSum(paymentItem.Sum, 0m, paymentResponse.BonusesToSpent, paymentItem, order, cashierCredentials);
             }
             catch (Exception)
             {

@@ -155,7 +155,7 @@ namespace SymeVo.Taldero.Models.Handlers
         /// flexible sum discount computed by the service from the current lines. If the order is
         /// also known to the service, the new state is sent back.
         /// </summary>
-        public static void AddDiscountBeforeBillOrder(IOrder order, IOperationService os, FxCardInfo cardInfo, string cardNumber, bool isRouding = false)
+        public static void AddDiscountBeforeBillOrder(IOrder order, IOperationService os, FxCardInfo cardInfo, string cardNumber, bool isRounding = false)
         {
             try
             {
@@ -218,15 +218,15 @@ namespace SymeVo.Taldero.Models.Handlers
                     return;
                 }
 
-                var paymentResponce = cardInfo.Type == "DISCOUNT" ? TalderoPlugin.ApiClient.GetPaymentByCard(bill, "DISCOUNT")
+                var paymentResponse = cardInfo.Type == "DISCOUNT" ? TalderoPlugin.ApiClient.GetPaymentByCard(bill, "DISCOUNT")
                                                                   : TalderoPlugin.ApiClient.GetPaymentByCard(bill, "BONUS_DISCOUNT");
 
-                PluginContext.Log.Info($"Get result sum from Food-x. Total sum: {paymentResponce.TotalSum}. Discount is: {Math.Abs(paymentResponce.DiscountSum)}, Бонусы для списания: {paymentResponce.BonusesToSpent}");
+                PluginContext.Log.Info($"Get result sum from Food-x. Total sum: {paymentResponse.TotalSum}. Discount is: {Math.Abs(paymentResponse.DiscountSum)}, Бонусы для списания: {paymentResponse.BonusesToSpent}");
 
                 // Nothing is applied when the local total already equals the service total, or
                 // when the service returns a zero discount. The discount sum may come back
                 // negative, so its absolute value is used.
-                if (order.ResultSum == paymentResponce.TotalSum || paymentResponce.DiscountSum == 0)
+                if (order.ResultSum == paymentResponse.TotalSum || paymentResponse.DiscountSum == 0)
                 {
                     OrderProcessing = false;
                     return;
@@ -237,7 +237,7 @@ namespace SymeVo.Taldero.Models.Handlers
                 OrderObserver.LastChanges.Remove(order.Id);
                 OrderObserver.LastChanges.Add(order.Id, DateTime.Now);
 
-                editSession.AddFlexibleSumDiscount(isRouding ? Math.Round(Math.Abs(paymentResponce.DiscountSum)) : Math.Round(Math.Abs(paymentResponce.DiscountSum), 2), discount, order);
+                editSession.AddFlexibleSumDiscount(isRounding ? Math.Round(Math.Abs(paymentResponse.DiscountSum)) : Math.Round(Math.Abs(paymentResponse.DiscountSum), 2), discount, order);
                 os.SubmitChanges(TalderoPlugin.Credentials, editSession);
 
                 order = os.GetOrderById(order.Id);
@@ -310,7 +310,7 @@ namespace SymeVo.Taldero.Models.Handlers
         /// changes when the order lacks card data, lacks a flexible discount, or has a zero
         /// percentage.
         /// </summary>
-        private static void UpdateDiscount(IOrder order, IOperationService os, bool isRouding = false)
+        private static void UpdateDiscount(IOrder order, IOperationService os, bool isRounding = false)
         {
             OrderExternalData orderExternalData = null;
             FxOrder fxOrder = null;
@@ -351,7 +351,7 @@ namespace SymeVo.Taldero.Models.Handlers
 
                     // A percentage stored as an integer would make DiscountPercent / 100 zero.
                     // Here it is decimal, so 5 gives 0.05.
-                    bonusSum = isRouding ? Math.Round((orderExternalData.DiscountPercent / 100) * order.FullSum) : Math.Round((orderExternalData.DiscountPercent / 100) * order.FullSum, 2);
+                    bonusSum = isRounding ? Math.Round((orderExternalData.DiscountPercent / 100) * order.FullSum) : Math.Round((orderExternalData.DiscountPercent / 100) * order.FullSum, 2);
 
                     editSession.AddFlexibleSumDiscount(bonusSum, bonusDiscount.Discount.DiscountType, os.GetOrderById(order.Id));
                     os.SubmitChanges(TalderoPlugin.Credentials, editSession);
@@ -442,7 +442,7 @@ namespace SymeVo.Taldero.Models.Handlers
 
                 foreach (var order in ordersForRemove)
                 {
-                    var responce = TalderoPlugin.ApiClient.SendUpdateByOrder(order);
+                    TalderoPlugin.ApiClient.SendUpdateByOrder(order);
                     FxDbOrders.Remove(order);
                 }
 
@@ -625,20 +625,18 @@ namespace SymeVo.Taldero.Models.Handlers
 
                 // Create common order or delivery order
                 var isCommonOrder = fxOrder.FxAddress == null || string.IsNullOrEmpty(fxOrder.FxAddress.Address);
-                var reteryableOrder = !isCommonOrder ? CreateDeliveryOrder(editSession, ref products, ref fxOrder, false) ?? throw new Exception("Failed create delivery order.")
-                                                     : CreateCommonOrder(editSession, ref products, ref fxOrder, false) ?? throw new Exception("Failed create common order.");
+                createdOrder = !isCommonOrder ? CreateDeliveryOrder(editSession, ref products, ref fxOrder, false) ?? throw new Exception("Failed create delivery order.")
+                                              : CreateCommonOrder(editSession, ref products, ref fxOrder, false) ?? throw new Exception("Failed create common order.");
 
-                createdOrder = reteryableOrder;
-
-                var responce = new FxOrder(createdOrder, fxOrder);
+                var response = new FxOrder(createdOrder, fxOrder);
 
                 PluginContext.Log.Info($"{(isCommonOrder ? "Common" : "Delivery")} order {createdOrder.Number} (id: {createdOrder.Id}) created.");
 
-                var newFxOrder = TalderoPlugin.ApiClient.SendUpdateByOrder(responce);
+                var newFxOrder = TalderoPlugin.ApiClient.SendUpdateByOrder(response);
                 if (newFxOrder == null)
                 {
                     // The link is queued so that a later check sends it again.
-                    FxDbOrders.AddOrUpdateWaitingUpdateOrder(responce);
+                    FxDbOrders.AddOrUpdateWaitingUpdateOrder(response);
                     throw new Exception("Error sending order to Food-x.");
                 }
 
@@ -662,7 +660,7 @@ namespace SymeVo.Taldero.Models.Handlers
         /// of this terminal group, and the default table is used when none matches. On a currency
         /// rounding error everything is rebuilt in a new session with rounded prices.
         /// </summary>
-        public static IOrder CreateCommonOrder(IEditSession editSession, ref List<IProduct> products, ref FxOrder fxOrder, bool isRouding = false)
+        public static IOrder CreateCommonOrder(IEditSession editSession, ref List<IProduct> products, ref FxOrder fxOrder, bool isRounding = false)
         {
             IOrder createdOrder = null;
 
@@ -737,7 +735,7 @@ namespace SymeVo.Taldero.Models.Handlers
                 }
 
                 // Adding products to new order
-                if (!AddProductsToOrder(ref fxOrder, ref products, editSession, newOrder, orderGuestStub, isRouding))
+                if (!AddProductsToOrder(ref fxOrder, ref products, editSession, newOrder, orderGuestStub, isRounding))
                     throw new Exception("Error added products to new common order from Food-x.");
 
                 // Discount and payment need the submitted order, so they are applied in their own
@@ -748,8 +746,8 @@ namespace SymeVo.Taldero.Models.Handlers
                 OrderObserver.LastChanges.Remove(createdOrder.Id);
                 OrderObserver.LastChanges.Add(createdOrder.Id, DateTime.Now);
 
-                TryAddDiscount(ref fxOrder, PluginContext.Operations.GetOrderById(createdOrder.Id), null, isRouding);
-                TryAddPayment(ref fxOrder, PluginContext.Operations.GetOrderById(createdOrder.Id), null, isRouding);
+                TryAddDiscount(ref fxOrder, PluginContext.Operations.GetOrderById(createdOrder.Id), null, isRounding);
+                TryAddPayment(ref fxOrder, PluginContext.Operations.GetOrderById(createdOrder.Id), null, isRounding);
 
                 // Add client to order
                 PluginContext.Operations.AddClientToOrder(TalderoPlugin.Credentials, createdOrder, client);
@@ -778,7 +776,7 @@ namespace SymeVo.Taldero.Models.Handlers
             }
         }
 
-        public static IOrder CreateDeliveryOrder(IEditSession editSession, ref List<IProduct> products, ref FxOrder fxOrder, bool isRouding = false)
+        public static IOrder CreateDeliveryOrder(IEditSession editSession, ref List<IProduct> products, ref FxOrder fxOrder, bool isRounding = false)
         {
             IOrder createdOrder = null;
 
@@ -875,7 +873,7 @@ namespace SymeVo.Taldero.Models.Handlers
 
                 var deliveryOrderGuestStub = editSession.AddOrderGuest(fxOrder.Customer?.Name ?? "Гость Food-x", deliveryOrder);
 
-                if (!AddProductsToOrder(ref fxOrder, ref products, editSession, deliveryOrder, deliveryOrderGuestStub, isRouding))
+                if (!AddProductsToOrder(ref fxOrder, ref products, editSession, deliveryOrder, deliveryOrderGuestStub, isRounding))
                     throw new Exception("Error added products to new delivery order from Food-x.");
 
                 var externalData = new OrderExternalData(fxOrder?.IdServer, talderoUserCard?.Number, (decimal)talderoUserCard.Loyalty.DiscountPercent, true);
@@ -888,8 +886,8 @@ namespace SymeVo.Taldero.Models.Handlers
                 OrderObserver.LastChanges.Remove(createdOrder.Id);
                 OrderObserver.LastChanges.Add(createdOrder.Id, DateTime.Now);
 
-                TryAddDiscount(ref fxOrder, PluginContext.Operations.GetOrderById(createdOrder.Id), null, isRouding);
-                TryAddPayment(ref fxOrder, PluginContext.Operations.GetOrderById(createdOrder.Id), null, isRouding);
+                TryAddDiscount(ref fxOrder, PluginContext.Operations.GetOrderById(createdOrder.Id), null, isRounding);
+                TryAddPayment(ref fxOrder, PluginContext.Operations.GetOrderById(createdOrder.Id), null, isRounding);
 
                 PluginContext.Operations.AddNotificationMessage($"Создан новый заказ доставки от Food-x. Номер заказа {createdOrder.Number}", "Food-x Plugin", null);
                 return createdOrder;
@@ -914,7 +912,7 @@ namespace SymeVo.Taldero.Models.Handlers
         /// AddedCompoundItem. The call returns false when any product is excluded from the terminal
         /// group's menu sections, or on any other error, and the caller then aborts creation.
         /// </summary>
-        public static bool AddProductsToOrder(ref FxOrder fxOrder, ref List<IProduct> products, IEditSession editSession, INewOrderStub newOrderStub, INewOrderGuestItemStub orderGuestItemStub, bool isRouding = false)
+        public static bool AddProductsToOrder(ref FxOrder fxOrder, ref List<IProduct> products, IEditSession editSession, INewOrderStub newOrderStub, INewOrderGuestItemStub orderGuestItemStub, bool isRounding = false)
         {
             try
             {
@@ -928,7 +926,7 @@ namespace SymeVo.Taldero.Models.Handlers
 
                     var product = products.FirstOrDefault(p => p.Id == fxItemId) ?? throw new Exception($"Product with id {fxItemId} not found to list active products. Order not created");
 
-                    var disableChange = product?.Scale?.DefaultSize;
+                    var size = product?.Scale?.DefaultSize;
                     var templateCompoundItem = product?.Template;
 
                     if (restaurantSection.FirstOrDefault(i => product.TryGetIncludedInMenuSections()?.FirstOrDefault(s => s.Id == i.Id) != null) == null)
@@ -936,7 +934,7 @@ namespace SymeVo.Taldero.Models.Handlers
 
                     // The price is rounded to two decimals, or to whole units on the retry. A
                     // price of 0 or less becomes null, so the menu price is used.
-                    var minimumPrice = isRouding ? Math.Round(item?.Price ?? 0) : Math.Round(item?.Price ?? 0, 2);
+                    var minimumPrice = isRounding ? Math.Round(item?.Price ?? 0) : Math.Round(item?.Price ?? 0, 2);
 
                     decimal? price = minimumPrice > 0 ? minimumPrice : (decimal?)null;
 
@@ -947,14 +945,14 @@ namespace SymeVo.Taldero.Models.Handlers
                             product: product,
                             order: newOrderStub,
                             guest: orderGuestItemStub,
-                            size: disableChange,
+                            size: size,
                             course: OrderItemCourse.Unknown,
                             price: price);
 
-                        FillOrderItemModifiers(new ProductItem(product.Id, disableChange?.Id, item.Amount, null, null, null, item?.Price), editSession, newOrderStub, productStub, priceCategory);
+                        FillOrderItemModifiers(new ProductItem(product.Id, size?.Id, item.Amount, null, null, null, item?.Price), editSession, newOrderStub, productStub, priceCategory);
                     }
                     else
-                        AddedCompoundItem(product, templateCompoundItem, orderGuestItemStub, newOrderStub, priceCategory, editSession, item, isRouding);
+                        AddedCompoundItem(product, templateCompoundItem, orderGuestItemStub, newOrderStub, priceCategory, editSession, item, isRounding);
                 }
 
                 return true;
@@ -1152,7 +1150,7 @@ namespace SymeVo.Taldero.Models.Handlers
         /// line and splittable ones on the component.
         /// </summary>
         private static void AddedCompoundItem(IProduct product, ICompoundItemTemplate compoundItemTemplate, IOrderGuestItemStub guest,
-            IOrderStub order, IPriceCategory priceCategory, IEditSession editSession, Item item, bool isRouding = false)
+            IOrderStub order, IPriceCategory priceCategory, IEditSession editSession, Item item, bool isRounding = false)
         {
             // Group modifiers
             var commonRequiredGroupModifiers = compoundItemTemplate?.GetCommonGroupModifiers(priceCategory)?.Where(i => i.MaximumAmount > 0).ToList()
@@ -1168,7 +1166,7 @@ namespace SymeVo.Taldero.Models.Handlers
             // Add empty compound item to the order
             var compoundProductStub = editSession.AddOrderCompoundItem(product, order, guest, size: size, course: OrderItemCourse.Unknown);
 
-            var minimumPrice = isRouding ? Math.Round(item?.Price ?? 0) : Math.Round(item?.Price ?? 0, 2);
+            var minimumPrice = isRounding ? Math.Round(item?.Price ?? 0) : Math.Round(item?.Price ?? 0, 2);
             
             // Add primary component to compound item
             var primaryComponent = editSession.AddPrimaryComponent(product, order, compoundProductStub, minimumPrice);
@@ -1213,20 +1211,20 @@ namespace SymeVo.Taldero.Models.Handlers
             editSession.ChangeOrderCookingItemAmount(compoundItem.Amount, compoundProductStub as IOrderCookingItemStub, order);
             foreach (var modifier in GetProductSimpleModifiers(product, priceCategory))
             {
-                var currenSimpleModifier = compoundItem.PrimaryComponent.Modifiers.FirstOrDefault(x => !x.Deleted && x.Product.Id == modifier.Product.Id);
-                if (currenSimpleModifier != null)
+                var currentSimpleModifier = compoundItem.PrimaryComponent.Modifiers.FirstOrDefault(x => !x.Deleted && x.Product.Id == modifier.Product.Id);
+                if (currentSimpleModifier != null)
                 {
-                    if (FillOrderItemsSimpleModifier(modifier, product, editSession, primaryComponent, order, compoundProductStub, priceCategory, (int)currenSimpleModifier.Amount, currenSimpleModifier.ResultSum))
+                    if (FillOrderItemsSimpleModifier(modifier, product, editSession, primaryComponent, order, compoundProductStub, priceCategory, (int)currentSimpleModifier.Amount, currentSimpleModifier.ResultSum))
                         result = true;
                 }
             }
 
             foreach (var modifier in GetProductGroupModifiers(product, priceCategory))
             {
-                var currenGroupModifier = compoundItem.PrimaryComponent.Modifiers.FirstOrDefault(x => !x.Deleted && x.Product.Id == modifier.Product.Id);
-                if (currenGroupModifier != null)
+                var currentGroupModifier = compoundItem.PrimaryComponent.Modifiers.FirstOrDefault(x => !x.Deleted && x.Product.Id == modifier.Product.Id);
+                if (currentGroupModifier != null)
                 {
-                    if (FillOrderItemsGroupModifier(modifier, product, editSession, primaryComponent, order, compoundProductStub, priceCategory, (int)currenGroupModifier.Amount, currenGroupModifier.ResultSum))
+                    if (FillOrderItemsGroupModifier(modifier, product, editSession, primaryComponent, order, compoundProductStub, priceCategory, (int)currentGroupModifier.Amount, currentGroupModifier.ResultSum))
                         result = true;
                 }
             }
@@ -1371,7 +1369,7 @@ namespace SymeVo.Taldero.Models.Handlers
         /// sum is already applied. It refuses with a warning while a bill is printed. Without a
         /// session passed in, it submits its own.
         /// </summary>
-        private static bool TryAddDiscount(ref FxOrder fxOrder, IOrder order, IEditSession editSession, bool isRouding = false)
+        private static bool TryAddDiscount(ref FxOrder fxOrder, IOrder order, IEditSession editSession, bool isRounding = false)
         {
             bool result;
 
@@ -1388,7 +1386,7 @@ namespace SymeVo.Taldero.Models.Handlers
                 if (editSession == null)
                     editSession = PluginContext.Operations.CreateEditSession();
 
-                var resultSum = isRouding ? Math.Round(fxOrder.DiscountSum) : Math.Round(fxOrder.DiscountSum, 2);
+                var resultSum = isRounding ? Math.Round(fxOrder.DiscountSum) : Math.Round(fxOrder.DiscountSum, 2);
 
                 if (order.AppliedDiscounts.Any(d => d.Discount.DiscountType.Id == flexibleDiscountType.Id && d.DiscountSum == resultSum))
                     return true;
@@ -1427,7 +1425,7 @@ namespace SymeVo.Taldero.Models.Handlers
         /// only while the order is New. An order that already holds a service payment type is left
         /// untouched. The payment amount is the service ResultSum.
         /// </summary>
-        private static bool TryAddPayment(ref FxOrder fxOrder, IOrder order, IEditSession editSession, bool isRouding = false)
+        private static bool TryAddPayment(ref FxOrder fxOrder, IOrder order, IEditSession editSession, bool isRounding = false)
         {
             bool result;
             try
@@ -1464,7 +1462,7 @@ namespace SymeVo.Taldero.Models.Handlers
 
                     PluginContext.Log.Warn($"Discount for order {order.Number} ({order.Id}) - {fxOrder.DiscountSum}");
 
-                    var exactSum = isRouding ? Math.Round(fxOrder.ResultSum) : Math.Round(fxOrder.ResultSum, 2);
+                    var exactSum = isRounding ? Math.Round(fxOrder.ResultSum) : Math.Round(fxOrder.ResultSum, 2);
 
                     newPaymentItemStub = editSession.AddExternalPaymentItem(Guid.Parse(discPayment.Id), exactSum, true, null, null, TalderoPlugin.FxPayment, order) ?? throw new Exception("Error add payment to order.");
                     fxPayments.Add(discPayment);
@@ -1515,7 +1513,7 @@ namespace SymeVo.Taldero.Models.Handlers
         /// <summary>
         /// Sends the order to the service after a service print, provided it has items.
         /// </summary>
-        public static void CheckStatufAfterServicePrint((IOrder, IOperationService, IViewManager) tuple)
+        public static void CheckStatusAfterServicePrint((IOrder, IOperationService, IViewManager) tuple)
         {
             // Only orders the service still reports as Created are pushed after a service print.
             // Once the update returns a different status, later prints of the same order send
@@ -1619,11 +1617,11 @@ namespace SymeVo.Taldero.Models.Handlers
                     OrderObserver.LastChanges.Remove(resultConvert);
                     OrderObserver.LastChanges.Add(resultConvert, DateTime.Now);
 
-                    var foundedOrderInIiko = PluginContext.Operations.TryGetOrderById(Guid.Parse(newFxOrder.Id));
+                    var foundOrderInIiko = PluginContext.Operations.TryGetOrderById(Guid.Parse(newFxOrder.Id));
                     // An order that no longer exists locally is reported back as Canceled. A
                     // NotFoundOrder external data entry carrying both ids goes with it. If the
                     // request fails, the local copy is kept and the order still leaves the queue.
-                    if (foundedOrderInIiko == null)
+                    if (foundOrderInIiko == null)
                     {
                         newFxOrder.Status = FxOrderStatus.Canceled.DisplayName();
                         newFxOrder.ExternalData.Add(new ExternalData("NotFoundOrder", $"idServer:{fxOrder.IdServer}\niikoOrderId:{fxOrder.Id}"));
@@ -1639,7 +1637,7 @@ namespace SymeVo.Taldero.Models.Handlers
                     // order is Created. The order of steps matters. New items get their local ids
                     // first, then lines without a matching id are removed, then amounts and prices
                     // of the remaining lines are corrected.
-                    if (foundedOrderInIiko.Status == OrderStatus.New && fxOrder.Status == FxOrderStatus.Created.DisplayName())
+                    if (foundOrderInIiko.Status == OrderStatus.New && fxOrder.Status == FxOrderStatus.Created.DisplayName())
                     {
                         //Add items to order
                         AddNewItems(ref newFxOrder);
@@ -1654,7 +1652,7 @@ namespace SymeVo.Taldero.Models.Handlers
                     // MarkAsCanceled removes it from the queue itself.
                     if (fxOrder.Status == FxOrderStatus.Canceled.DisplayName())
                     {
-                        MarkAsCanceled(foundedOrderInIiko, editSession, fxOrder);
+                        MarkAsCanceled(foundOrderInIiko, editSession, fxOrder);
                         continue;
                     }
 
@@ -1675,7 +1673,7 @@ namespace SymeVo.Taldero.Models.Handlers
                     // fails before this line is tried again on the next pass.
                     FxDbOrders.RemoveWaitingUpdateOrder(fxOrder);
 
-                    PluginContext.Operations.AddWarningMessage($"Заказ {foundedOrderInIiko.Number} был обновлен.", "Food-x Plugin", null);
+                    PluginContext.Operations.AddWarningMessage($"Заказ {foundOrderInIiko.Number} был обновлен.", "Food-x Plugin", null);
                 }
 
                 if (Settings.Default.FullLog)
@@ -1856,9 +1854,9 @@ namespace SymeVo.Taldero.Models.Handlers
                             // Modifiers of the old line are copied onto the new one with price 0.
                             // Fractional amounts are truncated by the int cast, so an amount of
                             // 1.5 becomes 1.
-                            foreach (var currenSimpleModifier in orderProductItem.AssignedModifiers)
+                            foreach (var assignedModifier in orderProductItem.AssignedModifiers)
                             {
-                                session.AddOrderModifierItem((int)currenSimpleModifier.Amount, currenSimpleModifier.Product, currenSimpleModifier.ProductGroup, 
+                                session.AddOrderModifierItem((int)assignedModifier.Amount, assignedModifier.Product, assignedModifier.ProductGroup, 
                                                              order,
                                                              productStub,
                                                              null,
@@ -1897,7 +1895,7 @@ namespace SymeVo.Taldero.Models.Handlers
                     // the product is not in the active menu, the failure comes later, at
                     // product.Id below.
                     var product = currentProducts.FirstOrDefault(i => i.Id == Guid.Parse(item.ProductId));
-                    var disableChange = product?.Scale?.DefaultSize;
+                    var size = product?.Scale?.DefaultSize;
                     var templateCompoundItem = product?.Template;
                     // New items always go to the first guest of the order.
                     var order_guest = order.Guests.First();
@@ -1908,11 +1906,11 @@ namespace SymeVo.Taldero.Models.Handlers
                                                                       product: product,
                                                                       order: PluginContext.Operations.GetOrderById(Guid.Parse(fxOrder.Id)),
                                                                       guest: order_guest,
-                                                                      size: disableChange,
+                                                                      size: size,
                                                                       course: OrderItemCourse.Unknown,
                                                                       price: item?.Price);
                         
-                        FillOrderItemModifiers(new ProductItem(product.Id, disableChange?.Id, item.Amount, null, null, null, item?.Price), session, order, productStub, priceCategory);
+                        FillOrderItemModifiers(new ProductItem(product.Id, size?.Id, item.Amount, null, null, null, item?.Price), session, order, productStub, priceCategory);
                     }
                     else
                     {

@@ -74,7 +74,7 @@ namespace SymeVo.Taldero.Models
             }
             catch (Exception e)
             {
-                ErrorHanlder(e);
+                ErrorHandler(e);
                 PluginContext.Log.Error($"{e}");
             }
         }
@@ -131,7 +131,7 @@ namespace SymeVo.Taldero.Models
             }
             catch (Exception e)
             {
-                ErrorHanlder(e);
+                ErrorHandler(e);
                 PluginContext.Log.Error($"{e}");
                 return null;
             }
@@ -185,7 +185,7 @@ namespace SymeVo.Taldero.Models
             }
             catch (Exception e)
             {
-                ErrorHanlder(e);
+                ErrorHandler(e);
                 PluginContext.Log.Error($"[ApiClient] Got error while getting user's cards request\n {e}");
             }
 
@@ -240,7 +240,7 @@ namespace SymeVo.Taldero.Models
             }
             catch (Exception e)
             {
-                ErrorHanlder(e);
+                ErrorHandler(e);
                 PluginContext.Log.Error($"[ApiClient] Got error while getting user's cards request\n {e}");
                 return null;
             }
@@ -287,7 +287,7 @@ namespace SymeVo.Taldero.Models
             }
             catch (Exception e)
             {
-                ErrorHanlder(e);
+                ErrorHandler(e);
                 PluginContext.Log.Error($"[ApiClient] Got error while getting card info {e}");
             }
 
@@ -348,7 +348,7 @@ namespace SymeVo.Taldero.Models
             }
             catch (Exception e)
             {
-                ErrorHanlder(e);
+                ErrorHandler(e);
                 PluginContext.Log.Error($"[ApiClient] Got error while getting user's card data request\n {e}");
             }
 
@@ -360,7 +360,7 @@ namespace SymeVo.Taldero.Models
         /// resolution or connection failures produce; the top-level message is never checked, only
         /// inner ones.
         /// </summary>
-        public static void ErrorHanlder(Exception ex)
+        public static void ErrorHandler(Exception ex)
         {
             if (ex.InnerException != null)
             {
@@ -372,7 +372,7 @@ namespace SymeVo.Taldero.Models
                 }
                 else
                 {
-                    ErrorHanlder(ex.InnerException);
+                    ErrorHandler(ex.InnerException);
                 }
             }
         }

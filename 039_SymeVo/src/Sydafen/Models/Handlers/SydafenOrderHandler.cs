@@ -144,13 +144,13 @@ namespace SymeVo.Sydafen.Models.Handlers
         /// <param name="os">Необходим для работы с операциями.</param>
         /// <param name="cardInfo">Информация о карте гостя, необходимо для получения скидки гостю.</param>
         /// <param name="cardNumber">Номер карты гостя от Sydafen.</param>
-        /// <param name="isRouding">true, если необходимо округление.</param>
+        /// <param name="isRounding">true, если необходимо округление.</param>
         public static void AddDiscountBeforeBillOrder(
             IOrder order,
             IOperationService os,
             SydafenCardInfo cardInfo,
             string cardNumber,
-            bool isRouding = false)
+            bool isRounding = false)
         {
             try
             {
@@ -242,7 +242,7 @@ namespace SymeVo.Sydafen.Models.Handlers
                 // Sydafen's DiscountSum is taken as an absolute value, so a negative discount sum
                 // is applied as a positive one.
                 editSession.AddFlexibleSumDiscount(
-                    isRouding ? Math.Round(Math.Abs(paymentResponse.DiscountSum)) : Math.Abs(paymentResponse.DiscountSum),
+                    isRounding ? Math.Round(Math.Abs(paymentResponse.DiscountSum)) : Math.Abs(paymentResponse.DiscountSum),
                     discountType, order);
 
                 os.SubmitChanges(SydafenPlugin.Credentials, editSession);
@@ -323,8 +323,8 @@ namespace SymeVo.Sydafen.Models.Handlers
         /// </summary>
         /// <param name="orderEntity">Заказ, в котором необходимо обновить скидку.</param>
         /// <param name="operationService">Необходим для работы с операциями.</param>
-        /// <param name="isRouding">true, если необходимо округление.</param>
-        private static void UpdateDiscount(IOrder orderEntity, IOperationService operationService, bool isRouding = false)
+        /// <param name="isRounding">true, если необходимо округление.</param>
+        private static void UpdateDiscount(IOrder orderEntity, IOperationService operationService, bool isRounding = false)
         {
             OrderExternalData orderExternalData = null;
             SydafenOrder fxOrder = null;
@@ -384,7 +384,7 @@ namespace SymeVo.Sydafen.Models.Handlers
 
                 // A rounding retry uses whole currency units. Otherwise the sum is rounded to 2
                 // decimals.
-                if (isRouding)
+                if (isRounding)
                     newDiscountSum = Math.Round(orderExternalData.DiscountPercent / 100 * orderEntity.FullSum);
                 else
                     newDiscountSum = Math.Round(orderExternalData.DiscountPercent / 100 * orderEntity.FullSum, 2);
@@ -745,7 +745,7 @@ namespace SymeVo.Sydafen.Models.Handlers
         /// <param name="fxOrder">Заказ из Sydafen.</param>
         /// <returns></returns>
         public static IOrder CreateCommonOrder(
-            IEditSession editSession, ref List<IProduct> products, ref SydafenOrder fxOrder, bool isRouding = false)
+            IEditSession editSession, ref List<IProduct> products, ref SydafenOrder fxOrder, bool isRounding = false)
         {
 
             IOrder orderStubAdded = null;
@@ -835,7 +835,7 @@ namespace SymeVo.Sydafen.Models.Handlers
                     return null;
                 }
 
-                if (!AddProductsToOrder(ref fxOrder, ref products, editSession, newOrderStub, orderGuestItemStub, isRouding))
+                if (!AddProductsToOrder(ref fxOrder, ref products, editSession, newOrderStub, orderGuestItemStub, isRounding))
                 {
                     throw new Exception("Error added products to new common order from Sydafen.");
                 }
@@ -851,11 +851,11 @@ namespace SymeVo.Sydafen.Models.Handlers
 
                 TryAddDiscount(ref fxOrder,
                     PluginContext.Operations.GetOrderById(orderStubAdded.Id),
-                    null, isRouding);
+                    null, isRounding);
 
                 TryAddPayment(ref fxOrder,
                     PluginContext.Operations.GetOrderById(orderStubAdded.Id),
-                    null, isRouding);
+                    null, isRounding);
 
                 PluginContext.Operations.AddClientToOrder(SydafenPlugin.Credentials, orderStubAdded, client);
 
@@ -894,7 +894,7 @@ namespace SymeVo.Sydafen.Models.Handlers
         /// <param name="fxOrder">Заказ из Sydafen.</param>
         /// <returns></returns>
         public static IOrder CreateDeliveryOrder(
-            IEditSession editSession, ref List<IProduct> products, ref SydafenOrder fxOrder, bool isRouding = false)
+            IEditSession editSession, ref List<IProduct> products, ref SydafenOrder fxOrder, bool isRounding = false)
         {
             IOrder createdOrder = null;
 
@@ -989,7 +989,7 @@ namespace SymeVo.Sydafen.Models.Handlers
                 var orderGuestItemStub = editSession.AddOrderGuest(
                     $"{fxOrder.Customer?.Name ?? "Гость Sydafen"}", order);
 
-                if (!AddProductsToOrder(ref fxOrder, ref products, editSession, order, orderGuestItemStub, isRouding))
+                if (!AddProductsToOrder(ref fxOrder, ref products, editSession, order, orderGuestItemStub, isRounding))
                 {
                     throw new Exception("Error added products to new delivery order from Sydafen.");
                 }
@@ -1008,11 +1008,11 @@ namespace SymeVo.Sydafen.Models.Handlers
 
                 TryAddDiscount(ref fxOrder,
                     PluginContext.Operations.GetOrderById(createdOrder.Id),
-                    null, isRouding);
+                    null, isRounding);
 
                 TryAddPayment(ref fxOrder,
                     PluginContext.Operations.GetOrderById(createdOrder.Id),
-                    null, isRouding);
+                    null, isRounding);
 
                 PluginContext.Operations.AddNotificationMessage($"Создан новый заказ доставки от Sydafen. Номер заказа {createdOrder.Number}", "Sydafen Plugin");
 
@@ -1051,7 +1051,7 @@ namespace SymeVo.Sydafen.Models.Handlers
             ref List<IProduct> products,
             IEditSession editSession,
             INewOrderStub newOrderStub,
-            INewOrderGuestItemStub orderGuestItemStub, bool isRouding = false)
+            INewOrderGuestItemStub orderGuestItemStub, bool isRounding = false)
         {
             try
             {
@@ -1089,7 +1089,7 @@ namespace SymeVo.Sydafen.Models.Handlers
 
                     // A price of 0 or less becomes null, so iiko uses its own menu price. Example:
                     // 149.995 becomes 150.00, or 150 when rounding.
-                    decimal? price = isRouding ? Math.Round(fxItem?.Price ?? 0) : Math.Round(fxItem?.Price ?? 0, 2);
+                    decimal? price = isRounding ? Math.Round(fxItem?.Price ?? 0) : Math.Round(fxItem?.Price ?? 0, 2);
 
                     price = price > 0 ? price : null;
 
@@ -1120,7 +1120,7 @@ namespace SymeVo.Sydafen.Models.Handlers
                     }
 
                     else
-                        AddedCompoundItem(product, productTemplate, orderGuestItemStub, newOrderStub, priceCategory, editSession, fxItem, isRouding);
+                        AddedCompoundItem(product, productTemplate, orderGuestItemStub, newOrderStub, priceCategory, editSession, fxItem, isRounding);
                 }
 
                 return true;
@@ -1786,7 +1786,7 @@ namespace SymeVo.Sydafen.Models.Handlers
             IPriceCategory priceCategory,
             IEditSession editSession,
             Item item,
-            bool isRouding = false)
+            bool isRounding = false)
         {
             var mandatoryGroupModifiers = compoundItemTemplate
                 ?.GetCommonGroupModifiers(priceCategory)
@@ -1807,7 +1807,7 @@ namespace SymeVo.Sydafen.Models.Handlers
             var compoundItemStub = editSession.AddOrderCompoundItem(product, order, guest, size);
 
 
-            var componentItemSum = isRouding ? Math.Round(item?.Price ?? 0) : Math.Round(item?.Price ?? 0, 2);
+            var componentItemSum = isRounding ? Math.Round(item?.Price ?? 0) : Math.Round(item?.Price ?? 0, 2);
 
             var primaryComponent =
                 editSession.AddPrimaryComponent(product, order, compoundItemStub, componentItemSum);
@@ -2062,7 +2062,7 @@ namespace SymeVo.Sydafen.Models.Handlers
         /// while a bill is printed, because iiko locks sums after the bill. It submits only when it
         /// created its own session.
         /// </summary>
-        private static bool TryAddDiscount(ref SydafenOrder fxOrder, IOrder orderEntity, IEditSession editSession, bool isRouding = false)
+        private static bool TryAddDiscount(ref SydafenOrder fxOrder, IOrder orderEntity, IEditSession editSession, bool isRounding = false)
         {
             try
             {
@@ -2075,7 +2075,7 @@ namespace SymeVo.Sydafen.Models.Handlers
 
                 editSession ??= PluginContext.Operations.CreateEditSession();
 
-                decimal resultSum = isRouding ? Math.Round(fxOrder.DiscountSum) : Math.Round(fxOrder.DiscountSum, 2);
+                decimal resultSum = isRounding ? Math.Round(fxOrder.DiscountSum) : Math.Round(fxOrder.DiscountSum, 2);
 
                 // Exact equality with the rounded sum, so a discount that differs by any amount is
                 // replaced.
@@ -2126,7 +2126,7 @@ namespace SymeVo.Sydafen.Models.Handlers
         /// added once, and nothing is added when the order already has an FxPayment.
         /// fxOrder.Payments records what was added so later calls skip it.
         /// </summary>
-        private static bool TryAddPayment(ref SydafenOrder fxOrder, IOrder orderEntity, IEditSession editSession, bool isRouding = false)
+        private static bool TryAddPayment(ref SydafenOrder fxOrder, IOrder orderEntity, IEditSession editSession, bool isRounding = false)
         {
             try
             {
@@ -2191,7 +2191,7 @@ namespace SymeVo.Sydafen.Models.Handlers
                     // mismatch can leave the order under- or over-paid.
                     paymentItemStub = editSession.AddExternalPaymentItem(
                         Guid.Parse(fxPayment.Id),
-                        isRouding ? Math.Round(fxOrder.ResultSum) : Math.Round(fxOrder.ResultSum, 2),
+                        isRounding ? Math.Round(fxOrder.ResultSum) : Math.Round(fxOrder.ResultSum, 2),
                         true,
                         null,
                         null,
@@ -2249,7 +2249,7 @@ namespace SymeVo.Sydafen.Models.Handlers
         /// After a service print, a Sydafen order still marked Created that has items gets its
         /// printed state sent back.
         /// </summary>
-        public static void CheckStatufAfterServicePrint((IOrder order, IOperationService operationService, IViewManager viewManager) tuple)
+        public static void CheckStatusAfterServicePrint((IOrder order, IOperationService operationService, IViewManager viewManager) tuple)
         {
             var fxOrder = FxOrdersFromApi.FirstOrDefault(i =>
                 Guid.TryParse(i.Id, out Guid guid)

@@ -15,7 +15,7 @@ namespace SymeVo.QualityMark
 {
     public class QualityMarkHelper
     {
-        public static bool IsCheckining = false;
+        public static bool IsCheckingIn = false;
 
         public static bool TryCheckin(IOrder order, IOperationService os, IViewManager vm, string slidedCard)
         {
@@ -63,7 +63,7 @@ namespace SymeVo.QualityMark
 
         public static void Checkin(IOperationService os, Guid orderId, QmCardInfo qmCardInfo, IClient client)
         {
-            IsCheckining = true;
+            IsCheckingIn = true;
             try
             {
             var order = os.GetOrderById(orderId);
@@ -94,7 +94,6 @@ namespace SymeVo.QualityMark
                 }
                 else
                 {
-                    IsCheckining = false;
                     throw new Exception($"Discount({qmCardInfo.DiscountPercent}%) configured incorrectly.");
                 }
             }
@@ -125,7 +124,7 @@ namespace SymeVo.QualityMark
             }
             finally
             {
-                IsCheckining = false;
+                IsCheckingIn = false;
             }
         }
 

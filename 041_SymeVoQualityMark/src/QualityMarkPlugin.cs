@@ -34,7 +34,7 @@ namespace SymeVo.QualityMark
         /// context to be ready; the database file sits in the plug-in's data storage directory.
         /// </summary>
         public static DataBase Db= new DataBase(Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), "QualityMarkCache.db"), null);
-        public static LiteDatabaseCollection<Guid, QmOperation> NotSendedEntitiesCache =
+        public static LiteDatabaseCollection<Guid, QmOperation> NotSentEntitiesCache =
             Db.CreateNewCollection<Guid, QmOperation>("NotSendedOperations");
         public static LiteDatabaseCollection<int, QmCardInfo> CardsCache = Db.CreateNewCollection<int, QmCardInfo>("CardsInfo");
         public static Dictionary<int, Guid> Discounts = new Dictionary<int, Guid>();
@@ -104,7 +104,7 @@ namespace SymeVo.QualityMark
                 _subscriptions.Add(PluginContext.Notifications.OrderChanged.Select(e => e.Entity)
                     .Where(x => x.Status == OrderStatus.Closed).Subscribe(OrderClosed));
                 _subscriptions.Add(PluginContext.Notifications.OrderChanged.Select(e => e.Entity)
-                    .Where(x => x.Status == OrderStatus.Deleted).Subscribe(x => NotSendedEntitiesCache.Remove(x.Id)));
+                    .Where(x => x.Status == OrderStatus.Deleted).Subscribe(x => NotSentEntitiesCache.Remove(x.Id)));
                 // If the port cannot be opened, loyalty still works from the front terminal; only
                 // the waiter app integration is lost, so the error is reported but the plug-in
                 // keeps running.
@@ -148,10 +148,10 @@ namespace SymeVo.QualityMark
                 order = PluginContext.Operations.TryGetOrderById(order.Id);
                 if (order == null)
                     return;
-                var wtf = PluginContext.Operations.TryGetOrderExternalDataByKey(order, NotificationsSender);
+                var qmData = PluginContext.Operations.TryGetOrderExternalDataByKey(order, NotificationsSender);
                 // Guests are only detached here when no check-in is in progress, so a card being
                 // applied right now is not undone by its own intermediate order changes.
-                if (!QualityMarkHelper.IsCheckining && !String.IsNullOrEmpty(wtf))
+                if (!QualityMarkHelper.IsCheckingIn && !String.IsNullOrEmpty(qmData))
                 {
                     string clientId = PluginContext.Operations.TryGetOrderExternalDataByKey(order, "Quality MarkClient");
                     order = PluginContext.Operations.GetOrderById(order.Id);
@@ -160,7 +160,7 @@ namespace SymeVo.QualityMark
                     // card's discounts and extra data are cleared.
                     if (order.CustomerIds==null || order.CustomerIds.Count<1 || ! order.CustomerIds.Any(x => x.ToString() == clientId))
                     {
-                        var qmCardInfo = JsonConvert.DeserializeObject<QmCardInfo>(wtf);
+                        var qmCardInfo = JsonConvert.DeserializeObject<QmCardInfo>(qmData);
                         PluginContext.Log.Info(
                             $"QM guest {qmCardInfo.ClientFullName} was removed from order {order.Number} by user. Deleting discounts and extData.");
                         string errorString;
@@ -241,7 +241,7 @@ namespace SymeVo.QualityMark
 
                     if (IsOffline)
                     {
-                        NotSendedEntitiesCache.AddOrUpdate(operation.LocalId, operation);
+                        NotSentEntitiesCache.AddOrUpdate(operation.LocalId, operation);
                         PluginContext.Log.Info(
                             $"Operation by order #{order.Number} not sended to QM. Offline mode enabled.");
 
@@ -253,7 +253,7 @@ namespace SymeVo.QualityMark
                             // A failed send always keeps the operation under its LocalId, so a
                             // repeat for the same operation overwrites the stored entry instead of
                             // duplicating it.
-                            NotSendedEntitiesCache.AddOrUpdate(operation.LocalId, operation);
+                            NotSentEntitiesCache.AddOrUpdate(operation.LocalId, operation);
                             SendAlive();
                             if(IsOffline)
                                 PluginContext.Log.Info(
@@ -283,7 +283,7 @@ namespace SymeVo.QualityMark
                     PluginContext.Log.Warn($"=== Offline mode enabled ===");
                     PluginContext.Log.Info(
                         $"Added operation to resend list.");
-                    NotSendedEntitiesCache.AddOrUpdate(operation.LocalId, operation);
+                    NotSentEntitiesCache.AddOrUpdate(operation.LocalId, operation);
                     PluginContext.Operations.AddErrorMessage("QualityMark: Перешел в Offline-режим, данные по транзакциям будут доступны после восстановления связи с сервером.", NotificationsSender);
                 }
                 else

@@ -100,18 +100,18 @@ namespace SymeVo.QualityMark.QualityMark
             {
                 if (QualityMarkPlugin.IsOffline)
                 {
-                    if (QualityMarkPlugin.NotSendedEntitiesCache.Count > 0)
+                    if (QualityMarkPlugin.NotSentEntitiesCache.Count > 0)
                     {
-                        PluginContext.Log.Info($"Not sended operations list count: {QualityMarkPlugin.NotSendedEntitiesCache.Count}. Will be sent when the plugin goes to online mode");
+                        PluginContext.Log.Info($"Not sended operations list count: {QualityMarkPlugin.NotSentEntitiesCache.Count}. Will be sent when the plugin goes to online mode");
                     }
                     return;
                 }
-                if (QualityMarkPlugin.NotSendedEntitiesCache.Count == 0)
+                if (QualityMarkPlugin.NotSentEntitiesCache.Count == 0)
                 {
                     return;
                 }
-                PluginContext.Log.Info($"Not sended operations list count: {QualityMarkPlugin.NotSendedEntitiesCache.Count}");
-                foreach (var operation in QualityMarkPlugin.NotSendedEntitiesCache.GetAll())
+                PluginContext.Log.Info($"Not sended operations list count: {QualityMarkPlugin.NotSentEntitiesCache.Count}");
+                foreach (var operation in QualityMarkPlugin.NotSentEntitiesCache.GetAll())
                 {
                     try
                     {
@@ -127,7 +127,7 @@ namespace SymeVo.QualityMark.QualityMark
                         // An entry leaves the queue only after a send that did not throw, so
                         // failures are retried next tick.
                         QMApiClient.SendOperation(operation.Value);
-                        QualityMarkPlugin.NotSendedEntitiesCache.Remove(operation.Key);
+                        QualityMarkPlugin.NotSentEntitiesCache.Remove(operation.Key);
                     }
                     catch (Exception e)
                     {

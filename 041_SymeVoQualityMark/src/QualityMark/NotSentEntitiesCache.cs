@@ -10,14 +10,14 @@ namespace SymeVo.QualityMark.QualityMark
     /// LiteDB-backed store of operations not yet sent, keyed for removal by LocalId; call Dispose
     /// to release the database file.
     /// </summary>
-    public class NotSendedEntitiesCache : IDisposable
+    public class NotSentEntitiesCache : IDisposable
     {
         private readonly LiteDatabase _db;
-        private ILiteCollection<QmOperation> _notSendedOperations;
-        public NotSendedEntitiesCache(string path)
+        private ILiteCollection<QmOperation> _notSentOperations;
+        public NotSentEntitiesCache(string path)
         {
             _db = new LiteDatabase(path);
-            _notSendedOperations = _db.GetCollection<QmOperation>("NotSendedOperations");
+            _notSentOperations = _db.GetCollection<QmOperation>("NotSendedOperations");
         }
 
         public void Remove(Guid localId)
@@ -26,24 +26,24 @@ namespace SymeVo.QualityMark.QualityMark
             {
                 // DeleteMany removes every entry with this LocalId, so duplicates added by
                 // AddOrder all go together.
-                _notSendedOperations.DeleteMany(x => x.LocalId == localId);
+                _notSentOperations.DeleteMany(x => x.LocalId == localId);
             }
         }
 
         public void AddOrder(QmOperation qmOperation)
         {
             // Insert does not check LocalId, so adding the same operation twice stores two copies.
-            _notSendedOperations.Insert(qmOperation);
+            _notSentOperations.Insert(qmOperation);
         }
 
         private bool Contains(Guid localId)
         {
-            return _notSendedOperations.FindOne(x => x.LocalId == localId) != null;
+            return _notSentOperations.FindOne(x => x.LocalId == localId) != null;
         }
 
         public List<QmOperation> GetAll()
         {
-            return _notSendedOperations.FindAll().ToList();
+            return _notSentOperations.FindAll().ToList();
         }
 
         public void Dispose()

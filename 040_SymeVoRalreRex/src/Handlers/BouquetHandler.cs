@@ -66,18 +66,6 @@ namespace SymeVo.RalreRex.Handlers
 
 			return result;
 		}
-		private static void UpdateAssemblyChart(CreateProductResponse productResponse, List<BouquetItem> bouquetItems)
-		{
-			var request = new CreateAssemblyChartRequest(productResponse.Response.Id, GetAssemblyChartItems(bouquetItems));
-			var response = ApiClient.Instance.CreateAssemblyChart(request).ConfigureAwait(false).GetAwaiter().GetResult();
-			var enumValue = response == null ? Enums.ResponseType.ERROR : EnumsHelper.GetEnumValue<Enums.ResponseType>(response.Result);
-
-			if (enumValue == Enums.ResponseType.UNKNOWN || enumValue == Enums.ResponseType.ERROR || !response.Response.Items.Any())
-			{
-				PluginContext.Log.Error("Errors creating assemblyChart: " + JsonConvert.SerializeObject(response?.Errors));
-				throw new AssemblyChartCreateException($"Error creating assemblyChart for product '{productResponse.Response.Name}' ({productResponse.Response.Id}).");
-			}
-		}
 		private static string GetUniqueBouquetName(string name)
 		{
 			// Only active products directly under the configured folder count as clashes, so the
@@ -127,7 +115,7 @@ namespace SymeVo.RalreRex.Handlers
 				throw;
 			}
 		}
-		public static BouquetInfo CreateAssemblyChart(CreateProductResponse createProductResponse, List<BouquetItem> bouquetItems)
+		public static BouquetInfo CreateAssemblyChart(CreateProductResponse createProductResponse, List<BouquetItem> bouquetItems, bool deleteProductOnFailure = true)
 		{
 			try
 			{
@@ -136,27 +124,30 @@ namespace SymeVo.RalreRex.Handlers
 				var createAssemblyChartResponse = ApiClient.Instance.CreateAssemblyChart(createAssemblyChartRequest).ConfigureAwait(false).GetAwaiter().GetResult() ?? throw new AssemblyChartCreateException($"Error creating assemblyChart for product '{createProductResponse.Response.Name}' ({createProductResponse.Response.Id}).");
 				var enumValue = EnumsHelper.GetEnumValue<Enums.ResponseType>(createAssemblyChartResponse.Result);
 
-				// Both failure paths log the server errors and delete the new product, so no
-				// bouquet is left without a chart.
+				// Both failure paths log the server errors and, unless told otherwise, delete the
+				// new product, so no bouquet is left without a chart.
 				if (enumValue == Enums.ResponseType.UNKNOWN)
 				{
 					var errors = JsonConvert.SerializeObject(createAssemblyChartResponse.Errors);
 					PluginContext.Log.Error("Errors creating assemblyChart: " + errors);
-					DeleteBouquet(createProductResponse.Response.Id);
+					if (deleteProductOnFailure)
+						DeleteBouquet(createProductResponse.Response.Id);
 					throw new Exception("Unknow result type response.");
 				}
 				if (enumValue == Enums.ResponseType.ERROR)
 				{
 					var errors = JsonConvert.SerializeObject(createAssemblyChartResponse.Errors);
 					PluginContext.Log.Error("Errors creating assemblyChart: " + errors);
-					DeleteBouquet(createProductResponse.Response.Id);
+					if (deleteProductOnFailure)
+						DeleteBouquet(createProductResponse.Response.Id);
 					throw new Exception("Error creating product.");
 				}
 				// A chart accepted with no rows is also treated as failure and undone the same
 				// way.
 				if (!createAssemblyChartResponse.Response.Items.Any())
 				{
-					DeleteBouquet(createProductResponse.Response.Id);
+					if (deleteProductOnFailure)
+						DeleteBouquet(createProductResponse.Response.Id);
 					throw new AssemblyChartCreateException($"Error added charts to product '{createProductResponse.Response.Name}' ({createProductResponse.Response.Id}).");
 				}
 				return new BouquetInfo
@@ -201,7 +192,7 @@ namespace SymeVo.RalreRex.Handlers
 				// A failed chart throws without deleting the product, so the update ends with no
 				// local record change.
 				if (updateAssemblyChart)
-					UpdateAssemblyChart(updateProductsResponse, bouquetItems);
+					CreateAssemblyChart(updateProductsResponse, bouquetItems, deleteProductOnFailure: false);
 				var newBouquetInfo = new BouquetInfo
 				{
 					Id = updateProductRequest.Id,

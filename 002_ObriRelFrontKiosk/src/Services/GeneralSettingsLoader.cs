@@ -46,11 +46,7 @@ namespace ObriRel.Front.Kiosk.Services
                 }
                 else PluginContext.Log.Warn($"Error to get GeneralSettings:\n{JsonConvert.SerializeObject(response)}");
             }
-            catch (WebException ex)
-            {
-                PluginContext.Log.Warn($"Error to get GeneralSettings:\n{ex}");
-            }
-            catch (JsonException ex)
+            catch (Exception ex) when (ex is WebException || ex is JsonException)
             {
                 PluginContext.Log.Warn($"Error to get GeneralSettings:\n{ex}");
             }
@@ -75,12 +71,7 @@ namespace ObriRel.Front.Kiosk.Services
                     return settingsResult?.RawData == null ? null : JsonConvert.DeserializeObject<T>(settingsResult.RawData);
                 }
             }
-            catch (WebException ex)
-            {
-                PluginContext.Log.Warn($"No {dataType} in the settings storage: {ex.Message}");
-                return null;
-            }
-            catch (JsonException ex)
+            catch (Exception ex) when (ex is WebException || ex is JsonException)
             {
                 PluginContext.Log.Warn($"No {dataType} in the settings storage: {ex.Message}");
                 return null;

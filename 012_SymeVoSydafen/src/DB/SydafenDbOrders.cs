@@ -207,10 +207,8 @@ public class SydafenDbOrders : IDisposable
         if (!string.IsNullOrEmpty(order.Id) && order.Id == stored.Id)
             return true;
 
-        return HasValue(order.IdServer) && Equals(stored.IdServer, order.IdServer);
+        return order.IdServer != null && stored.IdServer == order.IdServer;
     }
-
-    private static bool HasValue<T>(T value) => !EqualityComparer<T>.Default.Equals(value, default);
 
     // Удаление заказа из очереди на отправку в Sydafen
     public static void RemoveWaitingUpdateOrder(SydafenOrder sydafenOrder)

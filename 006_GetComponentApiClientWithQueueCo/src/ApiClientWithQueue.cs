@@ -346,7 +346,7 @@ namespace Get.Component.ApiClientWithQueueComponent
                     QueueCollection.Add(new QueueRequestDto(endPoint, method, requestBody, authorization, headers, convertBodyRequestType, convertBodyResponseType, isLogging));
                 }
             }
-            catch (HttpRequestException httpEx)
+            catch (Exception httpEx) when (httpEx is HttpRequestException || httpEx is TaskCanceledException)
             {
                 SetOffline(httpEx.Message);
 

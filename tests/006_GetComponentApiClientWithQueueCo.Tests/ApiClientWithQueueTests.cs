@@ -22,10 +22,10 @@ public class ApiClientWithQueueTests
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
 
         var posted = new List<string>();
         var queueSent = new TaskCompletionSource<bool>();
+        // The first request times out: the port takes the connection and never answers.
         // The timers run no faster than every 10 s: the probe is due at 10 s, the replay at 11 s.
         using (var client = new ApiClientWithQueue(Path.Combine(dir, "queue.db"), "queue", $"http://127.0.0.1:{port}/",
                    new QueueRequestDto("ping", MethodTypes.GET), new HttpClientHandler(), requestTimeout: 5,
@@ -36,6 +36,7 @@ public class ApiClientWithQueueTests
             var first = await client.Send<Order, string>("orders", MethodTypes.POST, new Order { No = 1 });
             Assert.False(first.Success);
             Assert.True(client.IsOfflineMode);
+            probe.Stop();
             for (var no = 2; no <= 4; no++)
                 Assert.False((await client.Send<Order, string>("orders", MethodTypes.POST, new Order { No = no })).Success);
 

@@ -12,6 +12,9 @@ public class RpcMethods
 
     [JsonRpcMethod("fail")]
     public void Fail() => throw new InvalidOperationException("broken");
+
+    [JsonRpcMethod("files")]
+    public int Files(System.Collections.Generic.Dictionary<string, int> sizes) => sizes["C:\\tmp\\a \"b\".txt"];
 }
 
 public class JsonRpcHandlerTests
@@ -31,6 +34,7 @@ public class JsonRpcHandlerTests
     public void DispatchesNamedParamsToRegisteredMethod()
     {
         Assert.Equal(5, Call("sum", "{\"a\":2,\"b\":3}").GetProperty("result").GetInt32());
+        Assert.Equal(7, Call("files", "{\"sizes\":{\"C:\\\\tmp\\\\a \\\"b\\\".txt\":7}}").GetProperty("result").GetInt32());
     }
 
     [Fact]

@@ -399,7 +399,7 @@ namespace Get.Component.JsonRpc.Handler
                     foreach (var item in element.EnumerateObject())
                     {
                         // Convert the property name to the required key type
-                        var keyElement = JsonDocument.Parse($"\"{item.Name}\"").RootElement; // Wrap as JSON string
+                        var keyElement = JsonSerializer.SerializeToElement(item.Name); // Wrap as JSON string
                         var convertedKey =
                             ConvertJsonElement(keyElement, keyType); // Recursively convert to the key type
 

@@ -39,7 +39,7 @@ namespace Get.Component.KioskExternalOperations.Tests
         public InitializeExternalPluginResponse InitializeExternalPluginOperation(InitializeExternalPluginRequest r) => throw new NotImplementedException();
         public LoyaltyApplyDiscountsAndGiftedProductsResponse ApplyDiscountsAndGiftedProductsOperation(LoyaltyApplyDiscountsAndGiftedProductsRequest r) => throw new NotImplementedException();
         public GetImageResponse GetImageOperation(GetImageRequest r) => throw new NotImplementedException();
-        public SelectOffersResponse SelectOffersOperation(SelectOffersRequest r) => throw new NotImplementedException();
+        public SelectOffersResponse SelectOffersOperation(SelectOffersRequest r) => new SelectOffersResponse();
     }
 
     public class KioskExternalOperationsTests
@@ -78,6 +78,9 @@ namespace Get.Component.KioskExternalOperations.Tests
             {
                 Assert.Equal("+79990001122", Identify("scanned").CustomerPhone);
                 Assert.Equal("+79990001122", Identify("explicit").CustomerPhone);
+                using (var sender = new BrirariaSender())
+                    Assert.Equal("OK", sender.CallExternalOperation<SelectOffersRequest, SelectOffersResponse>(
+                        "explicit", new SelectOffersRequest(OrderId, new System.Collections.Generic.List<SelectedOffersGroup>()), "selectOffers").Status);
             }
         }
 

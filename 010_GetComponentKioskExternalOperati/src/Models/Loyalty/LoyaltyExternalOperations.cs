@@ -35,6 +35,7 @@ namespace Get.Component.KioskExternalOperations.Models.Loyalty
             InitializeExternalPluginOperation = (InitializeExternalPlugin, (Func<InitializeExternalPluginRequest, InitializeExternalPluginResponse>)loyaltyExternalOperationsProcessor.InitializeExternalPluginOperation);
             ApplyDiscountsAndGiftedProductsOperation = (ApplyDiscountsAndGiftedProducts, (Func<LoyaltyApplyDiscountsAndGiftedProductsRequest, LoyaltyApplyDiscountsAndGiftedProductsResponse>)loyaltyExternalOperationsProcessor.ApplyDiscountsAndGiftedProductsOperation);
             GetImageOperation = (GetImage, (Func<GetImageRequest, GetImageResponse>)loyaltyExternalOperationsProcessor.GetImageOperation);
+            SelectOffersOperation = (SelectOffers, (Func<SelectOffersRequest, SelectOffersResponse>)loyaltyExternalOperationsProcessor.SelectOffersOperation);
         }
 
         /// <summary>
@@ -76,6 +77,8 @@ namespace Get.Component.KioskExternalOperations.Models.Loyalty
 
         public (string Name, Func<GetImageRequest, GetImageResponse> Function) GetImageOperation { get; }
 
+        public (string Name, Func<SelectOffersRequest, SelectOffersResponse> Function) SelectOffersOperation { get; }
+
         /// <summary>
         /// Keys use the default case-sensitive ordinal string comparer, so "LoyaltyCheck" does not
         /// find "loyaltyCheck". Two entries with the same Name make the first read of Operations
@@ -102,6 +105,7 @@ namespace Get.Component.KioskExternalOperations.Models.Loyalty
                 { InitializeExternalPluginOperation.Name, InitializeExternalPluginOperation.Function},
                 { ApplyDiscountsAndGiftedProductsOperation.Name, ApplyDiscountsAndGiftedProductsOperation.Function},
                 { GetImageOperation.Name, GetImageOperation.Function},
+                { SelectOffersOperation.Name, SelectOffersOperation.Function},
             };
         }
     }

@@ -9,8 +9,8 @@ namespace Get.IikoTransportApiClient.Requests.General.Menu
         /// No ignore rule, so a null revision is still sent as an explicit JSON null.
         /// </summary>
         [JsonProperty("startRevision")]
-        public Guid? StartRevision;
-        public NomenclatureRequest(Guid organizatioId, Guid? startRevision) : base(organizatioId)
+        public long? StartRevision;
+        public NomenclatureRequest(Guid organizatioId, long? startRevision) : base(organizatioId)
         {
             StartRevision = startRevision;
         }

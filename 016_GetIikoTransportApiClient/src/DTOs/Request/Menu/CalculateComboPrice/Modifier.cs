@@ -15,9 +15,9 @@ namespace Get.IikoTransportApiClient.DTOs.Request.Menu.CalculateComboPrice
         public Guid ProductId;
         
         /// <summary>
-        /// Количество бесплатных модификаторов
+        /// Количество
         /// </summary>
-        [JsonProperty("freeOfChargeAmount")]
+        [JsonProperty("amount")]
         public decimal Amount;
         
         /// <summary>

@@ -260,8 +260,15 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             // Edits to times live only in the view model until this Save button copies them into
             // the settings.
             GeneralSettings.AutoRefreshTime = new List<string>(_autoRefreshTime.Data.ToList());
-            SaveSettings();
-            System.Windows.MessageBox.Show(Properties.Resources.SettingsSaved ?? "");
+            try
+            {
+                SaveSettings();
+                System.Windows.MessageBox.Show(Properties.Resources.SettingsSaved ?? "");
+            }
+            catch (Exception exception)
+            {
+                System.Windows.MessageBox.Show(exception.Message);
+            }
         }
 
         private void IsValidAutoDish(List<Menu.SKAutoAddingDish> skAutoAddingDishes)
@@ -576,8 +583,15 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
                 GeneralSettings.PromoDishId = null;
             }
 
-            SaveSettings();
-            System.Windows.MessageBox.Show(Properties.Resources.SettingsSaved ?? "");
+            try
+            {
+                SaveSettings();
+                System.Windows.MessageBox.Show(Properties.Resources.SettingsSaved ?? "");
+            }
+            catch (Exception exception)
+            {
+                System.Windows.MessageBox.Show(exception.Message);
+            }
         }
 
         private void GeneralSettingsTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)

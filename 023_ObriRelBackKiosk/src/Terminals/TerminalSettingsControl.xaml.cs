@@ -196,6 +196,7 @@ namespace ObriRel.Back.Kiosk.Terminals {
                                         newLayout = newLayout.Replace("\"", "");
                                         var newConfig = JsonConvert.DeserializeObject<SSTConfig>(((TextBox)s).Value.Replace("\"layout\":\"" + newLayout + "\"", "\"layout\":\"Basic\""));
 										newConfig.VisualConfig.ColorPalette = VisualConfig.LightPallets[LayoutType.Basic];
+										ColorPalettesByTerminalIds[newConfig.Id] = newConfig.VisualConfig.ColorPalette.Select(p => new ColorPaletteModel(p.Key, p.Value)).ToList();
 										configs.Add(newConfig);
                                         break;
                                     }
@@ -332,8 +333,9 @@ namespace ObriRel.Back.Kiosk.Terminals {
 
                 if (_currConfig != null) {
 					_currConfig.LastRevision = DateTime.Now;
+					var index = configs.ToList().FindIndex(c => c.Id == _currConfig.Id);
 					configs.RemoveAll(c => c.Id == _currConfig.Id);
-					configs.Add(_currConfig);
+					configs.Insert(index < 0 ? configs.Count : index, _currConfig);
 				}
 
                 foreach (var config1 in configs) {

@@ -100,12 +100,13 @@ namespace ObriRel.MindBox
         }
 
         /// <summary>
-        /// Returns null when no balance has the configured system name.
+        /// Returns an empty balance (no type, nothing available) when no balance has the configured
+        /// system name.
         /// </summary>
         public static Balance GetBalance(CustomerInfoResponse customerBalanceResponse)
         {
             return customerBalanceResponse.Balances
-                .FirstOrDefault(i => i.SystemName == Properties.Settings.Default.MainBalanceValue);
+                .FirstOrDefault(i => i.SystemName == Properties.Settings.Default.MainBalanceValue) ?? new Balance();
         }
 
         /// <summary>

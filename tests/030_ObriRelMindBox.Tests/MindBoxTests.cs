@@ -19,13 +19,28 @@ namespace ObriRel.MindBox.Tests
     /// </summary>
     public sealed class MindBoxHost : PluginTestSession
     {
-        public readonly MindBoxService Api;
+        public readonly MindBoxApi Api;
 
-        public MindBoxHost() : this(new MindBoxService()) { }
-        private MindBoxHost(MindBoxService api) : base("MindBox", api)
+        public MindBoxHost() : this(new MindBoxApi()) { }
+        private MindBoxHost(MindBoxApi api) : base("MindBox", api)
         {
             Api = api;
             StartPlugin("ObriRel.MindBox", settings => settings.Replace("http://127.0.0.1:9030/", BaseUrl));
+        }
+    }
+
+    /// <summary>The replacement; while NoBalances is set, guests have no balances (none under the main name).</summary>
+    public sealed class MindBoxApi : MindBoxService
+    {
+        public bool NoBalances;
+
+        public override Response Handle(Request r)
+        {
+            var response = base.Handle(r);
+            if (!NoBalances || !response.Body.Contains("\"balances\"")) return response;
+            var json = Newtonsoft.Json.Linq.JObject.Parse(response.Body);
+            json["balances"] = new Newtonsoft.Json.Linq.JArray();
+            return Response.Json(json);
         }
     }
 
@@ -36,7 +51,7 @@ namespace ObriRel.MindBox.Tests
         private static readonly Guid Kiosk = Guid.Parse("5e2d0000-0000-4000-8000-000000000606");
         private static readonly Guid Bonus = Guid.Parse("5e2d0000-0000-4000-8000-0000000006e1");
 
-        private readonly MindBoxService _api;
+        private readonly MindBoxApi _api;
         private readonly HostState _state;
         private readonly PluginTestSession _session;
         private readonly Guid _user;
@@ -46,6 +61,7 @@ namespace ObriRel.MindBox.Tests
         {
             (_api, _state, _session, _user) = (host.Api, host.State, host, host.User);
             _api.Customers[Ivan].Balance = 500;
+            _api.NoBalances = false;
             _api.Orders.Clear();
             _api.Received.Clear();
             _orderId = NewOrder(2);
@@ -94,6 +110,15 @@ namespace ObriRel.MindBox.Tests
             var sent = _api.Orders.Single();
             Assert.Equal((_orderId.ToString(), 200.5m, 499.5m), (sent.ExternalId, sent.Spent, sent.Total));
             Assert.Equal(500 - 200.5m + 24.98m, Balance);
+        }
+
+        [Fact]
+        public void GuestWithoutTheMainBalance_IsIdentified_ClosedOrderIsSent()
+        {
+            _api.NoBalances = true;
+            Assert.Equal(0, Identify().WalletToReturn.Balance);
+            Close(700);
+            Assert.Equal((_orderId.ToString(), Ivan), (_api.Orders.Single().ExternalId, _api.Orders.Single().Phone));
         }
 
         [Fact]

@@ -28,9 +28,9 @@ namespace ObriRel.BraroTor.Tests
             AddPaymentType(SbpType, "SBP Mirorel", Key);
         }
 
-        private void Start(string baseUrl = null)
+        private void Start(string baseUrl = null, int qrMinutes = 10)
             => StartPlugin("ObriRel.BraroTor", settings => settings.Replace("https://127.0.0.1:7606/", baseUrl ?? BaseUrl)
-                .Replace("stubs/RemoteServices/certs", TlsRemoteServiceHost.CertificatesDirectory));
+                .Replace("stubs/RemoteServices/certs", TlsRemoteServiceHost.CertificatesDirectory).Replace("<value>10</value>", $"<value>{qrMinutes}</value>"));
 
         private Guid PaidOrder() => PaidOrder(order => _bank.Pay(_bank.Qrs.Keys.Single()));
 
@@ -113,6 +113,17 @@ namespace ObriRel.BraroTor.Tests
             var order = PaidOrder();
             State.DeleteOrder(User, order);
             Assert.Equal(47050, _bank.Refunds.Values.Single().Amount);
+        }
+
+        [Fact]
+        public void DeletingAnOrderWhoseQrPaymentStaysInProgress_EndsOnceTheQrLifetimeIsOver()
+        {
+            Start(qrMinutes: 0);
+            var order = NewOrder(Burger);
+            HoldAuth(order);
+            _bank.Qrs.Values.Single().Status = "IN_PROGRESS";
+            Assert.True(System.Threading.Tasks.Task.Run(() => State.DeleteOrder(User, order)).Wait(TimeSpan.FromSeconds(30)));
+            Assert.Empty(_bank.Refunds);
         }
 
         [Fact]

@@ -64,13 +64,14 @@ namespace ObriRel.BraroTor.Handlers
             }
         }
         /// <summary>
-        /// Polls the payment status every 10 seconds until it is ACCEPTED, EXPIRED or DECLINED; any
-        /// other status keeps the loop going with no upper limit, blocking the caller.
+        /// Polls the payment status every 10 seconds until it is ACCEPTED, EXPIRED or DECLINED, or
+        /// until the QR lifetime (QrExpiryTime) has passed since the first poll: then not paid.
         /// </summary>
         public static bool CheckState(QrResponse qrResponse)
         {
             try
             {
+                var expiry = DateTime.Now.AddMinutes(Properties.Settings.Default.QrExpiryTime);
                 while (true)
                 {
                     var qrdStatusResponse = BraroTorPlugin.MirorelApiClient.QetQrdStatus(qrResponse).Result;
@@ -93,6 +94,10 @@ namespace ObriRel.BraroTor.Handlers
                     {
                         PluginContext.Log.Error($"An error occurred while trying to get state.\r" +
                             $"Status {qrdStatusResponse.Data.Status}");
+                        return false;
+                    }
+                    if (DateTime.Now > expiry)
+                    {
                         return false;
                     }
                     Thread.Sleep(10000);

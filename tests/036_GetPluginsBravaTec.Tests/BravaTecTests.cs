@@ -319,6 +319,16 @@ namespace Get.Plugins.BravaTec.Tests
         }
 
         [Fact]
+        public void PaymentScreen_DropsAnotherOrdersGiftCardData_WhenThereIsNoWalletData()
+        {
+            var id = NewOrder(Sandwich);
+            Submit(new EditCommand { Kind = "AddExternalData", OrderId = id, Key = "GiftCard_Transaction_Request", Value = "{\"orderId\":\"other\"}", Flag = true });
+            S.ShowPaymentScreen(id);
+            S.WaitIdle(TimeSpan.FromSeconds(30));
+            Assert.Null(Ext(id, "GiftCard_Transaction_Request"));
+        }
+
+        [Fact]
         public void CashRounding_CutsCashToThePrecision_AndPaysTheRestWithTheRoundingType_Once()
         {
             var id = NewOrder(Sandwich, Coffee);

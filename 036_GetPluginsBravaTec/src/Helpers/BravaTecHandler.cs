@@ -1634,17 +1634,16 @@ namespace Get.Plugins.BravaTec.Helpers
                 var order = tuple.order;
                 var bwRequest = PluginContext.Operations.TryGetOrderExternalDataByKey(tuple.order, "BlueWallet_Transaction_Request");
                 var bwResponse = PluginContext.Operations.TryGetOrderExternalDataByKey(tuple.order, "BlueWallet_Transaction_Response");
-                if (string.IsNullOrEmpty(bwRequest) || bwRequest.Contains(tuple.order.Id.ToString()))
+                if (!string.IsNullOrEmpty(bwRequest) && !bwRequest.Contains(tuple.order.Id.ToString()))
                 {
-                    return;
+                    var editSession = tuple.operationService.CreateEditSession();
+                    editSession.DeleteOrderExternalData("BlueWallet_Transaction_Request", order);
+                    if (!string.IsNullOrEmpty(bwResponse))
+                    {
+                        editSession.DeleteOrderExternalData("BlueWallet_Transaction_Response", order);
+                    }
+                    tuple.operationService.SubmitChanges(editSession, Credentials);
                 }
-                var editSession = tuple.operationService.CreateEditSession();
-                editSession.DeleteOrderExternalData("BlueWallet_Transaction_Request", order);
-                if (!string.IsNullOrEmpty(bwResponse))
-                {
-                    editSession.DeleteOrderExternalData("BlueWallet_Transaction_Response", order);
-                }
-                tuple.operationService.SubmitChanges(editSession, Credentials);
             }
             catch (Exception ex)
             {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using FrontHost;
 using Get.Plugins.StoreCheck.Model;
+using Newtonsoft.Json.Linq;
 using RemoteServices;
 using Resto.Front.Api.Host;
 using Xunit;
@@ -83,6 +84,18 @@ namespace Get.Plugins.StoreCheck.Tests
             Server.Charts[0]["dateTo"] = DateTime.Now.AddDays(-1).ToString("s");
             Start();
             WaitLog("AssemblyCharts update is completed. 0 assemblyCharts and 0 chartsProducts was received.");
+        }
+
+        [Fact]
+        public void TwoDishesSharingAnIngredient_EachKeepItInTheCache()
+        {
+            var fries = (JObject)Server.Charts[0].DeepClone();
+            fries["id"] = Guid.NewGuid().ToString();
+            fries["assembledProductId"] = "5e2d0000-0000-4000-8000-000000000202";
+            ((JArray)fries["items"]).RemoveAt(1);
+            Server.Charts.Add(fries);
+            Start();
+            WaitLog("AssemblyCharts update is completed. 2 assemblyCharts and 3 chartsProducts was received.");
         }
 
         [Fact]

@@ -98,9 +98,9 @@ namespace Get.Plugins.StoreCheck.Handlers
                         // aborting the whole update.
                         var product = _allProducts.First(p => p.Id.ToString() == item.ProductId);
                         var chartProduct = ChartProductHandler.GetProductDto(product, assemblyChart.Id, assemblyChart.AssembledProductId);
-                        // One entry per ingredient id: a later chart replaces an earlier one, and
-                        // an ingredient that is also a configured good overrides the goods entry.
-                        chartsProducts.RemoveAll(p => p.ProductId == chartProduct.ProductId);
+                        // One entry per ingredient id and assembled product: a later chart of the
+                        // same dish replaces an earlier one.
+                        chartsProducts.RemoveAll(p => p.ProductId == chartProduct.ProductId && p.AssembledProductId == chartProduct.AssembledProductId);
                         chartsProducts.Add(chartProduct);
                     }
                 }

@@ -156,6 +156,15 @@ namespace SymeVo.RalreRex.Tests
             }
         }
 
+        /// <summary>Tax categories and product groups read at the same time, as the start's checks and the update timer do.</summary>
+        private static void Overlapping()
+        {
+            var api = T("Api.ApiClient").GetProperty("Instance", All).GetValue(null);
+            var tasks = Enumerable.Range(0, 20).Select(i => (System.Threading.Tasks.Task)Call(api, i % 2 == 0 ? "GetTaxCategory" : "GetProductGroups")).ToArray();
+            System.Threading.Tasks.Task.WaitAll(tasks);
+            AppDomain.CurrentDomain.SetData("nulls", tasks.Count(t => t.GetType().GetProperty("Result").GetValue(t) == null));
+        }
+
         // ---- jobs ----
         [Fact]
         public void Start_ChecksTheSettingsAgainstTheServer_RegistersTheButtons_AndReadsTheSellableProducts()
@@ -234,6 +243,15 @@ namespace SymeVo.RalreRex.Tests
             Assert.Contains("<f2>Букет весенний</f2>", Prints);
             Assert.Contains("<f0>Тюльпан</f0>", Prints);
             Assert.Empty(Server.Products);
+        }
+
+        [Fact]
+        public void OverlappingCalls_EachUseTheirOwnSession()
+        {
+            Start();
+            InPlugin(Overlapping);
+            Assert.Equal(0, _plugin.Domain.GetData("nulls"));
+            Assert.Empty(Server.Sessions);
         }
 
         // ---- rules and error paths ----

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Resto.Front.Api;
@@ -16,8 +17,8 @@ namespace SymeVo.RalreRex.Api
 {
     /// <summary>
     /// Shared client for the back-office server. Each public call wraps its one request in its own
-    /// login and logout. The session key lives in one field, so calls that overlap share and
-    /// overwrite the same key.
+    /// login and logout. The session key lives in one field, so a call holds the session from its
+    /// login to its logout and calls that overlap wait their turn.
     /// </summary>
     internal class ApiClient : IDisposable
     {
@@ -25,6 +26,7 @@ namespace SymeVo.RalreRex.Api
         private readonly HttpClient _httpClient;
         private readonly HttpClientHandler _clientHandler;
         private string _authorizationKey;
+        private readonly SemaphoreSlim _session = new SemaphoreSlim(1, 1);
 
         private ApiClient()
         {
@@ -51,6 +53,10 @@ namespace SymeVo.RalreRex.Api
             {
                 authorized = await LogoutAsync(configureAwait).ConfigureAwait(false);
             }
+            else
+            {
+                _session.Release();
+            }
 
             return authorized;
         }
@@ -64,9 +70,11 @@ namespace SymeVo.RalreRex.Api
         /// <summary>
         /// Never throws. Every failure is logged and returns false. On failure the key field keeps
         /// its previous value, so callers that ignore the result send whatever key was stored last.
+        /// First takes the session, which LogoutAsync gives back.
         /// </summary>
         private async Task<bool> AuthorizeAsync(bool configureAwait = true)
         {
+            await _session.WaitAsync().ConfigureAwait(false);
             try
             {
                 var authorizeResponse = await _httpClient
@@ -145,6 +153,10 @@ namespace SymeVo.RalreRex.Api
             {
                 PluginContext.Log.Error("Got exception in LogoutAsync", e);
                 return false;
+            }
+            finally
+            {
+                _session.Release();
             }
         }
 
@@ -720,8 +732,10 @@ namespace SymeVo.RalreRex.Api
             finally
             {
                 // This logs out the shared client, not the chain one. It uses whatever key the
-                // shared field still holds, or returns false if none was ever set. The default
-                // flag lets the continuation resume on the captured context.
+                // shared field still holds, or returns false if none was ever set. It takes the
+                // session first, so no other call's key is closed. The default flag lets the
+                // continuation resume on the captured context.
+                await _session.WaitAsync().ConfigureAwait(false);
                 await LogoutAsync(true);
             }
         }

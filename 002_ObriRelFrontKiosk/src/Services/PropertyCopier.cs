@@ -4,7 +4,7 @@ namespace ObriRel.Front.Kiosk.Services
     {
         /// <summary>
         /// Copies each public property whose name and type match on both runtime types. A matching
-        /// child property with no setter throws from SetValue.
+        /// child property with no setter is skipped.
         /// </summary>
         public static void Copy(TParent parent, TChild child)
         {
@@ -15,7 +15,7 @@ namespace ObriRel.Front.Kiosk.Services
             {
                 // Only the first child property with the same name and type is set.
                 foreach (var childProperty in childProperties)
-                    if (parentProperty.Name == childProperty.Name && parentProperty.PropertyType == childProperty.PropertyType)
+                    if (parentProperty.Name == childProperty.Name && parentProperty.PropertyType == childProperty.PropertyType && childProperty.CanWrite)
                     {
                         childProperty.SetValue(child, parentProperty.GetValue(parent));
                         break;

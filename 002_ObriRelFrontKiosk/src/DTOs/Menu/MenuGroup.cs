@@ -145,8 +145,8 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
         }
 
         /// <summary>
-        /// ChildGroups, ChildGoods and Media are compared by reference, so two separately built
-        /// groups with equal contents still differ unless they share those instances.
+        /// ChildGroups and ChildGoods are compared element by element, Media by its JSON, so two
+        /// separately built groups with equal contents are equal.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -166,9 +166,9 @@ namespace ObriRel.Front.Kiosk.DTOs.Menu
                 return this.Id == objToCompare.Id &&
                     this.Name == objToCompare.Name &&
                     this.MenuIndex == objToCompare.MenuIndex &&
-                    this.ChildGroups == objToCompare.ChildGroups &&
-                    this.ChildGoods == objToCompare.ChildGoods &&
-                    this.Media == objToCompare.Media;
+                    this.ChildGroups.SequenceEqual(objToCompare.ChildGroups) &&
+                    (this.ChildGoods == objToCompare.ChildGoods || this.ChildGoods != null && objToCompare.ChildGoods != null && this.ChildGoods.SequenceEqual(objToCompare.ChildGoods)) &&
+                    JsonConvert.SerializeObject(this.Media) == JsonConvert.SerializeObject(objToCompare.Media);
             }
             catch (Exception)
             {

@@ -154,9 +154,9 @@ namespace ObriRel.Front.Kiosk.Services.Server
         }
 
         /// <summary>
-        /// An address is taken from interfaces only when the machine reports exactly one interface
-        /// and no host is configured. Otherwise interfaces are just logged, and the configured
-        /// host, parsed as an IP, is returned.
+        /// An IPv4 address is taken from interfaces only when the machine reports exactly one
+        /// interface besides loopback and no host is configured. Otherwise interfaces are just
+        /// logged, and the configured host, parsed as an IP, is returned.
         /// </summary>
         private IPAddress GetNetworkInterface()
         {
@@ -175,7 +175,7 @@ namespace ObriRel.Front.Kiosk.Services.Server
                 {
                     foreach (UnicastIPAddressInformation ipInfo in netV.GetIPProperties().UnicastAddresses)
                     {
-                        if (nets.Length == 1 && string.IsNullOrWhiteSpace(_serverHost))
+                        if (nets.Count(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback) == 1 && string.IsNullOrWhiteSpace(_serverHost) && ipInfo.Address.AddressFamily == AddressFamily.InterNetwork)
                         {
                             ipAddress = ipInfo.Address;
                             _log.Info($"For host chosen next IP address: {ipInfo.Address} - interface name: {netV.Name} - of type: {netV.NetworkInterfaceType}");

@@ -391,7 +391,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                     TryPayOrder(order, needLog: true);
                     break;
 
-                case CloseOrderMode.OnlyCommon when order is IDeliveryOrder:
+                case CloseOrderMode.OnlyCommon when order.OrderType.OrderServiceType == OrderServiceTypes.DeliveryByClient:
                     TryPayOrder(order, needLog: true);
                     break;
 

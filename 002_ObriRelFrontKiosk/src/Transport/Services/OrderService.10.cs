@@ -89,6 +89,8 @@ public partial class OrderService : JsonRpcService, Interfaces.IOrderService
 
             // fill it with modifiers
             FillOrderItemModifiers(item, product, session, component, order, compoundItem, item.Size);
+
+            res = compoundItem;
         }
 
         return new CreateOrderItemResponse(res, item.Id);

@@ -117,6 +117,10 @@ namespace SymeVo.Sydafen.Handlers
             {
                 sydafenCardInfo = TryAddClientToOrderByCard(tuple, barcodeResult, credentials);
             }
+            else if (result is CardInputDialogResult cardResult)
+            {
+                sydafenCardInfo = TryAddClientToOrderByCard(tuple, new BarcodeInputDialogResult { Barcode = cardResult.Track2 }, credentials);
+            }
             else if (result is PhoneInputDialogResult phoneResult)
             {
                 sydafenCardInfo = TryAddClientToOrderByPhone(tuple, phoneResult, credentials);

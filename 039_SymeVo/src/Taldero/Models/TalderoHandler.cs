@@ -136,6 +136,8 @@ namespace SymeVo.Taldero.Models {
                 TabTitleBarcode = "Отсканируйте карту клиента"
             };
             var input = viewManager.ShowExtendedInputDialog("Food-x", "Введите номер телефона гостя или отсканируйте карту", extendedInputDialogSettings);
+            // A swiped card is looked up by its track as a scanned one.
+            if (input is CardInputDialogResult cardResult) input = new BarcodeInputDialogResult { Barcode = cardResult.Track2 };
             // A scanned card must be known to the service both as a client and as a card before a
             // guest is attached.
             if (input is BarcodeInputDialogResult barcodeResult && barcodeResult != null) {

@@ -107,6 +107,8 @@ namespace SymeVo.Sydafen.Models.Handlers
 
             SydafenCardInfo cardInfo = inputDialogResult is BarcodeInputDialogResult barcodeInputDialogResult && barcodeInputDialogResult != null
                 ? TryAddClientToOrderByCard(tuple, barcodeInputDialogResult, credentials)
+                : inputDialogResult is CardInputDialogResult cardInputDialogResult
+                    ? TryAddClientToOrderByCard(tuple, new BarcodeInputDialogResult { Barcode = cardInputDialogResult.Track2 }, credentials)
                 : inputDialogResult is PhoneInputDialogResult phoneInputDialogResult
                     ? TryAddClientToOrderByPhone(tuple, phoneInputDialogResult, credentials)
                     : null;

@@ -114,6 +114,10 @@ namespace SymeVo.Taldero.Models.Handlers
             {
                 cardInfo = TryAddClientToOrderByCard(tuple, barcodeInputResult, credentials);
             }
+            else if (result is CardInputDialogResult cardInputResult)
+            {
+                cardInfo = TryAddClientToOrderByCard(tuple, new BarcodeInputDialogResult { Barcode = cardInputResult.Track2 }, credentials);
+            }
             else if (result is PhoneInputDialogResult phoneNumberInputResult)
             {
                 cardInfo = TryAddClientToOrderByPhone(tuple, phoneNumberInputResult, credentials);

@@ -181,6 +181,11 @@ namespace SymeVo.Sydafen.Api
                     break;
             }
 
+            if (response == null)
+            {
+                PluginContext.Operations.AddErrorMessage($"Не удалось отправить в Sydafen оплату по карте {paymentInfo.CardNumber}", SydafenPlugin.Sender, TimeSpan.FromSeconds(15));
+            }
+
             return response;
         }
 

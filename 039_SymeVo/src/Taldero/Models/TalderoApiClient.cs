@@ -76,6 +76,7 @@ namespace SymeVo.Taldero.Models
             {
                 ErrorHandler(e);
                 PluginContext.Log.Error($"{e}");
+                PluginContext.Operations.AddErrorMessage($"Не удалось отправить в Food-x оплату по карте {paymentInfo.CardNumber}", "Food-x Plugin", TimeSpan.FromSeconds(15));
             }
         }
 

@@ -171,7 +171,8 @@ namespace SymeVo.Sydafen.Models.Api
 		{
 			string result = null;
 
-			// An unknown pay type, including Chop, sends no request and returns null.
+			// An unknown pay type, including Chop, sends no request and returns null. A null
+			// result, as from a failed request, is shown to staff.
 			switch (payType)
 			{
 				case SydafenBonusType.Bonus:
@@ -183,6 +184,11 @@ namespace SymeVo.Sydafen.Models.Api
 				case SydafenBonusType.Discount:
 					result = Request("v1/discount/pay", _post, paymentInfo)?.Result;
 					break;
+			}
+
+			if (result == null)
+			{
+				PluginContext.Operations.AddErrorMessage($"Не удалось отправить в Sydafen оплату по карте {paymentInfo.CardNumber}", "Sydafen Plugin", TimeSpan.FromSeconds(15));
 			}
 
 			return result;

@@ -177,7 +177,8 @@ namespace SymeVo.Taldero.Models.Api
         public string SendPaymentInfo(PaymentInfo paymentInfo, string payType)
         {
             string result = null;
-            // Any pay type outside the three listed sends no request and returns null.
+            // Any pay type outside the three listed sends no request and returns null. A null
+            // result, as from a failed request, is shown to staff.
             switch (payType)
             {
                 case FxBonusType.Bonus:
@@ -191,6 +192,11 @@ namespace SymeVo.Taldero.Models.Api
                 case FxBonusType.Discount:
                     result = Request("v1/discount/pay", _post, paymentInfo)?.Result;
                     break;
+            }
+
+            if (result == null)
+            {
+                PluginContext.Operations.AddErrorMessage($"Не удалось отправить в Food-x оплату по карте {paymentInfo.CardNumber}", "Food-x Plugin", TimeSpan.FromSeconds(15));
             }
 
             return result;

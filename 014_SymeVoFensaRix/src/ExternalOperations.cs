@@ -402,7 +402,9 @@ namespace SymeVo.FensaRix
                                ClientFields.PHONE | ClientFields.CARD_NUMBER | ClientFields.BARCODE)
                            .ToList();
 
-            if (clients == null || clients.Count == 0)
+            // A guest of the service who is not yet a local client is found as identification finds it.
+            if ((clients == null || clients.Count == 0)
+                && FensaRixPlugin.ApiClient.Identify(identifier, PluginContext.Operations.GetOrderById(loyaltyCheckGuestRequest.OrderId).OrderType.Id) == null)
             {
                 throw new ExternalOperationException(2201, $"No guests found by {identifier}.");
             }

@@ -71,7 +71,9 @@ namespace SymeVo.FensaRix.Tests
         [Fact]
         public void GuestIdentified_PaysWithBonuses_OrderCloses()
         {
-            Assert.Equal((short)2201, Refused(() => Call<LoyaltyCheckGuestRequest, LoyaltyCheckGuestResponse>("loyaltyCheck", new LoyaltyCheckGuestRequest(IdentifierType.PHONE, Ivan, _orderId))));
+            // Known to the service, not yet a local client: found; an unknown phone is refused.
+            Assert.False(Call<LoyaltyCheckGuestRequest, LoyaltyCheckGuestResponse>("loyaltyCheck", new LoyaltyCheckGuestRequest(IdentifierType.PHONE, Ivan, _orderId)).AuthRequiresVerification);
+            Assert.Equal((short)2201, Refused(() => Call<LoyaltyCheckGuestRequest, LoyaltyCheckGuestResponse>("loyaltyCheck", new LoyaltyCheckGuestRequest(IdentifierType.PHONE, "79990000009", _orderId))));
             var guest = Identify();
             Assert.Equal((500, "Petrov Ivan "), ((int)guest.WalletToReturn.Balance, guest.CustomerName));
             Assert.Equal(Guid.Parse(guest.CustomerId), Order.ClientList.Single().Id);

@@ -164,7 +164,7 @@ namespace ObriRel.Front.IIkoCard5
                               && pinCode.Equals(loyaltyVerifyCodeRequest.Code);
             var codeVerified = verificationData.Code.Equals(loyaltyVerifyCodeRequest.Code);
 
-            if (!(Properties.Settings.Default.ExtraPinCodeCheckDisabled ? pinVerified : codeVerified | pinVerified))
+            if (!(Properties.Settings.Default.ExtraPinCodeCheckDisabled && verificationData.Type == VerificationType.Pin ? pinVerified : codeVerified | pinVerified))
             {
                 throw new ExternalOperationException(2302, "Incorrect code.");
             }

@@ -147,6 +147,14 @@ namespace ObriRel.Front.IIkoCard5.Tests
         }
 
         [Fact]
+        public void ExtraPinCheckDisabled_TheSmsCodeStillVerifies()
+        {
+            Start(("ExtraPinCodeCheckDisabled", "True"));
+            Call<LoyaltyRequestCodeRequest, LoyaltyRequestCodeResponse>("loyaltyRequestCode", new LoyaltyRequestCodeRequest(_orderId, "iikoCard", IdentifierType.PHONE, Ivan, TargetAction.Auth));
+            Assert.Equal("OK", Call<LoyaltyVerifyCodeRequest, LoyaltyVerifyCodeResponse>("loyaltyVerifyCode", new LoyaltyVerifyCodeRequest(_orderId, Ivan, Code())).Status);
+        }
+
+        [Fact]
         public void PinMode_TheGuestsPinFromTheCloudVerifies_TestModeSendsNothing()
         {
             Start(("AuthVerifyType", "Pin"), ("RegisterVerifyType", "Test"));

@@ -228,8 +228,9 @@ namespace ObriRel.SyveTor
                 return;
 
             // A refund that already went out is skipped only when the order is not in the
-            // processing set. This lets a storno and a delete of the same order, whether by its
-            // own id or the storned one, share a single send.
+            // processing set, which a sent refund leaves until the order is closed again. This lets
+            // a storno and a delete of the same order, whether by its own id or the storned one,
+            // share a single send.
             if (_refundedOrders.Contains(order.Id) || (order.StornedOrderId.HasValue && _refundedOrders.Contains(order.StornedOrderId.Value)))
                 if (!_processingOrdersIds.GetAllEntities().Contains(order.Id))
                     return;
@@ -252,6 +253,7 @@ namespace ObriRel.SyveTor
                 orderRefundRequest = new OrderRefundRequest(orderGuid);
                 SyveTorApiClient.SendDeletedOrder(orderRefundRequest);
                 _refundedOrders.Add(order.Id);
+                _processingOrdersIds.Remove(_processingOrdersIds.GetAll().FirstOrDefault(e => e.Value == order.Id).Key);
                 PluginContext.Log.Info($"Successfully cancelled payment for order #{order.Number}([{order.Id}][{order.StornedOrderId}])");
             }
             catch (Exception ex)

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using FrontHost;
 using System.Threading;
 using Get.Component.ExternalOperations.Exeptions;
 using Get.Component.KioskExternalOperations.Enums;
@@ -99,6 +101,10 @@ namespace ObriRel.SyveTor.Tests
             _state.StornoOrder(_user, order);
             Eventually(() => _cloud.Orders[order.ToString()].Refunded);
             Assert.Equal(0, _cloud.Customers["SYVE-ANNA"].Balance);
+            // The program deletes the storned order as well: the refund is not sent again.
+            var plugin = ((PluginHost)typeof(PluginTestSession).GetField("_host", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_session)).Plugins.Single();
+            ((IHostOperationListener)plugin.Side).BeforeDeleteOrder(_state.TryGetOrder(order), _user);
+            Assert.Single(_cloud.Received, r => r.Path.Contains("/refund/"));
         }
 
         [Fact]

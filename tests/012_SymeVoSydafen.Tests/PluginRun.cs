@@ -102,6 +102,19 @@ namespace SymeVo.Sydafen.Tests
 
         public Order Order(Guid id) => State.TryGetOrder(id);
 
+        /// <summary>Card 1001's bonuses spent elsewhere before the next close: the service refuses the report, and staff are told.</summary>
+        public void RefusedPaymentReportIsShown()
+        {
+            var refused = CheckedIn("barcode:1001", 2);
+            State.BillOrder(User, refused);
+            State.AddPayment(User, refused, _bonusType, 100);
+            Idle();
+            State.AddPayment(User, refused, Cash, 600);
+            Service.ByNumber("1001").Bonuses = 0;
+            State.PayOrder(User, refused, false);
+            Until(() => State.Messages.Any(m => m.StartsWith("error:") && m.Contains("1001")));
+        }
+
         /// <summary>The order as the service stored it.</summary>
         public JObject Stored(Guid id) => Service.Orders[SydafenService.Token].FirstOrDefault(o => (string)o["id"] == id.ToString());
 

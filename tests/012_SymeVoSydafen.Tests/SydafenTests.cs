@@ -92,15 +92,7 @@ namespace SymeVo.Sydafen.Tests
             PluginRun.Until(() => Service.ByNumber("1001").Payments.Count == 1);
             Assert.Equal(500m - 350 + 17, Service.ByNumber("1001").Bonuses); // 5 % of the 350 paid in money
             PluginRun.Until(() => (string)_run.Stored(order)?["status"] == "FINISHED");
-            // The card's bonuses spent elsewhere before the next close: the service refuses the report, and staff are told.
-            var refused = _run.CheckedIn("barcode:1001", 2);
-            State.BillOrder(_run.User, refused);
-            State.AddPayment(_run.User, refused, Bonus, 100);
-            _run.Idle();
-            State.AddPayment(_run.User, refused, Cash, 600);
-            Service.ByNumber("1001").Bonuses = 0;
-            State.PayOrder(_run.User, refused, false);
-            PluginRun.Until(() => State.Messages.Any(m => m.StartsWith("error:") && m.Contains("1001")));
+            _run.RefusedPaymentReportIsShown();
         }
 
         [Fact]

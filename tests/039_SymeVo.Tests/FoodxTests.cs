@@ -69,15 +69,7 @@ namespace SymeVo.Taldero.Tests
             State.PayOrder(_run.User, order, false);
             PluginRun.Until(() => Service.ByNumber("1001").Payments.Count == 1);
             Assert.Equal(167m, Service.ByNumber("1001").Bonuses);
-            // The card's bonuses spent elsewhere before the next close: the service refuses the report, and staff are told.
-            var refused = _run.CheckedIn("barcode:1001", 2);
-            State.BillOrder(_run.User, refused);
-            State.AddPayment(_run.User, refused, Bonus, 100);
-            _run.Idle();
-            State.AddPayment(_run.User, refused, Cash, 600);
-            Service.ByNumber("1001").Bonuses = 0;
-            State.PayOrder(_run.User, refused, false);
-            PluginRun.Until(() => State.Messages.Any(m => m.StartsWith("error:") && m.Contains("1001")));
+            _run.RefusedPaymentReportIsShown();
         }
 
         [Fact]

@@ -26,8 +26,23 @@ public sealed class MapperSettings
         {
             NamingStrategy = new global::Newtonsoft.Json.Serialization.DefaultNamingStrategy()
         },
-        ReferenceLoopHandling = global::Newtonsoft.Json.ReferenceLoopHandling.Ignore
+        ReferenceLoopHandling = global::Newtonsoft.Json.ReferenceLoopHandling.Ignore,
+        Converters = { new NormalizingStringConverter(new MapperSettings { TrimWhiteSpace = TrimWhiteSpace, ParseEmptyStringToNull = ParseEmptyStringToNull }) }
     };
+
+    /// <summary>Applies <see cref="Normalize"/> to every string value written or read.</summary>
+    sealed class NormalizingStringConverter : global::Newtonsoft.Json.JsonConverter<string?>
+    {
+        readonly MapperSettings _settings;
+        public NormalizingStringConverter(MapperSettings settings) => _settings = settings;
+
+        public override void WriteJson(global::Newtonsoft.Json.JsonWriter writer, string? value, global::Newtonsoft.Json.JsonSerializer serializer)
+            => writer.WriteValue(_settings.Normalize(value));
+
+        public override string? ReadJson(global::Newtonsoft.Json.JsonReader reader, System.Type objectType, string? existingValue,
+                                         bool hasExistingValue, global::Newtonsoft.Json.JsonSerializer serializer)
+            => _settings.Normalize((string?)reader.Value);
+    }
 
     /// <summary>
     /// Trim runs before the empty check, so "  " becomes null only when both flags are set.

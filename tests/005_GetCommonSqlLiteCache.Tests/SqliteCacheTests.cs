@@ -39,6 +39,12 @@ public class SqliteCacheTests
                 items.RemoveAll();
                 Assert.Equal(0, items.Count);
                 Assert.Empty(items.GetAllEntities());
+
+                var trimmed = db.CreateNewCollection<Guid, Item>("trimmed", new MapperSettings { TrimWhiteSpace = true, ParseEmptyStringToNull = true });
+                trimmed.AddOrUpdate(a, new Item { Name = "  tea " });
+                trimmed.AddOrUpdate(b, new Item { Name = "   " });
+                Assert.Equal("tea", trimmed.GetAll()[a].Name);
+                Assert.Null(trimmed.GetAll()[b].Name);
             }
         }
         finally

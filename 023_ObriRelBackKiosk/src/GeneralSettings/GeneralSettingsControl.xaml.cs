@@ -390,8 +390,9 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             catch (WebException exception)
             {
                 // Same rule as in SaveSettings: HTTP errors surface as exceptions carrying the
-                // body text, and transport failures are silently ignored.
+                // body text, and transport failures are rethrown as they are.
                 if (exception.Response != null) throw new Exception(new StreamReader(exception.Response.GetResponseStream()).ReadToEnd());
+                throw;
             }
         }
 
@@ -426,9 +427,10 @@ namespace ObriRel.Back.Kiosk.GeneralSettings
             catch (WebException exception)
             {
                 // An HTTP error reply is rethrown with the server's body text. A WebException with
-                // no response, such as a connection failure, is swallowed and the method returns
-                // false.
+                // no response, such as a connection failure, is rethrown as it is, so the caller
+                // shows the error instead of reporting the settings as saved.
                 if (exception.Response != null) throw new Exception(new StreamReader(exception.Response.GetResponseStream()).ReadToEnd());
+                throw;
             }
 
             return false;

@@ -414,6 +414,7 @@ namespace ObriRel.Back.Kiosk.Terminals {
                 new AsyncCallHelper<object>().Call(call);
 
                 configs.RemoveAll(c => c.Id == _currConfig.Id);
+                _currConfig = null;
             }
             catch (Exception e)
             {

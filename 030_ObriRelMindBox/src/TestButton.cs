@@ -171,9 +171,11 @@ namespace ObriRel.MindBox
             {
                 var discountSumByOrderItemId = new Dictionary<Guid, decimal>();
 
-                // The per-item split is read from the discount now on the order. Right after the
-                // delete above that can be empty, and the dictionary then stays empty.
+                // The new discount is set on the order, and the per-item split is then read from
+                // the discount now on the order.
                 order = PluginContext.Operations.GetOrderById(orderId); 
+                PluginContext.Operations.AddFlexibleSumDiscount(discountDifference, MindBoxPlugin.DiscountType, order, TestButton._credentials);
+                order = PluginContext.Operations.GetOrderById(orderId);
                 var mindBoxAppliedDiscounts = order.AppliedDiscounts.FirstOrDefault(i => i.Discount.DiscountType.Id == MindBoxPlugin.DiscountType.Id);
                 if (mindBoxAppliedDiscounts != null)
                 {
@@ -368,7 +370,8 @@ namespace ObriRel.MindBox
                 discountDifference = CalculateDiscountDifference(order, authorizedOrderResponse, appliedDiscountSum, guestRoundDiscount, bonusPoints);
 
                 // A zero difference means the coupon changed nothing. In that case the coupon is
-                // cleared from the saved data and the promo-line data is removed.
+                // cleared from the saved data, and the promo-line data and any earlier loyalty
+                // discount are removed.
                 if (discountDifference != 0)
                 {
                     if (discountItem != null)
@@ -382,10 +385,12 @@ namespace ObriRel.MindBox
                         PluginContext.Log.Info($"Updated discount amount: {discountDifference}");
                     }
 
-                    // The promo code message is shown only when the coupon led to a positive
-                    // discount.
+                    // The new discount is set and the promo code message is shown only when the
+                    // coupon led to a positive discount.
                     if (discountDifference > 0)
                     {
+                        order = PluginContext.Operations.GetOrderById(orderId);
+                        tuple.os.AddFlexibleSumDiscount(discountDifference, MindBoxPlugin.DiscountType, order, TestButton._credentials);
                         additionalInfo.Add(new AdditionalInfoViewModel
                         {
                             Operation = "Display",
@@ -406,6 +411,11 @@ namespace ObriRel.MindBox
                     PluginContext.Operations.DeleteOrderExternalData("MindBoxSecondDrinkFree", order, TestButton._credentials);
                     order = PluginContext.Operations.GetOrderById(orderId);
                     PluginContext.Operations.DeleteOrderExternalData("MindBoxSecondDrinkFree", order, TestButton._credentials);
+                    if (discountItem != null)
+                    {
+                        order = PluginContext.Operations.GetOrderById(orderId);
+                        tuple.os.DeleteDiscount(discountItem, order, TestButton._credentials);
+                    }
                 }
 
                 AddOrderExternalData(orderId, previousCustomerInfo, tuple.os);

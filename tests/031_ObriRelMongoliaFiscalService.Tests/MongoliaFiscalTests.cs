@@ -200,6 +200,19 @@ namespace ObriRel.MongoliaFiscalService.Tests
             Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
             PayCash(order);
             Assert.Equal(470, (int)Posted.Single()["receipts"].Single()["totalAmount"]);
+
+            // a VAT-free water modifier rides on its burger's line (no receipt of its own); half a cola keeps its quantity
+            var (other, items) = NewOrder(Burger);
+            _state.Submit(_user, new List<EditCommand>
+            {
+                new EditCommand { Kind = "AddModifier", OrderId = other, ItemId = Guid.NewGuid(), ParentId = items[0], ProductId = Water, Amount = 1 },
+                new EditCommand { Kind = "AddProduct", OrderId = other, ItemId = Guid.NewGuid(), ProductId = Cola, Amount = 0.5m },
+            });
+            Assert.True(_state.WaitIdle(TimeSpan.FromSeconds(30)));
+            PayCash(other);
+            var receipt = Posted.Last()["receipts"].Single();
+            Assert.Equal(490, (int)receipt["totalAmount"]); // 350 + 80 + 60.25
+            Assert.Equal(0.5m, (decimal)receipt["items"].Single(i => (string)i["name"] == "Cola 0.5")["qty"]);
         }
 
         [Fact]

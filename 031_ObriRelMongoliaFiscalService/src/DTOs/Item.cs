@@ -23,8 +23,8 @@ namespace ObriRel.MongoliaFiscalService.DTOs
             {
                 GetProductInfo(productItem.Product);
 
-                // Fractional amounts are truncated, so a quantity of 1.5 is sent as 1.
-                Qty = (int)productItem.Amount;
+                // A fractional amount such as 1.5 kg is sent as it is.
+                Qty = productItem.Amount;
 
                 TotalCityTax = 0;
 
@@ -42,7 +42,7 @@ namespace ObriRel.MongoliaFiscalService.DTOs
 
                 TotalVAT = GetTaxAmount(compoundItem.ResultSum, compoundItem.PrimaryComponent.TaxPercent.GetValueOrDefault());
 
-                Qty = (int)compoundItem.Amount;
+                Qty = compoundItem.Amount;
 
                 TotalAmount = (int)compoundItem.ResultSum;
             }
@@ -71,7 +71,7 @@ namespace ObriRel.MongoliaFiscalService.DTOs
         public string ClassificationCode { get; set; }
         public string TaxProductCode { get; set; }
         public string MeasureUnit { get; set; }
-        public int Qty { get; set; }
+        public decimal Qty { get; set; }
         public int UnitPrice { get; set; }
         public decimal TotalVAT { get; set; }
         public int TotalCityTax { get; set; }

@@ -11,8 +11,10 @@ namespace ObriRel.MongoliaFiscalService.Models
     {
         /// <summary>
         /// Empty groups are skipped when receipts are built, so no receipt with zero items is sent.
+        /// Modifiers alone leave a group empty: a receipt lists products and compounds, whose sums
+        /// include their modifiers.
         /// </summary>
-        public bool Any() => Products.Count > 0 || Compounds.Count > 0 || ModifierItems.Count > 0;
+        public bool Any() => Products.Count > 0 || Compounds.Count > 0;
 
         public List<IOrderProductItem> Products { get; set; } = new List<IOrderProductItem>();
 

@@ -91,6 +91,7 @@ namespace SymeVo.Sydafen.Tests
             State.PayOrder(_run.User, order, false);
             PluginRun.Until(() => Service.ByNumber("1001").Payments.Count == 1);
             Assert.Equal(500m - 350 + 17, Service.ByNumber("1001").Bonuses); // 5 % of the 350 paid in money
+            Assert.Equal(Burger.ToString(), (string)Service.ByNumber("1001").Payments[0]["products"][0]["id"]);
             PluginRun.Until(() => (string)_run.Stored(order)?["status"] == "FINISHED");
             _run.RefusedPaymentReportIsShown();
         }
@@ -173,6 +174,7 @@ namespace SymeVo.Sydafen.Tests
             PluginRun.Until(() => (string)web["items"]?[0]?["id"] == burger.ToString());
             var items = (JArray)web["items"].DeepClone();
             items.Add(new JObject { ["productId"] = Cola.ToString(), ["amount"] = 1, ["price"] = 120.5 });
+            items.Add(new JObject { ["productId"] = Guid.NewGuid().ToString(), ["amount"] = 1, ["price"] = 99 }); // not on the till's menu
             Service.QueueChange(new JObject { ["idServer"] = web["idServer"], ["items"] = items });
             _run.Press(Pull);
             PluginRun.Until(() => _run.Order(id).ItemList.Count(i => !i.Deleted) == 2);

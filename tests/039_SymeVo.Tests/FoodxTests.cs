@@ -69,6 +69,7 @@ namespace SymeVo.Taldero.Tests
             State.PayOrder(_run.User, order, false);
             PluginRun.Until(() => Service.ByNumber("1001").Payments.Count == 1);
             Assert.Equal(167m, Service.ByNumber("1001").Bonuses);
+            Assert.Equal(Burger.ToString(), (string)Service.ByNumber("1001").Payments[0]["products"][0]["id"]);
             _run.RefusedPaymentReportIsShown();
         }
 
@@ -122,7 +123,7 @@ namespace SymeVo.Taldero.Tests
             var order = Guid.Parse((string)web["id"]);
             var line = Guid.Parse((string)web["items"][0]["id"]);
             Service.QueueChange(new JObject { ["idServer"] = web["idServer"], ["items"] = new JArray(web["items"][0].DeepClone(),
-                JObject.FromObject(new { productId = Burger.ToString(), amount = 1, price = 350 })) });
+                JObject.FromObject(new { productId = Burger.ToString(), amount = 1, price = 350 }), JObject.FromObject(new { productId = Guid.NewGuid().ToString(), amount = 1, price = 99 })) });
             _run.Press(Pull);
             PluginRun.Until(() => _run.Order(order).Items.OfType<Resto.Front.Api.Data.Orders.IOrderProductItem>().Count(i => !i.Deleted) == 2);
             Assert.Contains(_run.Order(order).Items, i => i.Id == line && !i.Deleted);

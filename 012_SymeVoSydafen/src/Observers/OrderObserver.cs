@@ -221,13 +221,12 @@ namespace SymeVo.Sydafen.Observers
             var sydafenPayment = order.Payments
                 .FirstOrDefault(x => x.Type.Id == SydafenPlugin.SydafenLoyaltyPayment.Id);
 
-            // Unlike the payment processor, this uses the order item id, not the product id.
             var productsList = order.Items
                 .OfType<IOrderProductItem>()
                 .Where(i => !i.Deleted)
                 .Select(x => new Product
                 {
-                    Id = x.Id.ToString(),
+                    Id = x.Product.Id.ToString(),
                     Title = x.Product.Name,
                     Count = x.Amount,
                     Cost = x.Cost

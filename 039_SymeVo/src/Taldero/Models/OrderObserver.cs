@@ -70,7 +70,7 @@ namespace SymeVo.Taldero.Models
                     Code = "",
                     Products = order.Items.OfType<IOrderProductItem>().Where(i => !i.Deleted).Select(x => new Product
                     {
-                        Id = x.Id.ToString(),
+                        Id = x.Product.Id.ToString(),
                         Title = x.Product.Name,
                         Count = x.Amount,
                         Cost = x.Cost

@@ -309,6 +309,9 @@ internal static class ProductHelper
                 .Where(i => !i.Deleted));
 
             var allProducts = PluginContext.Operations.GetActiveProducts();
+            // A new item whose product is not among the active ones can't be added: it is dropped,
+            // so the other new items still are.
+            sydafenOrder.Items.RemoveAll(i => i.Id is null && !(Guid.TryParse(i.ProductId, out var id) && allProducts.Any(p => p.Id == id)));
 
             var isUpdateProduct = false;
 
@@ -319,8 +322,6 @@ internal static class ProductHelper
             {
                 var priceCategory = PluginContext.Operations.GetHostTerminalsGroup().PriceCategory;
 
-                // An unknown ProductId leaves product null, and the next line then throws
-                // NullReferenceException, which is not caught here.
                 var product = allProducts.FirstOrDefault(i => i.Id == Guid.Parse(item.ProductId));
                 var size = product.TryGetDisabledSizes()?.FirstOrDefault();
                 var template = product.Template;

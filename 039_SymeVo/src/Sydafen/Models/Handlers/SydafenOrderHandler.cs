@@ -1467,6 +1467,9 @@ namespace SymeVo.Sydafen.Models.Handlers
                     .ToList());
 
                 var currentProducts = PluginContext.Operations.GetActiveProducts();
+                // A new item whose product is not among the active ones can't be added: it is
+                // dropped, so the other new items still are.
+                fxOrder.Items.RemoveAll(i => i.Id == null && !(Guid.TryParse(i.ProductId, out var id) && currentProducts.Any(p => p.Id == id)));
 
                 bool isNeedSubmitChanges = false;
 

@@ -204,7 +204,7 @@ namespace SymeVo.Sydafen.Models.Observers
                 .Where(i => !i.Deleted)
                 .Select(x => new Product
                 {
-                    Id = x.Id.ToString(),
+                    Id = x.Product.Id.ToString(),
                     Title = x.Product.Name,
                     Count = x.Amount,
                     Cost = x.Cost

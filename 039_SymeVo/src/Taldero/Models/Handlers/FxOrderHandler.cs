@@ -1884,6 +1884,9 @@ namespace SymeVo.Taldero.Models.Handlers
                 var session = PluginContext.Operations.CreateEditSession();
                 var order = PluginContext.Operations.GetOrderById(Guid.Parse(fxOrder.Id));
                 var currentProducts = PluginContext.Operations.GetActiveProducts();
+                // A new item whose product is not among the active ones can't be added: it is
+                // dropped, so the other new items still are.
+                fxOrder.Items.RemoveAll(i => i.Id == null && !(Guid.TryParse(i.ProductId, out var id) && currentProducts.Any(p => p.Id == id)));
                 var updateOrder = false;
 
                 // Service items without an Id are the items added on the service side since the
@@ -1891,9 +1894,6 @@ namespace SymeVo.Taldero.Models.Handlers
                 foreach (var item in fxOrder.Items.Where(i => i.Id == null))
                 {
                     var priceCategory = PluginContext.Operations.GetHostTerminalsGroup().PriceCategory;
-                    // Guid.Parse throws when a new item has a product id that is not a Guid. If
-                    // the product is not in the active menu, the failure comes later, at
-                    // product.Id below.
                     var product = currentProducts.FirstOrDefault(i => i.Id == Guid.Parse(item.ProductId));
                     var size = product?.Scale?.DefaultSize;
                     var templateCompoundItem = product?.Template;

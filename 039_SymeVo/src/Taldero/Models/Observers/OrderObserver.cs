@@ -145,7 +145,7 @@ namespace SymeVo.Taldero.Models.Observers
             var bonusPayment = order.Payments.FirstOrDefault(x => x.Type.Id == TalderoPlugin.FxLoyaltyPayment.Id);
             var products = order.Items.OfType<IOrderProductItem>().Where(i => !i.Deleted).Select(x => new Product
             {
-                Id = x.Id.ToString(),
+                Id = x.Product.Id.ToString(),
                 Title = x.Product.Name,
                 Count = x.Amount,
                 Cost = x.Cost

@@ -15,7 +15,7 @@ namespace ObriRel.Front.Kiosk.Tests
     /// <summary>
     /// The kiosk plugin started (a second start) with settings read at its start: the combo Lunch in the hub menu, automatic
     /// dishes in the general settings (a Cookie for every order, Ketchup for every Burger, Bacon per line of the Burger's
-    /// scale) and GenerateRandomOrderNumber on.
+    /// scale), GenerateRandomOrderNumber on and the host setting cleared (null: the kiosk reaches the loopback port).
     /// </summary>
     public sealed class KioskBasketFixture : KioskFixture
     {
@@ -27,7 +27,7 @@ namespace ObriRel.Front.Kiosk.Tests
                 new { id = 1, type = 1, addingDishId = Id(205), amount = 1, inside = true },
                 new { id = 2, type = 2, dishId = Id(201), addingDishId = Id(213), amount = 1, forEveryDish = true, inside = true },
                 new { id = 3, type = 3, scaleId = Id(301), addingDishId = Id(212), amount = 1, forEveryDish = false, inside = true });
-            ChangeKioskSettings(settings => settings["GenerateRandomOrderNumber"] = true);
+            ChangeKioskSettings(settings => { settings["GenerateRandomOrderNumber"] = true; settings["WebSocketServerHost"] = JValue.CreateNull(); });
             using (var web = new WebClient { Encoding = Encoding.UTF8 }) // the hub's Burger lists a simple-modifier group (Sauces) before its extras
             {
                 web.Headers["X-Api-Key"] = "key";
@@ -49,7 +49,8 @@ namespace ObriRel.Front.Kiosk.Tests
 
         /// <summary>
         /// The menu's combo as the kiosk reads it from the directory: the basket's package becomes the order's combo over its
-        /// group items (name, price and action of the menu); doubled in the next basket, then dropped with its items.
+        /// group items (name, price and action of the menu); doubled in the next basket; sent to the kitchen, its drink changed
+        /// while the till has no removal type without write-off is refused and the combo stays; then dropped with its items.
         /// </summary>
         [Fact]
         public void SubmitBasket_APackageOfTheMenu_IsTheOrdersCombo_UntilTheBasketDropsIt()
@@ -73,6 +74,16 @@ namespace ObriRel.Front.Kiosk.Tests
             var twice = Submit(_f.Kiosk, session, new { dishes = basket["basketContent"]["dishes"], packages = new[] { answered } });
             Assert.Equal(2, OrderOf(_f, twice).Combos.Single().Amount);
             Assert.Equal(new[] { (Id(201), 2m), (Id(203), 2m), (Id(204), 1m), (Id(205), 1m) }, Lines(OrderOf(_f, twice)));
+
+            _f.State.PrintServiceCheque(_f.State.Data.Users[0].Id, OrderOf(_f, twice).Id);
+            var removalTypes = _f.State.Data.RemovalTypes.ToList();
+            _f.State.Data.RemovalTypes.RemoveAll(r => r.WriteoffType == WriteoffType.None);
+            var water = twice["basketContent"]["packages"].Single().DeepClone();
+            water["groups"].Single(g => (string)g["id"] == Id(112))["dish"] = JObject.FromObject(Dish(204, 2));
+            var refused = _f.Kiosk.Call("SubmitBasket", new { dishes = twice["basketContent"]["dishes"], packages = new[] { water } }, new { inside = true }, "r1", session, false);
+            _f.State.Data.RemovalTypes.AddRange(removalTypes.Except(_f.State.Data.RemovalTypes));
+            Assert.Equal(-27000, ErrorCode(refused));
+            Assert.Equal(2, OrderOf(_f, twice).Combos.Single().Amount);
 
             var dropped = Submit(_f.Kiosk, session, Basket(Dish(204, 1, Item(basket, 204))));
             Assert.Empty(OrderOf(_f, dropped).Combos);

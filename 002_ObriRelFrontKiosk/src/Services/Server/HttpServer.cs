@@ -63,13 +63,13 @@ namespace ObriRel.Front.Kiosk.Services.Server
 
                 // The loopback URL on the configured port is reserved only when the configured
                 // host is not already 127.0.0.1.
-                if (!_serverHost.Contains("127.0.0.1"))
+                if (_serverHost?.Contains("127.0.0.1") != true)
                 {
                     CheckAndReservePort($"http://127.0.0.1:{_serverPort}/");
                 }
 
                 // The loopback port (LoopbackServerPort, 8001 by default) is always reserved and
-                // listened on, in addition to the configured port.
+                // listened on, in addition to the configured host's URL when there is an address.
                 var loopback = $"http://127.0.0.1:{_jsonSettingsService.Get<int>(settings => settings.LoopbackServerPort)}/";
                 CheckAndReservePort(loopback);
 
@@ -77,7 +77,8 @@ namespace ObriRel.Front.Kiosk.Services.Server
                 _udpClient = new UdpClient();
 
                 _listener.Prefixes.Add(loopback);
-                _listener.Prefixes.Add(host);
+                if (_ipAddress != null)
+                    _listener.Prefixes.Add(host);
                 _listener.Start();
 
                 _cts = new CancellationTokenSource();
@@ -206,7 +207,7 @@ namespace ObriRel.Front.Kiosk.Services.Server
             // URL reservations (netsh) exist on Windows only; elsewhere the listener needs none.
             if (Environment.OSVersion.Platform != PlatformID.Win32NT) return;
 
-            var option = "/c %SystemRoot%\\System32\\netsh.exe http show urlacl";
+            var option = "http show urlacl";
             var result = SendCommand(option);
 
             if (!result.Contains(host))
@@ -214,29 +215,30 @@ namespace ObriRel.Front.Kiosk.Services.Server
                 _log.Warn("Port not reserved. Start reserving " + host + "...");
 
                 var group = _jsonSettingsService.Get<string>(settings => settings.RegisterPortUsersGroupName);
-                // The group name is put into a shell command line, so only letters, digits, space,
-                // backslash, hyphen, underscore and dot are accepted; anything else falls back to
-                // the Everyone resource.
+                // The group name is passed to netsh as one quoted argument, so only letters, digits,
+                // space, backslash, hyphen, underscore and dot are accepted; anything else falls back
+                // to the Everyone resource.
                 if (!string.IsNullOrWhiteSpace(group) && !group.All(ch => char.IsLetterOrDigit(ch) || ch == ' ' || ch == '\\' || ch == '-' || ch == '_' || ch == '.'))
                 {
                     _log.Warn("Configured users group name contains unsupported characters and is ignored");
                     group = null;
                 }
 
-                option = "/c %SystemRoot%\\System32\\netsh.exe http add urlacl url=" + host + " user=" + (string.IsNullOrWhiteSpace(group) ? Properties.Resources.Everyone : group);
+                option = "http add urlacl url=" + host + " user=\"" + (string.IsNullOrWhiteSpace(group) ? Properties.Resources.Everyone : group) + "\"";
                 result = SendCommand(option);
                 PluginContext.Log.Info(result);
                 var message = _jsonSettingsService.Get<string>(settings => settings.PortReservedMessage);
                 if (!result.Contains(string.IsNullOrWhiteSpace(message) ? Properties.Resources.PortReserved : message))
                 {
-                    PluginContext.Log.Info("Sent command: " + option.Substring(3));
+                    PluginContext.Log.Info("Sent command: netsh " + option);
                     throw new Exception(result);
                 }
             }
         }
 
         /// <summary>
-        /// Verb is ignored when UseShellExecute is false, so cmd runs with the plugin's own rights.
+        /// Runs netsh itself (no shell) with the arguments given. Verb is ignored when
+        /// UseShellExecute is false, so netsh runs with the plugin's own rights.
         /// Output is read fully before WaitForExit to avoid blocking on a full pipe.
         /// </summary>
         private string SendCommand(string command)
@@ -245,7 +247,7 @@ namespace ObriRel.Front.Kiosk.Services.Server
             {
                 StartInfo =
                 {
-                    FileName = "cmd",
+                    FileName = Environment.ExpandEnvironmentVariables("%SystemRoot%\\System32\\netsh.exe"),
                     Arguments = command,
                     Verb = "runas",
                     RedirectStandardOutput = true,

@@ -252,7 +252,10 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                     throw new JsonRpcException(3001, "Cannot add coupon to order.", null);
                 }
 
-                CheckGifts(userSessionInfo, result.Gifts, result.AdditionalInfo);
+                if (result.Gifts != null)
+                {
+                    CheckGifts(userSessionInfo, result.Gifts, result.AdditionalInfo);
+                }
 
                 return result;
             }, "AddCoupon");

@@ -186,7 +186,8 @@ namespace ObriRel.Front.Kiosk.Transport.Services
         /// Reconciles one kiosk package with its combo in the order. Any group without an order
         /// item id, or with an id that no longer matches an order item, rebuilds the whole combo.
         /// Otherwise each dish is aligned and the amount is synced. Returns a value only when the
-        /// combo was rebuilt, and null on success or failure.
+        /// combo was rebuilt, and null otherwise; a failed rebuild throws, so the basket is not
+        /// submitted.
         /// </summary>
         private CreatedOrderItemInfo CheckOrdersPackage(BasketContent basketContent, IEditSession session,
             NewOrderRequestPackage package, IOrder order, HashSet<Guid> usedId,
@@ -230,6 +231,10 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                 }
 
             }
+            catch (JsonRpcException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 PluginContext.Log.Warn($"Check package item [{package.IikoOrderItemId}] error \n {e}");
@@ -250,7 +255,8 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             try
             {
                 // Guests[0] assumes the order has at least one guest; an empty list throws into
-                // the catch and nothing is rebuilt.
+                // the catch and nothing is rebuilt. The catch fails the basket, so a combo deleted
+                // here is never submitted without its rebuild.
                 var guest = order.Guests[0];
                 PluginContext.Log.Info($"Recreate combo: {combo.Name}({combo.Id}) [{string.Join("; ", combo.OrderRootItemsByGroups.Values)}]");
 
@@ -295,7 +301,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
             catch (Exception e)
             {
                 PluginContext.Log.Warn($"Check package item [{package.IikoOrderItemId}] error \n {e}");
-                return null;
+                throw e as JsonRpcException ?? new JsonRpcException(-27000, e.Message, null);
             }
         }
     }

@@ -99,6 +99,10 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                 }
 
             }
+            catch (JsonRpcException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 PluginContext.Log.Warn($"Check package item [{package.RemoteItemId}] error \n {ex}");
@@ -116,7 +120,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
                 session.DeleteOrderCombo(combo, order);
                 // This runs after DeleteOrderCombo, but it reads the combo object captured
                 // earlier. First throws if a group's item is no longer among the order's items,
-                // and the catch below then swallows the exception.
+                // and the catch below then fails the basket, so nothing is submitted.
                 List<IOrderRootItem> itemsList = combo.OrderRootItemsByGroups.Values
                     .Select(x => order.Items.First(y => y.Id == x)).ToList();
 
@@ -133,7 +137,7 @@ namespace ObriRel.Front.Kiosk.Transport.Services
 
                         // Items that were already printed cannot be deleted directly. They are
                         // removed with the first active removal type that has no write-off. If no
-                        // such type exists, First throws and the combo is not rebuilt.
+                        // such type exists, First throws and the basket fails unsubmitted.
                         if (orderItem.PrintTime != null)
                         {
                             var removalTypesActive = PluginContext.Operations.GetActiveRemovalTypes();
@@ -153,13 +157,14 @@ namespace ObriRel.Front.Kiosk.Transport.Services
 
 
                 // The guest is read before the deletions, and the combo is rebuilt for that guest
-                // from the kiosk's package. If the order has no guests, the exception is caught
-                // and nothing is deleted.
+                // from the kiosk's package. If the order has no guests, the exception fails the
+                // basket and nothing is deleted.
                 CreateOrderItemPackage(package, session, order, guest);
             }
             catch (Exception ex)
             {
                 PluginContext.Log.Warn($"Check package item [{package.RemoteItemId}] error \n {ex}");
+                throw ex as JsonRpcException ?? new JsonRpcException((int) ErrorTypes.CreateOrderException, ex.Message, null);
             }
             
         }

@@ -245,15 +245,13 @@ namespace Get.Plugins.BravaTec
                 {
                     throw new PaymentActionFailedException("Wallet balance is 0", false);
                 }
-                else if (_clientCardInfo.Amount < paymentItem.Sum)
-                {
-                    throw new PaymentActionFailedException("Wallet balance is less than payment amount", false);
-                }
 
-                // Caps the payment item at the smaller of card balance and order total. Example:
-                // balance 50 and order 80 gives 50; balance 100 and order 80 gives 80.
-                operationService.ChangePaymentItemSum(paymentItem.Sum, 0,
-                    _clientCardInfo.Amount < order.ResultSum ? _clientCardInfo.Amount : order.ResultSum, paymentItem, order, BravaTecHandler.Credentials);
+                // Caps the payment item at the card balance and at what the other payments leave
+                // unpaid. Example: 80 entered with balance 50 gives 50; 80 entered on an order of
+                // 80 with 60 paid otherwise gives 20.
+                var rest = order.ResultSum - order.Payments.Where(p => p.Id != paymentItem.Id).Sum(p => p.Sum);
+                var sum = Math.Min(paymentItem.Sum, Math.Min(_clientCardInfo.Amount, rest));
+                operationService.ChangePaymentItemSum(sum, 0, sum, paymentItem, order, BravaTecHandler.Credentials);
             }
             catch (PaymentActionCancelledException)
             {

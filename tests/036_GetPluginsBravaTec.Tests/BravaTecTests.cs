@@ -147,6 +147,11 @@ namespace Get.Plugins.BravaTec.Tests
             Assert.Null(Ext(id, "Employee"));
             Assert.Null(Ext(id, "Capillary"));
 
+            // The take-away employee type has no employee discount: the check-in still ends.
+            Press("Marks & Spencer", "2", "000123");
+            Assert.Equal("Employee take away", O(id).OrderTypeInfo.Name);
+            Assert.Equal("000123", Ext(id, "Employee"));
+
             var other = NewOrder(Sandwich);
             Press("Marks & Spencer", "2", "000125");
             Assert.True(Said("Employee is inactive."));
@@ -262,21 +267,21 @@ namespace Get.Plugins.BravaTec.Tests
         }
 
         [Fact]
-        public void GiftCard_PaysFromTheCard_MoreThanTheBalanceIsRefused()
+        public void GiftCard_PaysFromTheCard_AtMostTheUnpaidRestAndTheBalance()
         {
-            var id = NewOrder(Sandwich);
+            var id = NewOrder(Sandwich, Sandwich);
             S.ShowPaymentScreen(id);
             var balance = Gateway.GiftCards[0].Balance;
-            Pay(id, GiftCard, null, "text:4000123412341234", "text:5555");
+            Pay(id, Cash, 20m);
+            Pay(id, GiftCard, 24.70m, "text:4000123412341234", "text:5555");
             Close(id);
-            Assert.Equal(balance - 12.35m, Gateway.GiftCards[0].Balance);
+            Assert.Equal(balance - 4.70m, Gateway.GiftCards[0].Balance);
 
             var big = NewOrder(Enumerable.Repeat(Sandwich, 9).ToArray());
             S.ShowPaymentScreen(big);
-            S.QueueAnswer("text:4000123412341234");
-            S.QueueAnswer("text:5555");
-            Assert.ThrowsAny<Exception>(() => S.AddPayment(User, big, GiftCard, O(big).ResultSum));
-            Assert.True(Said("Wallet balance is less than payment amount"));
+            Pay(big, GiftCard, null, "text:4000123412341234", "text:5555");
+            Assert.Equal(Gateway.GiftCards[0].Balance, O(big).PaymentList.Single().Sum);
+            S.DeletePayment(User, big, O(big).PaymentList[0].Id);
         }
 
         [Fact]
@@ -394,14 +399,19 @@ namespace Get.Plugins.BravaTec.Tests
             Close(first);
             Assert.Equal(count, Erp.Sales.Count);
             Erp.Available = true;
-            var second = NewOrder(Fake, Coffee);
+            var second = NewOrder(Fake, Sandwich, Sandwich);
+            var compound = Guid.NewGuid();
+            Submit(new EditCommand { Kind = "AddCompound", OrderId = second, ItemId = compound, ProductId = Coffee },
+                new EditCommand { Kind = "AddPrimaryComponent", OrderId = second, ParentId = compound, ItemId = Guid.NewGuid(), ProductId = Coffee });
             S.PrintServiceCheque(User, second);
             Submit(new EditCommand { Kind = "DeletePrinted", OrderId = second, ItemIds = new[] { O(second).ItemList[0].Id }.ToList() });
-            Pay(second, Card, null);
+            Pay(second, Cash, 20m);
+            Pay(second, Cash, 20m);
             Close(second);
             SpinWait.SpinUntil(() => Erp.Sales.Count == count + 2, 30000);
             Assert.Equal(count + 2, Erp.Sales.Count);
-            Assert.Contains(Erp.Sales.Skip(count), s => s["lineItems"].Any(l => (string)l["articleNumber"] == "100002"));
+            var sale = Erp.Sales.Skip(count).Single(s => s["lineItems"].Any(l => (string)l["articleNumber"] == "100002"));
+            Assert.Equal(34.50m, sale["tenders"].Sum(t => (decimal)t["tenderAmount"]));
         }
     }
 }

@@ -406,9 +406,9 @@ namespace Get.Plugins.BravaTec.Helpers
 
                 // The employee discount is not guaranteed to be applied as soon as the type
                 // changes. The loop adds and removes one unit of the configured fake product to
-                // make the order recalculate, until an "employee" discount appears. There is no
-                // retry limit, so it loops as long as the discount is missing.
-                while (!order.AppliedDiscounts.Any(d => d.Discount.DiscountType.Name.ToLower().Contains("employee")))
+                // make the order recalculate, until an "employee" discount appears, at most three
+                // times: a type with no employee discount keeps the order without one.
+                for (var attempt = 0; attempt < 3 && !order.AppliedDiscounts.Any(d => d.Discount.DiscountType.Name.ToLower().Contains("employee")); attempt++)
                 {
                     Task.Delay(TimeSpan.FromSeconds(1)).Wait();
 
@@ -1032,12 +1032,13 @@ namespace Get.Plugins.BravaTec.Helpers
                     return;
                 }
 
-                // Waits 10s before re-reading the order, so the closed state and external data are
-                // final. The id is recorded after the wait, so a repeat event for the same order
-                // during the wait is not blocked.
-                Thread.Sleep(10000);
-
+                // The id is recorded before the wait, so a repeat event for the same order during
+                // the wait is skipped.
                 _currentClosedOrderId = order.Id;
+
+                // Waits 10s before re-reading the order, so the closed state and external data are
+                // final.
+                Thread.Sleep(10000);
 
                 order = PluginContext.Operations.TryGetOrderById(order.Id);
 

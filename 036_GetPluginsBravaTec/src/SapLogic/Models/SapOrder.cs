@@ -53,9 +53,8 @@ namespace Get.Plugins.BravaTec.SapLogic.Models
             // Throws if the host terminal has no point of sale, because First() is used.
             this.WorkstationCode = PluginContext.Operations.GetHostTerminalPointsOfSale().First().CashRegister.Number.ToString();
             var lineItems = new List<LineItem>();
-            // This list assumes every non-deleted item is a product item; the cast throws on any
-            // other kind of item.
-            var items = order.Items.Where(i => !i.Deleted).Cast<IOrderProductItem>().ToList();
+            // Product, service and compound items alike; each kind is told apart below.
+            var items = order.Items.Where(i => !i.Deleted).ToList();
             var yellowbarcodereferencekey = order.TryGetOrderExternalDataByKey("YellowBarcodeItems");
             var yellowBarcodeItems = !string.IsNullOrEmpty(yellowbarcodereferencekey)
                                      ? JsonConvert
@@ -89,7 +88,7 @@ namespace Get.Plugins.BravaTec.SapLogic.Models
                 // Incremented before the line item is built; the constructor takes it by reference
                 // and may advance it further.
                 counter++;
-                PluginContext.Log.Info($"{items[i].Product.Name} is being recorded in LineItems");
+                PluginContext.Log.Info($"{((items[i] as IOrderProductItem)?.Product ?? (items[i] as IOrderServiceItem)?.Service ?? (items[i] as IOrderCompoundItem)?.PrimaryComponent.Product)?.Name} is being recorded in LineItems");
                 lineItems.Add(new LineItem(ref counter, items[i], result, appliedDiscountItems, isReturn, ref lineItems, isEMenuOrder, yellowBarcodeItems));
             }
 
@@ -109,9 +108,13 @@ namespace Get.Plugins.BravaTec.SapLogic.Models
             }
             for (var i = 0; i < order.Payments.Count; i++)
             {
-                // Sequence numbers start at 1 and follow payment order; each tender receives the
-                // same change sum.
+                // Sequence numbers start at 1 and follow payment order; each cash tender takes off
+                // what is left of the change sum.
                 this.Tenders.Add(new Tender(i + 1, payments[i], cashChangeSum, hpalExtData, manualCardExrData, giftCertificateExtData));
+                if (payments[i].Type.Kind == PaymentTypeKind.Cash && cashChangeSum != null)
+                {
+                    cashChangeSum -= Math.Min(payments[i].Sum, cashChangeSum.Value);
+                }
             }
 
             this.Cards = new List<Dtos.Card>();

@@ -51,9 +51,9 @@ namespace Get.Plugins.BravaTec.SapLogic.Models
             {
                 if (cashChangeSum != null)
                 {
-                    // The change is subtracted from every cash payment, so several cash payments
-                    // in one order would each lose the full change sum.
-                    this.TenderAmount = DecimalConverted.GetFloatingPointNumber(paymentItem.Sum) - cashChangeSum.Value;
+                    // The caller passes the change not yet taken off an earlier cash payment; a
+                    // cash payment gives at most its own sum as change.
+                    this.TenderAmount = DecimalConverted.GetFloatingPointNumber(paymentItem.Sum) - Math.Min(paymentItem.Sum, cashChangeSum.Value);
                 }
 
                 this.InnerTypeCode = InnerTypeCode.Cash;

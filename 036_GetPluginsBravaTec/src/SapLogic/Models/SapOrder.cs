@@ -110,10 +110,11 @@ namespace Get.Plugins.BravaTec.SapLogic.Models
             {
                 // Sequence numbers start at 1 and follow payment order; each cash tender takes off
                 // what is left of the change sum.
-                this.Tenders.Add(new Tender(i + 1, payments[i], cashChangeSum, hpalExtData, manualCardExrData, giftCertificateExtData));
-                if (payments[i].Type.Kind == PaymentTypeKind.Cash && cashChangeSum != null)
+                decimal? change = cashChangeSum == null ? null : Math.Min(payments[i].Sum, cashChangeSum.Value);
+                this.Tenders.Add(new Tender(i + 1, payments[i], change, hpalExtData, manualCardExrData, giftCertificateExtData));
+                if (payments[i].Type.Kind == PaymentTypeKind.Cash)
                 {
-                    cashChangeSum -= Math.Min(payments[i].Sum, cashChangeSum.Value);
+                    cashChangeSum -= change;
                 }
             }
 

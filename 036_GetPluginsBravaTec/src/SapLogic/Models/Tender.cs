@@ -51,9 +51,9 @@ namespace Get.Plugins.BravaTec.SapLogic.Models
             {
                 if (cashChangeSum != null)
                 {
-                    // The caller passes the change not yet taken off an earlier cash payment; a
-                    // cash payment gives at most its own sum as change.
-                    this.TenderAmount = DecimalConverted.GetFloatingPointNumber(paymentItem.Sum) - Math.Min(paymentItem.Sum, cashChangeSum.Value);
+                    // The caller passes this payment's share of the change: what earlier cash
+                    // payments have not taken off, at most this payment's sum.
+                    this.TenderAmount = DecimalConverted.GetFloatingPointNumber(paymentItem.Sum) - cashChangeSum.Value;
                 }
 
                 this.InnerTypeCode = InnerTypeCode.Cash;
